@@ -1,0 +1,9 @@
+using NGraphics;
+
+namespace CoreLib
+{
+    internal sealed class ActionQueue
+    {
+        internal static Brush colorInstance;
+    }
+}

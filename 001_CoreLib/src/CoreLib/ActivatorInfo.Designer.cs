@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace CoreLib
+{
+    internal sealed class ActivatorInfo
+    {
+        internal static Task colorInstance;
+    }
+}

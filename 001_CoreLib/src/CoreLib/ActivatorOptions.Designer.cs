@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class ActivatorOptions
+    {
+        internal static ConnectionSerializer colorInstance;
+    }
+}

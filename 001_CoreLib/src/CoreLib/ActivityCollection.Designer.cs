@@ -1,0 +1,9 @@
+using Mustache;
+
+namespace CoreLib
+{
+    internal sealed class ActivityCollection
+    {
+        internal static FormatCompiler colorInstance;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class AddinSet
+    {
+        internal static StoreSet colorInstance;
+    }
+}

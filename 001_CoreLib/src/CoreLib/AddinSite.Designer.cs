@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class AddinSite
+    {
+        internal static ConfigList colorInstance;
+    }
+}

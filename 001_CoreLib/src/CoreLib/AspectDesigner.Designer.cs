@@ -1,0 +1,9 @@
+using System;
+
+namespace CoreLib
+{
+    internal sealed class AspectDesigner
+    {
+        internal static IDisposable colorInstance;
+    }
+}

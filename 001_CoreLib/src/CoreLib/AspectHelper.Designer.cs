@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace CoreLib
+{
+    internal sealed class AspectHelper
+    {
+        internal static Dictionary<int, DirectoryStack> colorInstance;
+    }
+}

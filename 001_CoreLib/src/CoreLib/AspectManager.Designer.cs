@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class AspectManager
+    {
+        internal static SelectionDictionary colorInstance;
+    }
+}

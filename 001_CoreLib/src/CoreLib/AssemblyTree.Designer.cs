@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace CoreLib
+{
+    internal sealed class AssemblyTree
+    {
+        internal static Task<string> colorInstance;
+    }
+}

@@ -1,0 +1,9 @@
+using Seldevel.Settings;
+
+namespace CoreLib
+{
+    internal sealed class AssistantContext
+    {
+        internal static BaseConfiguration colorInstance;
+    }
+}

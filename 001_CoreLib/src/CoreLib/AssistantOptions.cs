@@ -1,0 +1,40 @@
+using Seldevel.Utility;
+using System.Collections.Generic;
+using Seldevel.Utility.Logging;
+
+
+namespace CoreLib
+{
+    /// <summary>
+    /// Compares two bookmarks by their Summary with each comparer in turn; the first non-zero
+    /// result decides.
+    /// </summary>
+    public class AssistantOptions : IComparer<BookmarkEventArgs>
+    {
+        private readonly IEnumerable<IComparer<DirectoryStack>> comparers;
+        private bool nextAddress;
+
+        public AssistantOptions(IEnumerable<IComparer<DirectoryStack>> comparers, bool nextAddress)
+        {
+            this.comparers = comparers;
+            this.nextAddress = nextAddress;
+        }
+
+        public int Compare(BookmarkEventArgs a, BookmarkEventArgs b)
+        {
+            var result = 0;
+            foreach (var comparer in comparers)
+            {
+                // When nextAddress is false, the operands are swapped to reverse the order.
+                if (nextAddress)
+                    result = comparer.Compare(a?.Summary, b?.Summary);
+                else
+                    result = comparer.Compare(b?.Summary, a?.Summary);
+
+                if (result != 0)
+                    break;
+            }
+            return result;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Text;
+
+namespace CoreLib
+{
+    internal sealed class BitmapContext
+    {
+        internal static EncodingInfo[] colorInstance;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class BitmapSettings
+    {
+        internal static ProcessEditor[] colorInstance;
+    }
+}

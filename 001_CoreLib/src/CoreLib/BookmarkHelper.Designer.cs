@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class BookmarkHelper
+    {
+        internal static PageProvider colorInstance;
+    }
+}

@@ -1,0 +1,9 @@
+using static MagHubShared.SessionSyncState;
+
+namespace CoreLib
+{
+    internal sealed class BookmarkSerializer
+    {
+        internal static MagnetoSessionSyncState[] colorInstance;
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace CoreLib
+{
+  sealed class BuilderFactory
+  {
+    /// <summary>
+    /// Returns null for elements that are not buttons.
+    /// </summary>
+    internal static AngleSharp.Dom.Html.IHtmlButtonElement PublishGroup(Object colorInstance) => colorInstance as AngleSharp.Dom.Html.IHtmlButtonElement;
+  }
+}

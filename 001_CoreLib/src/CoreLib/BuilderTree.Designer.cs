@@ -1,0 +1,9 @@
+using Seldevel.Persistence;
+
+namespace CoreLib
+{
+    internal sealed class BuilderTree
+    {
+        internal static Squad colorInstance;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class ClientDesigner
+    {
+        internal static ToolboxDesigner colorInstance;
+    }
+}

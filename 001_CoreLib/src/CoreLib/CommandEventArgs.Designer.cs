@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class CommandEventArgs
+    {
+        internal static ServerFactory colorInstance;
+    }
+}

@@ -1,0 +1,10 @@
+using Jint;
+using System;
+
+namespace CoreLib
+{
+    internal sealed class CommandTable
+    {
+        internal static Type colorInstance;
+    }
+}

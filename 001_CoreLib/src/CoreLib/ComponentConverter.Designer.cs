@@ -1,0 +1,10 @@
+using Seldevel.Licensing;
+using System.Threading.Tasks;
+
+namespace CoreLib
+{
+    internal sealed class ComponentConverter
+    {
+        internal static Task<ILicense> colorInstance;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class ConditionAttribute
+    {
+        internal static ActivityConverter colorInstance;
+    }
+}

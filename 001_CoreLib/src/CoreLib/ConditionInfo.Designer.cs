@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace CoreLib
+{
+    internal sealed class ConditionInfo
+    {
+        internal static List<Task<PageProvider>> colorInstance;
+    }
+}

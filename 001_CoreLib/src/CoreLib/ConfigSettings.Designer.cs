@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class ConfigSettings
+    {
+        internal static System.Threading.Timer colorInstance;
+    }
+}

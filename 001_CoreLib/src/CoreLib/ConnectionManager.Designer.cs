@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class ConnectionManager
+    {
+        internal static StreamTable colorInstance;
+    }
+}

@@ -1,0 +1,9 @@
+using System.Net.Http;
+
+namespace CoreLib
+{
+    internal sealed class ContextInfo
+    {
+        internal static HttpContent colorInstance;
+    }
+}

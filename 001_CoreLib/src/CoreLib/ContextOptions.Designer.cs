@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class ContextOptions
+    {
+        internal static ToolboxList colorInstance;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class ControlContext
+    {
+        internal static PathStack colorInstance;
+    }
+}

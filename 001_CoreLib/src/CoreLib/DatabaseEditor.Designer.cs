@@ -1,0 +1,10 @@
+using MagHubClient;
+using Remoting;
+
+namespace CoreLib
+{
+    internal sealed class DatabaseEditor
+    {
+        internal static IClientTransport colorInstance;
+    }
+}

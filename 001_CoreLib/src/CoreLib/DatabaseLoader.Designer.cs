@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class DatabaseLoader
+    {
+        internal static PartitionSite colorInstance;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class DatabaseOptions
+    {
+        internal static ResourceSettings colorInstance;
+    }
+}

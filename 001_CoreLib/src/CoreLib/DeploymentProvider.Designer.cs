@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class DeploymentProvider
+    {
+        internal static MenuItemTable colorInstance;
+    }
+}

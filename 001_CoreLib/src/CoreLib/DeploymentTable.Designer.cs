@@ -1,0 +1,9 @@
+using MagHubShared.SentinelTraceConfig;
+
+namespace CoreLib
+{
+    internal sealed class DeploymentTable
+    {
+        internal static ProcessEditor colorInstance;
+    }
+}

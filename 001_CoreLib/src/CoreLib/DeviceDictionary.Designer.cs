@@ -1,0 +1,9 @@
+using System.Diagnostics;
+
+namespace CoreLib
+{
+    internal sealed class DeviceDictionary
+    {
+        internal static StackTrace[] colorInstance;
+    }
+}

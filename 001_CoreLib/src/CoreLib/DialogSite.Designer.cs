@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class DialogSite
+    {
+        internal static object[] colorInstance;
+    }
+}

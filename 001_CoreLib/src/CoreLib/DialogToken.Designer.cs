@@ -1,0 +1,9 @@
+using MacAddressVendorLookup;
+
+namespace CoreLib
+{
+    internal sealed class DialogToken
+    {
+        internal static MacVendorBinaryReader colorInstance;
+    }
+}

@@ -1,0 +1,9 @@
+using Seldevel.Alerts.Actions.SendEmail;
+
+namespace CoreLib
+{
+    internal sealed class DirectoryContext
+    {
+        internal static NetworkSite colorInstance;
+    }
+}

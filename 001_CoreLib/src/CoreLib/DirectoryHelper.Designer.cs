@@ -1,0 +1,10 @@
+using Seldevel.PacketGenerator;
+using Seldevel.ReverseDNS;
+
+namespace CoreLib
+{
+    internal sealed class DirectoryHelper
+    {
+        internal static PacketInformation[] colorInstance;
+    }
+}

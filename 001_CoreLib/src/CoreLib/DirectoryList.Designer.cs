@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class DirectoryList
+    {
+        internal static ConditionFactory colorInstance;
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using Seldevel.ExceptionManagement;
+
+namespace CoreLib
+{
+    internal sealed class DirectoryLoader
+    {
+        internal static IEnumerator<ExceptionBundle> colorInstance;
+    }
+}

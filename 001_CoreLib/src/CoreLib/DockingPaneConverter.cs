@@ -1,0 +1,10 @@
+using System;
+
+namespace CoreLib
+{
+    /// <summary>
+    /// Passes a summary's unique ID and its new name.
+    /// </summary>
+    public delegate void DockingPaneConverter(String summaryUniqueID, String newName);
+
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class DockingPaneSerializer
+    {
+        internal static Activator colorInstance;
+    }
+}

@@ -1,0 +1,9 @@
+using Utils;
+
+namespace CoreLib
+{
+    internal sealed class DomainSite
+    {
+        internal static EmulatorConverterSymbolDictionary colorInstance;
+    }
+}

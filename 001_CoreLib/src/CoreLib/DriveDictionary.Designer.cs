@@ -1,0 +1,9 @@
+using MetaUI;
+
+namespace CoreLib
+{
+    internal sealed class DriveDictionary
+    {
+        internal static Trait colorInstance;
+    }
+}

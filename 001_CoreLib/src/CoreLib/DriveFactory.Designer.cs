@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class DriveFactory
+    {
+        internal static MenuLoader colorInstance;
+    }
+}

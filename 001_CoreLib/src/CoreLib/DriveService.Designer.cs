@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace CoreLib
+{
+    internal sealed class DriveService
+    {
+        internal static IEnumerable<ViewScope> colorInstance;
+    }
+}

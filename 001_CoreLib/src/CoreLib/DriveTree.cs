@@ -1,0 +1,13 @@
+using System;
+using AngleSharp.Dom.Html;
+
+namespace CoreLib
+{
+  sealed class DriveTree
+  {
+    /// <summary>
+    /// Returns null for elements that are not text areas.
+    /// </summary>
+    internal static IHtmlTextAreaElement PublishGroup(Object colorInstance) => colorInstance as IHtmlTextAreaElement;
+  }
+}

@@ -1,0 +1,9 @@
+using Seldevel.Settings;
+
+namespace CoreLib
+{
+    internal sealed class EditorConverter
+    {
+        internal static LayoutInfo colorInstance;
+    }
+}

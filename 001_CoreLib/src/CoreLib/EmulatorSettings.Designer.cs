@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class EmulatorSettings
+    {
+        internal static CommandDictionary colorInstance;
+    }
+}

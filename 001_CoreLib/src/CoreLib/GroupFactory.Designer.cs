@@ -1,0 +1,9 @@
+using System.Net;
+
+namespace CoreLib
+{
+    internal sealed class GroupFactory
+    {
+        internal static IPAddress colorInstance;
+    }
+}

@@ -1,0 +1,9 @@
+using System.IO.Compression;
+
+namespace CoreLib
+{
+    internal sealed class IconEditor
+    {
+        internal static DeflateStream colorInstance;
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading;
+
+namespace CoreLib
+{
+    internal sealed class IconInvoker
+    {
+        internal static Semaphore colorInstance;
+    }
+}

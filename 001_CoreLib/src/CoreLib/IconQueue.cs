@@ -1,0 +1,10 @@
+using Seldevel.Model;
+using Seldevel.ReverseDNS;
+
+namespace CoreLib
+{
+    /// <summary>
+    /// Returns bool so a handler can accept or reject a host for one collector.
+    /// </summary>
+    public delegate bool IconQueue(IHost host, string collectorID);
+}

@@ -1,0 +1,6 @@
+using Jint;
+
+namespace CoreLib
+{
+    public delegate void IconSettings(Engine engine, ComponentOptions loader, PluginInvoker result);
+}

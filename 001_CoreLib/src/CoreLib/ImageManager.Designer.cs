@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class ImageManager
+    {
+        internal static MemoryContext colorInstance;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class ImageResolver
+    {
+        internal static DialogQueue colorInstance;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class ImageSite
+    {
+        internal static AspectContext colorInstance;
+    }
+}

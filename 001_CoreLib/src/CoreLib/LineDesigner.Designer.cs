@@ -1,0 +1,9 @@
+using AngleSharp.Dom.Html;
+
+namespace CoreLib
+{
+    internal sealed class LineDesigner
+    {
+        internal static IHtmlTextAreaElement colorInstance;
+    }
+}

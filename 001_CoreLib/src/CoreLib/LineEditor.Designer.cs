@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+using Seldevel.Model;
+
+namespace CoreLib
+{
+    internal sealed class LineEditor
+    {
+        internal static List<IComment> colorInstance;
+    }
+}

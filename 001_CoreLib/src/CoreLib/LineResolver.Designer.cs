@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class LineResolver
+    {
+        internal static EditorManager colorInstance;
+    }
+}

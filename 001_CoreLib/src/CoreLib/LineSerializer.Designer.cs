@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class LineSerializer
+    {
+        internal static ViewScope[] colorInstance;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class LineSite
+    {
+        internal static StoreScope colorInstance;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class MemoryScope
+    {
+        internal static FormCollection colorInstance;
+    }
+}

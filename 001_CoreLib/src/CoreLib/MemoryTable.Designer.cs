@@ -1,0 +1,9 @@
+using MagHubClient;
+
+namespace CoreLib
+{
+    internal sealed class MemoryTable
+    {
+        internal static SentinelClient colorInstance;
+    }
+}

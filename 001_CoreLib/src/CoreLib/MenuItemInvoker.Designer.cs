@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class MenuItemInvoker
+    {
+        internal static BookmarkEventArgs colorInstance;
+    }
+}

@@ -1,0 +1,8 @@
+namespace CoreLib
+{
+    public enum MenuProvider
+    {
+        colorInstance = 0,
+        nextAddress = 1
+    }
+}

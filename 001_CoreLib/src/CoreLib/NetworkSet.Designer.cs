@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+
+using Seldevel.ExceptionManagement;
+using Seldevel.Licensing;
+using Seldevel.PacketGenerator.Utils;
+using Seldevel.Alerts;
+using Seldevel.Alerts.Actions.SendEmail;
+
+using Jint;
+using Jint.Runtime;
+
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace CoreLib
+{
+    internal sealed class NetworkSet
+    {
+        internal static IEnumerator<TemplateVariableNode> colorInstance;
+    }
+}

@@ -1,0 +1,10 @@
+using System.Net.NetworkInformation;
+
+namespace CoreLib
+{
+    public enum NodeContext
+    {
+        colorInstance = 0,
+        nextAddress = 1
+    }
+}

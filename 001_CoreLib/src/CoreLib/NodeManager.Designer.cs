@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class NodeManager
+    {
+        internal static ContextHelper colorInstance;
+    }
+}

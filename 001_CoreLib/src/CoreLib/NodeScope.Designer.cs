@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class NodeScope
+    {
+        internal static DiskInfo colorInstance;
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace CoreLib
+{
+    internal sealed class OptionsAttribute
+    {
+        internal static Dictionary<string, string> colorInstance;
+    }
+}

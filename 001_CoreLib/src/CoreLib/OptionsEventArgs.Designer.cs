@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class OptionsEventArgs
+    {
+        internal static int[] colorInstance;
+    }
+}

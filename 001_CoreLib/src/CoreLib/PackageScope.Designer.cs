@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class PackageScope
+    {
+        internal static string colorInstance;
+    }
+}

@@ -1,0 +1,9 @@
+using Seldevel.ExceptionManagement;
+
+namespace CoreLib
+{
+    internal sealed class PackageType
+    {
+        internal static Process colorInstance;
+    }
+}

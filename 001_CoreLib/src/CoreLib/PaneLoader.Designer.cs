@@ -1,0 +1,9 @@
+using System.IO;
+
+namespace CoreLib
+{
+    internal sealed class PaneLoader
+    {
+        internal static FileStream colorInstance;
+    }
+}

@@ -1,0 +1,9 @@
+using System.Reflection;
+
+namespace CoreLib
+{
+    internal sealed class PaneSite
+    {
+        internal static Assembly colorInstance;
+    }
+}

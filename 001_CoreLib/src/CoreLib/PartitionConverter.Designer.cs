@@ -1,0 +1,9 @@
+using Seldevel.ScriptedDOMPage;
+
+namespace CoreLib
+{
+    internal sealed class PartitionConverter
+    {
+        internal static ControlHtmlElement colorInstance;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class PathDesigner
+    {
+        internal static ServerProvider colorInstance;
+    }
+}

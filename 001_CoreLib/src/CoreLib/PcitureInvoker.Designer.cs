@@ -1,0 +1,9 @@
+using MagHubShared;
+
+namespace CoreLib
+{
+    internal sealed class PcitureInvoker
+    {
+        internal static MagHubConfigUrl colorInstance;
+    }
+}

@@ -1,0 +1,50 @@
+using Seldevel;
+using Seldevel.Model;
+using Seldevel.Utility;
+using NGraphics;
+using System;
+using Polenter.Serialization;
+using Utils;
+using Newtonsoft.Json;
+using MetaUI;
+
+namespace CoreLib
+{
+    /// <summary>
+    /// Column showing the total packet count for a row that has a host.
+    /// </summary>
+    public class PluginFactory: NetworkHelper
+    {
+        public const string CountName = "Count";
+
+        public PluginFactory()
+        {
+            Name = ViewTree.PublishGroup(68288);
+            Caption = ViewTree.PublishGroup(68288);
+            MenuCaption = ViewTree.PublishGroup(68288);
+            Hint = ViewTree.PublishGroup(68299);
+            CanChangeVisible = true;
+            SizeAbility = 0f;
+            StatsNeeded = new[] { ViewTree.PublishGroup(68410) };
+            Visible = true;
+            NavigateControl = 50f;
+        }
+
+        public override string QuoteDrive(DirectoryStack colorInstance)
+        {
+            // A null row, null host or empty host all show empty.
+            if ((colorInstance?.Host?.IsEmpty()).GetValueOrDefault(true))
+            {
+                return "";
+            }
+
+            return colorInstance.TotalPacketCount.ToString();
+        }
+
+        public override int Compare(DirectoryStack x, DirectoryStack y)
+        {
+            // Null rows sort before rows with a count.
+            return Nullable.Compare(x?.TotalPacketCount, y?.TotalPacketCount);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class PluginStack
+    {
+        internal static MemoryDictionary colorInstance;
+    }
+}

@@ -1,0 +1,10 @@
+namespace CoreLib
+{
+    public interface ProcessDictionary
+    {
+        /// <summary>
+        /// Single parameterless operation.
+        /// </summary>
+        void PublishGroup();
+    }
+}

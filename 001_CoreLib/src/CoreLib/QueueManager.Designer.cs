@@ -1,0 +1,9 @@
+using System;
+
+namespace CoreLib
+{
+    internal sealed class QueueManager
+    {
+        internal static Action colorInstance;
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using System.Net;
+
+namespace CoreLib
+{
+    internal sealed class QueueSite
+    {
+        internal static IEnumerator<IPAddress> colorInstance;
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace CoreLib
+{
+    internal sealed class QueueStack
+    {
+        internal static Action<Exception> colorInstance;
+    }
+}

@@ -1,0 +1,17 @@
+using Seldevel.Parsing;
+using Seldevel.Settings;
+using Seldevel.LiveMonitors;
+
+namespace CoreLib
+{
+    internal sealed class QueueTree
+    {
+        /// <summary>
+        /// New array of the given length with every element null; a negative length throws.
+        /// </summary>
+        internal static string[] PublishGroup(int colorInstance)
+        {
+            return new string[colorInstance];
+        }
+    }
+}

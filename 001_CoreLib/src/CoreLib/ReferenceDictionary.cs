@@ -1,0 +1,19 @@
+using System;
+using System.Runtime.CompilerServices;
+using Seldevel.Controller;
+using Seldevel.Parsing;
+
+namespace CoreLib
+{
+    internal sealed class ReferenceDictionary
+    {
+        /// <summary>
+        /// Throws InvalidCastException unless the delegate signature matches exactly; null input
+        /// returns null.
+        /// </summary>
+        internal static Action<ICollectorStatusEventArgs, BitmapProvider> PublishGroup(object colorInstance)
+        {
+            return (Action<ICollectorStatusEventArgs, BitmapProvider>)colorInstance;
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using HydrogenR;
+using System;
+using Seldevel.ExceptionManagement;
+using Seldevel.Parsing;
+using Seldevel.Persistence;
+using Seldevel.UI;
+using Exception = System.Exception;
+using Seldevel.Utils;
+
+namespace CoreLib
+{
+    internal sealed class ServerResolver
+    {
+        /// <summary>
+        /// New array of the given size with every slot null; a negative size throws.
+        /// </summary>
+        internal static ISessionSnapshot[] PublishGroup(int colorInstance)
+        {
+            return new ISessionSnapshot[colorInstance];
+        }
+    }
+}

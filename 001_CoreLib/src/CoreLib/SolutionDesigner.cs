@@ -1,0 +1,26 @@
+using MagHubShared;
+using MagHubShared.Messaging;
+using MagHubShared.Messaging.Messages.SentinelMessages;
+using MagHubShared.SentinelPayload;
+using MagHubShared.SessionSyncState;
+using Newtonsoft.Json;
+using System.Reflection;
+using Seldevel.ExceptionManagement;
+using Seldevel.Parsing;
+using Seldevel.PeripheralProtocols;
+using Seldevel.Settings;
+
+namespace CoreLib
+{
+    internal sealed class SolutionDesigner
+    {
+        /// <summary>
+        /// Uses the MethodBase equality operator, so two null values compare equal and a null
+        /// compared with a method gives false; different reflected methods compare unequal.
+        /// </summary>
+        internal static bool PublishGroup(MethodBase colorInstance, MethodBase nextAddress)
+        {
+            return colorInstance == nextAddress;
+        }
+    }
+}

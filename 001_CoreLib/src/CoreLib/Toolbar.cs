@@ -1,0 +1,22 @@
+using MagHubShared.Messaging;
+using MagHubShared.Messaging.Messages;
+using MagHubShared.Messaging.Messages.SentinelMessages;
+using System;
+using Seldevel.ExceptionManagement;
+using Seldevel.PeripheralProtocols;
+using Seldevel.Settings;
+
+namespace CoreLib
+{
+    internal sealed class Toolbar
+    {
+        /// <summary>
+        /// Handle for decimal, resolved at compile time; it is the same on every call with no
+        /// instance needed.
+        /// </summary>
+        internal static RuntimeTypeHandle PublishGroup()
+        {
+            return typeof(decimal).TypeHandle;
+        }
+    }
+}

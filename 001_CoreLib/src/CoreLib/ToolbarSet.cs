@@ -1,0 +1,18 @@
+using System;
+
+using Seldevel.Persistence;
+using Seldevel.Drivers;
+
+namespace CoreLib
+{
+    internal sealed class ToolbarSet
+    {
+        /// <summary>
+        /// Direct cast to SelectionContext; a wrong type throws, and null returns null.
+        /// </summary>
+        internal static SelectionContext PublishGroup(Object colorInstance)
+        {
+            return (SelectionContext)colorInstance;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Dynamic;
+using Seldevel.Parsing;
+using Seldevel.PathSystem;
+using Seldevel.Settings;
+
+namespace CoreLib
+{
+    internal sealed class ViewProvider
+    {
+        /// <summary>
+        /// New array of the given size with every slot null; a negative size throws.
+        /// </summary>
+        internal static ToolboxTree[] PublishGroup(int colorInstance)
+        {
+            return new ToolboxTree[colorInstance];
+        }
+    }
+}

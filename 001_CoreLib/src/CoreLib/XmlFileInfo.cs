@@ -1,0 +1,20 @@
+using Seldevel.Parsing;
+using Seldevel.PathSystem;
+using Seldevel.Settings;
+using Deserialization = Seldevel.Settings.Deserialization;
+using Seldevel.Persistence;
+
+namespace CoreLib
+{
+    internal sealed class XmlFileInfo
+    {
+        /// <summary>
+        /// Direct cast to PaneConverter; a mismatched type throws InvalidCastException, and null
+        /// returns null.
+        /// </summary>
+        internal static PaneConverter PublishGroup(object colorInstance)
+        {
+            return (PaneConverter)colorInstance;
+        }
+    }
+}

@@ -1,0 +1,97 @@
+using System;
+using System.Linq;
+using CoreLib;
+using Utils;
+using Seldevel.Settings;
+
+namespace Seldevel.Alerts.Conditions
+{
+    /// <summary>
+    /// Triggers when the route for a sample gains a hop absent from the previous route; with
+    /// RouteMask set, only new hops outside the mask trigger.
+    /// </summary>
+    public class RouteChangedCondition: AlertCondition
+    {
+        public RouteChangedCondition()
+        {
+        }
+
+        public override string TypeID => "RouteChangedCondition";
+
+        public override string TypeName => "Route Changed";
+
+        [Setting]
+        public string RouteMask { get; set; }
+
+        [MetaUI.MetaSettingIgnore]
+        public Route PreviousRoute { get; set; }
+
+        protected override void PerformStart()
+        {
+        }
+
+        protected override void PerformStop()
+        {
+        }
+
+        public override void NewSample(float sample, DateTime timeStamp)
+        {
+            IPMask routeMask = null;
+            if (!String.IsNullOrEmpty(this.RouteMask))
+                routeMask = IPMask.FromString(this.RouteMask);
+
+            lock (Collector.Entities)
+            {
+                SampleSet set;
+                // Samples without a stored set for this exact timestamp are ignored.
+                if (!Collector.Entities.SampleSets.TryGetValue(timeStamp, out set))
+                {
+                    return;
+                }
+
+                bool closed;
+                var setRoute = Collector.Entities.Routes.GetRouteByID(set.RouteID, out closed);
+
+                if (!closed)
+                    return;   //probably still processing incoming sample set information
+
+                // The first closed route only becomes the baseline and never triggers.
+                if (this.PreviousRoute != null)
+                {
+                    if (this.PreviousRoute != set.RouteID)
+                    {
+                        foreach (var kvp in set.RouteID.Hosts)
+                        {
+                            if (!this.PreviousRoute.Hosts.Contains(kvp))
+                            {
+                                if (routeMask != null)
+                                {
+                                    this.CurrentConditionState = routeMask.IsIPInMask(kvp.Value.IPAddress) ? ConditionTriggeredState.NoTrigger : ConditionTriggeredState.Trigger;
+                                    if (this.CurrentConditionState == ConditionTriggeredState.Trigger)
+                                    {
+                                        // The baseline moves to the new route only on a trigger or
+                                        // when the route is unchanged; a changed route whose new
+                                        // hops are all inside the mask keeps the old baseline.
+                                        this.PreviousRoute = set.RouteID;
+                                        return;
+                                    }
+                                }
+                                else
+                                {
+                                    this.PreviousRoute = set.RouteID;
+                                    this.CurrentConditionState = ConditionTriggeredState.Trigger;
+                                    return;
+                                }
+                            }
+                        }
+                        this.CurrentConditionState = ConditionTriggeredState.NoTrigger;
+                        return;
+                    }
+                }
+
+                this.CurrentConditionState = ConditionTriggeredState.NoTrigger;
+                this.PreviousRoute = set.RouteID;
+            }
+        }
+    }
+}

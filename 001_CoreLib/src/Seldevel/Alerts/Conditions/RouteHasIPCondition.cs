@@ -1,0 +1,76 @@
+using System;
+using System.Linq;
+using System.Net;
+using CoreLib;
+using Utils;
+using Seldevel.Settings;
+using Seldevel.Common;
+
+namespace Seldevel.Alerts.Conditions
+{
+    /// <summary>
+    /// Triggers when any hop of the sample's route equals UserEnteredIP or, when AlertIPMask is
+    /// set, lies inside that mask.
+    /// </summary>
+    public class RouteHasIPCondition: AlertCondition
+    {
+        public RouteHasIPCondition()
+        {
+        }
+
+        public override string TypeID => "RouteHasIPCondition";
+
+        public override string TypeName => "Route Has IP";
+
+        [Setting("203.0.113.10",ProductOS.NotSpecified,true)]
+        public string UserEnteredIP { get; set; }
+
+        [Setting]
+        public string AlertIPMask { get; set; }
+
+        protected override void PerformStart()
+        {
+        }
+
+        protected override void PerformStop()
+        {
+        }
+
+        public override void NewSample(float sample, DateTime timeStamp)
+        {
+            // Parsed on every sample; an invalid UserEnteredIP throws here before any route is
+            // examined.
+            var IPForAlert = IPAddress.Parse(this.UserEnteredIP);
+            IPMask mask = null;
+            if (!String.IsNullOrEmpty(this.AlertIPMask))
+                mask = IPMask.FromString(this.AlertIPMask);
+
+            lock (Collector.Entities)
+            {
+                SampleSet set;
+                if (!Collector.Entities.SampleSets.TryGetValue(timeStamp, out set))
+                {
+                    return;
+                }
+
+                bool closed;
+                var measuredRoute = Collector.Entities.Routes.GetRouteByID(set.RouteID, out closed);
+
+                // Routes not yet closed are skipped and leave the previous state unchanged.
+                if (!closed)
+                    return;
+
+                if (mask != null)
+                {
+                    this.CurrentConditionState = set.RouteID.Hosts.Any(s => mask.IsIPInMask(s.Value.IPAddress) || s.Value.IPAddress.Equals(IPForAlert))
+                                                     ? ConditionTriggeredState.Trigger : ConditionTriggeredState.NoTrigger;
+                }
+                else
+                {
+                    this.CurrentConditionState = set.RouteID.Hosts.Any(s => s.Value.IPAddress.Equals(IPForAlert))
+                                                     ? ConditionTriggeredState.Trigger : ConditionTriggeredState.NoTrigger;
+                }
+            }
+        }
+    }
+}

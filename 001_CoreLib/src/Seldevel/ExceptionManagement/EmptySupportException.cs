@@ -1,0 +1,9 @@
+using System;
+
+namespace Seldevel.ExceptionManagement
+{
+    public class EmptySupportException : Exception
+    {
+        public EmptySupportException() : base(String.Empty) { }
+    }
+}

@@ -1,0 +1,15 @@
+using IxdaRex.WPF.Helpers;
+using Seldevel.Win32;
+
+namespace IxdaRex
+{
+    internal sealed class CommandDictionarySymbolDictionary
+    {
+        /// <summary>
+        /// Returns null, not an exception, when the object is no ContextMenu.
+        /// </summary>
+        internal static System.Windows.Controls.ContextMenu PublishGroup(object colorInstance) {
+            return colorInstance as System.Windows.Controls.ContextMenu;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using IxdaRex.WPF.LayoutModels;
+using IxdaRex.WPF.PrivilegedCommands;
+using System.Security.AccessControl;
+
+namespace IxdaRex
+{
+    internal sealed class ContextSerializer
+    {
+        /// <summary>
+        /// Throws InvalidCastException unless the object is a FileSystemAccessRule or null.
+        /// </summary>
+        internal static FileSystemAccessRule PublishGroup(object colorInstance)
+        {
+            return (FileSystemAccessRule)colorInstance;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using IxdaRex.WPF;
+using Seldevel.PermissionManagement;
+
+namespace IxdaRex
+{
+    internal sealed class ControlTreeSymbolDictionary
+    {
+        /// <summary>
+        /// Null when the object is not a TraceWindow, including null input.
+        /// </summary>
+        internal static IxdaRex.WPF.TraceWindow PublishGroup(object colorInstance)
+        {
+            return colorInstance as IxdaRex.WPF.TraceWindow;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using CoreLib.Win32;
+using System;
+
+namespace IxdaRex
+{
+    internal sealed class DirectoryQueue
+    {
+        internal static RuntimeTypeHandle PublishGroup() {
+            // Runtime handle of PathAttribute, obtained without creating an instance.
+            return typeof(PathAttribute).TypeHandle;
+        }
+    }
+}

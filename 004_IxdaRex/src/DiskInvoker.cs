@@ -1,0 +1,16 @@
+using PacketDotNet;
+using Seldevel.Win32;
+
+namespace IxdaRex
+{
+    internal sealed class DiskInvoker
+    {
+        /// <summary>
+        /// Null when the object is not a TcpPacket, e.g. a UDP packet.
+        /// </summary>
+        internal static TcpPacket PublishGroup(object colorInstance)
+        {
+            return colorInstance as TcpPacket;
+        }
+    }
+}

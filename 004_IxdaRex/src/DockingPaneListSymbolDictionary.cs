@@ -1,0 +1,19 @@
+using IxdaRex.WPF.CommandHistory;
+using IxdaRex.WPF.UI.Dashboard;
+using IxdaRex.WPF.Win32;
+using ActiproSoftware.Windows.Controls.Docking;
+using System.Collections.Concurrent;
+
+namespace IxdaRex
+{
+    internal sealed class DockingPaneListSymbolDictionary
+    {
+        /// <summary>
+        /// Returns null instead of throwing when the object is not a MenuItemManager.
+        /// </summary>
+        internal static MenuItemManager PublishGroup(object colorInstance)
+        {
+            return colorInstance as MenuItemManager;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using IxdaRex.WPF.Helpers.Native;
+using IxdaRex.WPF.Networking.Phone.Model;
+using IxdaRex.WPF.PrivilegedCommands.CommandQueue;
+using Seldevel.PersistentSettings;
+using System.Collections.Concurrent;
+using System.Runtime.CompilerServices;
+
+namespace IxdaRex
+{
+    internal sealed class DockingPaneTokenSymbolDictionary
+    {
+        /// <summary>
+        /// Resets the caller's awaiter to default, dropping its task reference; do not call
+        /// GetResult on it afterwards.
+        /// </summary>
+        internal static void PublishGroup(ref TaskAwaiter<SelectionConverter> colorInstance) {
+            colorInstance = default(TaskAwaiter<SelectionConverter>);
+        }
+    }
+}

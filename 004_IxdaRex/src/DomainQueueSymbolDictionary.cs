@@ -1,0 +1,24 @@
+using IxdaRex.LayoutModels;
+using IxdaRex.WPF;
+using IxdaRex.WPF.Helpers;
+using IxdaRex.WPF.Networking.Phone.Trace.Protocol;
+using IxdaRex.WPF.Win32;
+using System.Collections.Concurrent;
+using System.Linq.Expressions;
+using System.Windows;
+using System.Windows.Automation;
+
+namespace IxdaRex
+{
+    internal sealed class DomainQueueSymbolDictionary
+    {
+        /// <summary>
+        /// Hard cast: only MemberExpression passes; a ParameterExpression or any other Expression
+        /// throws InvalidCastException, while null passes.
+        /// </summary>
+        internal static System.Linq.Expressions.MemberExpression PublishGroup(object colorInstance)
+        {
+            return (System.Linq.Expressions.MemberExpression)colorInstance;
+        }
+    }
+}

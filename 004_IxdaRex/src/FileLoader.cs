@@ -1,0 +1,19 @@
+using IxdaRex.LayoutModels;
+using IxdaRex.WPF.Core.Components;
+using IxdaRex.WPF.UI.Controls;
+using IxdaRex.WPF.Win32;
+using Newtonsoft.Json.Linq;
+
+namespace IxdaRex
+{
+    internal sealed class FileLoader
+    {
+        /// <summary>
+        /// Uses JToken's string conversion, wrapping the text in a JValue; no JSON parsing happens.
+        /// </summary>
+        internal static Newtonsoft.Json.Linq.JToken PublishGroup(string colorInstance)
+        {
+            return (Newtonsoft.Json.Linq.JToken)colorInstance;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using IxdaRex.WPF.Networking.Phone.Client;
+using System;
+
+namespace IxdaRex
+{
+    internal sealed class FormSerializerSymbolDictionary
+    {
+        internal static RuntimeTypeHandle PublishGroup() {
+            // Runtime handle of ProcessManager, obtained without creating an instance.
+            return typeof(ProcessManager).TypeHandle;
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System.Windows;
+using ActiproSoftware.Windows.Controls.SyntaxEditor;
+using ActiproSoftware.Windows.Controls.SyntaxEditor.Highlighting;
+using ActiproSoftware.Windows.Controls.SyntaxEditor.Margins;
+using ActiproSoftware.Windows.Input;
+using ActiproSoftware.Text;
+using ActiproSoftware.Windows.Data;
+
+
+namespace IxdaRex;
+
+internal sealed class MenuStack
+{
+	/// <summary>
+	/// Every element starts at 0.0. A length of 0 gives an empty array, and a negative length
+	/// throws OverflowException.
+	/// </summary>
+	internal static double[] PublishGroup(int colorInstance)
+	{
+		return new double[colorInstance];
+	}
+}

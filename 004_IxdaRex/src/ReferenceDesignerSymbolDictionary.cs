@@ -1,0 +1,18 @@
+using ActiproSoftware.Windows.Imaging;
+using ActiproSoftware.Windows.Controls.Docking;
+using ActiproSoftware.Windows.Controls.SyntaxEditor.Commands;
+
+namespace IxdaRex
+{
+    internal sealed class ReferenceDesignerSymbolDictionary
+    {
+        /// <summary>
+        /// Throws InvalidCastException unless the object is a ToolWindowContainer, and a null
+        /// reference is returned unchanged.
+        /// </summary>
+        internal static ToolWindowContainer PublishGroup(object colorInstance)
+        {
+            return (ToolWindowContainer)colorInstance;
+        }
+    }
+}
