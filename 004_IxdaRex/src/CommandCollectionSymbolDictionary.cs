@@ -1,4 +1,3 @@
-using IxdaRex.WPF.Configuration.Settings;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Runtime.CompilerServices;

@@ -1,5 +1,4 @@
 using IxdaRex.WPF.Helpers;
-using Seldevel.Win32;
 
 namespace IxdaRex
 {

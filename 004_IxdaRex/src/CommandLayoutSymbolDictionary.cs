@@ -1,4 +1,3 @@
-using IxdaRex.WPF.Configuration.Settings;
 using Seldevel.Utils;
 using System.Diagnostics.CodeAnalysis;
 

@@ -1,4 +1,3 @@
-using IxdaRex.WPF.Core.Privilege;
 using System.Windows.Controls;
 
 namespace IxdaRex

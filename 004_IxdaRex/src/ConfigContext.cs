@@ -1,5 +1,3 @@
-using IxdaRex.WPF.LayoutModels;
-using IxdaRex.WPF.Networking;
 using NLog;
 using System.IO;
 using System.Windows.Controls;

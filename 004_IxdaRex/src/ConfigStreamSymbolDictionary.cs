@@ -1,4 +1,3 @@
-using IxdaRex.LayoutModels;
 
 namespace IxdaRex
 {

@@ -1,9 +1,4 @@
 using IxdaRex.WPF;
-using IxdaRex.WPF.Configuration.Settings;
-using IxdaRex.WPF.DevicesWindow;
-using IxdaRex.WPF.Run;
-using IxdaRex.WPF.Windows;
-using Seldevel.Win32;
 
 namespace IxdaRex
 {

@@ -1,4 +1,3 @@
-using IxdaRex.WPF.Win32;
 
 namespace IxdaRex
 {

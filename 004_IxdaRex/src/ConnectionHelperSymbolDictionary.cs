@@ -1,4 +1,3 @@
-using IxdaRex.WPF.Win32;
 using ActiproSoftware.Windows;
 using System.Runtime.InteropServices.ComTypes;
 

@@ -1,10 +1,4 @@
 using IxdaRex.WPF;
-using IxdaRex.WPF.Configuration.Settings;
-using IxdaRex.WPF.DevicesWindow;
-using IxdaRex.WPF.Helpers.DragDroppable;
-using IxdaRex.WPF.In_Page_Configuration;
-using IxdaRex.WPF.PrivilegedCommands;
-using IxdaRex.WPF.Win32;
 
 namespace IxdaRex
 {

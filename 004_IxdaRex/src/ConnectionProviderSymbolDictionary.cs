@@ -1,4 +1,3 @@
-using IxdaRex.WPF.UI.DevicesVisualization;
 using Seldevel.Persistence;
 using System.Diagnostics.Tracing;
 using System.Net.NetworkInformation;

@@ -1,7 +1,4 @@
 using IxdaRex.WPF;
-using IxdaRex.WPF.CommandHistory;
-using IxdaRex.WPF.Extensions.DragDrop;
-using IxdaRex.WPF.PrivilegedCommands;
 
 namespace IxdaRex
 {

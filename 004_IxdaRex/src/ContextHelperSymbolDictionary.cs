@@ -1,7 +1,4 @@
-using IxdaRex.LayoutModels;
 using IxdaRex.WPF;
-using IxdaRex.WPF.Networking;
-using IxdaRex.WPF.Win32;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 

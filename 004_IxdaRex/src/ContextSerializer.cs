@@ -1,5 +1,3 @@
-using IxdaRex.WPF.LayoutModels;
-using IxdaRex.WPF.PrivilegedCommands;
 using System.Security.AccessControl;
 
 namespace IxdaRex

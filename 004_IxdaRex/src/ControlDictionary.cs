@@ -1,4 +1,3 @@
-using IxdaRex.WPF.Networking.Phone.Client;
 
 namespace IxdaRex
 {

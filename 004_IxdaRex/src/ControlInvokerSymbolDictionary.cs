@@ -1,5 +1,4 @@
 using IxdaRex.WPF.LegacyMigrations;
-using IxdaRex.WPF.LayoutModels;
 using System.Collections.Concurrent;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;

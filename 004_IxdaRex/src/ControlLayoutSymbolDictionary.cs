@@ -1,4 +1,3 @@
-using IxdaRex.WPF.Configuration.Settings;
 using System.Net.Sockets;
 
 namespace IxdaRex

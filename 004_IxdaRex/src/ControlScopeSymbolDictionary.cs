@@ -1,5 +1,3 @@
-using IxdaRex.WPF.Core.Components;
-using IxdaRex.WPF.Model;
 using Seldevel.NetworkDiscovery;
 using System;
 using System.Net.NetworkInformation;

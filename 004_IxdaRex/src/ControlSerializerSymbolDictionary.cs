@@ -1,7 +1,3 @@
-using IxdaRex.WPF.Core.Dialogs;
-using IxdaRex.WPF.Networking.Phone.Client;
-using IxdaRex.WPF.PrivilegedCommands;
-using IxdaRex.WPF.Run;
 using System.Windows.Controls;
 
 namespace IxdaRex

@@ -1,5 +1,4 @@
 using IxdaRex.WPF;
-using Seldevel.PermissionManagement;
 
 namespace IxdaRex
 {

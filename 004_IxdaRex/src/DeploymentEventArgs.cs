@@ -1,5 +1,4 @@
 using System;
-using CoreLib.Win32;
 
 namespace IxdaRex
 {

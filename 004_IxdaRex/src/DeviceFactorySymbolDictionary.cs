@@ -1,4 +1,3 @@
-using IxdaRex.WPF.Core;
 using System.Windows.Controls;
 
 namespace IxdaRex

@@ -1,5 +1,3 @@
-using IxdaRex.WPF.Core;
-using IxdaRex.WPF.IxdaRex_Component;
 using System;
 using Topshelf.Builders;
 

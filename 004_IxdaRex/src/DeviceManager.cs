@@ -1,4 +1,3 @@
-using IxdaRex.WPF.Controls;
 using System.Windows;
 
 namespace IxdaRex

@@ -12,8 +12,6 @@ using IniParser.Model;
 using IniParser.Model.Configuration;
 using IniParser.Parser;
 using IxdaRex.WPF;
-using IxdaRex.WPF.LegacyMigrations.LegacyAlertSettings;
-using IxdaRex.WPF.LegacyMigrations.LegacySettingsPocos;
 using Utils;
 
 namespace IxdaRex

@@ -1,4 +1,3 @@
-using IxdaRex.WPF.UI.Controls;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 

@@ -1,4 +1,3 @@
-using IxdaRex.WPF.Core.Components;
 using IxdaRex.WPF.Helpers;
 using System.Windows;
 using System.Windows.Media;

@@ -1,5 +1,4 @@
 using IxdaRex.WPF;
-using IxdaRex.WPF.Configuration.Settings;
 using Seldevel.Settings;
 using System.Runtime.CompilerServices;
 using System.Windows;

@@ -1,4 +1,3 @@
-using IxdaRex.WPF.Core.Dialogs;
 using Seldevel.ExceptionManagement;
 using System.Runtime.CompilerServices;
 

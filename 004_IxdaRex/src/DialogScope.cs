@@ -1,4 +1,3 @@
-using Seldevel.Win32;
 using System;
 using System.Collections.Concurrent;
 using System.Security;

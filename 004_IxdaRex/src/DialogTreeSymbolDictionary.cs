@@ -1,9 +1,5 @@
 using IxdaRex.WPF;
-using IxdaRex.WPF.Networking.Phone.Trace.Protocol;
 using IxdaRex.WPF.ProcessWindow;
-using IxdaRex.WPF.Win32;
-using IxdaRex.WPF.Windows;
-using Seldevel.Updater;
 using System.ComponentModel.Design;
 using System.Runtime.CompilerServices;
 using System.Windows.Controls;

@@ -1,10 +1,4 @@
-using IxdaRex.LayoutModels;
-using IxdaRex.WPF.DevicesWindow;
-using IxdaRex.WPF.Extensions.DragDrop;
-using IxdaRex.WPF.In_Page_Configuration.TreeViewItems;
 using IxdaRex.WPF.ProcessWindow;
-using IxdaRex.WPF.Win32;
-using CoreLib.Example.CalcuServer;
 using System.Windows.Controls;
 using WindowsInstaller;
 

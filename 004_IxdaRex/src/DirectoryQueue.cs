@@ -1,4 +1,3 @@
-using CoreLib.Win32;
 using System;
 
 namespace IxdaRex

@@ -1,5 +1,4 @@
 using PacketDotNet;
-using Seldevel.Win32;
 
 namespace IxdaRex
 {

@@ -1,6 +1,3 @@
-using IxdaRex.WPF.CommandHistory;
-using IxdaRex.WPF.UI.Dashboard;
-using IxdaRex.WPF.Win32;
 using ActiproSoftware.Windows.Controls.Docking;
 using System.Collections.Concurrent;
 

@@ -1,5 +1,3 @@
-using IxdaRex.WPF.Core.Components;
-using IxdaRex.WPF.Core.Dialogs;
 using IxdaRex.WPF.Helpers;
 using ActiproSoftware.Windows.Controls.Docking;
 using System.Collections.Concurrent;

@@ -1,4 +1,3 @@
-using IxdaRex.WPF.PrivilegedCommands;
 using ActiproSoftware.Windows.Controls.Docking;
 
 namespace IxdaRex

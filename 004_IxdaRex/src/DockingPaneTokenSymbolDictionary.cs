@@ -1,7 +1,3 @@
-using IxdaRex.WPF.Helpers.Native;
-using IxdaRex.WPF.Networking.Phone.Model;
-using IxdaRex.WPF.PrivilegedCommands.CommandQueue;
-using Seldevel.PersistentSettings;
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 

@@ -1,8 +1,3 @@
-using IxdaRex.LayoutModels;
-using IxdaRex.PingTypes;
-using IxdaRex.WPF.UI.DevicesVisualization;
-using IxdaRex.WPF.UI.UserInterface;
-using IxdaRex.WPF.Win32;
 using System.Collections.Concurrent;
 
 namespace IxdaRex

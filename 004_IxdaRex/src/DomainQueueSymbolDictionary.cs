@@ -1,8 +1,5 @@
-using IxdaRex.LayoutModels;
 using IxdaRex.WPF;
 using IxdaRex.WPF.Helpers;
-using IxdaRex.WPF.Networking.Phone.Trace.Protocol;
-using IxdaRex.WPF.Win32;
 using System.Collections.Concurrent;
 using System.Linq.Expressions;
 using System.Windows;

@@ -1,4 +1,3 @@
-using IxdaRex.WPF.Networking.Phone.Trace.Protocol;
 using System;
 
 namespace IxdaRex

@@ -1,4 +1,3 @@
-using IxdaRex.WPF.Windows;
 using ActiproSoftware.Windows.Controls.Docking;
 
 namespace IxdaRex

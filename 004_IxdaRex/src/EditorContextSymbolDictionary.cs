@@ -1,6 +1,3 @@
-using IxdaRex.LayoutModels;
-using IxdaRex.WPF.Helpers.Native;
-using IxdaRex.WPF.UI.UserInterface;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

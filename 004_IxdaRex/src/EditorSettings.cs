@@ -1,4 +1,3 @@
-using Seldevel.PersistentSettings;
 using System.Windows.Automation.Provider;
 
 namespace IxdaRex

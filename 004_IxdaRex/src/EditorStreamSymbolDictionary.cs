@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Timers;
-using Seldevel.Controller.Editor.Visualization;
 
 namespace IxdaRex
 {

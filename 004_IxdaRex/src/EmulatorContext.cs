@@ -1,7 +1,3 @@
-using IxdaRex.WPF.Networking.Phone.Client;
-using IxdaRex.WPF.Win32;
-using Seldevel.Controller.Editor;
-using Seldevel.Controller.Model;
 using System;
 using System.Windows;
 

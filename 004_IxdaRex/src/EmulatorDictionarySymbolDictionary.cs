@@ -1,4 +1,3 @@
-using IxdaRex.MiscellaneousHelpers.Process.Protocol;
 using System;
 using System.Runtime.CompilerServices;
 

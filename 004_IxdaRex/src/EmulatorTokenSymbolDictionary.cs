@@ -1,4 +1,3 @@
-using IxdaRex.WPF.Helpers.Native;
 
 namespace IxdaRex
 {

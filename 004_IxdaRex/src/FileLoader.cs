@@ -1,7 +1,3 @@
-using IxdaRex.LayoutModels;
-using IxdaRex.WPF.Core.Components;
-using IxdaRex.WPF.UI.Controls;
-using IxdaRex.WPF.Win32;
 using Newtonsoft.Json.Linq;
 
 namespace IxdaRex

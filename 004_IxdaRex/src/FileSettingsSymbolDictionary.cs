@@ -1,4 +1,3 @@
-using Seldevel.PersistentSettings;
 using System.Runtime.CompilerServices;
 
 namespace IxdaRex

@@ -1,5 +1,4 @@
 using IxdaRex.WPF;
-using IxdaRex.WPF.Win32;
 using System.Collections.Concurrent;
 using System.Linq.Expressions;
 

@@ -1,5 +1,4 @@
 using IxdaRex.WPF;
-using IxdaRex.WPF.Networking;
 using System.Windows.Controls;
 
 namespace IxdaRex

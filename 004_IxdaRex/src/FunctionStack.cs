@@ -1,6 +1,3 @@
-using IxdaRex.WPF.Networking.Phone.Client;
-using IxdaRex.WPF.Prompts;
-using IxdaRex.WPF.Win32;
 
 namespace IxdaRex
 {

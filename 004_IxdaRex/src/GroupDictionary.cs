@@ -1,5 +1,4 @@
 using PacketDotNet;
-using Seldevel.Win32;
 using System.Collections.Concurrent;
 using System.Windows.Automation.Peers;
 

@@ -1,4 +1,3 @@
-using IxdaRex.WPF.Win32;
 using System;
 
 namespace IxdaRex

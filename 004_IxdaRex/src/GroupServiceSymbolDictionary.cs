@@ -1,5 +1,3 @@
-using IxdaRex.WPF.Networking.Phone.Client;
-using IxdaRex.WPF.Networking.Phone.Trace.Protocol;
 using System.Reflection;
 
 namespace IxdaRex

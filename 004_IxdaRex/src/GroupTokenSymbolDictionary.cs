@@ -1,4 +1,3 @@
-using IxdaRex.WPF.CommandHistory;
 using System.Collections.Concurrent;
 
 namespace IxdaRex

@@ -1,5 +1,3 @@
-using IxdaRex.PingTypes;
-using IxdaRex.WPF.UI.DevicesVisualization;
 
 namespace IxdaRex
 {

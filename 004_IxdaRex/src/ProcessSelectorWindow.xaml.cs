@@ -1,5 +1,4 @@
 using IxdaRex.WPF.ProcessWindow;
-using IxdaRex.WPF.WpfUtilities;
 using System.Windows.Controls;
 using ActiproSoftware.Windows.Controls.Docking;
 

@@ -3,7 +3,6 @@ using MetaUI;
 using Newtonsoft.Json.Linq;
 using IxdaRex.WPF;
 using IxdaRex.WPF.LegacyMigrations;
-using IxdaRex.WPF.LegacyMigrations.LegacySettingsPocos;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using CoreLib;
 using Newtonsoft.Json;
-using IxdaRex.MapFiles;
 using IxdaRex.WPF;
 using Seldevel.Licensing;
 using Seldevel.Settings;

@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using ActiproSoftware.Windows.Controls.Docking;
 using ActiproSoftware.Windows.Controls.Docking.Serialization;
 using IxdaRex;
-using IxdaRex.Dialogs;
-using IxdaRex.Plotting.SymbolStyles;
 using IxdaRex.Properties;
 using IxdaRex.WPF;
 using Seldevel.Settings;

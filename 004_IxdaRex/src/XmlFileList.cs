@@ -8,7 +8,6 @@ using System.Windows.Threading;
 using System.IO;
 using Microsoft.AspNetCore.Server.Kestrel.Internal.Networking;
 using NLog;
-using IxdaRex.SymbolDictionary;
 using System.Threading.Tasks;
 using Seldevel.ExceptionManagement;
 using CoreLib;

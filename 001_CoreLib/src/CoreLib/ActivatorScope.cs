@@ -1,6 +1,5 @@
 using Seldevel.ExceptionManagement;
 
-using Seldevel.ReverseDNS;
 using Seldevel.Model;
 using MagHubClient;
 

@@ -1,7 +1,6 @@
 namespace CoreLib;
 
 #if ANDROID
-using Android.Graphics;
 #else
 using NGraphics;
 #endif

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Seldevel.Controller;
 using Seldevel.ExceptionManagement;
 using Seldevel.Model;
-using Seldevel.ReverseDNS;
 using Seldevel.Persistence;
 
 namespace CoreLib

@@ -2,7 +2,6 @@ using Utils;
 using NGraphics;
 using Seldevel;
 using Seldevel.Model;
-using Seldevel.Utility;
 using Seldevel.Settings;
 
 namespace CoreLib

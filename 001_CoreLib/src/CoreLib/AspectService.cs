@@ -1,4 +1,3 @@
-using Seldevel.ReverseDNS;
 using Seldevel.Controller;
 using Seldevel.Model;
 using Seldevel.ExceptionManagement;

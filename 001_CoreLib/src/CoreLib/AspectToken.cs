@@ -1,6 +1,5 @@
 using System;
 using Seldevel.PacketGenerator;
-using Seldevel.PacketGenerator.Utils;
 
 using Seldevel.Settings;
 using Seldevel.ExceptionManagement;

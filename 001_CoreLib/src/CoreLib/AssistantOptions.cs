@@ -1,6 +1,4 @@
-using Seldevel.Utility;
 using System.Collections.Generic;
-using Seldevel.Utility.Logging;
 
 
 namespace CoreLib

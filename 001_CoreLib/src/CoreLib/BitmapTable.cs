@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Seldevel;
 using Seldevel.Controller;
 using Seldevel.Model;
-using Seldevel.Utility;
 using NGraphics;
 using Polenter.Serialization;
 using System.Linq;

@@ -1,5 +1,4 @@
 using System;
-using System.Net.Configuration;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Seldevel.ExceptionManagement;
-using Seldevel.ReverseDNS;
 using System.Collections.Concurrent;
 
 namespace CoreLib

@@ -1,6 +1,5 @@
 using System;
 using Seldevel.Model;
-using Seldevel.ReverseDNS;
 using Seldevel.PacketGenerator;
 
 namespace CoreLib

@@ -1,6 +1,5 @@
 using Jint.Native.Object;
 using Seldevel.PacketGenerator;
-using Seldevel.PacketGenerator.Utils;
 using MagHubShared;
 using Seldevel.Settings;
 using Seldevel.Controller;

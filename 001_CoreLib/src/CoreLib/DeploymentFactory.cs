@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using Seldevel.ExceptionManagement;
 using Seldevel.Model;
-using Seldevel.ReverseDNS;
 
 namespace CoreLib
 {

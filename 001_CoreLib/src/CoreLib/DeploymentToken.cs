@@ -7,9 +7,6 @@ using System.Reactive.Subjects;
 using System.Reactive.Linq;
 
 using Utils;
-using Utils.Networking;
-using Utils.Monads;
-using Utils.Testing;
 
 namespace CoreLib
 {

@@ -1,4 +1,3 @@
-using Seldevel.Alerts.Actions.SendEmail;
 
 namespace CoreLib
 {

@@ -1,5 +1,4 @@
 using Seldevel.PacketGenerator;
-using Seldevel.ReverseDNS;
 
 namespace CoreLib
 {

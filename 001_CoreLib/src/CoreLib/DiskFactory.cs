@@ -1,4 +1,3 @@
-using Seldevel.ReverseDNS;
 using Seldevel.Model;
 
 namespace CoreLib

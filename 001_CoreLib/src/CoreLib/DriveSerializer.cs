@@ -3,7 +3,6 @@ using System.Numerics;
 using Seldevel;
 using Seldevel.Model;
 using Seldevel.Settings;
-using Seldevel.Utility;
 using NGraphics;
 using Utils;
 using MetaUI;

@@ -9,7 +9,6 @@ using System.Linq;
 using Seldevel.Common;
 using System.Security.Cryptography;
 #if ANDROID
-using Android.Graphics;
 #else
 using NGraphics;
 #endif

@@ -2,7 +2,6 @@ using System;
 using Seldevel;
 using Seldevel.Model;
 using Seldevel.Settings;
-using Seldevel.Utility;
 using NGraphics;
 using Utils;
 

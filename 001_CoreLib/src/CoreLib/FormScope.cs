@@ -1,7 +1,6 @@
 using NGraphics;
 using System;
 using System.Collections.Generic;
-using System.Runtime.Remoting;
 using System.Linq;
 using AngleSharp.Dom.Html;
 

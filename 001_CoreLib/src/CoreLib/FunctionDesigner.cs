@@ -1,11 +1,8 @@
 using Seldevel;
 using Seldevel.Model;
-using Seldevel.Utility;
 using NGraphics;
-using Seldevel.Tools;
 using Seldevel.Settings;
 using System;
-using Seldevel.Controller.Utility;
 using Utils;
 using MetaUI;
 

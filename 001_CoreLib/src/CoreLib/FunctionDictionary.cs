@@ -1,10 +1,8 @@
 using Seldevel;
 using Seldevel.Model;
-using Seldevel.Utility;
 using NGraphics;
 using Utils;
 using MetaUI;
-using Seldevel.Controller.Utility;
 
 namespace CoreLib
 {

@@ -1,7 +1,6 @@
 using Seldevel;
 using Seldevel.Controller;
 using Seldevel.Model;
-using Seldevel.Utility;
 using NGraphics;
 using Utils;
 

@@ -6,7 +6,6 @@ using Seldevel.Controller;
 using NGraphics;
 using Polenter.Serialization;
 using Newtonsoft.Json;
-using Seldevel.Utility;
 using Utils;
 
 namespace CoreLib

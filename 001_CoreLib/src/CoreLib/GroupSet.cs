@@ -2,7 +2,6 @@ using Seldevel.Controller;
 using MagHubClient;
 using Seldevel.Settings;
 using Seldevel.ExceptionManagement;
-using Seldevel.ReverseDNS;
 using Seldevel.Licensing;
 using Seldevel.Model;
 

@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using Utils.Testing;
-using Utils.Monads;
-using Utils.Networking;
 using Remoting;
 using Utils;
 using Seldevel.Model;

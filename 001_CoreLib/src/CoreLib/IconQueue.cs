@@ -1,5 +1,4 @@
 using Seldevel.Model;
-using Seldevel.ReverseDNS;
 
 namespace CoreLib
 {

@@ -1,6 +1,5 @@
 using Seldevel;
 using Seldevel.Model;
-using Seldevel.Utility;
 using NGraphics;
 using Polenter.Serialization;
 using MetaUI;

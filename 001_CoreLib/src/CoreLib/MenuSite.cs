@@ -1,7 +1,6 @@
 using System;
 using Seldevel;
 using Seldevel.Model;
-using Seldevel.Utility;
 using NGraphics;
 using Utils;
 using Seldevel.Controller;

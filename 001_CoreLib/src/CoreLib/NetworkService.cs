@@ -5,9 +5,7 @@ using System.Threading;
 using System.Diagnostics.Contracts;
 using System.Collections.ObjectModel;
 
-using Utils.Testing;
 using Utils;
-using Utils.Reactive;
 
 namespace CoreLib
 {

@@ -2,9 +2,7 @@ using System.Collections.Generic;
 
 using Seldevel.ExceptionManagement;
 using Seldevel.Licensing;
-using Seldevel.PacketGenerator.Utils;
 using Seldevel.Alerts;
-using Seldevel.Alerts.Actions.SendEmail;
 
 using Jint;
 using Jint.Runtime;

@@ -1,7 +1,6 @@
 using Seldevel;
 using Seldevel.Model;
 using Seldevel.Settings;
-using Seldevel.Utility;
 using MetaUI;
 using NGraphics;
 

@@ -1,9 +1,7 @@
 using Seldevel.Settings;
 
-using Seldevel.PacketGenerator.Protocols;
 using Seldevel.PacketGenerator;
 
-using Seldevel.Alerts.Actions.SendEmail;
 using Newtonsoft.Json.Linq;
 using System.Net.NetworkInformation;
 using Seldevel.ExceptionManagement;

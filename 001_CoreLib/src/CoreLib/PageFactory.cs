@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using Seldevel.Model;
-using Seldevel.ReverseDNS;
 
 namespace CoreLib
 {

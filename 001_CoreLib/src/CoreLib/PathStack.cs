@@ -1,12 +1,10 @@
 using Newtonsoft.Json.Linq;
 using Remoting;
 using System.Net.NetworkInformation;
-using Seldevel.Collector;
 using Seldevel.Common;
 using Seldevel.Model;
 using Seldevel.PacketGenerator;
 using Seldevel.Settings;
-using Seldevel.Util;
 using static Seldevel.Common.LocalizationStore;
 
 namespace CoreLib

@@ -1,6 +1,5 @@
 using Seldevel;
 using Seldevel.Model;
-using Seldevel.Utility;
 using NGraphics;
 using System;
 using Polenter.Serialization;

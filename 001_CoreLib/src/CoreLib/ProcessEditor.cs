@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics.Contracts;
 
-using Utils.Testing;
-using Utils.Networking;
 using Remoting;
 using Utils;
 

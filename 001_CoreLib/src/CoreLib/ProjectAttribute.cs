@@ -1,11 +1,9 @@
 using Jint.Native;
 
 using MagHubShared.Messaging.Messages.MagnetoMessages;
-using Seldevel.Compiler;
 using Seldevel.Controller;
 using Seldevel.ExceptionManagement;
 using Seldevel.Persistence;
-using Seldevel.SerialDrivers;
 
 namespace CoreLib
 {

@@ -1,7 +1,6 @@
 using Jint.Native;
 
 using Seldevel.Controller;
-using Seldevel.LiveMonitors;
 
 namespace CoreLib
 {

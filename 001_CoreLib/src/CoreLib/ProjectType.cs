@@ -1,14 +1,11 @@
-using HydrogenR;
 using AngleSharp;
 using AngleSharp.Dom;
 
-using PortableCard;
 
 using System;
 using System.Net.Http;
 using System.Runtime.CompilerServices;
 
-using MagHubResources;
 
 using Seldevel.Controller;
 

@@ -1,6 +1,5 @@
 using Seldevel.PacketGenerator;
 using Seldevel.Utils;
-using Seldevel.Drivers;
 using Utils;
 
 namespace CoreLib

@@ -1,4 +1,3 @@
-using Seldevel.Drivers;
 using Seldevel.PacketGenerator;
 using Seldevel.ScriptedDOMPage;
 using Seldevel.Settings;

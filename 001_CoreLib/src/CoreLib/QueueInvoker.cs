@@ -4,7 +4,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 
-using Seldevel.Compiler;
 using Seldevel.Controller;
 using Seldevel.ExceptionManagement;
 using Seldevel.Utils;

@@ -10,13 +10,11 @@ using System.Threading;
 
 using Seldevel.Model;
 using Seldevel.Utils;
-using Seldevel.UI;
 
 using BigInt = System.Numerics.BigInteger;
 using JavaScriptSystemException = Jint.Runtime.JavaScriptException;
 
 using Path = System.IO.Path;
-using Seldevel.Compiler;
 using MagHubClient;
 using MagHubShared;
 using Timer = System.Threading.Timer;

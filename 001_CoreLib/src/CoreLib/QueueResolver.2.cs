@@ -16,10 +16,7 @@ using Seldevel.Controller;
 using Seldevel.ExceptionManagement;
 using Seldevel.ImportExport;
 using Seldevel.Licensing;
-using Seldevel.Managers;
-using Seldevel.Model.Alerts;
 using Seldevel.Persistence;
-using Seldevel.Reporting;
 using Seldevel.Settings;
 using Seldevel.Settings.Server;
 

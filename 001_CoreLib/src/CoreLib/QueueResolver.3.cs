@@ -18,7 +18,6 @@ using Remoting;
 using Seldevel;
 using Seldevel.Common;
 using Seldevel.Controller;
-using Seldevel.Input.Packets;
 using Seldevel.Licensing;
 using Seldevel.Model;
 using Seldevel.Persistence;

@@ -14,11 +14,8 @@ using ScreenService;
 using Utils;
 using Seldevel.Alerts;
 using Seldevel.Controller;
-using Seldevel.Controller.Annotations;
-using Seldevel.Metadata;
 using Seldevel.Model;
 using Seldevel.Persistence;
-using Seldevel.PostProcess;
 
 namespace CoreLib
 {

@@ -12,11 +12,9 @@ using MagHubShared.Messaging.Messages.MagnetoMessages;
 using MagHubShared.Messaging.Messages.SentinelMessages;
 using Seldevel.Common;
 using Seldevel.Controller;
-using Seldevel.Models;
 using Seldevel.Persistence;
 using Seldevel.Settings;
 using Seldevel.Settings.Server;
-using Seldevel.Utilities;
 
 namespace CoreLib;
 

@@ -1,6 +1,4 @@
-using Seldevel.Parsing;
 using Seldevel.Settings;
-using Seldevel.LiveMonitors;
 
 namespace CoreLib
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using Seldevel.Controller;
-using Seldevel.Parsing;
 
 namespace CoreLib
 {

@@ -1,5 +1,4 @@
 using ScreenResources;
-using Seldevel.Forms;
 
 namespace CoreLib
 {

@@ -1,7 +1,5 @@
 using Newtonsoft.Json.Linq;
 using System;
-using Seldevel.Parsing;
-using Seldevel.PathSystem;
 using Seldevel.Settings;
 using Seldevel.Utils;
 

@@ -1,8 +1,6 @@
 using Cache = HydrogenR.Cache;
 using Seldevel.ExceptionManagement;
 using Seldevel.Model;
-using Seldevel.Parsing;
-using Seldevel.PathSystem;
 
 namespace CoreLib
 {

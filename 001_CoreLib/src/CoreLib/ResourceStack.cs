@@ -1,10 +1,8 @@
 using Seldevel.ExceptionManagement;
-using Seldevel.Parsing;
 
 using System.Collections.Generic;
 using Timer = System.Threading.Timer;
 using System.Threading;
-using Seldevel.LiveMonitors;
 using Seldevel.Persistence;
 using MagHubShared.Messaging.Messages.SentinelMessages;
 

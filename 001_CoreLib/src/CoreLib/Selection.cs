@@ -1,5 +1,4 @@
 using System;
-using Seldevel.LiveMonitors;
 using Seldevel.Model;
 using Seldevel.Utils;
 

@@ -2,8 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using Seldevel.Controller;
 using Seldevel.ExceptionManagement;
-using Seldevel.Parsing;
-using Seldevel.PortMonitors;
 
 namespace CoreLib
 {

@@ -1,7 +1,6 @@
 using Medo;
 using Medo.Security.Cryptography;
 using Seldevel.Controller;
-using Seldevel.Drivers;
 using Seldevel.PacketGenerator;
 using Seldevel.ScriptedDOMPage;
 using Seldevel.Utils;

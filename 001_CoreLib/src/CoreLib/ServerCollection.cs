@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Security.Cryptography;
 using Seldevel.ExceptionManagement;
-using Seldevel.Parsing;
 using Seldevel.Settings;
 using Seldevel.Utils;
 

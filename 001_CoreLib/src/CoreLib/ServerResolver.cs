@@ -1,9 +1,6 @@
-using HydrogenR;
 using System;
 using Seldevel.ExceptionManagement;
-using Seldevel.Parsing;
 using Seldevel.Persistence;
-using Seldevel.UI;
 using Exception = System.Exception;
 using Seldevel.Utils;
 

@@ -6,8 +6,6 @@ using MagHubShared.SessionSyncState;
 using Newtonsoft.Json;
 using System.Reflection;
 using Seldevel.ExceptionManagement;
-using Seldevel.Parsing;
-using Seldevel.PeripheralProtocols;
 using Seldevel.Settings;
 
 namespace CoreLib

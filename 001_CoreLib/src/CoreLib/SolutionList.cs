@@ -1,7 +1,5 @@
 using Seldevel.Controller;
 using Seldevel.ExceptionManagement;
-using Seldevel.Parsing;
-using Seldevel.PathSystem;
 using Seldevel.Settings;
 using Seldevel.Utils;
 

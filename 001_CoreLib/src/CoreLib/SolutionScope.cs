@@ -1,10 +1,8 @@
-using Seldevel.PathSystem;
 
 using System.Security.Cryptography;
 using Seldevel.Controller;
 using Seldevel.ExceptionManagement;
 using Seldevel.Model;
-using Seldevel.Parsing;
 using Seldevel.Settings;
 using Seldevel.Utils;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using Seldevel.ExceptionManagement;
-using Seldevel.Parsing;
 using Seldevel.Settings;
 using Seldevel.Utils;
 

@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using Seldevel.Forms;
 using Seldevel.Settings;
 using Seldevel.Utils;
 

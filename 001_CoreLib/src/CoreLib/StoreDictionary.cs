@@ -1,8 +1,5 @@
-using HydrogenR;
 using MetaUI;
-using PortableCard;
 using Seldevel.Controller;
-using Seldevel.Drivers;
 using System;
 
 namespace CoreLib

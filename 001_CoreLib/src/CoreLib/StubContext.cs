@@ -1,4 +1,3 @@
-using Seldevel.Forms;
 
 using System;
 using Seldevel.ExceptionManagement;

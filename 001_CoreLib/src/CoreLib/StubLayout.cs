@@ -1,4 +1,3 @@
-using Seldevel.PeripheralProtocols;
 using Seldevel.Settings;
 
 namespace CoreLib

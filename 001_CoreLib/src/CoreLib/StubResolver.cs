@@ -3,7 +3,6 @@ using MagnetoClient.Common;
 using System;
 using System.Collections.Concurrent;
 using Seldevel.Controller;
-using Seldevel.Drivers;
 using Seldevel.Utils;
 
 namespace CoreLib

@@ -1,5 +1,4 @@
 using System.IO;
-using Seldevel.LiveMonitors;
 using Seldevel.PacketGenerator;
 using Seldevel.Utils;
 

@@ -2,8 +2,6 @@ using Jint.Native;
 using Jint.Runtime;
 using Jint.Runtime.Interop;
 
-using Seldevel.Parsing;
-using Seldevel.PathSystem;
 using Seldevel.Persistence;
 using Seldevel.Settings;
 using Seldevel.Utils;

@@ -5,8 +5,6 @@ using Newtonsoft.Json.Linq;
 using System.CodeDom.Compiler;
 using Seldevel.ExceptionManagement;
 using Seldevel.Model;
-using Seldevel.Parsing;
-using Seldevel.PathSystem;
 using Seldevel.Settings;
 using Seldevel.Utils;
 

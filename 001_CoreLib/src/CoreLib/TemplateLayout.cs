@@ -2,8 +2,6 @@ using System.Diagnostics.Contracts;
 using System.Runtime.CompilerServices;
 using Seldevel.ExceptionManagement;
 using Seldevel.Model;
-using Seldevel.Parsing;
-using Seldevel.PathSystem;
 
 namespace CoreLib
 {

@@ -1,5 +1,4 @@
 using System;
-using Seldevel.Forms;
 
 namespace CoreLib
 {

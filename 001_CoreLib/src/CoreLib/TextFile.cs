@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using Seldevel.ExceptionManagement;
-using Seldevel.LiveMonitors;
 using Seldevel.Model;
 using Seldevel.Settings;
 

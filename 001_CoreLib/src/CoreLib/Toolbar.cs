@@ -3,7 +3,6 @@ using MagHubShared.Messaging.Messages;
 using MagHubShared.Messaging.Messages.SentinelMessages;
 using System;
 using Seldevel.ExceptionManagement;
-using Seldevel.PeripheralProtocols;
 using Seldevel.Settings;
 
 namespace CoreLib

@@ -3,8 +3,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Serialization = System.Runtime.Serialization;
 using Seldevel.Utils;
-using Seldevel.Utils.Serialization;
-using Seldevel.Drivers;
 using Seldevel.ExceptionManagement;
 
 namespace CoreLib

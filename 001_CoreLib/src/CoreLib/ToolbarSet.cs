@@ -1,7 +1,6 @@
 using System;
 
 using Seldevel.Persistence;
-using Seldevel.Drivers;
 
 namespace CoreLib
 {

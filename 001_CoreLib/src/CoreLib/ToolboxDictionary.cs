@@ -1,5 +1,4 @@
 using System.Numerics;
-using Seldevel.Parsing;
 using Seldevel.Utils;
 
 namespace CoreLib

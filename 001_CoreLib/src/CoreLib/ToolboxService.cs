@@ -2,7 +2,6 @@ using Medo.Security.Cryptography;
 using System;
 using System.IO.Compression;
 using Seldevel.Persistence;
-using Seldevel.Settings.Profiles;
 using Serialization = System.Runtime.Serialization;
 
 

@@ -1,4 +1,3 @@
-using Seldevel.Parsing;
 using Serialization = Seldevel.Settings.Serialization;
 
 namespace CoreLib

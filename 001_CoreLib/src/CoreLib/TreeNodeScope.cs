@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Seldevel.Model;
-using Seldevel.Parsing;
 
 namespace CoreLib
 {

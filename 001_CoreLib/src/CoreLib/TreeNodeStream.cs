@@ -2,7 +2,6 @@ using System;
 using System.IO.Compression;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
-using Seldevel.PathSystem;
 using Seldevel.Utils;
 
 namespace CoreLib

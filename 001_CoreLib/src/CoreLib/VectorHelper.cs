@@ -1,6 +1,5 @@
 using System;
 
-using Seldevel.UI;
 using Seldevel.Utils;
 
 namespace CoreLib

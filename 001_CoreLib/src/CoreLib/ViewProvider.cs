@@ -1,6 +1,4 @@
 using System.Dynamic;
-using Seldevel.Parsing;
-using Seldevel.PathSystem;
 using Seldevel.Settings;
 
 namespace CoreLib

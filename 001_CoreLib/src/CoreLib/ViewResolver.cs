@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel.Design;
-using Seldevel.Forms;
 using Seldevel.ScriptedDOMPage;
 using Seldevel.Utils;
 

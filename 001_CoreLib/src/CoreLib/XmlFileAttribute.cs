@@ -1,7 +1,6 @@
 using Jint.Native;
 
 using Seldevel.Model;
-using Seldevel.PathSystem;
 using Seldevel.Persistence;
 using Seldevel.Utils;
 using Deserialization = Seldevel.Settings.Deserialization;

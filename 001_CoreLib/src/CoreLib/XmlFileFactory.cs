@@ -2,8 +2,6 @@ using System.CodeDom.Compiler;
 using System.Runtime.CompilerServices;
 using Seldevel.ExceptionManagement;
 using Seldevel.Model;
-using Seldevel.Parsing;
-using Seldevel.PathSystem;
 using Seldevel.Settings;
 
 namespace CoreLib

@@ -1,5 +1,3 @@
-using Seldevel.Parsing;
-using Seldevel.PathSystem;
 using Seldevel.Settings;
 using Deserialization = Seldevel.Settings.Deserialization;
 using Seldevel.Persistence;

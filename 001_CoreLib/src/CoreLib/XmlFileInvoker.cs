@@ -1,6 +1,5 @@
 using System;
 using Seldevel.Model;
-using Seldevel.Parsing;
 using Seldevel.Persistence;
 using Seldevel.Settings;
 

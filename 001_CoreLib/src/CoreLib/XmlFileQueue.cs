@@ -1,6 +1,5 @@
 using System;
 using AngleSharp;
-using Seldevel.Forms;
 using Seldevel.ScriptedDOMPage;
 
 namespace CoreLib

@@ -1,7 +1,6 @@
 using System;
 using System.Dynamic;
 using Seldevel.ExceptionManagement;
-using Seldevel.Forms;
 using Seldevel.Persistence;
 
 namespace CoreLib

@@ -1,6 +1,4 @@
 using System;
-using Seldevel.PathSystem;
-using Seldevel.PeripheralProtocols;
 using Seldevel.Settings;
 
 namespace CoreLib

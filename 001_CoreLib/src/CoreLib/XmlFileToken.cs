@@ -6,9 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using Seldevel.Controller;
 using Seldevel.ExceptionManagement;
-using Seldevel.LiveMonitors;
 using Seldevel.Model;
-using Seldevel.Parsing;
 using Seldevel.Settings;
 using MemoryType = BitmapFactory.MemoryType;
 

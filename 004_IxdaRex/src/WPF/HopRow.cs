@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using CoreLib;
 using Seldevel.Controller;
-using Seldevel.Core;
 using Seldevel.Model;
 using Seldevel.Settings;
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Utils;
-using Seldevel.Collector;
-using Seldevel.Collector.Getters;
 using Seldevel.Model;
 using Seldevel.Utils;
 

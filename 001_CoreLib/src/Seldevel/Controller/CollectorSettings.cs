@@ -11,7 +11,6 @@ using Seldevel.Common;
 using Seldevel.Model;
 using Seldevel.PacketGenerator;
 using Seldevel.Settings;
-using Seldevel.Util;
 using static Seldevel.Common.LocalizationStore;
 
 namespace Seldevel.Controller

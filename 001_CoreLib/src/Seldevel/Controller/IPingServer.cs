@@ -4,13 +4,10 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Seldevel.Common;
-using Seldevel.Controller.Utility;
 using Seldevel.ExceptionManagement;
 using Seldevel.Licensing;
 using Seldevel.Model;
-using Seldevel.MyNetworkConfig;
 using Seldevel.Persistence;
-using Seldevel.Platform;
 using Seldevel.Settings;
 
 namespace Seldevel.Controller

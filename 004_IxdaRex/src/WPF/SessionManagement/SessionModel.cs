@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Net;
 using Seldevel.Persistence;
 using Seldevel.Controller;
-using IxdaRex.Configuration;
 
 namespace IxdaRex.WPF.SessionManagement
 {

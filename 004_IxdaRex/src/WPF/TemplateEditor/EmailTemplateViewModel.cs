@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
-using IxdaRex.WindowEx;
 
 namespace IxdaRex.WPF.TemplateEditor
 {
