@@ -527,5 +527,10 @@ namespace Seldevel.Controller
 			DoRemoteFunction(GetMemberName(83490), progressInfo);
 		}
 
+		// The member and event names are entries of the hidden string table.
+		string GetMemberName(int name) => GetMemberName(RemotableProxyCore.PublishGroup(name));
+		void SubscribeEvent(Delegate handler, int name) => SubscribeEvent(handler, RemotableProxyCore.PublishGroup(name));
+		void UnsubscribeEvent(Delegate handler, int name) => UnsubscribeEvent(handler, RemotableProxyCore.PublishGroup(name));
+
 	}	
 }

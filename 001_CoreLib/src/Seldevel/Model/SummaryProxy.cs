@@ -304,5 +304,9 @@ namespace Seldevel.Model
             get { return base.ContractID; }
             set { base.ContractID = value; }
         }
+
+        // The event names are entries of the hidden string table.
+        void SubscribeEvent(Delegate handler, int name) => SubscribeEvent(handler, CoreLib.RemotableProxyCore.PublishGroup(name));
+        void UnsubscribeEvent(Delegate handler, int name) => UnsubscribeEvent(handler, CoreLib.RemotableProxyCore.PublishGroup(name));
     }
 }
