@@ -7,6 +7,20 @@ namespace Utils
     public static class ConnectionSetSymbolDictionary
     {
         /// <summary>
+        /// Runs the function on a thread of its own. The task gives its result, or is cancelled
+        /// when the timeout passes or the token is cancelled first.
+        /// </summary>
+        public static Task<T> PublishGroup<T>(Func<T> func, TimeSpan timeout, CancellationToken cancellationToken)
+        {
+            var state = new TimeoutState<T> { func = func, completion = new TaskCompletionSource<T>() };
+            state.thread = new Thread(state.Run) { IsBackground = true };
+            state.thread.Start();
+            Task.Delay(timeout, cancellationToken).ContinueWith(state.OnTimeout, TaskContinuationOptions.OnlyOnRanToCompletion);
+            cancellationToken.Register(state.OnCanceled);
+            return state.completion.Task;
+        }
+
+        /// <summary>
         /// Pairs a function's thread with a completion source. Timeout or cancellation aborts the
         /// thread and marks the result cancelled.
         /// </summary>

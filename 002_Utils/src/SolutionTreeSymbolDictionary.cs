@@ -7,6 +7,16 @@ namespace Utils
     public static class SolutionTreeSymbolDictionary
     {
         /// <summary>
+        /// Enumerates an array or a list from its last element to its first.
+        /// </summary>
+        public static IEnumerable<T> PublishGroup<T>(IList<T> source)
+        {
+            if (source is Array array)
+                return new ReverseArrayIterator<T>(-2) { source = array };
+            return new ReverseListIterator<T>(-2) { source = source };
+        }
+
+        /// <summary>
         /// Yields the array's elements from last to first. State -2 means not yet enumerated, 0
         /// means ready, 1 means it has yielded an element, and -1 means finished.
         /// </summary>

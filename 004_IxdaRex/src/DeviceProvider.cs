@@ -197,7 +197,7 @@ namespace IxdaRex
                 // The layout is only checked when UncheckPane produces the XML. It counts as
                 // readable only if parsing doesn't throw and the text starts with the
                 // docking-layout marker.
-                if (MenuItemCollectionSymbolDictionary.UncheckPane(workspace.CurrentWorkspace, ref workspaceXml))
+                if (MenuItemCollectionSymbolDictionary.UncheckPane(workspace.CurrentWorkspace, out workspaceXml))
                 {
                     try
                     {

@@ -241,7 +241,7 @@ namespace CoreLib
 
                 // The archive is read only when archives are enabled and the file can be read;
                 // otherwise a new collector is created from the target's address.
-                if (IsName && Utils.MenuItemCollectionSymbolDictionary.QuoteBookmark(sessionPath, ref data))
+                if (IsName && Utils.MenuItemCollectionSymbolDictionary.QuoteBookmark(sessionPath, out data))
                 {
                     var progress = RootNode.CreateProgressInfo();
                     progress.ProgressChanged += (n) => OnLoadProgressChanged(n, target.TargetName);

@@ -37,7 +37,7 @@ namespace Remoting
     }
 
     /// <summary>Marks an interface as a wire contract, with its version.</summary>
-    [AttributeUsage(AttributeTargets.Interface | AttributeTargets.Class)]
+    [AttributeUsage(AttributeTargets.Interface | AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum)]
     public sealed class ContractAttribute : Attribute
     {
         public ContractAttribute(int version)
