@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using MagHubShared;
-using MagHubShared.Messaging;
-using MagHubShared.Messaging.Messages;
 using MagHubShared.Messaging.Messages.MagnetoMessages;
 using MagHubShared.Messaging.Messages.SentinelMessages;
 using MacAddressVendorLookup;

@@ -1,6 +1,4 @@
 using MagHubShared;
-using MagHubShared.Messaging;
-using MagHubShared.Messaging.Messages;
 using MagHubShared.Messaging.Messages.MagnetoMessages;
 using MagHubShared.Messaging.Messages.SentinelMessages;
 using MacAddressVendorLookup;

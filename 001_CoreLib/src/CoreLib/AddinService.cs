@@ -1,7 +1,5 @@
 using System;
 using MagHubShared;
-using MagHubShared.Messaging;
-using MagHubShared.Messaging.Messages;
 using MagHubShared.Messaging.Messages.MagnetoMessages;
 using MagHubShared.Messaging.Messages.SentinelMessages;
 using MacAddressVendorLookup;

@@ -3,8 +3,6 @@ using System.Linq.Expressions;
 using System.Net;
 using System.Net.Sockets;
 using MagHubShared;
-using MagHubShared.Messaging;
-using MagHubShared.Messaging.Messages;
 using MagHubShared.Messaging.Messages.MagnetoMessages;
 using MagHubShared.Messaging.Messages.SentinelMessages;
 using MacAddressVendorLookup;

@@ -1,6 +1,5 @@
 using System;
 using MagHubShared;
-using MagHubShared.Messaging.Messages;
 using Newtonsoft.Json;
 using Seldevel.Settings;
 

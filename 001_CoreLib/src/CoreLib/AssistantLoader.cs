@@ -4,7 +4,6 @@ using MagHubShared;
 using MagHubShared.Messaging.Messages.SentinelMessages;
 using Newtonsoft.Json;
 using ICSharpCode.SharpZipLib.Zip;
-using MagHubShared.Messaging.Messages;
 using MacAddressVendorLookup;
 using MagHubShared.Messaging.Messages.MagnetoMessages;
 

@@ -1,4 +1,4 @@
-using static MagHubShared.SessionSyncState;
+using MagHubShared.SessionSyncState;
 
 namespace CoreLib
 {

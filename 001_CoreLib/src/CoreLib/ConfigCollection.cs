@@ -2,8 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using MagHubShared;
-using MagHubShared.Messaging;
-using MagHubShared.Messaging.Messages;
 using MagHubShared.Messaging.Messages.MagnetoMessages;
 using MagHubShared.Messaging.Messages.SentinelMessages;
 using MacAddressVendorLookup;

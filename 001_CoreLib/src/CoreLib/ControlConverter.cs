@@ -1,4 +1,3 @@
-using MagHub;
 using Jint;
 using Jint.Native;
 

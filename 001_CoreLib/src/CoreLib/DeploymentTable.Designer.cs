@@ -1,4 +1,3 @@
-using MagHubShared.SentinelTraceConfig;
 
 namespace CoreLib
 {

@@ -1,7 +1,6 @@
 using System;
 using System.IO.Compression;
 using MagHubShared;
-using MagHubShared.Messaging.Messages;
 using Newtonsoft.Json;
 using MagHubShared.Messaging.Messages.SentinelMessages;
 using ICSharpCode.SharpZipLib.Zip;

@@ -1,7 +1,6 @@
 using MagHubClient;
 using MagHubShared.Messaging.Messages.MagnetoMessages;
 using MagHubShared.Messaging.Messages.SentinelMessages;
-using MagHubShared.SentinelCore.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using Jint;
 using Jint.Native;
-using MagnetoClient.Common;
 using Microsoft.CSharp;
 using Newtonsoft.Json.Linq;
 using System.IO;

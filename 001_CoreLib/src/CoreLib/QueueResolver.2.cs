@@ -8,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
-using MagHubShared.Exceptions;
 using Remoting;
 using Utils;
 using Seldevel.Common;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using CoreLib;
 using MagHubClient;
 using MagHubShared;
-using MagHubShared.Messaging.Messages;
 using MagHubShared.Messaging.Messages.MagnetoMessages;
 using MagHubShared.Messaging.Messages.MagnetoMessages.Responses;
 using MagHubShared.SessionSyncState;

@@ -1,5 +1,4 @@
 using MagHubShared;
-using MagHubShared.Messaging.Messages;
 using MagHubShared.Messaging.Messages.HubMessages;
 using MagHubShared.Messaging.Messages.SentinelMessages;
 using MagHubShared.SessionSyncState;

@@ -1,5 +1,4 @@
 using MagHubShared;
-using MagHubShared.Messaging;
 using MagHubShared.Messaging.Messages.SentinelMessages;
 using MagHubShared.SessionSyncState;
 using System;

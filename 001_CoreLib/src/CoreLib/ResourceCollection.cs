@@ -1,5 +1,4 @@
 using MagHubClient;
-using MagHubShared.SentinelPayload;
 using System.Collections.Concurrent;
 
 namespace CoreLib

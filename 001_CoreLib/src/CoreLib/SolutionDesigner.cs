@@ -1,7 +1,5 @@
 using MagHubShared;
-using MagHubShared.Messaging;
 using MagHubShared.Messaging.Messages.SentinelMessages;
-using MagHubShared.SentinelPayload;
 using MagHubShared.SessionSyncState;
 using Newtonsoft.Json;
 using System.Reflection;

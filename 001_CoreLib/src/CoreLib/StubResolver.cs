@@ -1,4 +1,3 @@
-using MagnetoClient.Common;
 
 using System;
 using System.Collections.Concurrent;

@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 
-using MagHubShared.Messaging.Messages;
 using MagHubShared.Messaging.Messages.SentinelMessages;
 
 namespace CoreLib

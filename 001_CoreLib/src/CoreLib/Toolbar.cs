@@ -1,5 +1,3 @@
-using MagHubShared.Messaging;
-using MagHubShared.Messaging.Messages;
 using MagHubShared.Messaging.Messages.SentinelMessages;
 using System;
 using Seldevel.ExceptionManagement;

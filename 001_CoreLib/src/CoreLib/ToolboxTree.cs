@@ -1,4 +1,3 @@
-using MagHub;
 using System;
 
 namespace CoreLib {

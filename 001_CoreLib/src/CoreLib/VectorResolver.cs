@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.ExceptionServices;
 
-using MagHubShared.Messaging;
 using MagHubShared.Messaging.Messages.SentinelMessages;
 
 namespace CoreLib

@@ -18,7 +18,6 @@ using Seldevel.Settings;
 using Seldevel.Utils;
 using Seldevel.ViewModel;
 using LocalizationResources;
-using MagHub.Utils;
 using WebInterface;
 using System.Collections.ObjectModel;
 using System.Collections;
