@@ -17,7 +17,7 @@ namespace IxdaRex
     private GridViewColumnCollection parent;
     private MenuItem menuItem;
     public string Binding;
-    public IconManager Definition;
+    public ColumnDef Definition;
 
     public string Name
     {
@@ -45,7 +45,7 @@ namespace IxdaRex
       }
     }
 
-    public ColumnDefinition(GridViewColumnCollection collection, IconManager setting)
+    public ColumnDefinition(GridViewColumnCollection collection, ColumnDef setting)
     {
       // The column adds itself to the collection first, so every new column starts out visible.
       collection.Add((GridViewColumn) this);

@@ -253,7 +253,7 @@ namespace IxdaRex
 				parserContext.XmlnsDictionary.Add("", "");
 
 				int columnIndex = 0;
-				foreach (IconManager def in _visContent)
+				foreach (ColumnDef def in _visContent)
 				{
 					var column = new PackageSerializer(gridView.Columns, def);
 					column.Visible = def.Visible;
@@ -348,7 +348,7 @@ namespace IxdaRex
 			_userControlLoadedTcs.TrySetResult(null);
 		}
 
-		public float MeasureText(IconManager columnDef, string text)
+		public float MeasureText(ColumnDef columnDef, string text)
 		{
 			var ft = new FormattedText(text, System.Globalization.CultureInfo.CurrentUICulture, System.Windows.FlowDirection.LeftToRight, new Typeface(list.FontFamily, list.FontStyle, list.FontWeight, list.FontStretch), list.FontSize, System.Windows.Media.Brushes.Black);
 			// Adds 2 pixels per side; text 50 wide measures 54.

@@ -40,11 +40,11 @@ namespace IxdaRex
         private void NavigateControl(GridViewColumnHeader headerClicked, bool pkName)
         {
                 var groupHelper = FormResolverSymbolDictionary.PublishGroup(headerClicked.Column);
-                IconManager groupByThis = groupHelper == null
+                ColumnDef groupByThis = groupHelper == null
                     ? ToolboxDesignerSymbolDictionary.colorInstance
                     : groupHelper.vf;
 
-                IconManager header = groupByThis;
+                ColumnDef header = groupByThis;
                 if (lastSortedOn is not null && lastSortDirection.HasValue)
                 {
                     // The previous header's arrow is removed before a new one is added; otherwise

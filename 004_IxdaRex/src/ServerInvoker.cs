@@ -915,7 +915,7 @@ namespace IxdaRex
             if (!(queueItem.AlertAction).Started)
                 (queueItem.AlertAction).Start();
 
-            (queueItem.AlertAction).PerformAction(actionEventArgs.ConditionStatePassed ? DatabaseTree.Passed : DatabaseTree.Failed, actionEventArgs.ConditionStateChanged, actionEventArgs.TraceEventArgs);
+            (queueItem.AlertAction).PerformAction(actionEventArgs.ConditionStatePassed ? DatabaseTree.nextAddress : DatabaseTree.rootNode, actionEventArgs.ConditionStateChanged, actionEventArgs.TraceEventArgs);
         }
 
         private void RaiseThreadPriority()
@@ -964,7 +964,7 @@ namespace IxdaRex
 
             foreach (var actionType in AddinHelper.colorInstance.ToList())
             {
-                _pingServer.StatDefs.PublishGroup(new DriveScope(actionType.Settings));
+                _pingServer.StatDefs.PublishGroup(new ScriptedHostStatDef(actionType.Settings));
             }
 
             _pingServer.EffectiveMode = () => license.EffectiveMode;

@@ -15,7 +15,7 @@ namespace CoreLib
     /// <summary>
     /// Column for a stat.
     /// </summary>
-    public class ActionStream: IconManager
+    public class ActionStream: ColumnDef
     {
         private JObject settings;
 
@@ -108,7 +108,7 @@ namespace CoreLib
             }
         }
 
-        public override string QuoteDrive(DirectoryStack colorInstance)
+        public override string DisplayText(DirectoryStack colorInstance)
         {
             if (colorInstance?.Stats != null)
             {

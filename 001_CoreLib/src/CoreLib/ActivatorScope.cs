@@ -9,5 +9,5 @@ namespace CoreLib
     /// Returns a string computed for one row on behalf of the sending resolver; the result's use is
     /// decided by the caller.
     /// </summary>
-    public delegate string ActivatorScope(PaneResolver sender, DirectoryStack row);
+    public delegate string ActivatorScope(NumericColumn sender, DirectoryStack row);
 }

@@ -21,9 +21,9 @@ namespace CoreLib
         /// has all flags of gridType are kept.
         /// </summary>
         public static BitmapTable QuoteDrive(AspectToken gridType, LicenseStatusMode licenseMode,
-            bool aspectOptionsVisible = false, FormCollection statDefs = null)
+            bool aspectOptionsVisible = false, HostStatDefCollection statDefs = null)
         {
-            var tcp = new List<IconManager>
+            var tcp = new List<ColumnDef>
             {
                 new MenuSite(gridType),
                 new FunctionDesigner(),

@@ -88,9 +88,9 @@ namespace CoreLib
 			// Hides jitter unless the licence mode is Professional, and hides it when the
 			// per-graph height after adding one more graph falls below the setting; e.g. a height
 			// of 600 with 2 graphs gives 600/3 = 200.
-			timeGraphVM.IsJitterEnabled = () => EffectiveMode == LicenseStatusMode.Professional && settings.ia.ShowJitterGraphs && GetControlHeight() / (dictTimeGraphs.Count + 1) >= settings.ia.JitterHideHeight;
+			timeGraphVM.IsJitterEnabled = () => EffectiveMode == LicenseStatusMode.Professional && settings.DisplaySettings.ShowJitterGraphs && GetControlHeight() / (dictTimeGraphs.Count + 1) >= settings.DisplaySettings.JitterHideHeight;
 			// Same height rule as jitter, and the route graph is never shown in summary mode.
-			timeGraphVM.IsRouteGraphEnabled = () => EffectiveMode == LicenseStatusMode.Professional && settings.ia.ShowRouteGraph && GetControlHeight() / (dictTimeGraphs.Count + 1) >= settings.ia.RouteHideHeight && !ForSummary;
+			timeGraphVM.IsRouteGraphEnabled = () => EffectiveMode == LicenseStatusMode.Professional && settings.DisplaySettings.ShowRouteGraph && GetControlHeight() / (dictTimeGraphs.Count + 1) >= settings.DisplaySettings.RouteHideHeight && !ForSummary;
 			timeGraphVM.nl = CloseComponent;
 			ICollector collector = server.GetCollectorByID(collectorID);
 			// Returns null without registering anything when the collector is unknown, so callers
@@ -99,7 +99,7 @@ namespace CoreLib
 			{
 				return null;
 			}
-			timeGraphVM.EnableVector(collector, host, ErrorMenuScope, settings.hy, EffectiveMode);
+			timeGraphVM.EnableVector(collector, host, ErrorMenuScope, settings.ColumnQueue, EffectiveMode);
 			int num = lv?.Invoke(host, collectorID) ?? 0;
 			timeGraphVM.PublishGroup += HandleException;
 			timeGraphVM.HopNumber = num;
@@ -154,7 +154,7 @@ namespace CoreLib
 		/// </summary>
 		public float CloseComponent(CommandDictionary tgvm)
 		{
-			if (settings != null && settings.ia.ScaleSampleTimesMS == -2 && !ForSummary)
+			if (settings != null && settings.DisplaySettings.ScaleSampleTimesMS == -2 && !ForSummary)
 			{
 				float num = 0f;
 				using (IEnumerator<CommandDictionary> enumerator = dictTimeGraphs.Values.OrderByDescending((CommandDictionary gvm) => gvm.HopNumber).GetEnumerator())
@@ -193,9 +193,9 @@ namespace CoreLib
 			}
 			// A positive setting is a fixed scale; any other value uses the graph's own max
 			// latency, again with 10 as the floor.
-			if (settings != null && settings.ia.ScaleSampleTimesMS > 0)
+			if (settings != null && settings.DisplaySettings.ScaleSampleTimesMS > 0)
 			{
-				return settings.ia.ScaleSampleTimesMS;
+				return settings.DisplaySettings.ScaleSampleTimesMS;
 			}
 			float maxLatency = tgvm.MaxLatency;
 			return (maxLatency > 0f) ? maxLatency : 10f;
@@ -259,11 +259,11 @@ namespace CoreLib
 			// Set before the settings are written so that any callback from those writes returns
 			// early; cleared in finally.
 			inProcessViewMoved = true;
-			if (!settings.hy.IsLiveScrolling)
+			if (!settings.ColumnQueue.IsLiveScrolling)
 			{
-				settings.hy.TimeGraphRightTime = cloneViewRightTimeToUse;
+				settings.ColumnQueue.TimeGraphRightTime = cloneViewRightTimeToUse;
 			}
-			settings.hy.TimeGraphPeriod = cloneViewPeriodToUse;
+			settings.ColumnQueue.TimeGraphPeriod = cloneViewPeriodToUse;
 			try
 			{
 				using (IEnumerator<KeyValuePair<IHost, CommandDictionary>> enumerator = dictTimeGraphs.GetEnumerator())
@@ -271,7 +271,7 @@ namespace CoreLib
 					while (enumerator.MoveNext())
 					{
 						KeyValuePair<IHost, CommandDictionary> current = enumerator.Current;
-						if (settings.hy.IsLiveScrolling)
+						if (settings.ColumnQueue.IsLiveScrolling)
 						{
 							// In live mode each graph snaps to its own newest sample, or to the
 							// requested time if it has none yet.
@@ -305,7 +305,7 @@ namespace CoreLib
 			// otherwise.
 			if (tgvm.MostRecentTime != DateTime.MinValue && tgvm.ViewRightTime != DateTime.MinValue)
 			{
-				settings.hy.IsLiveScrolling = tgvm.ViewRightTime == tgvm.MostRecentTime;
+				settings.ColumnQueue.IsLiveScrolling = tgvm.ViewRightTime == tgvm.MostRecentTime;
 			}
 			// A new time span clears the menu cache because cached entries depend on it.
 			ErrorMenuScope.ForTimeSpan = time;
@@ -447,7 +447,7 @@ namespace CoreLib
 			{
 				return;
 			}
-			if (isScrolling && settings.hy.IsLiveScrolling)
+			if (isScrolling && settings.ColumnQueue.IsLiveScrolling)
 			{
 				// Takes the sample's hop number only while the graph has none.
 				if (value.HopNumber == 0)

@@ -9,7 +9,7 @@ namespace CoreLib
     /// <summary>
     /// Column to show the name of the brower agent.
     /// </summary>
-    public class AspectOptions : PaneResolver
+    public class AspectOptions : NumericColumn
     {
         public const string AgentName = "Agent";
 
@@ -35,7 +35,7 @@ namespace CoreLib
         /// <summary>
         /// Format value.
         /// </summary>
-        public override string QuoteDrive(DirectoryStack colorInstance)
+        public override string DisplayText(DirectoryStack colorInstance)
         {
             // Rows without an agent name get a fallback text, but a null row stays empty.
             if (colorInstance != null)

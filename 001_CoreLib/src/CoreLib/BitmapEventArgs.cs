@@ -9,7 +9,7 @@ namespace CoreLib
     /// <summary>
     /// Column showing the configuration name of a row.
     /// </summary>
-    public class BitmapEventArgs : PaneResolver
+    public class BitmapEventArgs : NumericColumn
     {
         public const string ParameterName = "ConfigName";
 
@@ -27,7 +27,7 @@ namespace CoreLib
             GridType = AspectToken.rootNode;
         }
 
-        public override string QuoteDrive(DirectoryStack colorInstance)
+        public override string DisplayText(DirectoryStack colorInstance)
         {
             // A null row shows empty; a null ConfigName is returned as it is.
             if (colorInstance == null)

@@ -14,16 +14,16 @@ namespace CoreLib
     /// List of columns
     /// </summary>
     [JsonObject(MemberSerialization.OptIn)]
-    public class BitmapTable: List<IconManager>
+    public class BitmapTable: List<ColumnDef>
     {
-        private FormCollection statDefs;
+        private HostStatDefCollection statDefs;
 
         public BitmapTable()
         {
         }
 
         [JsonProperty]
-        public FormCollection StatDefs
+        public HostStatDefCollection StatDefs
         {
             get
             {
@@ -46,7 +46,7 @@ namespace CoreLib
                 StatDefs = StatDefs,
             };
 
-            result.AddRange(this.Select(column => (IconManager)column.AllocateFile()));
+            result.AddRange(this.Select(column => (ColumnDef)column.AllocateFile()));
 
             return result;
         }
@@ -63,7 +63,7 @@ namespace CoreLib
         /// <summary>
         /// Get the first column that has the given name.
         /// </summary>
-        public IconManager AllocateFile(string colorInstance)
+        public ColumnDef AllocateFile(string colorInstance)
         {
             // Name match ignores case; a column with a null Name throws here.
             return this.FirstOrDefault
@@ -76,7 +76,7 @@ namespace CoreLib
         /// </summary>
         public void FindXmlFile(string colorInstance)
         {
-            IconManager column = AllocateFile(colorInstance);
+            ColumnDef column = AllocateFile(colorInstance);
             if (column != null)
             {
                 // Removes only the first match; other columns with the same name stay.

@@ -531,7 +531,7 @@ namespace CoreLib
 
 		public void IncreasePlugin()
 		{
-			GraphTemporals.InteractionMode = BitmapQueue.PackageCollection.rootNode;
+			GraphTemporals.InteractionMode = BitmapQueue.PackageCollection.Live;
 			GraphTemporals.IsLiveScrolling = true;
 			ResolveBitmap();
 		}
@@ -1252,7 +1252,7 @@ namespace CoreLib
 
 		public void UpdateBuilder(DateTime focusTime)
 		{
-			GraphTemporals.InteractionMode = BitmapQueue.PackageCollection.nameAvailable;
+			GraphTemporals.InteractionMode = BitmapQueue.PackageCollection.Fixed;
 			GraphTemporals.FocusRightTime = focusTime;
 		}
 

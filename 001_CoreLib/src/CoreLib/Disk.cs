@@ -3,8 +3,8 @@ namespace CoreLib
   sealed class Disk
   {
     /// <summary>
-    /// Relies on a conversion between DriveScope and ReferenceScope.
+    /// Relies on a conversion between ScriptedHostStatDef and ReferenceScope.
     /// </summary>
-    internal static ReferenceScope PublishGroup(DriveScope colorInstance) => (ReferenceScope)colorInstance;
+    internal static ReferenceScope PublishGroup(ScriptedHostStatDef colorInstance) => (ReferenceScope)colorInstance;
   }
 }

@@ -7,6 +7,6 @@ namespace CoreLib
     /// <summary>
     /// Returns the element count; a null array throws.
     /// </summary>
-    internal static nuint PublishGroup(ConditionFactory.SolutionFactory[] colorInstance) => (nuint)colorInstance.Length;
+    internal static int PublishGroup(ConditionFactory.SolutionFactory[] colorInstance) => colorInstance.Length;
   }
 }

@@ -12,7 +12,7 @@ namespace CoreLib
     /// <summary>
     /// Column showing the IP address as text, sorted numerically.
     /// </summary>
-    public class DriveSerializer: PaneResolver
+    public class DriveSerializer: NumericColumn
     {
         public const string IPName = "IP";
 
@@ -32,7 +32,7 @@ namespace CoreLib
         /// <summary>
         /// Returns null for a null row, unlike most columns which return empty.
         /// </summary>
-        public override string QuoteDrive(DirectoryStack colorInstance) =>
+        public override string DisplayText(DirectoryStack colorInstance) =>
             (colorInstance?.IPString);
 
         public override int Compare(DirectoryStack x, DirectoryStack y)

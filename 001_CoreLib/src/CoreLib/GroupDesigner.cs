@@ -28,9 +28,9 @@ namespace CoreLib
 		private XmlFileScope fileScope;
 		protected class PartitionTable
 		{
-			private IconManager definition;
+			private ColumnDef definition;
 
-			public IconManager Definition {
+			public ColumnDef Definition {
 				get { return this.definition; }
 				set { this.definition = value; }
 			}
@@ -56,7 +56,7 @@ namespace CoreLib
 			this.routeData = routeData;
 			this.fileScope = fileScope;
 			this.viewModel = this.fileScope.TgvmCollection;
-			this.displaySettings = this.fileScope.ia;
+			this.displaySettings = this.fileScope.DisplaySettings;
 		}
 
 		public double FreeSelection ()
@@ -569,7 +569,7 @@ namespace CoreLib
 		protected virtual void SearchBookmark (CommandDictionary graph, ICanvas canvas, Size size)
 		{
 			// The focus zone is drawn only in that one interaction mode.
-			if (graph.GraphTemporals.InteractionMode != BitmapQueue.PackageCollection.nameAvailable) {
+			if (graph.GraphTemporals.InteractionMode != BitmapQueue.PackageCollection.Fixed) {
 				return;
 			}
 			// Offsets are fractions of the view period measured back from the right edge; a focus

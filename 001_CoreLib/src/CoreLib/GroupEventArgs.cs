@@ -13,7 +13,7 @@ namespace CoreLib
     /// <summary>
     /// Column showing a numeric stat.
     /// </summary>
-    public class GroupEventArgs : PaneResolver
+    public class GroupEventArgs : NumericColumn
     {
         /// <summary>
         /// Lower bound for the decimal digits: CalculateDecimalDigits stops reducing digits once it
@@ -58,7 +58,7 @@ namespace CoreLib
             Align = DiskDictionary.rootNode;
         }
 
-        protected override void PublishGroup(float colorInstance)
+        protected override void SetWidth(float colorInstance)
         {
             // Only checks while the flag is clear, so once set it stays set until the next
             // DisableDatabase call.
@@ -150,7 +150,7 @@ namespace CoreLib
                 cachedDecimalDigits));
         }
 
-        public override string QuoteDrive(DirectoryStack colorInstance)
+        public override string DisplayText(DirectoryStack colorInstance)
         {
             if (colorInstance != null)
             {

@@ -31,7 +31,7 @@ namespace CoreLib
         /// StatDefs must be assigned before Clear, which throws when it is null and sizes _stats
         /// from it.
         /// </summary>
-        public ConfigEditor(int hostID, DriveInvoker hostStatusMode, FormCollection statDefs) : this()
+        public ConfigEditor(int hostID, DriveInvoker hostStatusMode, HostStatDefCollection statDefs) : this()
         {
             HostID = hostID;
             HostStatusMode = hostStatusMode;
@@ -42,7 +42,7 @@ namespace CoreLib
         // ------------- Properties ---------------
 
         private int _hostID;
-        private FormCollection _statDefs;
+        private HostStatDefCollection _statDefs;
         private DriveInvoker _hostStatMode;
         private object[] _stats;
         private DateTime _rangeStart;
@@ -56,7 +56,7 @@ namespace CoreLib
         /// <summary>
         /// The collection of statistics being represented.
         /// </summary>
-        public FormCollection StatDefs { get { return _statDefs; } set { _statDefs = value; } }
+        public HostStatDefCollection StatDefs { get { return _statDefs; } set { _statDefs = value; } }
 
         /// <summary>
         /// Whether the statistics measure a hop or path.
@@ -327,7 +327,7 @@ namespace CoreLib
         /// Convenience method to update the StatDefs of each Stat
         /// element in the collection.
         /// </summary>
-        public void SetStatDefs(FormCollection statDefs)
+        public void SetStatDefs(HostStatDefCollection statDefs)
         {
             if (Stats != null)
             {

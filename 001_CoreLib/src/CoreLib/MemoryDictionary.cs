@@ -34,7 +34,7 @@ namespace CoreLib
 
         AddinManager addinManager;
         LicenseStatusMode effectiveMode;
-        IconManager currentSort;
+        ColumnDef currentSort;
         bool currentSortAscending;
         ISummary summary;
         FunctionScope hubUpdater;
@@ -52,7 +52,7 @@ namespace CoreLib
             LicenseStatusMode effectiveMode, bool isNewSummary = false)
             : base(collectors, settings, generalSettings)
         {
-            ih = collectors;
+            aware = collectors;
             this.summary = summary;
             EffectiveMode = effectiveMode;
             configurationID = this.summary.ConfigurationID;
@@ -77,9 +77,9 @@ namespace CoreLib
             summary.CollectorConfigurationChanged += ProcessView;
             summary.CollectorStatusChanged += FindAction;
 
-            settings.UnregisterPlugin += ViewLine;
-            settings.NavigateControl += AddOutline;
-            settings.UncheckPane += ClearGroup;
+            ColumnQueue.UnregisterPlugin += ViewLine;
+            ColumnQueue.NavigateControl += AddOutline;
+            ColumnQueue.UncheckPane += ClearGroup;
         }
 
         public TimeSpan StatUpdateDebounceWait
@@ -296,7 +296,7 @@ namespace CoreLib
 
         public LicenseStatusMode EffectiveMode { get => effectiveMode; private set => effectiveMode = value; }
 
-        public IconManager CurrentSort { get => currentSort; private set => currentSort = value; }
+        public ColumnDef CurrentSort { get => currentSort; private set => currentSort = value; }
 
         public bool CurrentSortAscending { get => currentSortAscending; private set => currentSortAscending = value; }
 
@@ -393,13 +393,13 @@ namespace CoreLib
         {
             if (!TgvmCollection.HasTimeGraphs)
             {
-                if (settings.InteractionMode == BitmapQueue.PackageCollection.nameAvailable)
+                if (ColumnQueue.InteractionMode == BitmapQueue.PackageCollection.Fixed)
                 {
-                    settings.InteractionMode = BitmapQueue.PackageCollection.rootNode;
+                    ColumnQueue.InteractionMode = BitmapQueue.PackageCollection.Live;
                 }
-                else if (settings.InteractionMode == BitmapQueue.PackageCollection.visibleTheme)
+                else if (ColumnQueue.InteractionMode == BitmapQueue.PackageCollection.TimeGraph)
                 {
-                    settings.IsLiveScrolling = true;
+                    ColumnQueue.IsLiveScrolling = true;
                 }
             }
         }
@@ -525,10 +525,10 @@ namespace CoreLib
         /// </summary>
         void ViewLine()
         {
-            if (settings.InteractionMode == BitmapQueue.PackageCollection.nextAddress ||
-                settings.InteractionMode == BitmapQueue.PackageCollection.nameAvailable ||
-                ((settings.InteractionMode == BitmapQueue.PackageCollection.visibleTheme || settings.InteractionMode == BitmapQueue.PackageCollection.rootNode)
-                    && !settings.IsLiveScrolling))
+            if (ColumnQueue.InteractionMode == BitmapQueue.PackageCollection.All ||
+                ColumnQueue.InteractionMode == BitmapQueue.PackageCollection.Fixed ||
+                ((ColumnQueue.InteractionMode == BitmapQueue.PackageCollection.TimeGraph || ColumnQueue.InteractionMode == BitmapQueue.PackageCollection.Live)
+                    && !ColumnQueue.IsLiveScrolling))
             {
                 // TryAdd is a no-op if a full refresh is already pending, so bursts of setting
                 // changes cost one pass.
@@ -546,7 +546,7 @@ namespace CoreLib
 
         void ClearGroup()
         {
-            if (settings.IsLiveScrolling)
+            if (ColumnQueue.IsLiveScrolling)
             {
                 stat_to_update.TryAdd(StatNoToken, null);
                 exitSignal.Set();
@@ -555,7 +555,7 @@ namespace CoreLib
 
         /// <summary>
         /// Ignores events with host ID 0, because ClearRegistry rejects that ID. Keeps
-        /// settings.MostRecentTrace at the newest trace date seen.
+        /// ColumnQueue.MostRecentTrace at the newest trace date seen.
         /// </summary>
         void ListVector(ITraceEventArgs summaryTraceHopEventArgs)
         {
@@ -564,11 +564,11 @@ namespace CoreLib
                 var item = ClearRegistry(summaryTraceHopEventArgs.CollectorID, summaryTraceHopEventArgs.HostID);
                 if (item != null)
                 {
-                    if (settings.MostRecentTrace < summaryTraceHopEventArgs.TraceDate)
-                        settings.MostRecentTrace = summaryTraceHopEventArgs.TraceDate;
+                    if (ColumnQueue.MostRecentTrace < summaryTraceHopEventArgs.TraceDate)
+                        ColumnQueue.MostRecentTrace = summaryTraceHopEventArgs.TraceDate;
                     // With instant updates the row is queued under its own ID, so repeated hops
                     // for one host coalesce into a single refresh.
-                    if (settings.InstantTraceGraphHostUpdates)
+                    if (ColumnQueue.InstantTraceGraphHostUpdates)
                     {
                         stat_to_update.TryAdd(item.UniqueID, item);
                         exitSignal.Set();
@@ -582,8 +582,8 @@ namespace CoreLib
         {
             try
             {
-                var newCollectorId = await ih.CreateNewTraceOnSentinel(configID, traceText, tracesMaxAge, resolverWaitCircuitTimeoutMs, saveTrace: false).ConfigureAwait(false);
-                var newCollector = await ih.GetCollectorByIDAsync(newCollectorId).ConfigureAwait(false);
+                var newCollectorId = await aware.CreateNewTraceOnSentinel(configID, traceText, tracesMaxAge, resolverWaitCircuitTimeoutMs, saveTrace: false).ConfigureAwait(false);
+                var newCollector = await aware.GetCollectorByIDAsync(newCollectorId).ConfigureAwait(false);
                 await FindPartition(newCollector.CollectorID, newCollector.TargetHost.HostID).ConfigureAwait(false);
                 return newCollector;
 
@@ -595,8 +595,8 @@ namespace CoreLib
         {
             try
             {
-                var newCollectorId = await ih.CreateNewTraceAsync(configID, targetIP, traceText, targetHostName, collectorTraceMaxAge, saveTrace: saveTrace).ConfigureAwait(false);
-                var newCollector = await ih.GetCollectorByIDAsync(newCollectorId).ConfigureAwait(false);
+                var newCollectorId = await aware.CreateNewTraceAsync(configID, targetIP, traceText, targetHostName, collectorTraceMaxAge, saveTrace: saveTrace).ConfigureAwait(false);
+                var newCollector = await aware.GetCollectorByIDAsync(newCollectorId).ConfigureAwait(false);
                 await FindPartition(newCollector.CollectorID, newCollector.TargetHost.HostID).ConfigureAwait(false);
                 return newCollector;
             }
@@ -625,7 +625,7 @@ namespace CoreLib
         async Task<BookmarkEventArgs> EnableReference(string configID, int IPId)
         {
             BookmarkEventArgs newUid = null;
-            var collector = await ih.GetCollectorByIDAsync(configID).ConfigureAwait(false);
+            var collector = await aware.GetCollectorByIDAsync(configID).ConfigureAwait(false);
             if (collector != null)
             {
                 var host = collector.GetHost(IPId);
@@ -670,7 +670,7 @@ namespace CoreLib
                                                              () => new BookmarkEventArgs[] { new BookmarkEventArgs(host, collector, isTargetHost, collectorId, status, sentinelName) }.AsEnumerable());
                     uid = item.FirstOrDefault();
                     // Also advances the newest trace time to the end of the collector's data.
-                    if (settings.MostRecentTrace < collector.GetDataTemporals().End) settings.MostRecentTrace = collector.GetDataTemporals().End;
+                    if (ColumnQueue.MostRecentTrace < collector.GetDataTemporals().End) ColumnQueue.MostRecentTrace = collector.GetDataTemporals().End;
                 }
             }
             return uid;
@@ -769,13 +769,13 @@ namespace CoreLib
             {
                 statsHubItems.ClearMenuItem(x => x.ln.CollectorStatus == CollectorStatus.Closed).ForEach(NavigateBitmap);
                 // add collectors to Hub
-                var collectorIDs = ih.GetRunningCollectorsIDs();
+                var collectorIDs = aware.GetRunningCollectorsIDs();
                 for (int i = 0; i < collectorIDs.Length; ++i)
                 {
                     string configID = collectorIDs[i];
                     if (statsHubItems.QuoteBookmark(x => x.Collector.CollectorID == configID) == null)
                     {
-                        var collector = ih.GetCollectorByID(configID);
+                        var collector = aware.GetCollectorByID(configID);
                         if (collector != null)
                         {
                             var uid = EnableReference(collector, collector.TargetHost);
@@ -827,9 +827,9 @@ namespace CoreLib
             }
             foreach (var item in resolvedItemsToUpdate)
             {
-                DateTime leftTime = settings.FocusLeftTime;
-                DateTime rightTime = settings.FocusRightTime;
-                if (settings.InteractionMode == BitmapQueue.PackageCollection.nextAddress)
+                DateTime leftTime = ColumnQueue.FocusLeftTime;
+                DateTime rightTime = ColumnQueue.FocusRightTime;
+                if (ColumnQueue.InteractionMode == BitmapQueue.PackageCollection.All)
                 {
                     // In this interaction mode the window starts at DateTime.MinValue, so stats
                     // cover all data up to the right focus time.
@@ -881,7 +881,7 @@ namespace CoreLib
                 // A zero or negative wait skips the debounce entirely.
                 if (StatUpdateDebounceWait.Ticks > 0)
                 {
-                    if (!settings.InstantTraceGraphHostUpdates)
+                    if (!ColumnQueue.InstantTraceGraphHostUpdates)
                     {
                         // Debounce: when instant updates are off, waits the full
                         // StatUpdateDebounceWait before waiting on the signal, so several trace
@@ -943,7 +943,7 @@ namespace CoreLib
         /// one, and finally by NodeSite as the last tie-breaker. Sort listeners are told only when
         /// the order changed.
         /// </summary>
-        public void ChangeNode(IconManager sortField, bool ascending)
+        public void ChangeNode(ColumnDef sortField, bool ascending)
         {
             if (DirectoryInvoker.PublishGroup(sortField) != null)
             {
@@ -966,7 +966,7 @@ namespace CoreLib
                 var sorts = new List<IComparer<DirectoryStack>> { (IComparer<DirectoryStack>)sortField };
                 foreach (string sortName in sortNames)
                 {
-                    IconManager sort = ColDefs.AllocateFile(sortName);
+                    ColumnDef sort = ColDefs.AllocateFile(sortName);
                     if (sort != null && sortField != sort)
                     {
                         sorts.Add((IComparer<DirectoryStack>)sort);
@@ -989,7 +989,7 @@ namespace CoreLib
             float maxRTT = 0;
             foreach (BookmarkEventArgs item in IncreasePlugin())
             {
-                var statsCollection = item.Collector.GetTraceStatsByHostIDs(new int[] { item.Collector.TargetHost.HostID }, settings.FocusLeftTime, settings.FocusRightTime, ColDefs.StatDefs.UnregisterPlugin());
+                var statsCollection = item.Collector.GetTraceStatsByHostIDs(new int[] { item.Collector.TargetHost.HostID }, ColumnQueue.FocusLeftTime, ColumnQueue.FocusRightTime, ColDefs.StatDefs.UnregisterPlugin());
                 if (statsCollection != null)
                 {
                     statsCollection.SetStatDefs(ColDefs.StatDefs);
@@ -1006,7 +1006,7 @@ namespace CoreLib
             return new List<List<string>> {
                                     new List<string> { ViewTree.PublishGroup( 3545 ), Name},
                                     new List<string> {  ViewTree.PublishGroup( 3562 ), IncreasePlugin().Count.ToString( ) },
-                                    new List<string> {  ViewTree.PublishGroup( 3589 ), settings.FocusLeftTime.ToLocalTime().ToString(ViewTree.PublishGroup( 1898 )) + ViewTree.PublishGroup( 1901 ) + settings.FocusRightTime.ToLocalTime().ToString(ViewTree.PublishGroup( 1898 ))}
+                                    new List<string> {  ViewTree.PublishGroup( 3589 ), ColumnQueue.FocusLeftTime.ToLocalTime().ToString(ViewTree.PublishGroup( 1898 )) + ViewTree.PublishGroup( 1901 ) + ColumnQueue.FocusRightTime.ToLocalTime().ToString(ViewTree.PublishGroup( 1898 ))}
                                 };
 
         }

@@ -2,6 +2,6 @@ namespace CoreLib
 {
     internal sealed class MemoryScope
     {
-        internal static FormCollection colorInstance;
+        internal static HostStatDefCollection colorInstance;
     }
 }

@@ -9,7 +9,7 @@ namespace CoreLib
     /// <summary>
     /// Gives a visualization of the current connections status in real time
     /// </summary>
-    public class MenuLoader: IconManager
+    public class MenuLoader: ColumnDef
     {
         public const string GraphName = "Graph";
 

@@ -11,7 +11,7 @@ namespace CoreLib
     /// <summary>
     /// Hop number column; the AspectToken passed in picks captions, hint, stats and width.
     /// </summary>
-    public class MenuSite: PaneResolver
+    public class MenuSite: NumericColumn
     {
         public const string HopName = "Hop";
 
@@ -41,7 +41,7 @@ namespace CoreLib
                 55 : 60;
         }
 
-        public override string QuoteDrive(DirectoryStack colorInstance) =>
+        public override string DisplayText(DirectoryStack colorInstance) =>
             (colorInstance?.Hop.ToString() ?? string.Empty);
 
         /// <summary>

@@ -9,7 +9,7 @@ namespace CoreLib
     /// <summary>
     /// Column showing the host name of a row.
     /// </summary>
-    public class NetworkTree: PaneResolver
+    public class NetworkTree: NumericColumn
     {
         public const string DNSNameName = "DNSName";
 
@@ -26,7 +26,7 @@ namespace CoreLib
             NavigateControl = 175f;
         }
 
-        public override string QuoteDrive(DirectoryStack colorInstance)
+        public override string DisplayText(DirectoryStack colorInstance)
         {
             if (colorInstance != null)
             {

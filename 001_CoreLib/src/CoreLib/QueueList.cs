@@ -59,7 +59,7 @@ namespace CoreLib
     {
       get
       {
-        return scope.hy;
+        return scope.ColumnQueue;
       }
     }
 
@@ -152,7 +152,7 @@ namespace CoreLib
     {
       get
       {
-        return scope.ia;
+        return scope.DisplaySettings;
       }
     }
 
@@ -681,8 +681,8 @@ namespace CoreLib
         }
       }
 
-      rightDate = this.scope.hy.FocusRightTime;
-      leftDate = this.scope.hy.FocusLeftTime;
+      rightDate = this.scope.ColumnQueue.FocusRightTime;
+      leftDate = this.scope.ColumnQueue.FocusLeftTime;
 
       if (useFullRoute)
       {

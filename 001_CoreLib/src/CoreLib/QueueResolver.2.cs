@@ -25,25 +25,25 @@ namespace CoreLib
     {
         protected virtual void QuoteDrive(INextTraceStartedEventArgs e)
         {
-            if (this.bbr != null)
-                this.bbr(e);
+            if (this.clearIcon != null)
+                this.clearIcon(e);
         }
 
         protected virtual void NavigateControl(ITraceEventArgs e)
         {
-            if (this.bbq != null)
-                this.bbq(e);
+            if (this.resolveBitmap != null)
+                this.resolveBitmap(e);
         }
 
         protected ConcurrentDictionary<string, BitmapProvider> Collectors
         {
-            get { return this.bcs; }
-            private set { this.bcs = value; }
+            get { return this.bitmapProviders; }
+            private set { this.bitmapProviders = value; }
         }
 
-        public FormCollection StatDefs
+        public HostStatDefCollection StatDefs
         {
-            get { return this.bcu; }
+            get { return this.formCollection; }
         }
 
         public string EnableVector
@@ -53,17 +53,17 @@ namespace CoreLib
 
         public SettingStorage GenerateServer
         {
-            get { return this.bcv; }
+            get { return this.localSettingStorage; }
         }
 
         public void DisposeProcess(Func<MethodScope> methodScope)
         {
-            this.bcx = methodScope;
+            this.methodScopeFactory = methodScope;
         }
 
         public ICollection<BitmapProvider> DeleteBitmap()
         {
-            return this.bct.Values;
+            return this.pendingBitmapProviders.Values;
         }
 
         public void UseMagHubConfigUrl(string url, bool selfConfig)
@@ -73,9 +73,9 @@ namespace CoreLib
             if (MagHubConfigUrl.TryParse(url, out config))
             {
                 SettingStorage.UseMagHubConfigUrl(url);
-                this.bbb.UpdateMagHubClients(true);
-                if (this.bck != null)
-                    this.bck(new MaghubProtocolConfiguredArgs
+                this.magHubService.UpdateMagHubClients(true);
+                if (this.magHubProtocolConfigured != null)
+                    this.magHubProtocolConfigured(new MaghubProtocolConfiguredArgs
                         {
                             SelfConfiguredMagneto = selfConfig
                         });
@@ -97,11 +97,11 @@ namespace CoreLib
         public async Task EnableCloudConnectBeta(string betaUrl)
         {
             // StartMagneto is not awaited, so the returned task completes before startup does.
-            await this.bbb.StopMagneto();
+            await this.magHubService.StopMagneto();
             await Task.Delay(10000); // wait for the closing frames from closing the existing web socket to get sent
 
-            this.bbb.ResetCloudConnectBeta(betaUrl);
-            this.bbb.StartMagneto();
+            this.magHubService.ResetCloudConnectBeta(betaUrl);
+            this.magHubService.StartMagneto();
         }
 
         public CloudConnectBetaStatusChangedArgs IsCloudConnectBetaEnabled()
@@ -144,7 +144,7 @@ namespace CoreLib
 
         public byte[] GetMasterDataFileCopy()
         {
-            return this.bba.MasterStorage.NavigateControl();
+            return this.storeSet.MasterStorage.NavigateControl();
         }
 
         private void SelectMenuItem(string sessionID)
@@ -170,7 +170,7 @@ namespace CoreLib
 
         private void RegisterComponent(string sessionID, SessionPersistenceUpdateType updateType)
         {
-            var handler = this.bby;
+            var handler = this.sessionPersistenceUpdated;
             if (handler == null)
                 return;
             handler(new SessionPersistenceUpdateArgs
@@ -214,7 +214,7 @@ namespace CoreLib
             // differ by mode. Magneto needs both sentinelID and magnetoID, and Sentinel needs
             // sentinelID; otherwise this throws, but only after the collector is already
             // registered and its events are wired.
-            var bitmapProvider = new BitmapProvider(this, this.bbc, Transport, collectorMode, sessionID, hubSessionID);
+            var bitmapProvider = new BitmapProvider(this, this.directoryManager, Transport, collectorMode, sessionID, hubSessionID);
 
             bitmapProvider.TraceInterval = DefaultTraceInterval;
             bitmapProvider.SetConfiguration(DefaultConfigurationID);
@@ -232,7 +232,7 @@ namespace CoreLib
             // Sentinel collectors never enter Collectors, so CollectorCount, RunningCollectorCount
             // and HasAnyCollectors leave them out.
             if(collectorMode == CollectorMode.Sentinel)
-                this.bct.TryAdd(bitmapProvider.CollectorID, bitmapProvider);
+                this.pendingBitmapProviders.TryAdd(bitmapProvider.CollectorID, bitmapProvider);
             else
             this.Collectors.TryAdd(bitmapProvider.CollectorID, bitmapProvider);
             
@@ -240,7 +240,7 @@ namespace CoreLib
             // modes get 0.
             bitmapProvider.Entities.Routes.AllocateFile(collectorMode == CollectorMode.Magneto ? -1 : 0); // after Collectors.TryAdd
 
-            this.bbx?.Invoke(bitmapProvider);
+            this.formatImage?.Invoke(bitmapProvider);
 
             if (collectorMode == CollectorMode.Magneto)
             {
@@ -251,7 +251,7 @@ namespace CoreLib
                 bitmapProvider.SentinelID = sentinelID;
                 bitmapProvider.HubSentinelID = hubSentinelID;
                 bitmapProvider.MagnetoID = magnetoID;
-                this.bbb.SetupCollectorAsMagneto(bitmapProvider);
+                this.magHubService.SetupCollectorAsMagneto(bitmapProvider);
             }
             else if (collectorMode == CollectorMode.Sentinel)
             {
@@ -259,7 +259,7 @@ namespace CoreLib
                     throw new Exception("Can't create collector for Sentinel with null or empty sentinelID");
                 bitmapProvider.SentinelID = sentinelID;
                 bitmapProvider.HubSentinelID = hubSentinelID;
-                this.bbb.SetupCollectorAsSentinel(bitmapProvider);
+                this.magHubService.SetupCollectorAsSentinel(bitmapProvider);
             }
             
             return bitmapProvider;
@@ -302,7 +302,7 @@ namespace CoreLib
             }
             catch (Exception e)
             {
-                this.bbu(e);
+                this.deleteVector(e);
             }
         }
 
@@ -324,14 +324,14 @@ namespace CoreLib
 
         /// <summary>
         /// Writes the collector's state to the squad table. Non-Sentinel collectors are skipped
-        /// when bbf is null. RunningState is 1 when running, 2 when admin-paused and 0 otherwise.
+        /// when primarySquad is null. RunningState is 1 when running, 2 when admin-paused and 0 otherwise.
         /// </summary>
         private void NavigateDisk(BitmapProvider collector)
         {
-            if (collector.CollectorMode != CollectorMode.Sentinel && this.bbf == null)
+            if (collector.CollectorMode != CollectorMode.Sentinel && this.primarySquad == null)
                 return;
 
-            int squadID = collector.CollectorMode == CollectorMode.Sentinel ? this.bbg.DbID : this.bbf.DbID;
+            int squadID = collector.CollectorMode == CollectorMode.Sentinel ? this.secondarySquad.DbID : this.primarySquad.DbID;
 
             // A null configuration ID is stored as the all-zero GUID string.
             SquadSession session = new SquadSession
@@ -346,7 +346,7 @@ namespace CoreLib
             if (collector.Status == CollectorStatus.AdminPaused)
                 session.RunningState = 2;
 
-            this.bba.MasterStorage.SquadStorage.DisableDatabase(session);
+            this.storeSet.MasterStorage.SquadStorage.DisableDatabase(session);
         }
 
         public ICollector GetCollectorByID(string collectorID)
@@ -382,7 +382,7 @@ namespace CoreLib
 
             try
             {
-                pair = await (this.bbb.SentinelClient as MagnetoSentinelClient).CreateNewTrace(targetDescription, traceInterval, configID);
+                pair = await (this.magHubService.SentinelClient as MagnetoSentinelClient).CreateNewTrace(targetDescription, traceInterval, configID);
             }
             catch (TrialAccountException trialEx)
             {
@@ -455,7 +455,7 @@ namespace CoreLib
             // Record this trace in persistent storage if collector created a new session.
             if (this.IsPersistenceInitialized())
             {
-                ActivityInvoker tracePersistence = this.bba.NavigateControl(item.SessionID, target, magnetoID, sentinelIdString, hubSentinelID, sentinelID,
+                ActivityInvoker tracePersistence = this.storeSet.NavigateControl(item.SessionID, target, magnetoID, sentinelIdString, hubSentinelID, sentinelID,
                     collectorMode, !item.IsTracingFullRoute);
                 tracePersistence.OriginalTarget = target.Split(new[] {' '}, 2).FirstOrDefault();
                 // Remote and relayed sessions are always stored locally. Local ones are stored
@@ -496,9 +496,9 @@ namespace CoreLib
             // running state after Start.
             this.NavigateDisk(item);
 
-            // Sentinel collectors are never passed to bbe, here or when a session is reopened.
+            // Sentinel collectors are never passed to currentAddinType, here or when a session is reopened.
             if (collectorMode != CollectorMode.Sentinel)
-                this.bbe?.AllocateFile(item, item.FindAssistant);
+                this.currentAddinType?.AllocateFile(item, item.FindAssistant);
             return item;
         }
 
@@ -523,7 +523,7 @@ namespace CoreLib
 
             // Both tables are searched, so a Sentinel session that is already open is found and
             // not opened twice.
-            foreach (var kvp in this.Collectors.Concat(this.bct))
+            foreach (var kvp in this.Collectors.Concat(this.pendingBitmapProviders))
             {
                 if (string.Equals(kvp.Value.SessionID, identifier))
                 {
@@ -531,7 +531,7 @@ namespace CoreLib
                 }
             }
 
-            ActivityInvoker item = this.bba.QuoteDrive(identifier, false);
+            ActivityInvoker item = this.storeSet.QuoteDrive(identifier, false);
 
             if (item != null)
             {
@@ -541,13 +541,13 @@ namespace CoreLib
                     string key = item.SentinelID;
                     // key.Equals throws if the stored session has no SentinelID, and line 510 does
                     // the same for MagnetoID.
-                    if (key.Equals(this.bbb?.SentinelClient?.SentinelUniqueID))
+                    if (key.Equals(this.magHubService?.SentinelClient?.SentinelUniqueID))
                         return null;
                 }
 
                 if (item.CollectorMode == CollectorMode.Magneto)
                 {
-                    if (item.MagnetoID.Equals(this.bbb?.MagnetoClient?.MagnetoUniqueID))
+                    if (item.MagnetoID.Equals(this.magHubService?.MagnetoClient?.MagnetoUniqueID))
                         return null;
                 }
 
@@ -556,16 +556,16 @@ namespace CoreLib
                 bitmapProvider.AddOutline(item);
                 if (keepInDB)
                     this.NavigateDisk(bitmapProvider);
-                // When there is no stored aggregate and bbo is set, CloneServer handles the
+                // When there is no stored aggregate and enabled is set, CloneServer handles the
                 // collector instead.
                 BuilderAttribute asr = item.AggregateSampleRequests.AllocateFile(bitmapProvider.AllocateFile.DbID,
                     bitmapProvider.QuoteDrive.AggregationBucketSize);
                 if (asr != null)
                     bitmapProvider.FindAction(asr);
-                else if (this.bbo)
+                else if (this.enabled)
                     this.CloneServer(bitmapProvider);
                 if (item.CollectorMode != CollectorMode.Sentinel)
-                    this.bbe?.AllocateFile(bitmapProvider, bitmapProvider.FindAssistant);
+                    this.currentAddinType?.AllocateFile(bitmapProvider, bitmapProvider.FindAssistant);
                 // The full route is traced unless the license is Professional and the session was
                 // saved as final-hop only.
                 bitmapProvider.AdjustRoute(this.EffectiveMode() != LicenseStatusMode.Professional || !item.FinalHopOnly);
@@ -573,10 +573,10 @@ namespace CoreLib
             }
             else
             {
-                string ip = this.bba.SaveServer(identifier);
+                string ip = this.storeSet.SaveServer(identifier);
                 if (string.IsNullOrEmpty(ip))
                 {
-                    this.bba.MasterStorage.IncreasePlugin(identifier);
+                    this.storeSet.MasterStorage.IncreasePlugin(identifier);
                     throw new Exception(String.Format("InitializingSession_SessionDataNotFoundInMasterData", identifier));
                 }
                 var collectorID = string.Empty;
@@ -604,7 +604,7 @@ namespace CoreLib
 
         /// <summary>
         /// Closing removes the collector from its table and its squad row. Any other status
-        /// rewrites the squad row. Sentinel events are never forwarded to bbs.
+        /// rewrites the squad row. Sentinel events are never forwarded to collectionStatusEvent.
         /// </summary>
         public void ListVector(ICollectorStatusEventArgs e, BitmapProvider ringCollector)
         {
@@ -612,8 +612,8 @@ namespace CoreLib
             {
                 if (ringCollector.CollectorMode == CollectorMode.Sentinel)
                 {
-                    this.bct.TryRemove(e.CollectorID, out _);
-                    this.o_SquadStorageRemove(ringCollector.SessionID, this.bbg.DbID);
+                    this.pendingBitmapProviders.TryRemove(e.CollectorID, out _);
+                    this.o_SquadStorageRemove(ringCollector.SessionID, this.secondarySquad.DbID);
                     return;
                 }
 
@@ -621,10 +621,10 @@ namespace CoreLib
                 // Collectors, so a repeated close event does nothing.
                 if (this.Collectors.TryRemove(e.CollectorID, out _))
                 {
-                    if (this.bbf != null)
+                    if (this.primarySquad != null)
                     {
-                        this.bba.MasterStorage.SquadStorage.UncheckPane(ringCollector.SessionID,
-                            this.bbf.DbID);
+                        this.storeSet.MasterStorage.SquadStorage.UncheckPane(ringCollector.SessionID,
+                            this.primarySquad.DbID);
                     }
                 }
             }
@@ -632,17 +632,17 @@ namespace CoreLib
                 this.NavigateDisk(ringCollector);
 
             if (ringCollector.CollectorMode != CollectorMode.Sentinel)
-                this.bbs?.Invoke(e);
+                this.collectionStatusEvent?.Invoke(e);
         }
 
         private void o_SquadStorageRemove(string sessionID, int squadDbID)
         {
-            this.bba.MasterStorage.SquadStorage.UncheckPane(sessionID, squadDbID);
+            this.storeSet.MasterStorage.SquadStorage.UncheckPane(sessionID, squadDbID);
         }
 
         public void StartFlexMigration(bool bEnabled)
         {
-            this.bba.DeleteVector(bEnabled);
+            this.storeSet.DeleteVector(bEnabled);
         }
 
         public async Task<byte[]> SavePP2(string collectorID, DateTime startTime, DateTime endTime,
@@ -666,7 +666,7 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// The progress object stays in bcy until its operations finish or it is cancelled. Each
+        /// The progress object stays in progressInfos until its operations finish or it is cancelled. Each
         /// path disposes it and removes it under the lock, so either path may run, and both may
         /// run.
         /// </summary>
@@ -674,20 +674,20 @@ namespace CoreLib
         {
             var pi = new ProgressInfo(Transport);
 
-            lock(bcy)
-                bcy.Add(pi.LoaderID, pi);
+            lock(progressInfos)
+                progressInfos.Add(pi.LoaderID, pi);
 
             pi.CurrentOperationsCompleted += () =>
             {
                 pi.Dispose();
-                lock(bcy)
-                    bcy.Remove(pi.LoaderID);
+                lock(progressInfos)
+                    progressInfos.Remove(pi.LoaderID);
             };
             var cancelTokenRegistration = pi.CancelTokenSource.Token.Register(() =>
             {
                 pi.Dispose();
-                lock(bcy)
-                    bcy.Remove(pi.LoaderID);
+                lock(progressInfos)
+                    progressInfos.Remove(pi.LoaderID);
             });
             return pi;
         }
@@ -696,7 +696,7 @@ namespace CoreLib
         {
             ProgressInfo progressInfo;
             // Read without the lock that CreateProgressInfo takes, unlike Add and Remove.
-            if (!this.bcy.TryGetValue(loaderID, out progressInfo))
+            if (!this.progressInfos.TryGetValue(loaderID, out progressInfo))
                 return null;
             return progressInfo;
         }
@@ -716,7 +716,7 @@ namespace CoreLib
             loader = null;
 
             if (loaderID != null)
-                this.bcy.TryGetValue(loaderID, out loader);
+                this.progressInfos.TryGetValue(loaderID, out loader);
 
             // With no known loader ID a private ProgressInfo is made, so callers see no progress
             // but cleanup still runs.
@@ -733,9 +733,9 @@ namespace CoreLib
 
                 string json;
                 string originalTarget;
-                fileType = this.bba.FormatImage(filePath, out json, out originalTarget, out range);
+                fileType = this.storeSet.FormatImage(filePath, out json, out originalTarget, out range);
 
-                ActivityInvoker tracedata = this.bba.QuoteDrive(json, false);
+                ActivityInvoker tracedata = this.storeSet.QuoteDrive(json, false);
 
                 if (tracedata == null)
                     return null;
@@ -784,7 +784,7 @@ namespace CoreLib
                 session.RequiresImportToStart = true;
                 session.Status = CollectorStatus.Paused;
 
-                this.bbe?.AllocateFile(session, session.FindAssistant);
+                this.currentAddinType?.AllocateFile(session, session.FindAssistant);
 
                 this.NavigateDisk(session);
 
@@ -795,14 +795,14 @@ namespace CoreLib
             finally
             {
                 // Disposal waits 10 s so that clients can still read the final progress, and it
-                // also runs when the import fails or returns null. Faults go to bbu.
+                // also runs when the import fails or returns null. Faults go to deleteVector.
                 XmlFileOptionsSymbolDictionary.QuoteDrive(Task.Run(async () =>
                 {
                     await Task.Delay(10000);
                     loader.Dispose();
-                    lock(this.bcy)
-                        this.bcy.Remove(loader.LoaderID);
-                }), this.bbu.Invoke);
+                    lock(this.progressInfos)
+                        this.progressInfos.Remove(loader.LoaderID);
+                }), this.deleteVector.Invoke);
             }
         }
     }

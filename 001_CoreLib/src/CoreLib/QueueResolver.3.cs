@@ -48,7 +48,7 @@ namespace CoreLib
 
             // The callback gets the beta state read back after enablement, not an assumed true,
             // and is skipped when nobody is subscribed.
-            bcm?.Invoke(IsCloudConnectBetaEnabled());
+            cloudConnectEnabled?.Invoke(IsCloudConnectBetaEnabled());
         }
         private sealed partial class dv
         {
@@ -192,7 +192,7 @@ namespace CoreLib
             if (!GetCurrentLicense().IsCloudConnectEnabled())
                 throw new Exception(ViewTree.PublishGroup(151575));
 
-            if (bbb.MagnetoClient == null)
+            if (magHubService.MagnetoClient == null)
                 throw new Exception(ViewTree.PublishGroup(151678));
 
             // A fresh request ID is generated per call so the response filter can tell this
@@ -222,11 +222,11 @@ namespace CoreLib
                 CancellationToken token = new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token;
 
                 ServerConfiguration serverConfiguration = SettingStorage.GetServerConfiguration(configId);
-                message = await bbb.MagnetoClient.SendMessageWithExpectedResponse<CreateNewSessionResultMessage>(token, new CreateNewSessionMessage
+                message = await magHubService.MagnetoClient.SendMessageWithExpectedResponse<CreateNewSessionResultMessage>(token, new CreateNewSessionMessage
                 {
                     SentinelID = ctx.colorInstance,
                     RequestUniqueID = ctx.RequestID,
-                    MagnetoUniqueID = bbb.MagnetoClient.MagnetoUniqueID,
+                    MagnetoUniqueID = magHubService.MagnetoClient.MagnetoUniqueID,
                     ConfigID = configId,
                     ConfigJson = serverConfiguration.Serialize(),
                     GenericPacketType = StreamEventArgs.PublishGroup(DirectoryManager.aed, serverConfiguration.Engine.PingTypeID),
@@ -252,7 +252,7 @@ namespace CoreLib
                     message.SessionUniqueID.Replace(ViewTree.PublishGroup(91582), ""),
                     message.SessionID,
                     CollectorMode.Magneto,
-                    bbb.MagnetoClient.MagnetoUniqueID,
+                    magHubService.MagnetoClient.MagnetoUniqueID,
                     message.SentinelUniqueID,
                     ctx.colorInstance,
                     true);
@@ -307,7 +307,7 @@ namespace CoreLib
 
             internal void PublishGroup()
             {
-                ProcessType.PublishGroup(State.colorInstance, colorInstance, State.FreeModeText, State.Owner.bbl.PP2Platform, State.Owner.bbl.AboutInfo.Platform, State.Owner.bbl.AboutInfo.NavigateControl, State.Level, State.Range);
+                ProcessType.PublishGroup(State.colorInstance, colorInstance, State.FreeModeText, State.Owner.treeNodeConverter.PP2Platform, State.Owner.treeNodeConverter.AboutInfo.Platform, State.Owner.treeNodeConverter.AboutInfo.NavigateControl, State.Level, State.Range);
             }
         }
         private async Task<byte[]> MemoryDesigner(int level,
@@ -320,7 +320,7 @@ namespace CoreLib
             {
                 Owner = this,
                 Level = level,
-                FreeModeText = bbl.NavigateControl
+                FreeModeText = treeNodeConverter.NavigateControl
             };
 
             // Free-mode text is kept only for free licences; for any other licence it is blanked
@@ -386,7 +386,7 @@ namespace CoreLib
                     ctx.colorInstance.axj.Clear();
                 }
 
-                bcw.QuoteDrive(ctx.colorInstance);
+                toolboxStream.QuoteDrive(ctx.colorInstance);
             }
         }
         private sealed class OutlineHelper
@@ -399,17 +399,17 @@ namespace CoreLib
             {
                 // Removal is under the same lock as other users of the collection; removing a
                 // missing loader ID has no effect.
-                lock (colorInstance.bcy)
+                lock (colorInstance.progressInfos)
                 {
-                    colorInstance.bcy.Remove(cwj.LoaderID);
+                    colorInstance.progressInfos.Remove(cwj.LoaderID);
                 }
             }
 
             internal void QuoteDrive()
             {
-                lock (colorInstance.bcy)
+                lock (colorInstance.progressInfos)
                 {
-                    colorInstance.bcy.Remove(cwj.LoaderID);
+                    colorInstance.progressInfos.Remove(cwj.LoaderID);
                 }
             }
         }
@@ -443,7 +443,7 @@ namespace CoreLib
 
             internal void PublishGroup()
             {
-                this.colorInstance.bba.FindAssistant(this.cwk);
+                this.colorInstance.storeSet.FindAssistant(this.cwk);
             }
         }
         private sealed class NodeInfo
@@ -498,7 +498,7 @@ namespace CoreLib
                 if (cyw == null || !cyw.Entitled || !cyw.IsOK)
                     return ViewTree.PublishGroup(152168);
 
-                if (await bbb.EnableMagnetoFromLicense(cyw.LicenseKeyCode, address, bbl.NavigateControl))
+                if (await magHubService.EnableMagnetoFromLicense(cyw.LicenseKeyCode, address, treeNodeConverter.NavigateControl))
                     return ViewTree.PublishGroup(152346);
 
                 return ViewTree.PublishGroup(152168);
@@ -507,7 +507,7 @@ namespace CoreLib
             {
                 // Only configuration errors are caught here; any other exception from linking
                 // reaches the caller.
-                bco?.Invoke(ex);
+                cloudConnectExceptionEvent?.Invoke(ex);
                 return ViewTree.PublishGroup(152168);
             }
         }

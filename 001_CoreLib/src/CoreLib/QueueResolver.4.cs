@@ -54,7 +54,7 @@ namespace Seldevel.Controller
 		public BitmapTable TargetColumnDefs;
 		public BitmapTable SummaryColumnDefs;
 
-		public FormCollection AllStatDefs { get; private set; }
+		public HostStatDefCollection AllStatDefs { get; private set; }
 
 		/// <summary>
 		/// Stat defs fall back to MemoryScope.colorInstance, so they are never left unset even when
@@ -68,7 +68,7 @@ namespace Seldevel.Controller
 		    {
 		        var allHostStatDefs = await PingServer.GetAllHostStatDefs().ConfigureAwait(false);
                 var magnetoEnabled = await PingServer.IsMagnetoEnabledAsync();
-		        AllStatDefs = new FormCollection(allHostStatDefs);
+		        AllStatDefs = new HostStatDefCollection(allHostStatDefs);
 
                 // The target layout is first built with the hub flag off, while the summary layout
                 // uses the flag read from the server. Any later ResetColumnDefs call builds both

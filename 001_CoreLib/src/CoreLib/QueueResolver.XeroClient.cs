@@ -55,7 +55,7 @@ public partial class QueueResolver
                         // State 0 means the machine is suspended on this awaiter; the awaiter is
                         // stored in the struct field so the resumed MoveNext can read the result
                         // from it.
-                        awaiter = queueResolver.bbb.GetAutoSentinelLinkFromConfig(config).GetAwaiter();
+                        awaiter = queueResolver.magHubService.GetAutoSentinelLinkFromConfig(config).GetAwaiter();
                         if (!awaiter.IsCompleted)
                         {
                             state = 0;
@@ -96,7 +96,7 @@ public partial class QueueResolver
                     // Listeners hear about the enablement only after the settings are saved, so a
                     // handler that reads the server settings sees the new agent name and link ID.
                     // The event is optional and is skipped when no handler is set.
-                    queueResolver.bcn?.Invoke(new AgentEnablementChangedArgs
+                    queueResolver.agentEnablementChanged?.Invoke(new AgentEnablementChangedArgs
                     {
                         Enabled = true
                     });
@@ -165,7 +165,7 @@ public partial class QueueResolver
                 {
                     // With no hub client, or no Magneto client on it, the result is null rather
                     // than an exception, and the local cache is left as it was.
-                    MagHubClient.MagnetoClient? magnetoClient = queueResolver.bbb?.MagnetoClient;
+                    MagHubClient.MagnetoClient? magnetoClient = queueResolver.magHubService?.MagnetoClient;
                     if (magnetoClient == null)
                     {
                         noClient = true;
@@ -354,7 +354,7 @@ public partial class QueueResolver
                 if (currentState != 0)
                 {
                     ProcessFactory processFactory = new ProcessFactory();
-                    MagHubClient.MagnetoClient? magnetoClient = queueResolver.bbb?.MagnetoClient;
+                    MagHubClient.MagnetoClient? magnetoClient = queueResolver.magHubService?.MagnetoClient;
                     if (magnetoClient == null)
                     {
                         // With no Magneto client, the call fails at once instead of returning
@@ -435,7 +435,7 @@ public partial class QueueResolver
                 System.Runtime.CompilerServices.TaskAwaiter<bool> awaiter;
                 if (currentState != 0)
                 {
-                    MagHubClient.MagnetoClient? magnetoClient = queueResolver.bbb?.MagnetoClient;
+                    MagHubClient.MagnetoClient? magnetoClient = queueResolver.magHubService?.MagnetoClient;
                     if (magnetoClient == null)
                     {
                         throw new Exception(Resources.UI_ERROR_1010);
@@ -507,7 +507,7 @@ public partial class QueueResolver
                 System.Runtime.CompilerServices.TaskAwaiter<SentinelInfo> awaiter;
                 if (currentState != 0)
                 {
-                    Task<SentinelInfo>? createTask = queueResolver.bbb?.MagnetoClient?.CreateSentinel(sentinelName);
+                    Task<SentinelInfo>? createTask = queueResolver.magHubService?.MagnetoClient?.CreateSentinel(sentinelName);
                     awaiter = createTask.GetAwaiter();
                     if (!awaiter.IsCompleted)
                     {
@@ -576,15 +576,15 @@ public partial class QueueResolver
                 {
                     // A missing hub client and a missing Magneto client fail with different
                     // messages, so the user can tell which connection is absent.
-                    if (queueResolver.bbb == null)
+                    if (queueResolver.magHubService == null)
                     {
                         throw new Exception(Resources.UI_ERROR_778);
                     }
-                    if (queueResolver.bbb.MagnetoClient == null)
+                    if (queueResolver.magHubService.MagnetoClient == null)
                     {
                         throw new Exception(Resources.UI_ERROR_244);
                     }
-                    awaiter = queueResolver.bbb.MagnetoClient.DeleteSentinel(sentinelKey).GetAwaiter();
+                    awaiter = queueResolver.magHubService.MagnetoClient.DeleteSentinel(sentinelKey).GetAwaiter();
                     if (!awaiter.IsCompleted)
                     {
                         state = 0;
@@ -642,15 +642,15 @@ public partial class QueueResolver
                 System.Runtime.CompilerServices.TaskAwaiter<(int allSessions, int associatedSessions, SentinelInfo si)> awaiter;
                 if (currentState != 0)
                 {
-                    if (queueResolver.bbb == null)
+                    if (queueResolver.magHubService == null)
                     {
                         throw new Exception(Resources.UI_ERROR_778);
                     }
-                    if (queueResolver.bbb.MagnetoClient == null)
+                    if (queueResolver.magHubService.MagnetoClient == null)
                     {
                         throw new Exception(Resources.UI_ERROR_244);
                     }
-                    awaiter = queueResolver.bbb.MagnetoClient.GetSentinelInfo(sentinelId).GetAwaiter();
+                    awaiter = queueResolver.magHubService.MagnetoClient.GetSentinelInfo(sentinelId).GetAwaiter();
                     if (!awaiter.IsCompleted)
                     {
                         state = 0;
@@ -714,17 +714,17 @@ public partial class QueueResolver
                 System.Runtime.CompilerServices.TaskAwaiter<(bool success, string message)> awaiter;
                 if (currentState != 0)
                 {
-                    if (queueResolver.bbb == null)
+                    if (queueResolver.magHubService == null)
                     {
                         throw new Exception(Resources.UI_ERROR_778);
                     }
-                    if (queueResolver.bbb.MagnetoClient == null)
+                    if (queueResolver.magHubService.MagnetoClient == null)
                     {
                         throw new Exception(Resources.UI_ERROR_244);
                     }
                     // The send result carries a success flag, but only the message text is
                     // returned. Callers must judge the outcome from the text or from an exception.
-                    awaiter = queueResolver.bbb.MagnetoClient.SendMagicLink(recipient, context).GetAwaiter();
+                    awaiter = queueResolver.magHubService.MagnetoClient.SendMagicLink(recipient, context).GetAwaiter();
                     if (!awaiter.IsCompleted)
                     {
                         state = 0;
@@ -842,7 +842,7 @@ public partial class QueueResolver
                 System.Runtime.CompilerServices.TaskAwaiter<(bool success, string result)> awaiter;
                 if (currentState != 0)
                 {
-                    Task<(bool success, string result)>? linkTask = queueResolver.bbb?.MagnetoClient?.GetAutoSentinelConfigLink();
+                    Task<(bool success, string result)>? linkTask = queueResolver.magHubService?.MagnetoClient?.GetAutoSentinelConfigLink();
                     awaiter = linkTask.GetAwaiter();
                     if (!awaiter.IsCompleted)
                     {

@@ -805,7 +805,7 @@ namespace CoreLib
         
         private StubDesigner setExceptionBundleSystemStates;
         
-        private readonly FormCollection formCollection;
+        private readonly HostStatDefCollection formCollection;
         
         /// <summary>
         /// This per-instance storage is separate from the shared static SettingStorage above.

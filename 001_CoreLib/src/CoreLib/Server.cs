@@ -5,11 +5,11 @@ namespace CoreLib
     internal sealed class Server
     {
         /// <summary>
-        /// Direct cast to IconManager; a wrong type throws, and null returns null.
+        /// Direct cast to ColumnDef; a wrong type throws, and null returns null.
         /// </summary>
-        internal static IconManager PublishGroup(object colorInstance)
+        internal static ColumnDef PublishGroup(object colorInstance)
         {
-            return (IconManager)colorInstance;
+            return (ColumnDef)colorInstance;
         }
     }
 }

@@ -44,7 +44,7 @@ namespace CoreLib
         public ServerSet(Seldevel.Controller.IPingServer pingServer, ILicenseService licenseService, DisplaySettings displaySettings, GeneralSettings generalSettings, BitmapTable defaultColDefs, BuilderContext threadRunner) : base(pingServer, displaySettings, generalSettings)
         {
             UIThreadRunner = threadRunner;
-            ih = pingServer;
+            aware = pingServer;
             this.colorInstance = licenseService;
             ColDefs = defaultColDefs.NavigateControl();
             DefaultColDefs = defaultColDefs;
@@ -52,12 +52,12 @@ namespace CoreLib
             TraceGraphViewModel.GetTargetHost = AllocateXmlFile;
             TraceGraphViewModel.HostHasTimegraph = ListWindow;
             TraceGraphViewModel.NavigateControl += EditAssembly;
-            TgvmCollection = new AddinManager(ih, this, false, this.colorInstance.GetCurrent().EffectiveMode);
+            TgvmCollection = new AddinManager(aware, this, false, this.colorInstance.GetCurrent().EffectiveMode);
             TgvmCollection.AllocateFile += TestProject;
             TgvmCollection.QuoteDrive += ListDevice;
             TgvmCollection.lv = DeleteBitmap;
-            hy.UnregisterPlugin += ViewLine;
-            traceInterval = ih.GetDefaultTraceInterval();
+            ColumnQueue.UnregisterPlugin += ViewLine;
+            traceInterval = aware.GetDefaultTraceInterval();
         }
         public event ImageFactory HidePath {
             add {
@@ -244,8 +244,8 @@ namespace CoreLib
                 if (isVisible) {
                     // Live scrolling is restored on show only if it was on when the view was
                     // hidden, so a user who turned it off while visible keeps it off.
-                    if (wasLiveScrolling) hy.IsLiveScrolling = true;
-                } else wasLiveScrolling = hy.IsLiveScrolling;
+                    if (wasLiveScrolling) ColumnQueue.IsLiveScrolling = true;
+                } else wasLiveScrolling = ColumnQueue.IsLiveScrolling;
                 if (visibleChanged != null) visibleChanged(isVisible);
             }
         }
@@ -336,8 +336,8 @@ namespace CoreLib
         void ListDevice(StoreFactory store) {
             TraceGraphViewModel.ResolveBitmap();
             if (!TgvmCollection.HasTimeGraphs) {
-                if (hy.InteractionMode == BitmapQueue.PackageCollection.nameAvailable) hy.InteractionMode = BitmapQueue.PackageCollection.rootNode;
-                else if (hy.InteractionMode == BitmapQueue.PackageCollection.colorInstance) { hy.IsLiveScrolling = true; }
+                if (ColumnQueue.InteractionMode == BitmapQueue.PackageCollection.Fixed) ColumnQueue.InteractionMode = BitmapQueue.PackageCollection.Live;
+                else if (ColumnQueue.InteractionMode == BitmapQueue.PackageCollection.TimeGraph) { ColumnQueue.IsLiveScrolling = true; }
             }
         }
         /// <summary>
@@ -345,7 +345,7 @@ namespace CoreLib
         /// modes only when live scrolling is off or tracing is not running.
         /// </summary>
         void ViewLine() {
-            if (hy.InteractionMode == BitmapQueue.PackageCollection.nextAddress || hy.InteractionMode == BitmapQueue.PackageCollection.nameAvailable || (hy.InteractionMode == BitmapQueue.PackageCollection.colorInstance || hy.InteractionMode == BitmapQueue.PackageCollection.rootNode) && (!hy.IsLiveScrolling || !IsRunning)) TraceGraphViewModel.SaveTextFile(hy.FocusRightTime);
+            if (ColumnQueue.InteractionMode == BitmapQueue.PackageCollection.All || ColumnQueue.InteractionMode == BitmapQueue.PackageCollection.Fixed || (ColumnQueue.InteractionMode == BitmapQueue.PackageCollection.TimeGraph || ColumnQueue.InteractionMode == BitmapQueue.PackageCollection.Live) && (!ColumnQueue.IsLiveScrolling || !IsRunning)) TraceGraphViewModel.SaveTextFile(ColumnQueue.FocusRightTime);
         }
         /// <summary>
         /// The graph's host names are updated for every host. The target host object is also
@@ -383,8 +383,8 @@ namespace CoreLib
             // The timestamp is only moved forward, so out-of-order hops never pull the newest
             // trace back. The update is marshalled to the UI thread with a 500 ms limit; a
             // cancelled or timed-out update is dropped and picked up by a later hop.
-            TgvmCollection.ListDevice(args, IsVisible); if (hy.MostRecentTrace < args.TraceDate) try { UIThreadRunner.Invoke(() => hy.MostRecentTrace = args.TraceDate, TimeSpan.FromMilliseconds(500)); } catch (OperationCanceledException) { } catch (TimeoutException) { }
-            if (hy.InstantTraceGraphHostUpdates) TraceGraphViewModel.SaveServer(args.HostID, args.TraceDate, args.RouteHosts);
+            TgvmCollection.ListDevice(args, IsVisible); if (ColumnQueue.MostRecentTrace < args.TraceDate) try { UIThreadRunner.Invoke(() => ColumnQueue.MostRecentTrace = args.TraceDate, TimeSpan.FromMilliseconds(500)); } catch (OperationCanceledException) { } catch (TimeoutException) { }
+            if (ColumnQueue.InstantTraceGraphHostUpdates) TraceGraphViewModel.SaveServer(args.HostID, args.TraceDate, args.RouteHosts);
         }
         public int RebuildSymbol(Seldevel.Model.IHost host) { return TraceGraphViewModel.DeleteVector(host); }
         public bool OpenCommand(Seldevel.Model.IHost host) { return TargetHost == null ? false : TargetHost.HostID == host.HostID; }
@@ -405,9 +405,9 @@ namespace CoreLib
             // Collectors that need all data aggregated start in this interaction mode with a
             // five-minute time graph and live scrolling on.
             if (collector.RequiresEntireDataAggregation()) {
-                hy.InteractionMode = BitmapQueue.PackageCollection.colorInstance;
-                hy.TimeGraphPeriod = TimeSpan.FromMinutes(5);
-                hy.IsLiveScrolling = true;
+                ColumnQueue.InteractionMode = BitmapQueue.PackageCollection.TimeGraph;
+                ColumnQueue.TimeGraphPeriod = TimeSpan.FromMinutes(5);
+                ColumnQueue.IsLiveScrolling = true;
             }
             // A persistence mode chosen while no collector was bound is applied now and then
             // cleared, so it is applied only once.
@@ -419,8 +419,8 @@ namespace CoreLib
             // The view's time range is seeded from the data the collector already holds, before
             // any new hops arrive.
             var crange = newCollector.GetDataTemporals();
-            hy.OldestTrace = crange.Start;
-            hy.MostRecentTrace = crange.End;
+            ColumnQueue.OldestTrace = crange.Start;
+            ColumnQueue.MostRecentTrace = crange.End;
             // With subscribe false the view shows the collector's data but gets none of its
             // events, so graphs and names do not update live.
             if (subscribe) {
@@ -458,16 +458,16 @@ namespace CoreLib
         }
         public async Task<ICollector> ViewPackage(string sentinel, string target, TimeSpan interval, long length)
         {
-            var result = await ih.CreateNewTraceOnSentinel(sentinel, target, interval, length, false);
+            var result = await aware.CreateNewTraceOnSentinel(sentinel, target, interval, length, false);
             // Binds only when the ping server can find the new collector by the returned ID;
             // otherwise null is returned and nothing is bound.
-            var created = ih.GetCollectorByID(result); if (created != null) TestStore(created); return created;
+            var created = aware.GetCollectorByID(result); if (created != null) TestStore(created); return created;
         }
         public async Task DisposeBuilder(string target, IPAddress address, string hostName, string configuration, TimeSpan interval, bool startNow)
         {
-            var id = await ih.CreateNewTraceAsync(target, address, hostName, configuration, interval, null, startNow);
+            var id = await aware.CreateNewTraceAsync(target, address, hostName, configuration, interval, null, startNow);
             // If the new ID does not resolve to a collector, nothing is bound.
-            var server = await ih.GetCollectorByIDAsync(id); if (server != null) TestStore(server);
+            var server = await aware.GetCollectorByIDAsync(id); if (server != null) TestStore(server);
         }
         /// <summary>
         /// Two default dates mean "use the focused range". Either way the range is clamped to the
@@ -475,16 +475,16 @@ namespace CoreLib
         /// </summary>
         public async Task RebuildPciture(System.IO.Stream stream, int count = -1, DateTime start = new DateTime(), DateTime end = new DateTime())
         {
-            if (start == default(DateTime) && end == default(DateTime)) { start = hy.FocusLeftTime; end = hy.FocusRightTime; }
-            if (end > hy.MostRecentTrace) end = hy.MostRecentTrace;
-            if (start < hy.OldestTrace) start = hy.OldestTrace;
-            var bytes = await ih.SavePP2(CollectorID, start, end, count, colorInstance.GetCurrent());
+            if (start == default(DateTime) && end == default(DateTime)) { start = ColumnQueue.FocusLeftTime; end = ColumnQueue.FocusRightTime; }
+            if (end > ColumnQueue.MostRecentTrace) end = ColumnQueue.MostRecentTrace;
+            if (start < ColumnQueue.OldestTrace) start = ColumnQueue.OldestTrace;
+            var bytes = await aware.SavePP2(CollectorID, start, end, count, colorInstance.GetCurrent());
             stream.Write(bytes, 0, bytes.Length);
         }
         public async Task CopyReference(System.IO.Stream stream)
         {
             // Default dates and a count of -1 ask for the whole capture, with no range given.
-            var bytes = await ih.SavePP2(CollectorID, default(DateTime), default(DateTime), -1, colorInstance.GetCurrent());
+            var bytes = await aware.SavePP2(CollectorID, default(DateTime), default(DateTime), -1, colorInstance.GetCurrent());
             stream.Write(bytes, 0, bytes.Length);
         }
         /// <summary>
@@ -502,7 +502,7 @@ namespace CoreLib
         /// Returns the target's average latency over the time graph's visible span, and gives back
         /// that graph's period.
         /// </summary>
-        public float EnableEmulator(out TimeSpan period) { period = hy.TimeGraphPeriod; return collector.GetTargetHostAverageLatency(hy.TimeGraphLeftTime, hy.TimeGraphRightTime); }
+        public float EnableEmulator(out TimeSpan period) { period = ColumnQueue.TimeGraphPeriod; return collector.GetTargetHostAverageLatency(ColumnQueue.TimeGraphLeftTime, ColumnQueue.TimeGraphRightTime); }
         public Seldevel.Model.IRouteHostStats PublishEditor(int[] hostIDs, DateTime start, DateTime end)
         {
             // A null hostIDs array means stats for all hosts. The stat definitions are attached to
@@ -528,7 +528,7 @@ namespace CoreLib
             TraceGraphViewModel.FindXmlFile();
             TgvmCollection.UnregisterPlugin();
             if (HasCollector) {
-                var server = ih.GetCollectorByID(CollectorID); if (server != null) {
+                var server = aware.GetCollectorByID(CollectorID); if (server != null) {
                     server.TraceHopEvent -= UncheckPane;
                     server.HostHasAlertChanged -= ListOutline;
                     server.HostNameChanged -= DisableDatabase;
@@ -569,9 +569,9 @@ namespace CoreLib
             if (target == null) throw new Exception("Collector is null");
             if (target.GetStatus() == CollectorStatus.Uninitialized) { target.SetConfiguration(QuoteDrive()); target.SetTraceInterval(AllocateFile()); }
             else { NavigateControl(target.GetConfigurationID()); FindXmlFile(target.GetTraceInterval()); }
-            hy.IsLiveScrolling = true;
-            hy.InteractionMode = BitmapQueue.PackageCollection.colorInstance;
-            TestStore(target); TraceGraphViewModel.SaveTextFile(hy.FocusRightTime);
+            ColumnQueue.IsLiveScrolling = true;
+            ColumnQueue.InteractionMode = BitmapQueue.PackageCollection.TimeGraph;
+            TestStore(target); TraceGraphViewModel.SaveTextFile(ColumnQueue.FocusRightTime);
             TraceGraphViewModel.AllocateFile();
         }
         public void ToggleStream(int hostID) { collector.ReResolveDnsName(hostID); }

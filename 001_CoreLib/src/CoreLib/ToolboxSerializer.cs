@@ -26,127 +26,127 @@ namespace CoreLib
         /// under a PublishGroup key, and remove must pass the same key as add, or the handler stays
         /// subscribed.
         /// </summary>
-        public event CollectorStatusChangedEventHandler AggregationProcessStateChanged
+        public event TreeNodeTable AggregationProcessStateChanged
         {
             add { SubscribeEvent(value, RemotableProxyCore.PublishGroup(84067)); }
             remove { UnsubscribeEvent(value, RemotableProxyCore.PublishGroup(84067)); }
         }
 
-        public event SessionPersistenceUpdatedEventHandler SessionPersistenceUpdated
+        public event GroupSettings SessionPersistenceUpdated
         {
             add { SubscribeEvent(value, RemotableProxyCore.PublishGroup(84128)); }
             remove { UnsubscribeEvent(value, RemotableProxyCore.PublishGroup(84128)); }
         }
 
-        public event SquadListUpdatedEventHandler SquadListUpdated
+        public event DirectoryEditor SquadListUpdated
         {
             add { SubscribeEvent(value, RemotableProxyCore.PublishGroup(84179)); }
             remove { UnsubscribeEvent(value, RemotableProxyCore.PublishGroup(84179)); }
         }
 
-        public event SquadStartedRunningEventHandler SquadStartedRunning
+        public event StubManager SquadStartedRunning
         {
             add { SubscribeEvent(value, RemotableProxyCore.PublishGroup(84212)); }
             remove { UnsubscribeEvent(value, RemotableProxyCore.PublishGroup(84212)); }
         }
 
-        public event CollectorStatusEventHandler CollectionStatusEvent
+        public event CommandHelper CollectionStatusEvent
         {
             add { SubscribeEvent(value, RemotableProxyCore.PublishGroup(84251)); }
             remove { UnsubscribeEvent(value, RemotableProxyCore.PublishGroup(84251)); }
         }
 
-        public event FindXmlFileEventHandler FindXmlFile
+        public event FileConverter FindXmlFile
         {
             add { SubscribeEvent(value, RemotableProxyCore.PublishGroup(84294)); }
             remove { UnsubscribeEvent(value, RemotableProxyCore.PublishGroup(84294)); }
         }
 
-        public event SettingsChangedEventHandler SettingsChangedEvent
+        public event ProcessSite SettingsChangedEvent
         {
             add { SubscribeEvent(value, RemotableProxyCore.PublishGroup(84329)); }
             remove { UnsubscribeEvent(value, RemotableProxyCore.PublishGroup(84329)); }
         }
 
-        public event SummaryListUpdatedEventHandler SummaryListUpdated
+        public event NodeToken SummaryListUpdated
         {
             add { SubscribeEvent(value, RemotableProxyCore.PublishGroup(84370)); }
             remove { UnsubscribeEvent(value, RemotableProxyCore.PublishGroup(84370)); }
         }
 
-        public event MagnetoClientChangedEventHandler MagnetoClientChanged
+        public event ConditionManager MagnetoClientChanged
         {
             add { SubscribeEvent(value, RemotableProxyCore.PublishGroup(84407)); }
             remove { UnsubscribeEvent(value, RemotableProxyCore.PublishGroup(84407)); }
         }
 
-        public event MagnetoConnectionChangedEventHandler MagnetoConnectionChanged
+        public event DockingPaneType MagnetoConnectionChanged
         {
             add { SubscribeEvent(value, RemotableProxyCore.PublishGroup(84448)); }
             remove { UnsubscribeEvent(value, RemotableProxyCore.PublishGroup(84448)); }
         }
 
-        public event SentinelConnectionChangedEventHandler SentinelConnectionChanged
+        public event DriveOptions SentinelConnectionChanged
         {
             add { SubscribeEvent(value, RemotableProxyCore.PublishGroup(84497)); }
             remove { UnsubscribeEvent(value, RemotableProxyCore.PublishGroup(84497)); }
         }
 
-        public event MagnetoSentinelOnlineStatusChangedEventHandler MagnetoSentinelOnlineStatusChanged
+        public event AddinStack MagnetoSentinelOnlineStatusChanged
         {
             add { SubscribeEvent(value, RemotableProxyCore.PublishGroup(84548)); }
             remove { UnsubscribeEvent(value, RemotableProxyCore.PublishGroup(84548)); }
         }
 
-        public event SentinelOfflineNotificationEventHandler SentinelOfflineNotification
+        public event OptionsDictionary SentinelOfflineNotification
         {
             add { SubscribeEvent(value, RemotableProxyCore.PublishGroup(84617)); }
             remove { UnsubscribeEvent(value, RemotableProxyCore.PublishGroup(84617)); }
         }
 
-        public event MagHubProtocolConfiguredEventHandler MagHubProtocolConfigured
+        public event ViewList MagHubProtocolConfigured
         {
             add { SubscribeEvent(value, RemotableProxyCore.PublishGroup(84672)); }
             remove { UnsubscribeEvent(value, RemotableProxyCore.PublishGroup(84672)); }   
         }
 
-        public event MagnetoClientConnectionChangedEventHandler MagnetoClientConnectionChanged
+        public event PluginSettings MagnetoClientConnectionChanged
         {
             add { SubscribeEvent(value, RemotableProxyCore.PublishGroup(84721)); }
             remove { UnsubscribeEvent(value, RemotableProxyCore.PublishGroup(84721)); }
         }
 
-        public event SentinelClientConnectionChangedEventHandler SentinelClientConnectionChanged
+        public event DirectoryProvider SentinelClientConnectionChanged
         {
             add { SubscribeEvent(value, RemotableProxyCore.PublishGroup(84782)); }
             remove { UnsubscribeEvent(value, RemotableProxyCore.PublishGroup(84782)); }
         }
 
-        public event SentinelLndDeviceDataReceivedEventHandler SentinelLndDeviceDataReceived
+        public event AspectService SentinelLndDeviceDataReceived
         {
             add { SubscribeEvent(value, RemotableProxyCore.PublishGroup(84845)); }
             remove { UnsubscribeEvent(value, RemotableProxyCore.PublishGroup(84845)); }
         }
 
-        public event MagHubMessageNeedsDisplayedEventHandler MagHubMessageNeedsDisplayed
+        public event ToolboxInfo MagHubMessageNeedsDisplayed
         {
             add { SubscribeEvent(value, RemotableProxyCore.PublishGroup(84904)); }
             remove { UnsubscribeEvent(value, RemotableProxyCore.PublishGroup(84904)); }
         }
 
-        public event CloudConnectEnabledEventHandler CloudConnectEnabled
+        public event TemplateService CloudConnectEnabled
         {
             add { SubscribeEvent(value, RemotableProxyCore.PublishGroup(84959)); }
             remove { UnsubscribeEvent(value, RemotableProxyCore.PublishGroup(84959)); }
         }
 
-        public event AgentEnablementChangedEventHandler AgentEnablementChanged
+        public event TreeNodeType AgentEnablementChanged
         {
             add { SubscribeEvent(value, RemotableProxyCore.PublishGroup(84998)); }
             remove { UnsubscribeEvent(value, RemotableProxyCore.PublishGroup(84998)); }
         }
 
-        public event CloudConnectExceptionEventHandler CloudConnectExceptionEvent
+        public event DiskLayout CloudConnectExceptionEvent
         {
             add { SubscribeEvent(value, RemotableProxyCore.PublishGroup(85043)); }
             remove { UnsubscribeEvent(value, RemotableProxyCore.PublishGroup(85043)); }
@@ -228,7 +228,7 @@ namespace CoreLib
 
                     // Both handlers are attached before SetResult, so no waiting caller can get
                     // the proxy before it is wired up.
-                    proxy.SubscribeEventFirstCalled(RemotableProxyCore.PublishGroup(81875), new CollectorStatusEventHandler(args => proxy.UncheckMenu(args.NewStatus)));
+                    proxy.SubscribeEventFirstCalled(RemotableProxyCore.PublishGroup(81875), new CommandHelper(args => proxy.UncheckMenu(args.NewStatus)));
                     proxy.SubscribeEventFirstCalled(RemotableProxyCore.PublishGroup(73909), new Action(() => proxy.AttachMemory()));
                     tcs.SetResult(proxy);
                 }

@@ -16,9 +16,9 @@ internal sealed class WindowInvoker
 public interface WindowProvider
 {
     /// <summary>
-    /// Computes a float from an IconManager and a string.
+    /// Computes a float from an ColumnDef and a string.
     /// </summary>
-    float PublishGroup(IconManager colorInstance, string nextAddress);
+    float PublishGroup(ColumnDef colorInstance, string nextAddress);
 }
 
 /// <summary>

@@ -8,12 +8,12 @@ namespace CoreLib
     internal sealed class XmlFileResolver
     {
         /// <summary>
-        /// Length of the packet array as nuint, for example 0 for an empty array; a null array
+        /// Length of the packet array, for example 0 for an empty array; a null array
         /// throws.
         /// </summary>
-        internal static nuint PublishGroup(Seldevel.PacketGenerator.PacketInformation[] colorInstance)
+        internal static int PublishGroup(Seldevel.PacketGenerator.PacketInformation[] colorInstance)
         {
-            return (nuint)colorInstance.Length;
+            return colorInstance.Length;
         }
     }
 }

@@ -1,3 +1,4 @@
+using CoreLib;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -81,12 +82,12 @@ namespace Seldevel.Alerts
         /// <summary>
         /// This event occurs if a client-side action fires
         /// </summary>
-        public event Action<Alert, AlertAction, AlertCondition, ConditionState, bool, ITraceEventArgs> ClientAlertActionFired;
+        public event Action<Alert, AlertAction, AlertCondition, DatabaseTree, bool, ITraceEventArgs> ClientAlertActionFired;
 
         /// <summary>
         /// This event can occur for any action fired (client-side or not)
         /// </summary>
-        public event Action<Alert, AlertAction, AlertCondition, ConditionState, bool, ITraceEventArgs> AlertActionFired;
+        public event Action<Alert, AlertAction, AlertCondition, DatabaseTree, bool, ITraceEventArgs> AlertActionFired;
         
         /// <summary>
         /// This event occurs whenever there is an alert event log action
@@ -117,10 +118,10 @@ namespace Seldevel.Alerts
         /// </summary>
         private void HostEvents_TraceHop(Model.ITraceEventArgs args)
         {
-            HostEvents_TraceHop((TraceEventArgs)args);
+            HostEvents_TraceHop((StoreLoader)args);
         }
 
-        private void HostEvents_TraceHop(TraceEventArgs traceEventArgs)
+        private void HostEvents_TraceHop(StoreLoader traceEventArgs)
         {
             try
             {
@@ -136,7 +137,7 @@ namespace Seldevel.Alerts
 
                 // Nothing fires on the very first sample, or while the previous state is still the
                 // default, so the first real state never counts as a start or end transition.
-                if (prevState != default(ConditionState))
+                if (prevState != default(DatabaseTree))
                 {
                     foreach (var action in this.Actions)
                     {
@@ -144,19 +145,19 @@ namespace Seldevel.Alerts
                         // Only the first matching branch applies; "Each time" triggers fire on
                         // every sample in that state, while Start and End fire only on the sample
                         // where the state flips.
-                        if (action.StateTrigger == ConditionStateTrigger.EachTimeAlertConditionsFail && state == ConditionState.Fail)
+                        if (action.StateTrigger == ConditionStateTrigger.EachTimeAlertConditionsFail && state == DatabaseTree.rootNode)
                         {
                             performAction = true;
                         }
-                        else if (action.StateTrigger == ConditionStateTrigger.EachTimeAlertConditionsPass && state == ConditionState.Pass)
+                        else if (action.StateTrigger == ConditionStateTrigger.EachTimeAlertConditionsPass && state == DatabaseTree.nextAddress)
                         {
                             performAction = true;
                         }
-                        else if (action.StateTrigger == ConditionStateTrigger.WhenAlertConditionsStart && changed && state == ConditionState.Fail)
+                        else if (action.StateTrigger == ConditionStateTrigger.WhenAlertConditionsStart && changed && state == DatabaseTree.rootNode)
                         {
                             performAction = true;
                         }
-                        else if (action.StateTrigger == ConditionStateTrigger.WhenAlertConditionsEnd && changed && state == ConditionState.Pass)
+                        else if (action.StateTrigger == ConditionStateTrigger.WhenAlertConditionsEnd && changed && state == DatabaseTree.nextAddress)
                         {
                             performAction = true;
                         }
@@ -397,7 +398,7 @@ namespace Seldevel.Alerts
 
         protected abstract void PerformStop();
 
-        public abstract void PerformAction(ConditionState state, bool didChange, ITraceEventArgs traceEventArgs);
+        public abstract void PerformAction(DatabaseTree state, bool didChange, ITraceEventArgs traceEventArgs);
 
         public bool Started { get; private set; }
         
@@ -480,7 +481,7 @@ namespace Seldevel.Alerts
             };
         }
 
-        public virtual void StubPerformAction(ConditionState state, bool didChange, ITraceEventArgs traceEventArgs)
+        public virtual void StubPerformAction(DatabaseTree state, bool didChange, ITraceEventArgs traceEventArgs)
         {
 
         }
@@ -588,7 +589,7 @@ namespace Seldevel.Alerts
         public bool Started { get; private set; }
 
         [MetaUI.MetaSettingIgnore]
-        public ConditionState CurrentConditionState { get; set; }
+        public DatabaseTree CurrentConditionState { get; set; }
 
         public void Init(Alert alert, AlertConditionConfig config, Controller.ICollector collector, IHost host)
         {

@@ -286,9 +286,9 @@ namespace Seldevel.Alerts {
 		private void Alert_AlertActionFired(Alert alert, AlertAction action, AlertCondition condition, DatabaseTree state, bool conditionDidChange, ITraceEventArgs traceEventArgs) {
 			ConditionTriggeredState currentState;
 			if (state == DatabaseTree.rootNode) {
-				currentState = conditionDidChange ? ConditionTriggeredState.FailChanged : ConditionTriggeredState.Fail;
+				currentState = conditionDidChange ? ConditionTriggeredState.FailChanged : ConditionTriggeredState.FailUnchanged;
 			} else {
-				currentState = conditionDidChange ? ConditionTriggeredState.PassChanged : ConditionTriggeredState.Pass;
+				currentState = conditionDidChange ? ConditionTriggeredState.PassChanged : ConditionTriggeredState.PassUnchanged;
 			}
 			var alertLogType = new AlertLogEntry {
 				AlertID = alert.AlertID,

@@ -1,3 +1,4 @@
+using CoreLib;
 using MagHubClient;
 using Remoting;
 using System;
@@ -22,28 +23,28 @@ namespace Seldevel.Controller
 		/// The engine reports state changes to clients through these events rather than through
 		/// return values, so clients must subscribe to them to stay current.
 		/// </summary>
-		event CollectionStatusEvent CollectionStatusEvent;
-		event SettingsChangedEvent SettingsChangedEvent;
-		event SessionPersistenceUpdatedEvent SessionPersistenceUpdated;
-		event SquadListUpdatedEvent SquadListUpdated;
-		event SquadStartedRunningEvent SquadStartedRunning;
-		event SummaryListUpdatedEvent SummaryListUpdated;
-		event AggregationProcessStateChangedEvent AggregationProcessStateChanged;
-		event MagnetoClientChangedEvent MagnetoClientChanged;
-		event MagnetoConnectionChangedEvent MagnetoConnectionChanged;
-		event SentinelConnectionChangedEvent SentinelConnectionChanged;
-		event MagnetoSentinelOnlineStatusChangedEvent MagnetoSentinelOnlineStatusChanged;
-		event SentinelOfflineNotificationEvent SentinelOfflineNotification;
-		event MagHubProtocolConfiguredEvent MagHubProtocolConfigured;
-		event MagnetoClientConnectionChangedEvent MagnetoClientConnectionChanged;
-		event SentinelClientConnectionChangedEvent SentinelClientConnectionChanged;
-		event SentinelLndDeviceDataReceivedEvent SentinelLndDeviceDataReceived;
-		event MessageNeedsDisplayedEvent MagHubMessageNeedsDisplayed;
+		event CommandHelper CollectionStatusEvent;
+		event ProcessSite SettingsChangedEvent;
+		event GroupSettings SessionPersistenceUpdated;
+		event DirectoryEditor SquadListUpdated;
+		event StubManager SquadStartedRunning;
+		event NodeToken SummaryListUpdated;
+		event TreeNodeTable AggregationProcessStateChanged;
+		event ConditionManager MagnetoClientChanged;
+		event DockingPaneType MagnetoConnectionChanged;
+		event DriveOptions SentinelConnectionChanged;
+		event AddinStack MagnetoSentinelOnlineStatusChanged;
+		event OptionsDictionary SentinelOfflineNotification;
+		event ViewList MagHubProtocolConfigured;
+		event PluginSettings MagnetoClientConnectionChanged;
+		event DirectoryProvider SentinelClientConnectionChanged;
+		event AspectService SentinelLndDeviceDataReceived;
+		event ToolboxInfo MagHubMessageNeedsDisplayed;
 
-		event CloudConnectEnabledEvent CloudConnectEnabled;
-		event AgentEnablementChangedEvent AgentEnablementChanged;
+		event TemplateService CloudConnectEnabled;
+		event TreeNodeType AgentEnablementChanged;
 
-		event CloudConnectExceptionEvent CloudConnectExceptionEvent;
+		event DiskLayout CloudConnectExceptionEvent;
 		/// <summary>
 		/// Gives progress for the aggregation process; the AggregationProcessStateChanged event
 		/// signals when that state changes.
@@ -231,7 +232,7 @@ namespace Seldevel.Controller
 		/// <param name="wideFormat">Will generate a wide-table CSV instead of long list. Host will be columns, rows will be measurement per trace.</param>
 		/// <param name="dateFormat">C# Date Format string, passed on to Date.ToString(format).</param>
 		void SaveCsv(string collectorID, System.IO.Stream csvDataStream, bool wideFormat = false,
-			string dateFormat = "u", FocusRange focusRange = null);
+			string dateFormat = "u", ServerProvider focusRange = null);
 
 		/// <summary>
 		/// Closes any Ad Hoc session currently opened

@@ -11,14 +11,14 @@ namespace Seldevel.Model
 	[Contract(1)]
 	public interface ISummary : IDisposable
 	{
-		event TraceHopEvent TraceHopEvent;
-		event HostNameResolvedEvent HostNameResolved;
-		event TargetHostChanged TargetHostChanged;
-		event SummaryChanged SummaryChanged;
-		event SummaryRenamed SummaryRenamed;
-		event CollectorConfigurationChanged CollectorConfigurationChanged;
-		event CollectorStatusChanged CollectorStatusChanged;
-		event CollectorTraceIntervalChanged CollectorTraceIntervalChanged;
+		event AspectConverter TraceHopEvent;
+		event DiskFactory HostNameResolved;
+		event ProjectInvoker TargetHostChanged;
+		event ClientEventArgs SummaryChanged;
+		event DockingPaneConverter SummaryRenamed;
+		event DatabaseToken CollectorConfigurationChanged;
+		event EmulatorProvider CollectorStatusChanged;
+		event StreamDesigner CollectorTraceIntervalChanged;
 
 		[Member(1)]
 		string ContractID { get; set; }

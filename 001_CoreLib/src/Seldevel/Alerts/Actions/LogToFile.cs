@@ -1,3 +1,4 @@
+using CoreLib;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -110,7 +111,7 @@ namespace Seldevel.Alerts.Actions
                 // negative values are either lost or some other marker.
                 if (hop.Value >= 0)
                     dataSource.HopLatencies.Add(Math.Round(hop.Value, 2).ToString());
-                else if (LatencyValue.IsLost(hop.Value))
+                else if (DriveSet.QuoteDrive(hop.Value))
                     dataSource.HopLatencies.Add(RootContext.Lookup(5477));
                 else
                     dataSource.HopLatencies.Add(RootContext.Lookup(76793));
@@ -170,7 +171,7 @@ namespace Seldevel.Alerts.Actions
             return response.ToString();
         }
 
-        public override void PerformAction(IPingerEditor state, bool didChange, ITraceEventArgs traceEventArgs)
+        public override void PerformAction(DatabaseTree state, bool didChange, ITraceEventArgs traceEventArgs)
         {
             if (traceEventArgs.TraceComplete)
             {

@@ -1,3 +1,4 @@
+using CoreLib;
 using System;
 using Seldevel.Common;
 using Seldevel.Model;
@@ -31,7 +32,7 @@ namespace Seldevel.Alerts.Actions
         [Setting]
         public string SummaryID { get; set; }
 
-        public override void PerformAction(IPingerEditor state, bool didChange, ITraceEventArgs traceEventArgs)
+        public override void PerformAction(DatabaseTree state, bool didChange, ITraceEventArgs traceEventArgs)
         {
             // Set before the attempt so it stays in place on success; a ModifySummaryException
             // replaces it with its message.

@@ -1,3 +1,4 @@
+using CoreLib;
 using System;
 using Seldevel.Common;
 using Seldevel.Model;
@@ -37,7 +38,7 @@ namespace Seldevel.Alerts.Actions
             CheckHandlerSet();
         }
 
-        public override void PerformAction(IPingerEditor state, bool didChange, ITraceEventArgs traceEventArgs)
+        public override void PerformAction(DatabaseTree state, bool didChange, ITraceEventArgs traceEventArgs)
         {
             LastPerformResultDescription = RootContext.Lookup(96183) + SoundFile;
             DoPlay();

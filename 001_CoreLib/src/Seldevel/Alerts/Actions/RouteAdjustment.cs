@@ -1,3 +1,4 @@
+using CoreLib;
 using System;
 using Seldevel.Common;
 using Seldevel.Model;
@@ -32,7 +33,7 @@ namespace Seldevel.Alerts.Actions
             }
         }
 
-        public override void PerformAction(IPingerEditor state, bool didChange, ITraceEventArgs traceEventArgs)
+        public override void PerformAction(DatabaseTree state, bool didChange, ITraceEventArgs traceEventArgs)
         {
             // The trace date is converted to UTC so the timeline comment lines up with the UTC
             // time used by the test path.
@@ -55,7 +56,7 @@ namespace Seldevel.Alerts.Actions
 
         private void ToggleTraceFinalHop(DateTime timestamp)
         {
-            Collector.AdjustRoute(TraceFullRoute, new TimelineComment(timestamp, RootContext.Lookup(96356) + CommentContent));
+            Collector.AdjustRoute(TraceFullRoute, new OutlineDictionary(timestamp, RootContext.Lookup(96356) + CommentContent));
         }
     }
 }

@@ -1,3 +1,4 @@
+using CoreLib;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -103,7 +104,7 @@ namespace Seldevel.Alerts.Actions
             return response.ToString();
         }
 
-        public override void PerformAction(IPingerEditor state, bool didChange, ITraceEventArgs traceEventArgs)
+        public override void PerformAction(DatabaseTree state, bool didChange, ITraceEventArgs traceEventArgs)
         {
             if (traceEventArgs.TraceComplete)
             {

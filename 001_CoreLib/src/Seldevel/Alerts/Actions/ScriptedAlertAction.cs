@@ -1,3 +1,4 @@
+using CoreLib;
 using Jint;
 using System;
 using System.Dynamic;
@@ -16,19 +17,19 @@ namespace Seldevel.Alerts.Actions
         public ScriptedAlertAction()
         {
             // The script host is created once per action, and every call below reuses it.
-            Engine = new JavascriptHost(null, new Type[] { typeof(RootContext) }, false);
+            Engine = new IconHelper(null, new Type[] { typeof(RootContext) }, false);
         }
 
         [Setting()]
         public ExpandoObject Settings { get; set; }
 
         [MetaUI.MetaSettingIgnore]
-        public JavascriptHost Engine { get; private set; }
+        public IconHelper Engine { get; private set; }
 
         public override string TypeID => RootContext.Lookup(96600);
         public override string TypeName => RootContext.Lookup(96631);
 
-        public override void PerformAction(IPingerEditor state, bool didChange, ITraceEventArgs traceEventArgs)
+        public override void PerformAction(DatabaseTree state, bool didChange, ITraceEventArgs traceEventArgs)
         {
             try
             {

@@ -98,7 +98,7 @@ namespace Seldevel.Alerts.Conditions
                 // threshold triggers.
                 var latencyOverThreshold = TimeSpan.FromMilliseconds(period.TotalMilliseconds * (this.PercentOver / 100.0));
                 bool exceedsThreshold = (totalLatencyTime > latencyOverThreshold);
-                CurrentConditionState = exceedsThreshold ? ConditionTriggeredState.Trigger : ConditionTriggeredState.NoTrigger;
+                CurrentConditionState = exceedsThreshold ? DatabaseTree.rootNode : DatabaseTree.nextAddress;
             }
         }
     }

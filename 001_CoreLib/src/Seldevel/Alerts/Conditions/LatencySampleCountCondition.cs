@@ -67,7 +67,7 @@ namespace Seldevel.Alerts.Conditions
                                           return (samplesChecked < this.SamplesToExamine);
                                       }).Count();
 
-                CurrentConditionState = (samplesOver >= SamplesOver) ? ConditionTriggeredState.Trigger : ConditionTriggeredState.NoTrigger;
+                CurrentConditionState = (samplesOver >= SamplesOver) ? DatabaseTree.rootNode : DatabaseTree.nextAddress;
             }
         }
     }

@@ -42,7 +42,7 @@ namespace Seldevel.Alerts.Conditions
 
             lock (Collector.Entities)
             {
-                SampleSet set;
+                ProcessEditor set;
                 // Samples without a stored set for this exact timestamp are ignored.
                 if (!Collector.Entities.SampleSets.TryGetValue(timeStamp, out set))
                 {
@@ -66,8 +66,8 @@ namespace Seldevel.Alerts.Conditions
                             {
                                 if (routeMask != null)
                                 {
-                                    this.CurrentConditionState = routeMask.IsIPInMask(kvp.Value.IPAddress) ? ConditionTriggeredState.NoTrigger : ConditionTriggeredState.Trigger;
-                                    if (this.CurrentConditionState == ConditionTriggeredState.Trigger)
+                                    this.CurrentConditionState = routeMask.IsIPInMask(kvp.Value.IPAddress) ? DatabaseTree.nextAddress : DatabaseTree.rootNode;
+                                    if (this.CurrentConditionState == DatabaseTree.rootNode)
                                     {
                                         // The baseline moves to the new route only on a trigger or
                                         // when the route is unchanged; a changed route whose new
@@ -79,17 +79,17 @@ namespace Seldevel.Alerts.Conditions
                                 else
                                 {
                                     this.PreviousRoute = set.RouteID;
-                                    this.CurrentConditionState = ConditionTriggeredState.Trigger;
+                                    this.CurrentConditionState = DatabaseTree.rootNode;
                                     return;
                                 }
                             }
                         }
-                        this.CurrentConditionState = ConditionTriggeredState.NoTrigger;
+                        this.CurrentConditionState = DatabaseTree.nextAddress;
                         return;
                     }
                 }
 
-                this.CurrentConditionState = ConditionTriggeredState.NoTrigger;
+                this.CurrentConditionState = DatabaseTree.nextAddress;
                 this.PreviousRoute = set.RouteID;
             }
         }

@@ -47,7 +47,7 @@ namespace Seldevel.Alerts.Conditions
 
             lock (Collector.Entities)
             {
-                SampleSet set;
+                ProcessEditor set;
                 if (!Collector.Entities.SampleSets.TryGetValue(timeStamp, out set))
                 {
                     return;
@@ -63,12 +63,12 @@ namespace Seldevel.Alerts.Conditions
                 if (mask != null)
                 {
                     this.CurrentConditionState = set.RouteID.Hosts.Any(s => mask.IsIPInMask(s.Value.IPAddress) || s.Value.IPAddress.Equals(IPForAlert))
-                                                     ? ConditionTriggeredState.Trigger : ConditionTriggeredState.NoTrigger;
+                                                     ? DatabaseTree.rootNode : DatabaseTree.nextAddress;
                 }
                 else
                 {
                     this.CurrentConditionState = set.RouteID.Hosts.Any(s => s.Value.IPAddress.Equals(IPForAlert))
-                                                     ? ConditionTriggeredState.Trigger : ConditionTriggeredState.NoTrigger;
+                                                     ? DatabaseTree.rootNode : DatabaseTree.nextAddress;
                 }
             }
         }
