@@ -28,7 +28,7 @@ namespace IxdaRex
                 new CoreLib.Assembly
                 {
                     // Times are relative to UtcNow, so the sessions always look 5 and 10 days old.
-                    PersistenceMode = SessionPersistenceMode.Persisted,
+                    PersistenceMode = SessionPersistenceMode.PersistLocally,
                     TargetDescription = "Him supposing resolution for far how she continuing and influence",
                     TargetIP = IPAddress.Parse("203.0.113.56"),
                     StartTime = DateTime.UtcNow.AddDays(-5),
@@ -38,7 +38,7 @@ namespace IxdaRex
                 },
                 new CoreLib.Assembly
                 {
-                    PersistenceMode = SessionPersistenceMode.Ephemeral,
+                    PersistenceMode = SessionPersistenceMode.AdHoc,
                     TargetDescription = "Near that we first walk up her so",
                     TargetIP = IPAddress.Parse("74.125.21.56"),
                     StartTime = DateTime.UtcNow.AddDays(-10),

@@ -3,7 +3,6 @@ using Seldevel;
 using Seldevel.Model;
 using Seldevel.Settings;
 using NGraphics;
-using Polenter.Serialization;
 using MetaUI;
 using Utils;
 using System.Linq.Expressions;

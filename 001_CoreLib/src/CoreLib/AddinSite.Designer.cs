@@ -2,6 +2,6 @@ namespace CoreLib
 {
     internal sealed class AddinSite
     {
-        internal static ConfigList colorInstance;
+        internal static DeviceInfo colorInstance;
     }
 }

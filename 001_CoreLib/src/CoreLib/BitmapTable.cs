@@ -4,7 +4,6 @@ using Seldevel;
 using Seldevel.Controller;
 using Seldevel.Model;
 using NGraphics;
-using Polenter.Serialization;
 using System.Linq;
 using Newtonsoft.Json;
 

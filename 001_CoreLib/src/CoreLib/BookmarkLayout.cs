@@ -148,7 +148,7 @@ namespace CoreLib
 
                     //Find the hop where the target responded in an outstanding trace
                     foreach (KeyValuePair<DateTime, ConditionFactory> kvp in _tracesBeingProcessed) {
-                        if (kvp.Value.FindXmlFile) {
+                        if (kvp.Value.FinalDestinationHopFound) {
                             // An outstanding trace already knows the hop where the target
                             // answered, so probing stops one hop past it. For example, a target at
                             // hop 7 gives 8 packets, hops 0 to 7.
@@ -179,16 +179,16 @@ namespace CoreLib
                         {
                             // Nothing is known yet, so use the maximum hop count plus one slot for
                             // hop 0, the target probe.
-                            hopsToTrace = ConditionFactory.colorInstance + 1;
+                            hopsToTrace = ConditionFactory.MaxHops + 1;
                         }
                     }
 
                     //if we're not collecting extra data, only trace to where the most recently completed traces ended OR
                     //send it to a new route/start going hop by hop
-                    hopsToTrace = userDataCollection ? 1 : _lastTraceWasFinalHopOnly ? ConditionFactory.colorInstance + 1 : Math.Min(hopsToTrace, ConditionFactory.colorInstance + 1);
+                    hopsToTrace = userDataCollection ? 1 : _lastTraceWasFinalHopOnly ? ConditionFactory.MaxHops + 1 : Math.Min(hopsToTrace, ConditionFactory.MaxHops + 1);
 
                     //tracing the full route length means the hop count is calculated automatically
-                    autoCalcHopsToTrace = !userDataCollection && hopsToTrace == ConditionFactory.colorInstance + 1;
+                    autoCalcHopsToTrace = !userDataCollection && hopsToTrace == ConditionFactory.MaxHops + 1;
 
                     //find the lastTrace
                     if (activeRoute == null) {
@@ -277,7 +277,7 @@ namespace CoreLib
                 Callback = DisableDatabase,
                 CollectorID = _collectorID,
                 TraceInterval = _getTraceInterval(),
-                MostRecentHopCount = ConditionFactory.colorInstance,
+                MostRecentHopCount = ConditionFactory.MaxHops,
                 When = QueueProvider.PublishGroup(),
                 ForcePausedTreshold = (ClientConverter.PublishGroup(DateTime.UtcNow, TimeSpan.FromMilliseconds(_getTraceInterval().TotalMilliseconds * 3)))
             };
@@ -294,16 +294,16 @@ namespace CoreLib
             for (ushort hop = 1; hop < endHop && hop < DiskEditor.PublishGroup(trace.Results); hop++)
             {
                 if (trace.Results[hop] == null) continue;
-                if (!DriveSet.NavigateControl(trace.Results[hop].crg)) continue;
-                if (!trace.UncheckPane.ContainsKey(hop) || DriveSet.DisableDatabase(trace.UncheckPane[hop]))
+                if (!DriveSet.NavigateControl(trace.Results[hop].LatestRoundTripTime)) continue;
+                if (!trace.Settings.ContainsKey(hop) || DriveSet.DisableDatabase(trace.Settings[hop]))
                 {
-                    if (!trace.QuoteBookmark.Hosts.HasHostAtHop(hop))
+                    if (!trace.SessionSettings.Hosts.HasHostAtHop(hop))
                     {
-                        trace.QuoteBookmark.Hosts.Set(hop, _hosts.EmptyHost); //add empty host to preserve hop ordering
-                        trace.CloseComponent();
+                        trace.SessionSettings.Hosts.Set(hop, _hosts.EmptyHost); //add empty host to preserve hop ordering
+                        trace.Close();
                     }
 
-                    trace.UncheckPane[hop] = trace.Results[hop].crg;
+                    trace.Settings[hop] = trace.Results[hop].LatestRoundTripTime;
 
                     if (list == null)
                     {
@@ -360,13 +360,13 @@ namespace CoreLib
                     // add the result of the packet to our list
                     if (packet.IsTargetProbe) {
                         traceWrapper.Results[0] = new ConditionFactory.SolutionFactory {
-                                colorInstance = packet.ReplyAddress,
+                                IpAddress = packet.ReplyAddress,
                                 crg = packet.Latency
                         };
 
                     } else if (DiskEditor.PublishGroup(traceWrapper.Results) > packet.Hop) {
                         traceWrapper.Results[packet.Hop] = new ConditionFactory.SolutionFactory {
-                                colorInstance = packet.ReplyAddress,
+                                IpAddress = packet.ReplyAddress,
                                 crg = packet.Latency
                         };
                     } else {
@@ -380,10 +380,10 @@ namespace CoreLib
                         // set flag if packet was the ProbeTarget
                         traceWrapper.TargetProbeResult = packet.IsTargetIP ? packet.Latency : DriveSet.avd;
 
-                        if (traceWrapper.FindXmlFile)
+                        if (traceWrapper.FinalDestinationHopFound)
                         {
                             //if we found where the target responds, update the route now (will be ahead of when we receive the final response from the target though)
-                            traceWrapper.UncheckPane[traceWrapper.TargetPositioningHop] = traceWrapper.TargetProbeResult;
+                            traceWrapper.Settings[traceWrapper.TargetPositioningHop] = traceWrapper.TargetProbeResult;
                             // The hop update is published for the known target hop rather than hop
                             // 0.
                             closeHop = traceWrapper.TargetPositioningHop;
@@ -400,15 +400,15 @@ namespace CoreLib
                     {
                         // Timeouts at or before the final hop become EmptyHost placeholders.
                         // Timeouts past it are not published.
-                        if (packet.Hop <= traceWrapper.PublishGroup)
+                        if (packet.Hop <= traceWrapper.FinalDestinationHopIndex)
                         {
                             // hops which never responded become an EmptyHost in our results (but only when they come from before the final hop)
-                            if (!traceWrapper.QuoteBookmark.Hosts.HasHostAtHop(packet.Hop))
+                            if (!traceWrapper.SessionSettings.Hosts.HasHostAtHop(packet.Hop))
                             {
-                                traceWrapper.QuoteBookmark.Hosts.Set(packet.Hop, _hosts.EmptyHost);
-                                traceWrapper.CloseComponent();
+                                traceWrapper.SessionSettings.Hosts.Set(packet.Hop, _hosts.EmptyHost);
+                                traceWrapper.Close();
                             }
-                            traceWrapper.UncheckPane[packet.Hop] = packet.Latency;
+                            traceWrapper.Settings[packet.Hop] = packet.Latency;
                         }
                         else
                         {
@@ -418,10 +418,10 @@ namespace CoreLib
                     }
                     else
                     {
-                        if (packet.Hop == traceWrapper.PublishGroup) {
+                        if (packet.Hop == traceWrapper.FinalDestinationHopIndex) {
                                 // Reaching the final hop refreshes any earlier hops whose latency
                                 // is still unset.
-                                RefreshHops(traceWrapper, traceWrapper.PublishGroup, ref refreshList);
+                                RefreshHops(traceWrapper, traceWrapper.FinalDestinationHopIndex, ref refreshList);
                         }
 
                         if (packet.IsTargetIP) {
@@ -429,7 +429,7 @@ namespace CoreLib
                             // reply does not set the target position.
                             for (int i = 1; i < DiskEditor.PublishGroup(traceWrapper.Results); i++) {
                                 if (traceWrapper.Results[i] != null &&
-                                    traceWrapper.Results[i].colorInstance.Equals(packet.TargetAddress)) {
+                                    traceWrapper.Results[i].IpAddress.Equals(packet.TargetAddress)) {
                                     if (i < packet.Hop) {
                                         traceIsCompleted = false;
                                         break;
@@ -444,29 +444,29 @@ namespace CoreLib
                                 traceWrapper.TargetPositioningHop = packet.Hop;
                                 traceWrapper.Trace.TargetPositionerResponded = true;
 
-                                traceWrapper.QuoteBookmark.Hosts[packet.Hop] = _hosts.TargetHost;
-                                traceWrapper.QuoteBookmark.Hosts.RemoveHostsNotAtHop(_hosts.TargetHost, packet.Hop);
+                                traceWrapper.SessionSettings.Hosts[packet.Hop] = _hosts.TargetHost;
+                                traceWrapper.SessionSettings.Hosts.RemoveHostsNotAtHop(_hosts.TargetHost, packet.Hop);
                                 // The route ends at the target. Duplicates of the target at other
                                 // hops are removed and nothing after it is kept.
-                                traceWrapper.QuoteBookmark.Hosts.ShortenToHop(packet.Hop);
+                                traceWrapper.SessionSettings.Hosts.ShortenToHop(packet.Hop);
                                 if (traceWrapper.DoingRouteDiscovery) {
                                         UpdateTargetPositioningHop(traceWrapper);
                                 }
-                                traceWrapper.CloseComponent();
+                                traceWrapper.Close();
 
-                                if (!traceWrapper.DisableDatabase) {
+                                if (!traceWrapper.FinalDestinationHopProbeResultRequired) {
                                     traceIsCompleted = false;
                                 } else {
-                                    traceWrapper.UncheckPane[packet.Hop] = traceWrapper.TargetProbeResult;
+                                    traceWrapper.Settings[packet.Hop] = traceWrapper.TargetProbeResult;
                                 }
                             }
 
                         } else {
                             // keep the host at this hop if it matches the reply address, otherwise look for a better matching route or host
-                            if (traceWrapper.QuoteBookmark.Hosts.HasHostAtHop(packet.Hop) && traceWrapper.QuoteBookmark.Hosts[packet.Hop].NavigateControl(packet.ReplyAddress)) {
-                                traceWrapper.UncheckPane[packet.Hop] = packet.Latency;
+                            if (traceWrapper.SessionSettings.Hosts.HasHostAtHop(packet.Hop) && traceWrapper.SessionSettings.Hosts[packet.Hop].NavigateControl(packet.ReplyAddress)) {
+                                traceWrapper.Settings[packet.Hop] = packet.Latency;
                             } else {
-                                RouteHosts updatedRouteHosts = traceWrapper.QuoteBookmark.Hosts.Copy();
+                                RouteHosts updatedRouteHosts = traceWrapper.SessionSettings.Hosts.Copy();
                                 // A trial host for this reply, used only to look for a recent
                                 // route that fits better. It is never stored unless that route is
                                 // adopted.
@@ -474,19 +474,19 @@ namespace CoreLib
                                 ActivityConverter bestMatch = FindBestMatchingRoute(updatedRouteHosts);
                                 if (bestMatch != null && !userDataCollection) {
                                     traceWrapper.Trace.PublishGroup = ActivityConverter.QuoteDrive(bestMatch);
-                                    traceWrapper.CloseComponent();
+                                    traceWrapper.Close();
                                 }
                                 // The adopted route already holds the reply address at this hop,
                                 // so no new host needs to be looked up.
-                                if (bestMatch != null && traceWrapper.QuoteBookmark.Hosts.TryGetHost(packet.Hop, out ViewScope bestMatchHost) && bestMatchHost.NavigateControl(packet.ReplyAddress)) {
-                                    traceWrapper.UncheckPane[packet.Hop] = packet.Latency;
+                                if (bestMatch != null && traceWrapper.SessionSettings.Hosts.TryGetHost(packet.Hop, out ViewScope bestMatchHost) && bestMatchHost.NavigateControl(packet.ReplyAddress)) {
+                                    traceWrapper.Settings[packet.Hop] = packet.Latency;
                                 } else {
-                                    List<ViewScope> hostsWithMatchingIP = traceWrapper.ClearMenuItem(packet.ReplyAddress);
+                                    List<ViewScope> hostsWithMatchingIP = traceWrapper.GetHops(packet.ReplyAddress);
                                     ViewScope host = _hosts.GetOrAddHost(_routeDatabaseInterface, String.Empty, packet.ReplyAddress, string.Empty, hostsWithMatchingIP);
-                                    traceWrapper.QuoteBookmark.Hosts[packet.Hop] = host;
-                                    traceWrapper.QuoteBookmark.Hosts.RemoveHostsNotAtHop(host, packet.Hop);
-                                    traceWrapper.UncheckPane[packet.Hop] = packet.Latency;
-                                    traceWrapper.CloseComponent();
+                                    traceWrapper.SessionSettings.Hosts[packet.Hop] = host;
+                                    traceWrapper.SessionSettings.Hosts.RemoveHostsNotAtHop(host, packet.Hop);
+                                    traceWrapper.Settings[packet.Hop] = packet.Latency;
+                                    traceWrapper.Close();
                                 }
                             }
                         }
@@ -496,21 +496,21 @@ namespace CoreLib
                     PropagateHopResult(traceWrapper, packet);
 
                     //see if we've completed the route and if it's a valid route to save
-                    if (traceWrapper.NavigateControl) {
+                    if (traceWrapper.Finished) {
                         // Extend only when the target position is unknown, extension is allowed,
                         // and the route does not already end at the target.
-                        bool extendTrace = !traceWrapper.FindXmlFile && !traceWrapper.QuoteDrive && traceWrapper.QuoteBookmark.Hosts.LastHost != _hosts.TargetHost;
+                        bool extendTrace = !traceWrapper.FinalDestinationHopFound && !traceWrapper.DestinationUnreachable && traceWrapper.SessionSettings.Hosts.LastHost != _hosts.TargetHost;
                     
                         // The target probe got no usable reply; a route not seen recently is
                         // extended to find more hops.
-                        if (!extendTrace && !DriveSet.NavigateControl(traceWrapper.TargetProbeResult) && !traceWrapper.FindXmlFile)
+                        if (!extendTrace && !DriveSet.NavigateControl(traceWrapper.TargetProbeResult) && !traceWrapper.FinalDestinationHopFound)
                         {
                             //route differs from the matching route and from all recent routes
-                            bool? hasSameHosts = traceWrapper.MatchingRoute?.Hosts.HasSameHosts(traceWrapper.QuoteBookmark.Hosts);
+                            bool? hasSameHosts = traceWrapper.MatchingRoute?.Hosts.HasSameHosts(traceWrapper.SessionSettings.Hosts);
                             bool unknownRoute = !hasSameHosts.GetValueOrDefault()
-                                && FindBestMatchingRoute(traceWrapper.QuoteBookmark.Hosts) == null;
+                                && FindBestMatchingRoute(traceWrapper.SessionSettings.Hosts) == null;
 
-                            if (unknownRoute && !traceWrapper.QuoteDrive)
+                            if (unknownRoute && !traceWrapper.DestinationUnreachable)
                             {
                                 extendTrace = true;
                             }
@@ -525,9 +525,9 @@ namespace CoreLib
                                     List<ProcessEditor> outstandingTraces = GetPreviousTraces(traceWrapper.Trace.TraceDatime, 4);
                                     //if the previous traces took the same route without reaching the target, trace further
                                     if (outstandingTraces.Count >= 4 && outstandingTraces.All(
-                                        t => t.PublishGroup.Hosts.HasSameHosts(traceWrapper.QuoteBookmark.Hosts) && !t.TargetPositionerResponded))
+                                        t => t.PublishGroup.Hosts.HasSameHosts(traceWrapper.SessionSettings.Hosts) && !t.TargetPositionerResponded))
                                     {
-                                        if (!traceWrapper.QuoteDrive)
+                                        if (!traceWrapper.DestinationUnreachable)
                                         {
                                             _lastDeferredTrace = traceWrapper.Trace.TraceDatime;
                                             extendTrace = true;
@@ -545,17 +545,17 @@ namespace CoreLib
                         }
 
                         //trace further when the route still needs more hops
-                        if (extendTrace && DiskEditor.PublishGroup(traceWrapper.Results) < ConditionFactory.colorInstance && !userDataCollection) {
+                        if (extendTrace && DiskEditor.PublishGroup(traceWrapper.Results) < ConditionFactory.MaxHops && !userDataCollection) {
 
                             //check and remove the target even if it is marked as responsive and try to hop to another target
-                            if (traceWrapper.QuoteBookmark.Hosts.LastHost == _hosts.TargetHost) {
-                                traceWrapper.QuoteBookmark.Hosts.Remove(traceWrapper.QuoteBookmark.Hosts.LastHopNumber);
+                            if (traceWrapper.SessionSettings.Hosts.LastHost == _hosts.TargetHost) {
+                                traceWrapper.SessionSettings.Hosts.Remove(traceWrapper.SessionSettings.Hosts.LastHopNumber);
                             }
 
                             // Sends at most 5 extra hops per extension, never past the maximum.
                             // For example, with a maximum of 30 and 28 results, it sends 3 extra
                             // hops.
-                            int hopsToTrace = Math.Min(5, ConditionFactory.colorInstance - DiskEditor.PublishGroup(traceWrapper.Results) + 1);
+                            int hopsToTrace = Math.Min(5, ConditionFactory.MaxHops - DiskEditor.PublishGroup(traceWrapper.Results) + 1);
                             
                             CollectorSettings collectorSettings = _getCollectorSettings();
                             PacketInformation[] avoidTargettingPackets = PartitionDesigner.PublishGroup(hopsToTrace);
@@ -568,7 +568,7 @@ namespace CoreLib
 
                             // The wrapper is grown before the packets are queued, so their replies
                             // fall inside Results.
-                            traceWrapper.UnregisterPlugin(hopsToTrace);
+                            traceWrapper.ResizeHopsArray(hopsToTrace);
                             _collectorDatabaseInterface.FindAssistant(avoidTargettingPackets);
                         }
                         else
@@ -576,40 +576,40 @@ namespace CoreLib
                             // No hop answered as the target, so the target is placed just after
                             // the last known host, or at the last host if that is already the
                             // target.
-                            if (!traceWrapper.FindXmlFile)
+                            if (!traceWrapper.FinalDestinationHopFound)
                             {
                                 traceWrapper.Trace.TargetPositionerResponded = false;
                                 ushort targetHopIndex;
-                                if (traceWrapper.QuoteBookmark.Hosts.LastHost == _hosts.TargetHost)
+                                if (traceWrapper.SessionSettings.Hosts.LastHost == _hosts.TargetHost)
                                 {
-                                    targetHopIndex = traceWrapper.QuoteBookmark.Hosts.LastHopNumber;
+                                    targetHopIndex = traceWrapper.SessionSettings.Hosts.LastHopNumber;
                                 }
                                 else
                                 {
-                                    targetHopIndex = (ushort)(traceWrapper.QuoteBookmark.Hosts.LastHopNumber + 1);
-                                    traceWrapper.QuoteBookmark.Hosts.Set(targetHopIndex, _hosts.TargetHost);
-                                    traceWrapper.CloseComponent();
+                                    targetHopIndex = (ushort)(traceWrapper.SessionSettings.Hosts.LastHopNumber + 1);
+                                    traceWrapper.SessionSettings.Hosts.Set(targetHopIndex, _hosts.TargetHost);
+                                    traceWrapper.Close();
                                 }
 
-                                traceWrapper.UncheckPane[targetHopIndex] = traceWrapper.TargetProbeResult;
+                                traceWrapper.Settings[targetHopIndex] = traceWrapper.TargetProbeResult;
                                 traceWrapper.TargetPositioningHop = targetHopIndex;
                                 closeHop = targetHopIndex;
                                 traceIsCompleted = true;
                             }
 
-                            traceWrapper.QuoteBookmark.Hosts.FixDuplicateOrdering();
+                            traceWrapper.SessionSettings.Hosts.FixDuplicateOrdering();
                             RefreshHops(traceWrapper, traceWrapper.TargetPositioningHop, ref refreshList);
                             
                             //Keep matching traces
-                            ActivityConverter bestMatch = FindBestMatchingRoute(traceWrapper.QuoteBookmark.Hosts);
+                            ActivityConverter bestMatch = FindBestMatchingRoute(traceWrapper.SessionSettings.Hosts);
                             if (bestMatch != null && !userDataCollection) {
                                 traceWrapper.Trace.PublishGroup = ActivityConverter.QuoteDrive(bestMatch);
-                                traceWrapper.CloseComponent();
+                                traceWrapper.Close();
                             }
 
                             // Stores the route, reusing an existing one where possible;
                             // fullRouteMatch tells whether a new route was created.
-                            ActivityConverter route = _config.Routes.CloseComponent(traceWrapper.QuoteBookmark, out bool fullRouteMatch);
+                            ActivityConverter route = _config.Routes.CloseComponent(traceWrapper.SessionSettings, out bool fullRouteMatch);
                             traceWrapper.CreatedNewRoute = !fullRouteMatch;
 
                             // do this on this thread as we're manipulating the Route collection below
@@ -652,7 +652,7 @@ namespace CoreLib
             // Sends the target hop to the collector database and applies it to the wrapper.
             ushort MostHostsAtAHop = trace.TargetPositioningHop;
             _collectorDatabaseInterface.QuoteDrive(_collectorID, trace.Trace.TraceDatime, MostHostsAtAHop);
-            trace.FindAssistant(MostHostsAtAHop);
+            trace.MoreHops(MostHostsAtAHop);
         }
 
         // Finds the recent route that matches the given hosts and has the most responsive hosts.
@@ -751,13 +751,13 @@ namespace CoreLib
 
                 if (packet.IsTimeoutOrNotParticipating)
                 {
-                    if (!updateTrace.QuoteBookmark.Hosts.HasHostAtHop(packet.Hop))
+                    if (!updateTrace.SessionSettings.Hosts.HasHostAtHop(packet.Hop))
                     {
                         // Timeouts become placeholders only before the other trace's final hop.
-                        if (updateTrace.PublishGroup > packet.Hop)
+                        if (updateTrace.FinalDestinationHopIndex > packet.Hop)
                         {
-                            updateTrace.QuoteBookmark.Hosts[packet.Hop] = _hosts.EmptyHost;
-                            updateTrace.CloseComponent();
+                            updateTrace.SessionSettings.Hosts[packet.Hop] = _hosts.EmptyHost;
+                            updateTrace.Close();
                         }
                         continue;
                     }
@@ -765,7 +765,7 @@ namespace CoreLib
 
                 //check if the hosts we're bulk updating match the hosts on the trace that was updated
                 bool foundMatchingHosts = true;
-                foreach (KeyValuePair<ushort, ViewScope> kvp in updateTrace.QuoteBookmark.Hosts)
+                foreach (KeyValuePair<ushort, ViewScope> kvp in updateTrace.SessionSettings.Hosts)
                 {
                     if (kvp.Key == packet.Hop && packet.IsTimeoutOrNotParticipating)
                     {
@@ -773,7 +773,7 @@ namespace CoreLib
                         foundMatchingHosts = false;
                         break;
                     }
-                    if (trace.QuoteBookmark.Hosts.TryGetHost(kvp.Key, out ViewScope host))
+                    if (trace.SessionSettings.Hosts.TryGetHost(kvp.Key, out ViewScope host))
                     {
                         if (host != kvp.Value)
                         {
@@ -786,20 +786,20 @@ namespace CoreLib
                             }
                         }
                     }
-                } // foreach (KeyValuePair<ushort, ViewScope> kvp in updateTrace.QuoteBookmark.Hosts)
+                } // foreach (KeyValuePair<ushort, ViewScope> kvp in updateTrace.SessionSettings.Hosts)
 
                 if (foundMatchingHosts)
                 {
-                    if (!updateTrace.QuoteBookmark.Hosts.HasHostAtHop(packet.Hop) || updateTrace.QuoteBookmark.Hosts[packet.Hop] == null ||
-                        !updateTrace.QuoteBookmark.Hosts[packet.Hop].NavigateControl(packet.ReplyAddress))
+                    if (!updateTrace.SessionSettings.Hosts.HasHostAtHop(packet.Hop) || updateTrace.SessionSettings.Hosts[packet.Hop] == null ||
+                        !updateTrace.SessionSettings.Hosts[packet.Hop].NavigateControl(packet.ReplyAddress))
                     {
-                        List<ViewScope> hostsWithMatchingIP = updateTrace.ClearMenuItem(packet.ReplyAddress);
+                        List<ViewScope> hostsWithMatchingIP = updateTrace.GetHops(packet.ReplyAddress);
                         ViewScope host = _hosts.GetOrAddHost(_routeDatabaseInterface, string.Empty, packet.ReplyAddress, string.Empty, hostsWithMatchingIP);
-                        updateTrace.QuoteBookmark.Hosts[packet.Hop] = host;
-                        updateTrace.CloseComponent();
+                        updateTrace.SessionSettings.Hosts[packet.Hop] = host;
+                        updateTrace.Close();
 
-                        updateTrace.QuoteBookmark.Hosts.RemoveHostsNotAtHop(host, packet.Hop);
-                        updateTrace.CloseComponent();
+                        updateTrace.SessionSettings.Hosts.RemoveHostsNotAtHop(host, packet.Hop);
+                        updateTrace.Close();
                     }
                 } // if (foundMatchingHosts)
             }

@@ -7,6 +7,6 @@ namespace CoreLib
     /// <summary>
     /// Returns null for elements that are not buttons.
     /// </summary>
-    internal static AngleSharp.Dom.Html.IHtmlButtonElement PublishGroup(Object colorInstance) => colorInstance as AngleSharp.Dom.Html.IHtmlButtonElement;
+    internal static AngleSharp.Html.Dom.IHtmlButtonElement PublishGroup(Object colorInstance) => colorInstance as AngleSharp.Html.Dom.IHtmlButtonElement;
   }
 }

@@ -1,7 +1,6 @@
 using System;
 using AngleSharp.Attributes;
-using AngleSharp.Dom.Html;
-using AngleSharp.Services;
+using AngleSharp.Html.Dom;
 
 namespace CoreLib
 {
@@ -10,6 +9,6 @@ namespace CoreLib
     /// <summary>
     /// Returns null for non-HTML nodes such as text nodes.
     /// </summary>
-    internal static AngleSharp.Dom.Html.IHtmlElement PublishGroup(Object colorInstance) => colorInstance as AngleSharp.Dom.Html.IHtmlElement;
+    internal static AngleSharp.Html.Dom.IHtmlElement PublishGroup(Object colorInstance) => colorInstance as AngleSharp.Html.Dom.IHtmlElement;
   }
 }

@@ -14,7 +14,7 @@ namespace CoreLib {
 
         #region -- Properties -------------------------------------------------
         public ComponentSettings Type { get; set; }
-        public ConfigList Item { get; set; }
+        public DeviceInfo Item { get; set; }
         public int Index { get; set; }
         public long SentinelID { get; set; }
         #endregion

@@ -27,7 +27,7 @@ namespace CoreLib
                 // The model is written before any session data, so it reflects the state at the
                 // moment of saving.
                 var modelJson = Seldevel.ViewModel.WorkspaceState.Create(pp2, legacyConfiguration).ToJson();
-                archive.AddEntry(Seldevel.Data.GuidMenu.PacketCaption14, modelJson);
+                archive.AddFile(Seldevel.Data.GuidMenu.PacketCaption14, modelJson);
 
                 var allSessionData = coreLibrary.GetCollectorSessionData();
                 cancellationToken?.ThrowIfCancellationRequested();
@@ -38,7 +38,7 @@ namespace CoreLib
                     cancellationToken?.ThrowIfCancellationRequested();
                     // Default dates and -1 are passed for every collector's session data.
                     var topLevelCapsule = await coreLibrary.SavePP2(elem.CollectorID, default(DateTime), default(DateTime), -1, license);
-                    archive.AddEntry(string.Concat(elem.SessionID, Seldevel.Data.GuidMenu.PacketCaption16), topLevelCapsule);
+                    archive.AddFile(string.Concat(elem.SessionID, Seldevel.Data.GuidMenu.PacketCaption16), topLevelCapsule);
                 }
             }
         }

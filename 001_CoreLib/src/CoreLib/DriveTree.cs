@@ -1,5 +1,5 @@
 using System;
-using AngleSharp.Dom.Html;
+using AngleSharp.Html.Dom;
 
 namespace CoreLib
 {

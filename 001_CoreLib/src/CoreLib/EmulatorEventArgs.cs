@@ -1,11 +1,11 @@
 using ScreenResources;
-using AngleSharp.Dom.Html;
+using AngleSharp.Html.Dom;
 
 namespace CoreLib
 {
     internal sealed class EmulatorEventArgs
     {
-        internal static AngleSharp.Dom.Html.IHtmlInputElement PublishGroup(object colorInstance)
+        internal static AngleSharp.Html.Dom.IHtmlInputElement PublishGroup(object colorInstance)
         {
             // Returns null instead of throwing when the object does not implement
             // IHtmlInputElement.

@@ -2,7 +2,7 @@ using NGraphics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AngleSharp.Dom.Html;
+using AngleSharp.Html.Dom;
 
 namespace CoreLib
 {

@@ -4,7 +4,6 @@ using Seldevel;
 using Seldevel.Model;
 using Seldevel.Controller;
 using NGraphics;
-using Polenter.Serialization;
 using Newtonsoft.Json;
 using Utils;
 

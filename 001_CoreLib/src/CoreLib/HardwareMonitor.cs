@@ -127,7 +127,7 @@ namespace CoreLib
         /// <param name="columnType">The statistic whose value is in question.</param>
         /// <param name="defaultValue">A default return value.</param>
         /// <returns>A statistic valued associated with the given column.</returns>
-        public T GetValue<T>(DiskList<T> columnType, T defaultValue = default(T))
+        public T GetValue<T>(HostStatDef<T> columnType, T defaultValue = default(T))
         {
             if (columnType == null)
                 return defaultValue;
@@ -195,7 +195,7 @@ namespace CoreLib
         /// <summary>
         /// Sets the stat value for <paramref name="columnType"/>.
         /// </summary>
-        public void SetValue<T>(DiskList<T> columnType, T value)
+        public void SetValue<T>(HostStatDef<T> columnType, T value)
         {
             // A null column is ignored without error, unlike the non-generic overload, which
             // dereferences it.

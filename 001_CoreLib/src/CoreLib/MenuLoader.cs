@@ -1,7 +1,6 @@
 using Seldevel;
 using Seldevel.Model;
 using NGraphics;
-using Polenter.Serialization;
 using MetaUI;
 
 namespace CoreLib

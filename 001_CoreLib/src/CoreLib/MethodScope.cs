@@ -283,23 +283,23 @@ namespace CoreLib
 				// after a stop is dropped. A new address uses the factory; a known one has every
 				// field overwritten, including a MAC set back to null.
 				runningProcess?.QuoteDrive(ipAddress,
-					() => new ConfigList(ipAddress)
+					() => new DeviceInfo(ipAddress)
 					{
-						FindAssistant = deviceData.Descriptions,
-						ClearMenuItem = deviceData.Hostname,
-						QuoteBookmark = deviceData.DiscoveryProtocols,
-						AllocateFile = deviceData.MacVendorInfo,
-						QuoteDrive = physicalAddress,
-						DisableDatabase = deviceData.ResponseLatency
+						Descriptions = deviceData.Descriptions,
+						Hostname = deviceData.Hostname,
+						DiscoveryProtocols = deviceData.DiscoveryProtocols,
+						MacVendor = deviceData.MacVendorInfo,
+						MacAddress = physicalAddress,
+						PingLatency = deviceData.ResponseLatency
 					},
 					existing =>
 					{
-						existing.FindAssistant = deviceData.Descriptions;
-						existing.ClearMenuItem = deviceData.Hostname;
-						existing.QuoteBookmark = deviceData.DiscoveryProtocols;
-						existing.AllocateFile = deviceData.MacVendorInfo;
-						existing.QuoteDrive = physicalAddress;
-						existing.DisableDatabase = deviceData.ResponseLatency;
+						existing.Descriptions = deviceData.Descriptions;
+						existing.Hostname = deviceData.Hostname;
+						existing.DiscoveryProtocols = deviceData.DiscoveryProtocols;
+						existing.MacVendor = deviceData.MacVendorInfo;
+						existing.MacAddress = physicalAddress;
+						existing.PingLatency = deviceData.ResponseLatency;
 						return true;
 					},
 					nextAddress);

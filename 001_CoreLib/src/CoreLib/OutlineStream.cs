@@ -84,12 +84,12 @@ namespace CoreLib
                 .Select(ServerInfo => new LndDeviceData
                 {
                     IP = ServerInfo.Item.IPString,
-                    Hostname = ServerInfo.Item.ClearMenuItem,
+                    Hostname = ServerInfo.Item.Hostname,
                     MacAddress = ServerInfo.Item.MacAddressString,
-                    MacVendorInfo = ServerInfo.Item.AllocateFile,
-                    ResponseLatency = ServerInfo.Item.DisableDatabase,
-                    Descriptions = ServerInfo.Item.FindAssistant?.ToArray() ?? ActionManager.colorInstance,
-                    DiscoveryProtocols = ServerInfo.Item.QuoteBookmark?.ToArray() ?? ActionManager.colorInstance
+                    MacVendorInfo = ServerInfo.Item.MacVendor,
+                    ResponseLatency = ServerInfo.Item.PingLatency,
+                    Descriptions = ServerInfo.Item.Descriptions?.ToArray() ?? ActionManager.colorInstance,
+                    DiscoveryProtocols = ServerInfo.Item.DiscoveryProtocols?.ToArray() ?? ActionManager.colorInstance
                 }).Buffer(TimeSpan.FromMilliseconds(500))
                 .Subscribe(DotCount);
 

@@ -9,9 +9,8 @@ namespace CoreLib
         public PathEditor(string colorInstance)
             : base(colorInstance)
         {
-            // Commands are not disposed when the connection closes, so callers keep ownership of
-            // the commands they create.
-            base.AutoDisposeCommandsOnClose = false;
+            // Microsoft.Data.Sqlite does not dispose commands when the connection closes, so
+            // callers keep ownership of the commands they create.
         }
 
         public override SqliteCommand CreateCommand()

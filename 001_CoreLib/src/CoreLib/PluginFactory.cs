@@ -2,7 +2,6 @@ using Seldevel;
 using Seldevel.Model;
 using NGraphics;
 using System;
-using Polenter.Serialization;
 using Utils;
 using Newtonsoft.Json;
 using MetaUI;

@@ -11,7 +11,7 @@ namespace CoreLib
 	/// </summary>
 	public class Process
 	{
-		private List<ConfigList> items = new List<ConfigList>();
+		private List<DeviceInfo> items = new List<DeviceInfo>();
 
 		private readonly Dictionary<IPAddress, int> indexByAddress = new Dictionary<IPAddress, int>();
 
@@ -19,9 +19,9 @@ namespace CoreLib
 
 		public event DiskInfo PublishGroup;
 
-		public void QuoteDrive(IPAddress colorInstance, Func<ConfigList> nextAddress, Func<ConfigList, bool> rootNode, long nameAvailable = 0L)
+		public void QuoteDrive(IPAddress colorInstance, Func<DeviceInfo> nextAddress, Func<DeviceInfo, bool> rootNode, long nameAvailable = 0L)
 		{
-			ConfigList configList = AddinSite.colorInstance;
+			DeviceInfo configList = AddinSite.colorInstance;
 			int num = -1;
 			ComponentSettings componentSettings = ComponentSettings.colorInstance;
 			lock (syncRoot)
@@ -70,7 +70,7 @@ namespace CoreLib
 
 		public IEnumerable<string> AllocateFile()
 		{
-			List<ConfigList> list = items;
+			List<DeviceInfo> list = items;
 			return list.Select(item => string.Join(ViewTree.PublishGroup(214), item.IncreasePlugin())).ToList();
 		}
 	}

@@ -1,4 +1,3 @@
-using LiteHtmlSharp.StandardDrawingContext;
 
 using System;
 using System.Diagnostics.CodeAnalysis;

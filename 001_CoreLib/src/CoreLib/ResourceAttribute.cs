@@ -1,4 +1,3 @@
-using Cache = HydrogenR.Cache;
 using Seldevel.ExceptionManagement;
 using Seldevel.Model;
 

@@ -1,5 +1,3 @@
-using Medo;
-using Medo.Security.Cryptography;
 using Seldevel.Controller;
 using Seldevel.PacketGenerator;
 using Seldevel.ScriptedDOMPage;

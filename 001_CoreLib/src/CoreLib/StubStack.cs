@@ -1,4 +1,3 @@
-using Cache = HydrogenR.Cache;
 using Seldevel.Persistence;
 
 namespace CoreLib

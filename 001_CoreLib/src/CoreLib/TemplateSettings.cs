@@ -1,4 +1,3 @@
-using Medo;
 using Microsoft.Data.Sqlite;
 using SQLitePCL;
 using System.Net.Http;

@@ -544,7 +544,7 @@ namespace CoreLib
             return DoRemoteFunctionAsync<byte[]>(GetMemberName(RemotableProxyCore.PublishGroup(86918)), collectorID, startTime, endTime, maxSampleCount, license);
         }
 
-        public void SaveCsv(string collectorID, Stream csvDataStream, bool wideFormat = false, string dateFormat = "u", IServerProvider focusRange = null)
+        public void SaveCsv(string collectorID, Stream csvDataStream, bool wideFormat = false, string dateFormat = "u", ServerProvider focusRange = null)
         {
             throw new InvalidOperationException();
         }

@@ -1,4 +1,3 @@
-using Medo.Security.Cryptography;
 using System;
 using System.IO.Compression;
 using Seldevel.Persistence;

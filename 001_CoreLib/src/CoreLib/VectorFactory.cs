@@ -1,7 +1,9 @@
 using AngleSharp;
 using AngleSharp.Dom;
-using AngleSharp.Dom.Html;
-using AngleSharp.Parser.Html;
+using AngleSharp.Html.Dom;
+using AngleSharp.Html.Parser;
+using AngleSharp.Browser;
+using AngleSharp.Common;
 using LiteHtmlSharp;
 using System;
 using System.Collections.Generic;

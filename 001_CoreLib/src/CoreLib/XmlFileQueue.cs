@@ -10,9 +10,9 @@ namespace CoreLib
         /// Direct delegate cast; all three parameter types must match exactly, otherwise
         /// InvalidCastException is thrown, and null passes through.
         /// </summary>
-        internal static Action<ControlHtmlElement, AngleSharp.Dom.Html.IHtmlElement, String> PublishGroup(object colorInstance)
+        internal static Action<ControlHtmlElement, AngleSharp.Html.Dom.IHtmlElement, String> PublishGroup(object colorInstance)
         {
-            return (Action<ControlHtmlElement, AngleSharp.Dom.Html.IHtmlElement, String>)colorInstance;
+            return (Action<ControlHtmlElement, AngleSharp.Html.Dom.IHtmlElement, String>)colorInstance;
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Seldevel.Model
 		int HostID { get; set; }
 
 		[Remoting.Member(2)]
-		HostStatusMode HostStatusMode { get; set; }
+		DriveInvoker HostStatusMode { get; set; }
 		[Remoting.Member(3)]
 		DateTime RangeStart { get; set; }
 		[Remoting.Member(4)]
@@ -38,7 +38,7 @@ namespace Seldevel.Model
 		/// <summary>
 		/// The column definitions must be set before values are read or written by def.
 		/// </summary>
-		HostStatDefs StatDefs { get; set; }
+		HostStatDefCollection StatDefs { get; set; }
 
 		void ClearStats();
 	}
@@ -55,6 +55,6 @@ namespace Seldevel.Model
 		[Remoting.Member(2)]
 		IRouteHostStat[] Stats { get; set; }
 
-	    void SetStatDefs(HostStatDefs statDefs);
+	    void SetStatDefs(HostStatDefCollection statDefs);
 	}
 }

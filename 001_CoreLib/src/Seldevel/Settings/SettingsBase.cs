@@ -47,7 +47,7 @@ namespace Seldevel.Settings {
                     retVal = attr.DefaultValue;
 
                 // If we found a default value that was for this OS, we can quit
-                else if (attr.Platform == Common.FileInvoker.ProductInfo.ProductOS) {
+                else if (attr.Platform == CoreLib.FileInvoker.ProductInfo.ProductOS) {
                     retVal = attr.DefaultValue;
                     break;
                 }
@@ -86,6 +86,8 @@ namespace Seldevel.Settings {
         /// These types become a single JValue; anything else falls through to the list, dictionary
         /// or nested-object branches.
         /// </summary>
+        bool IsList(Type type, object value) => value is IList || typeof(IList).IsAssignableFrom(type);
+
         bool IsPrimitive(Type type) => (type.GetTypeInfo().IsPrimitive || type == typeof(string) || type == typeof(IntPtr) || type == typeof(TimeSpan) || type == typeof(DateTime) || type.GetTypeInfo().IsEnum);
 
 

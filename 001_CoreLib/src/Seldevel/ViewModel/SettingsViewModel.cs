@@ -193,6 +193,8 @@ namespace Seldevel.ViewModel
             clientSettingsMeta.Load(this._clientSettings);
 
             var settings = new MetaSettings();
+            settings.Aliases["ClientConfigurations"] = "ClientSettings.Configurations";
+            settings.Aliases["ServerConfigurations"] = "ServerSettings.Configurations";
             settings.Root.AddChild(clientSettingsMeta.Root);
             if (serverSettings != null)
             {
@@ -404,6 +406,7 @@ namespace Seldevel.ViewModel
             if (metaThings != null && metaThings.Traits != null && metaThings.Settings != null)
             {
                 serverSettings = MetaSettings.Deserialize(metaThings.Settings);
+                serverSettings.Aliases["ClientConfigurations"] = "Configurations";
                 serverSettings.Init();
 
                 var serverTraits = JsonConvert.DeserializeObject<TraitTree>(metaThings.Traits);

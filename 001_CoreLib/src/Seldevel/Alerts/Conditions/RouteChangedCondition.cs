@@ -24,7 +24,7 @@ namespace Seldevel.Alerts.Conditions
         public string RouteMask { get; set; }
 
         [MetaUI.MetaSettingIgnore]
-        public Route PreviousRoute { get; set; }
+        public ActivityConverter PreviousRoute { get; set; }
 
         protected override void PerformStart()
         {

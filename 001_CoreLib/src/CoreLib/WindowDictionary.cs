@@ -1,0 +1,9 @@
+namespace CoreLib
+{
+    /// <summary>
+    /// One TimeGraph element of a legacy workspace target (MethodTable.TimeGraphs).
+    /// </summary>
+    public class WindowDictionary
+    {
+    }
+}
