@@ -370,7 +370,7 @@ namespace IxdaRex
 		private void OnReplyReceived(uint apcContext, IntPtr ioStatusBlock, uint reserved)
 		{
 			// Taken first so the buffer handling below does not add to the measured latency.
-			long replyArrivedOn = QueueProvider.PublishGroup();
+			long replyArrivedOn = QueueProvider.GetAbsoluteTime();
 			PendingPacket packetInfo = this._pendingPackets[apcContext];
 			bool itemFound = this._pendingPackets.Remove(apcContext);
 

@@ -63,7 +63,7 @@ namespace IxdaRex
 				}
 				else
 				{
-					block.SetDidReplyAtTimestamp(CoreLib.QueueProvider.PublishGroup());
+					block.SetDidReplyAtTimestamp(CoreLib.QueueProvider.GetAbsoluteTime());
 					block.SetReplyAddress(e.Reply.Address);
 				}
 			}

@@ -583,7 +583,7 @@ namespace IxdaRex
 					// is woken because a new, possibly earlier deadline now exists.
 					if (tcpPacket.Syn && pendingPackets.TryGetValue(tcpPacket.SourcePort, out PacketInformation value2))
 					{
-						value2.SetSentAtDate(capture.Timeval.Date, CoreLib.QueueProvider.PublishGroup());
+						value2.SetSentAtDate(capture.Timeval.Date, CoreLib.QueueProvider.GetAbsoluteTime());
 						timeoutSignal.Set();
 					}
 					else if (tcpPacket.Syn && tcpPacket.Ack && pendingPackets.TryRemove(tcpPacket.DestinationPort, out value2))
@@ -627,7 +627,7 @@ namespace IxdaRex
 					TcpPacket tcpPacket2 = ipPacket.PayloadPacket as TcpPacket;
 					if (tcpPacket2.Syn && pendingPackets.TryGetValue(tcpPacket2.SourcePort, out PacketInformation value4))
 					{
-						value4.SetSentAtDate(capture.Timeval.Date, CoreLib.QueueProvider.PublishGroup());
+						value4.SetSentAtDate(capture.Timeval.Date, CoreLib.QueueProvider.GetAbsoluteTime());
 						timeoutSignal.Set();
 					}
 					else if (tcpPacket2.Syn && tcpPacket2.Ack && pendingPackets.TryRemove(tcpPacket2.DestinationPort, out value4))
@@ -851,7 +851,7 @@ namespace IxdaRex
 			while (!cancellation.IsCancellationRequested)
 			{
 				List<ushort> list = new List<ushort>();
-				long num = CoreLib.QueueProvider.PublishGroup();
+				long num = CoreLib.QueueProvider.GetAbsoluteTime();
 				long num2 = long.MaxValue;
 				foreach (KeyValuePair<ushort, PacketInformation> item in pendingPackets)
 				{

@@ -342,7 +342,7 @@ namespace IxdaRex
                     uint index = ToolbarProvider.QuoteBookmark(eventCount, eventHandles, 0, 350, 0);
                     // Taken once per wait, so every reply drained from the socket below gets this
                     // same timestamp.
-                    long now = QueueProvider.PublishGroup();
+                    long now = QueueProvider.GetAbsoluteTime();
                     if (index == WsaWaitTimeout) continue;
                     if (index >= eventCount)
                     {
@@ -544,7 +544,7 @@ namespace IxdaRex
             while (!this.cancellationTokenSource.IsCancellationRequested)
             {
                 List<PacketInformation> timedOutPackets = new List<PacketInformation>();
-                long now = QueueProvider.PublishGroup();
+                long now = QueueProvider.GetAbsoluteTime();
                 long nextTimeout = long.MaxValue;
                 foreach(var requestPair in this.openRequests)
                 {

@@ -123,22 +123,21 @@ namespace CoreLib
 
 		private string PublishGroup(string colorInstance, IPAddress nextAddress, TimeSpan rootNode, ushort nameAvailable, int queryHandle)
 		{
-			// The hop count comes from the rounded Timeout seconds and the timeout from Hop; e.g.
-			// Timeout 2.6 s and Hop 3 give "-t 3 -W 3". The template has no {packetSize}, so that
-			// replacement changes nothing.
-			return colorInstance.Replace("{hop}", Math.Round(rootNode.TotalSeconds).ToString())
-				.Replace("{timeout}", nameAvailable.ToString())
+			// The timeout is the rounded Timeout seconds; e.g. Timeout 2.6 s and Hop 3 give
+			// "-t 3 -W 3". The template has no {packetSize}, so that replacement changes nothing.
+			return colorInstance.Replace("{hop}", nameAvailable.ToString())
+				.Replace("{timeout}", Math.Round(rootNode.TotalSeconds).ToString())
 				.Replace("{target}", nextAddress.ToString())
 				.Replace("{packetSize}", queryHandle.ToString());
 		}
 
 		private void QuoteDrive(PacketInformation colorInstance, string nextAddress)
 		{
-			// Output containing "from" is taken as a reply; the text between "from" and the first
-			// ":" is parsed as the replying address.
-			if (nextAddress.Contains("from"))
+			// A "From <address> icmp_seq=..." line is a router's reply (such as time to live
+			// exceeded); the text between "From " and " icmp_seq" is parsed as its address.
+			if (nextAddress.Contains("From "))
 			{
-				var root = IPAddress.Parse(nextAddress.Split(new[] { "from", ":" }, 3, StringSplitOptions.RemoveEmptyEntries)[1]);
+				var root = IPAddress.Parse(nextAddress.Split(new[] { "From ", " icmp_seq" }, 3, StringSplitOptions.RemoveEmptyEntries)[1]);
 
 				colorInstance.SetDidReplyNow();
 				colorInstance.SetReplyAddress(root);
@@ -176,7 +175,7 @@ namespace CoreLib
 					string[] array = text2.Split(separator, 2);
 					var text3 = array[0];
 					var text4 = array[1];
-					var process = new Process();
+					var process = new System.Diagnostics.Process();
 					process.StartInfo = new ProcessStartInfo
 					{
 						FileName = text3,
@@ -199,7 +198,7 @@ namespace CoreLib
 				catch (Exception ex)
 				{
 					if (aas != null)
-						aas(ex, default(EventArgs));
+						aas(ex, text.CollectorID);
 				}
 			}
 		}

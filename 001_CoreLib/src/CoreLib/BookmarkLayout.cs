@@ -278,7 +278,7 @@ namespace CoreLib
                 CollectorID = _collectorID,
                 TraceInterval = _getTraceInterval(),
                 MostRecentHopCount = ConditionFactory.MaxHops,
-                When = QueueProvider.PublishGroup(),
+                When = QueueProvider.GetAbsoluteTime(),
                 ForcePausedTreshold = (ClientConverter.PublishGroup(DateTime.UtcNow, TimeSpan.FromMilliseconds(_getTraceInterval().TotalMilliseconds * 3)))
             };
         }

@@ -14,7 +14,7 @@ namespace CoreLib
         private List<ProgressInfo> _progressInfos = new List<ProgressInfo>();
         /// <summary>
         /// Minimum spacing between reports, compared against the value from
-        /// QueueProvider.PublishGroup.
+        /// QueueProvider.GetAbsoluteTime.
         /// </summary>
         private static long _minDiffTicks = TimeSpan.FromMilliseconds(100).Ticks;
         private float _totalPercentageReported;
@@ -112,7 +112,7 @@ namespace CoreLib
                 // since the last report.
                 if (Math.Abs(_totalPercentageReported - percentageComplete) >= _minPercentageDiff)
                 {
-                    long msNow = QueueProvider.PublishGroup();
+                    long msNow = QueueProvider.GetAbsoluteTime();
                     if (msNow - _pmLastRefreshed >= _minDiffTicks)
                     {
                         _pmLastRefreshed = msNow;

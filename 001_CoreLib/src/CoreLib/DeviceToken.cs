@@ -90,7 +90,7 @@ namespace CoreLib
         /// </summary>
         public String DisableDatabase(IPAddress address, bool throwOnError)
         {
-            long start = QueueProvider.PublishGroup();
+            long start = QueueProvider.GetAbsoluteTime();
 
             // 4 is NameRequired: the lookup fails instead of returning the numeric address text
             // when no name is found.

@@ -172,6 +172,37 @@ namespace CoreLib
         }
 
         /// <summary>
+        /// Opens the ICMP sockets (raw, or datagram where raw sockets are refused), builds the
+        /// probe packets and starts the send, receive, reply and timeout loops.
+        /// </summary>
+        public void Start()
+        {
+            if (isRunning)
+            {
+                return;
+            }
+
+            InitializeWinsock();
+            this.identifier = (ushort)Environment.ProcessId;
+            this.cancellationToken = this.cancellationSource.Token;
+            this.ipv4Socket = TemplateTable.CloseServer(rawSocketType);
+            this.ipv6Socket = TemplateTable.IncreasePane(rawSocketType);
+            SupportsIPv4 = IsSocketUsable(this.ipv4Socket);
+            SupportsIPv6 = IsSocketUsable(this.ipv6Socket);
+            this.ipv4ProbePacket = new IcmpProtocol.Icmpv4Packet { Type = IcmpProtocol.Icmpv4Type.EchoRequest, Identifier = this.identifier, Data = new byte[IcmpProtocol.DefaultPayloadLength] }.ToBytes();
+            this.ipv6ProbePacket = new IcmpProtocol.Icmpv6Packet { Type = IcmpProtocol.Icmpv6Type.EchoRequest, Identifier = this.identifier, Data = new byte[IcmpProtocol.DefaultPayloadLength] }.ToBytes();
+            isRunning = true;
+
+            var loops = new List<ThreadStart> { RunSender, RunTimeoutLoop, RunReplyLoop };
+            if (SupportsIPv4)
+                loops.Add(RunIPv4Receiver);
+            if (SupportsIPv6)
+                loops.Add(RunIPv6Receiver);
+            foreach (var loop in loops)
+                new Thread(loop) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
         /// Completes both queues before cancelling so the consuming loops end their enumeration,
         /// then wakes the timeout loop, which may be blocked without a deadline.
         /// </summary>
@@ -276,7 +307,7 @@ namespace CoreLib
             while (!cancellationToken.IsCancellationRequested)
             {
                 List<ushort> timedOutKeys = new List<ushort>();
-                long now = QueueProvider.PublishGroup();
+                long now = QueueProvider.GetAbsoluteTime();
                 long nextAwakening = Int64.MaxValue;
 
                 foreach (KeyValuePair<ushort, PacketInformation> rq in this.waitingRequests)
@@ -418,15 +449,15 @@ namespace CoreLib
         {
             try
             {
-                MethodStack.SolutionTree packet = new MethodStack.SolutionTree
+                IcmpProtocol.Icmpv4Packet packet = new IcmpProtocol.Icmpv4Packet
                 {
-                    colorInstance = MethodStack.PartitionList.nextAddress,
-                    caf = 0,
-                    cag = this.identifier,
-                    nextAddress = sequence,
-                    cah = IconTable.QuoteDrive(request.PacketSize - MinimumIPv4PacketSize, request.Cargo)
+                    Type = IcmpProtocol.Icmpv4Type.EchoRequest,
+                    Code = 0,
+                    Identifier = this.identifier,
+                    SequenceNumber = sequence,
+                    Data = IconTable.QuoteDrive(request.PacketSize - MinimumIPv4PacketSize, request.Cargo)
                 };
-                byte[] bytes = packet.PublishGroup();
+                byte[] bytes = packet.ToBytes();
 
                 // When ConnectionSite.NavigateControl is set, a target probe first sends the
                 // prepared probe packet with hop 1 and waits up to 30 ms for its reply; the real
@@ -484,15 +515,15 @@ namespace CoreLib
         {
             try
             {
-                MethodStack.ViewInvoker packet = new MethodStack.ViewInvoker
+                IcmpProtocol.Icmpv6Packet packet = new IcmpProtocol.Icmpv6Packet
                 {
-                    colorInstance = MethodStack.AssemblyCollection.queryHandle,
-                    cac = 0,
-                    nextAddress = this.identifier,
-                    rootNode = sequence,
-                    cae = IconTable.QuoteDrive(request.PacketSize - MinimumIPv6PacketSize, request.Cargo)
+                    Type = IcmpProtocol.Icmpv6Type.EchoRequest,
+                    Code = 0,
+                    Identifier = this.identifier,
+                    SequenceNumber = sequence,
+                    Data = IconTable.QuoteDrive(request.PacketSize - MinimumIPv6PacketSize, request.Cargo)
                 };
-                byte[] bytes = packet.PublishGroup();
+                byte[] bytes = packet.ToBytes();
 
                 if (ConnectionSite.NavigateControl)
                 {
@@ -612,7 +643,7 @@ namespace CoreLib
 
                     // The arrival time is taken right after the receive returns, before queuing,
                     // so time spent in the queue is not counted in the reply time.
-                    long now = QueueProvider.PublishGroup();
+                    long now = QueueProvider.GetAbsoluteTime();
 
                     // Cancellation in Stop typically shows up here as a failed read on a closed
                     // socket; checking first keeps that read from being queued.
@@ -653,7 +684,7 @@ namespace CoreLib
                     byte[] buffer = new byte[1024];
                     int read = TemplateTable.FindAction(this.ipv6Socket, AddressFamily.InterNetworkV6, buffer, out IPAddress sender, out ushort _);
 
-                    long now = QueueProvider.PublishGroup();
+                    long now = QueueProvider.GetAbsoluteTime();
 
                     if (cancellationToken.IsCancellationRequested)
                     {
@@ -701,13 +732,13 @@ namespace CoreLib
                             // On this path the buffer starts with a 20-byte IPv4 header, so the
                             // ICMP type is at byte 20; on the IPv6 path the ICMP message starts at
                             // byte 0.
-                            MethodStack.PartitionList type = (MethodStack.PartitionList)packet.Buffer[20];
+                            IcmpProtocol.Icmpv4Type type = (IcmpProtocol.Icmpv4Type)packet.Buffer[20];
                             _ = packet.Buffer[21];
 
                             switch (type)
                             {
-                                case MethodStack.PartitionList.colorInstance:
-                                case MethodStack.PartitionList.keywordsDisposed:
+                                case IcmpProtocol.Icmpv4Type.EchoReply:
+                                case IcmpProtocol.Icmpv4Type.TimeExceeded:
                                     headerOffset = TemplateTable.AttachReference(type);
                                     break;
 
@@ -717,10 +748,10 @@ namespace CoreLib
                         }
                         else if (fromAddress.AddressFamily == AddressFamily.InterNetworkV6)
                         {
-                            MethodStack.AssemblyCollection type = (MethodStack.AssemblyCollection)packet.Buffer[0];
+                            IcmpProtocol.Icmpv6Type type = (IcmpProtocol.Icmpv6Type)packet.Buffer[0];
                             _ = packet.Buffer[1];
 
-                            if (type != MethodStack.AssemblyCollection.versionHeader && type != MethodStack.AssemblyCollection.rootNode)
+                            if (type != IcmpProtocol.Icmpv6Type.EchoReply && type != IcmpProtocol.Icmpv6Type.TimeExceeded)
                             {
                                 continue;
                             }
@@ -762,7 +793,7 @@ namespace CoreLib
         /// Types 1 to 4 are error messages that quote the original packet, so the echo fields sit
         /// 48 bytes in; types 128 and 129 are echo messages read at offset 0.
         /// </summary>
-        private short GetIPv6HeaderOffset(MethodStack.AssemblyCollection icmpV6Type)
+        private short GetIPv6HeaderOffset(IcmpProtocol.Icmpv6Type icmpV6Type)
         {
             byte type = (byte)icmpV6Type;
 

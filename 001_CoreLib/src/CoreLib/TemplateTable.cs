@@ -503,24 +503,15 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// The listed members map to 20 and everything else to 48, including values not named here.
+        /// Where the echo fields start in a received IPv4 packet: an echo reply follows the 20-byte
+        /// IP header; an error such as time exceeded quotes the original packet, which puts them
+        /// 48 bytes in.
         /// </summary>
-        public static short AttachReference(MethodStack.PartitionList colorInstance)
+        public static short AttachReference(IcmpProtocol.Icmpv4Type colorInstance)
         {
             return colorInstance switch
             {
-                MethodStack.PartitionList.groups or
-                MethodStack.PartitionList.sources or
-                MethodStack.PartitionList.maddr or
-                MethodStack.PartitionList.force_mld or
-                MethodStack.PartitionList.max or
-                MethodStack.PartitionList.permute => 20,
-                MethodStack.PartitionList.local_addr or
-                MethodStack.PartitionList.local_eaddr or
-                MethodStack.PartitionList.remote or
-                MethodStack.PartitionList.remote_eaddr or
-                MethodStack.PartitionList.recv or
-                MethodStack.PartitionList.recv_eaddr => 48,
+                IcmpProtocol.Icmpv4Type.EchoReply => 20,
                 _ => 48,
             };
         }
@@ -528,7 +519,7 @@ namespace CoreLib
         /// <summary>
         /// Byte values 1 to 4 give 48, and 128 or 129 give 0. Every other value falls back to 48.
         /// </summary>
-        public static short SplitPage(MethodStack.AssemblyCollection colorInstance)
+        public static short SplitPage(IcmpProtocol.Icmpv6Type colorInstance)
         {
             return (byte)colorInstance switch
             {

@@ -101,7 +101,7 @@ namespace Seldevel.PacketGenerator
 		/// </summary>
 		public void SetSentNow ()
 		{
-			TimeSent = QueueProvider.PublishGroup ();
+			TimeSent = QueueProvider.GetAbsoluteTime();
 			// Timeout.Ticks is added directly, so the clock value is taken to be in TimeSpan
 			// ticks; a 2 s timeout adds 20,000,000.
 			TimeoutTimestamp = TimeSent + Timeout.Ticks;
@@ -120,7 +120,7 @@ namespace Seldevel.PacketGenerator
 		public void SetDidReplyNow ()
 		{
 			// The difference is in 100 ns ticks; 15,000 ticks gives 1.5 ms.
-			Latency = (float) TimeSpan.FromTicks (QueueProvider.PublishGroup () - TimeSent).TotalMilliseconds;
+			Latency = (float) TimeSpan.FromTicks (QueueProvider.GetAbsoluteTime() - TimeSent).TotalMilliseconds;
 		}
 
 		public void SetDidReplyAtDate (DateTime dt)
