@@ -16,8 +16,8 @@ namespace CoreLib
                 incBundleValues, includeKey);
         }
 
-        public event LicenseAppliedEventHandler LicenseApplied;
-        public event LicenseAppliedEventHandler RemoteLicenseApplied
+        public event SelectionTable LicenseApplied;
+        public event SelectionTable RemoteLicenseApplied
         {
             add
             {

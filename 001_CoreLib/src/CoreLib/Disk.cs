@@ -3,8 +3,8 @@ namespace CoreLib
   sealed class Disk
   {
     /// <summary>
-    /// Relies on a conversion between ScriptedHostStatDef and ReferenceScope.
+    /// Relies on a conversion between ScriptedHostStatDef and HostStatDefSurrogate.
     /// </summary>
-    internal static ReferenceScope PublishGroup(ScriptedHostStatDef colorInstance) => (ReferenceScope)colorInstance;
+    internal static HostStatDefSurrogate PublishGroup(ScriptedHostStatDef colorInstance) => (HostStatDefSurrogate)colorInstance;
   }
 }

@@ -11,7 +11,7 @@ namespace CoreLib
     /// <summary>
     /// Column showing the lost packet count; zero and missing rows show empty.
     /// </summary>
-    public class FunctionDesigner: NetworkHelper
+    public class FunctionDesigner: NumericColumn
     {
         public const string WarningCountName = "Err";
 
@@ -28,7 +28,7 @@ namespace CoreLib
             NavigateControl = 45f;
         }
 
-        public override string QuoteDrive(DirectoryStack colorInstance)
+        public override string DisplayText(DirectoryStack colorInstance)
         {
             if (colorInstance != null)
             {

@@ -9,7 +9,7 @@ namespace CoreLib
     /// <summary>
     /// Column showing the route length; hidden by default.
     /// </summary>
-    public class FunctionDictionary: NetworkHelper
+    public class FunctionDictionary: NumericColumn
     {
         public const string RouteLengthName = "RouteLength";
 
@@ -30,7 +30,7 @@ namespace CoreLib
         /// <summary>
         /// The null-conditional yields null for a null row, which becomes empty.
         /// </summary>
-        public override string QuoteDrive(DirectoryStack colorInstance) =>
+        public override string DisplayText(DirectoryStack colorInstance) =>
             (colorInstance?.RouteLength.ToString() ?? string.Empty);
     }
 }

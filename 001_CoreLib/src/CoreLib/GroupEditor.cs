@@ -26,7 +26,7 @@ namespace CoreLib
             NavigateControl = 45f;
         }
 
-        public override string QuoteDrive(DirectoryStack colorInstance)
+        public override string DisplayText(DirectoryStack colorInstance)
         {
             if (colorInstance == null)
             {

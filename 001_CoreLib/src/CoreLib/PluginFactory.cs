@@ -11,7 +11,7 @@ namespace CoreLib
     /// <summary>
     /// Column showing the total packet count for a row that has a host.
     /// </summary>
-    public class PluginFactory: NetworkHelper
+    public class PluginFactory: NumericColumn
     {
         public const string CountName = "Count";
 
@@ -28,7 +28,7 @@ namespace CoreLib
             NavigateControl = 50f;
         }
 
-        public override string QuoteDrive(DirectoryStack colorInstance)
+        public override string DisplayText(DirectoryStack colorInstance)
         {
             // A null row, null host or empty host all show empty.
             if ((colorInstance?.Host?.IsEmpty()).GetValueOrDefault(true))

@@ -4,7 +4,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using Seldevel.Settings;
 using MagHubShared.Messaging.Messages.SentinelMessages;
-using Serialization = Seldevel.Settings.Serialization;
 
 namespace CoreLib
 {

@@ -82,3 +82,10 @@ internal sealed class SymbolType
     /// </summary>
     internal static JsValue colorInstance;
 }
+
+/// <summary>
+/// The type of SymbolSerializer's static slot; nothing reads the slot.
+/// </summary>
+internal sealed class OutlineDesigner
+{
+}

@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using Serialization = Seldevel.Settings.Serialization;
 
 namespace CoreLib
 {

@@ -1,7 +1,6 @@
 using MagHubShared.Messaging.Messages.HubMessages;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using Serialization = Seldevel.Settings.Serialization;
 
 namespace CoreLib
 {

@@ -1,4 +1,3 @@
-using Serialization = Seldevel.Settings.Serialization;
 
 namespace CoreLib
 {

@@ -504,10 +504,6 @@ namespace CoreLib
             {
             }
 
-            void IEventLoop.Shutdown()
-            {
-            }
-
             void IEventLoop.Spin()
             {
             }

@@ -34,3 +34,10 @@ internal sealed class VectorManager
     /// </summary>
     internal static VectorContext colorInstance;
 }
+
+/// <summary>
+/// The type of VectorManager's static slot; nothing reads the slot.
+/// </summary>
+internal sealed class VectorContext
+{
+}

@@ -3,7 +3,6 @@ using Jint.Native;
 using Seldevel.Model;
 using Seldevel.Persistence;
 using Seldevel.Utils;
-using Deserialization = Seldevel.Settings.Deserialization;
 
 namespace CoreLib
 {

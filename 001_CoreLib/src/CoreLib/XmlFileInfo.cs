@@ -1,5 +1,4 @@
 using Seldevel.Settings;
-using Deserialization = Seldevel.Settings.Deserialization;
 using Seldevel.Persistence;
 
 namespace CoreLib

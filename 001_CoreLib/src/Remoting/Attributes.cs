@@ -86,4 +86,12 @@ namespace Remoting
 
         public Type SurrogateType { get; }
     }
+
+    /// <summary>Marks the method the serializer calls on an object before it is sent.</summary>
+    [AttributeUsage(AttributeTargets.Method, Inherited = true)]
+    public sealed class BeforeSerializeAttribute : Attribute { }
+
+    /// <summary>Marks the method the serializer calls on an object after it is received.</summary>
+    [AttributeUsage(AttributeTargets.Method, Inherited = true)]
+    public sealed class AfterDeserializeAttribute : Attribute { }
 }

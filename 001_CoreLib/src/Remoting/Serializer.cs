@@ -35,6 +35,7 @@ namespace Remoting
                 SerializationBinder = ContractHelper.Binder,
                 Context = new StreamingContext(StreamingContextStates.Remoting, transport),
                 Converters = { new CustomConverter(), new SurrogateConverter() },
+                ContractResolver = CallbackResolver.Instance,
             };
             return JsonSerializer.Create(settings);
         }
@@ -61,6 +62,29 @@ namespace Remoting
                 if (customSerializers.TryGetValue(t, out var pair))
                     return pair;
             return null;
+        }
+
+        /// <summary>
+        /// Runs the methods marked [BeforeSerialize] and [AfterDeserialize] (on the class or on an
+        /// interface it implements) around serialization.
+        /// </summary>
+        class CallbackResolver : DefaultContractResolver
+        {
+            public static readonly CallbackResolver Instance = new CallbackResolver();
+
+            protected override JsonContract CreateContract(Type objectType)
+            {
+                var contract = base.CreateContract(objectType);
+                var methods = objectType.GetInterfaces().SelectMany(i => i.GetMethods()).Concat(objectType.GetMethods());
+                foreach (var method in methods.Where(m => m.GetParameters().Length == 0))
+                {
+                    if (method.IsDefined(typeof(BeforeSerializeAttribute), true))
+                        contract.OnSerializingCallbacks.Add((o, context) => method.Invoke(o, null));
+                    if (method.IsDefined(typeof(AfterDeserializeAttribute), true))
+                        contract.OnDeserializedCallbacks.Add((o, context) => method.Invoke(o, null));
+                }
+                return contract;
+            }
         }
 
         class CustomConverter : JsonConverter

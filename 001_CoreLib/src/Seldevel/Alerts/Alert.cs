@@ -237,14 +237,14 @@ namespace Seldevel.Alerts
             
             // The cast requires the collector to return the concrete HostEvents type; the
             // reference is kept so that Stop can unsubscribe from the same instance.
-            hostEvents = (Seldevel.Collector.Getters.HostEvents)Collector.GetHostEvents(Host.HostID);
+            hostEvents = (CoreLib.PathStack)Collector.GetHostEvents(Host.HostID);
             hostEvents.TraceHop += HostEvents_TraceHop;
         }
 
         /// <summary>
         /// holds the host events whose trace hops this alert is subscribed to
         /// </summary>
-        private Seldevel.Collector.Getters.HostEvents hostEvents;
+        private CoreLib.PathStack hostEvents;
 
         /// <summary>
         /// Mirrors Start but unsubscribes last, so a sample can still arrive after the condition

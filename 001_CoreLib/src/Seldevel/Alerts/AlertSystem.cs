@@ -113,7 +113,7 @@ namespace Seldevel.Alerts {
 			emailMetaSettings.Save(tempEmailSettings);
 			try {
 				Task.Run(async () => {
-					await SmtpUtil.SendEmail(tempEmailSettings, testRecipient, Info_en.Alert_SendTestEmail_SubjectMessage, Info_en.Alert_SendTestEmail_BodyMessage);
+					await SmtpUtil.SendEmail(tempEmailSettings, testRecipient, Info_en.Alert_SendTestEmail_SubjectMessage, Info_en.Alert_SendTestEmail_BodyMessage, null);
 				}).Wait();
 			} catch (Exception ex) {
 				while (ex.InnerException != null) ex = ex.InnerException;

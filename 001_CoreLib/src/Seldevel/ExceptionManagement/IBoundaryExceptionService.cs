@@ -7,6 +7,6 @@ namespace Seldevel.ExceptionManagement
 	    /// <summary>
 	    /// Raised for server exceptions that have no caller to return them to.
 	    /// </summary>
-	    event StrandedServerExceptionEvent StrandedServerException;
+	    event CoreLib.DeploymentFactory StrandedServerException;
 	}
 }

@@ -9,14 +9,14 @@ namespace Seldevel.Licensing
 	/// </summary>
 	public interface ILicenseService
 	{
-		event LicenseAppliedEvent LicenseApplied;
+		event CoreLib.SelectionTable LicenseApplied;
 
-		event LicenseAppliedEvent RemoteLicenseApplied;
+		event CoreLib.SelectionTable RemoteLicenseApplied;
 
 		/// <summary>
 		/// Reports the parsed key and the error through out parameters instead of throwing.
 		/// </summary>
-		bool CanApplyLicenseKey(string licenseKey, out KeyCodeElements parsedKey, out string error);
+		bool CanApplyLicenseKey(string licenseKey, out CoreLib.DockingPaneCollection parsedKey, out string error);
 
 		ILicense ValidateLicense();
 

@@ -10,7 +10,7 @@ namespace Seldevel.Model
 		/// <summary>
 		/// Cancel asks the operation to stop. Progress arrives through ProgressChanged.
 		/// </summary>
-		event ProgressChanged ProgressChanged;
+		event CoreLib.CommandSettings ProgressChanged;
 		[Member(1)]
 		String ContractID { get; set; }
 

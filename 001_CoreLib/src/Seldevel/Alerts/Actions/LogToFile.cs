@@ -91,7 +91,7 @@ namespace Seldevel.Alerts.Actions
             public DateTime TraceStarted { get; set; }
         }
 
-        private void AddTraceDataToTemplateSource(LogTemplateDataSource dataSource, ISampleSet sampleSet)
+        private void AddTraceDataToTemplateSource(LogTemplateDataSource dataSource, ProcessEditor sampleSet)
         {
             dataSource.TraceStarted = sampleSet.TraceDatime;
 
@@ -118,7 +118,7 @@ namespace Seldevel.Alerts.Actions
             }
         }
 
-        private LogTemplateDataSource CreateLogTemplateDataSource(ISampleSet sampleSet)
+        private LogTemplateDataSource CreateLogTemplateDataSource(ProcessEditor sampleSet)
         {
             // Only the four shared fields are copied into the log-specific source; trace data is
             // added after.
@@ -146,7 +146,7 @@ namespace Seldevel.Alerts.Actions
                 throw new Exception(RootContext.Lookup(95511));
 
             // Uses the newest complete trace; if none exists the test entry has no trace data.
-            ISampleSet lastCompleteTrace = lifecycle.Entities.SampleSets.Items.Reverse().FirstOrDefault(t => t.IsComplete);
+            ProcessEditor lastCompleteTrace = lifecycle.Entities.SampleSets.Items.Reverse().FirstOrDefault(t => t.IsComplete);
             LogTemplateDataSource dataSource = CreateLogTemplateDataSource(lastCompleteTrace);
             dataSource.RouteChanged = true; //easier to see in output
             try
@@ -212,7 +212,7 @@ namespace Seldevel.Alerts.Actions
             var lifecycle = RootContext.Lookup(Collector);
 
             // Searches newest first, matching on the trace start time.
-            ISampleSet completeTrace = lifecycle.Entities.SampleSets.Items.Reverse().FirstOrDefault(t => t.TraceDatime == traceEventArgs.TraceDate);
+            ProcessEditor completeTrace = lifecycle.Entities.SampleSets.Items.Reverse().FirstOrDefault(t => t.TraceDatime == traceEventArgs.TraceDate);
 
             LogTemplateDataSource dataSource = CreateLogTemplateDataSource(completeTrace);
             if (completeTrace != null)

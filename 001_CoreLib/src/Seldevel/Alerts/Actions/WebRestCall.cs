@@ -18,6 +18,7 @@ using System.Xml.XPath;
 using Seldevel.Controller;
 using Seldevel.Model;
 using Seldevel.Settings;
+using Seldevel.Common;
 
 namespace Seldevel.Alerts.Actions
 {
