@@ -21,13 +21,13 @@ namespace CoreLib
 
         public override ConditionInvoker DisableDatabase()
         {
-            if (!yp)
+            if (!useAlternateQuery)
             {
                 return base.DisableDatabase();
             }
             // When yp is true the QuoteDrive text replaces the command text before the base call
             // runs.
-            ym.CommandText = QuoteDrive;
+            command.CommandText = QuoteDrive;
             return base.DisableDatabase();
         }
     }

@@ -90,6 +90,34 @@ namespace CoreLib
             NavigateControl();
         }
 
+        /// <summary>
+        /// The loader loop: compacts each queued session file, one at a time, for the life of the
+        /// process. A file that can't be opened or compacted is left as it is.
+        /// </summary>
+        private void NavigateControl()
+        {
+            foreach (var file in ControlInvoker.aap.GetConsumingEnumerable())
+            {
+                lock (ControlInvoker.aaq)
+                {
+                    try
+                    {
+                        using (var connection = StoreScope.ListDevice(file, false))
+                        using (var command = connection.CreateCommand())
+                        {
+                            connection.Open();
+                            command.CommandText = "VACUUM;";
+                            command.ExecuteNonQuery();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine(System.String.Format("[E]|MacAddressDb|NavigateControl({0})", ex.Message));
+                    }
+                }
+            }
+        }
+
         private static Task colorInstance = ActivatorInfo.colorInstance;
     }
 }

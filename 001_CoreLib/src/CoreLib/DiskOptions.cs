@@ -21,7 +21,7 @@ namespace CoreLib
                 // value found.
                 throw new Exception(string.Format(ViewTree.PublishGroup(28693), GetType().Name, fileFormat));
             }
-            return PcitureSettings.PublishGroup(yo);
+            return PcitureSettings.PublishGroup(connection);
         }
     }
 }

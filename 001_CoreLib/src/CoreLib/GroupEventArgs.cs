@@ -63,13 +63,13 @@ namespace CoreLib
             // DisableDatabase call.
             if (aou == false)
             {
-                if (aos != colorInstance && cachedDecimalDigits != CalculateDecimalDigits())
+                if (NavigateControl != colorInstance && cachedDecimalDigits != CalculateDecimalDigits())
                 {
                     aou = true;
                 }
             }
 
-            aos = colorInstance;
+            base.SetWidth(colorInstance);
         }
 
         public override int Compare(DirectoryStack x, DirectoryStack y)

@@ -392,6 +392,23 @@ namespace CoreLib
         }
 
         /// <summary>
+        /// Runs the script in the engine; a failure gets its script location added by OnException
+        /// and is rethrown.
+        /// </summary>
+        private IconHelper UseJsFile(string script)
+        {
+            try
+            {
+                JintEngine.Execute(script);
+            }
+            catch (Exception ex) when (OnException(ex, script))
+            {
+                throw;
+            }
+            return this;
+        }
+
+        /// <summary>
         /// Gets the completion value of the engine.
         /// </summary>
         /// <returns>JsValue.</returns>

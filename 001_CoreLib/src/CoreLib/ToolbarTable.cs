@@ -10,7 +10,7 @@ namespace CoreLib
     internal class ToolbarTable : FormQueue
     {
         public SqliteParameter SessionParam { get; set; }
-        public SqliteConnection SearchBookmark { get => yo; set => yo = value; }
+        public SqliteConnection SearchBookmark { get => connection; set => connection = value; }
 
         protected override string QuoteDrive => ViewTree.PublishGroup(32201);
         protected override string PublishGroup => ViewTree.PublishGroup(32363);

@@ -28,7 +28,7 @@ namespace CoreLib
         /// </summary>
         private bool isPrepared;
 
-        public SqliteConnection SearchBookmark { get => yo; set => yo = value; }
+        public SqliteConnection SearchBookmark { get => connection; set => connection = value; }
 
         protected override string QuoteDrive => ViewTree.PublishGroup(32474);
         protected override string PublishGroup => ViewTree.PublishGroup(33982);

@@ -13,7 +13,7 @@ namespace CoreLib
         /// Reads and writes the shared field yo, so setting it changes the connection the base
         /// uses.
         /// </summary>
-        public SqliteConnection SearchBookmark { get => yo; set => yo = value; }
+        public SqliteConnection SearchBookmark { get => connection; set => connection = value; }
 
         protected override string QuoteDrive => ViewTree.PublishGroup(31928);
         protected override string PublishGroup => ViewTree.PublishGroup(32090);

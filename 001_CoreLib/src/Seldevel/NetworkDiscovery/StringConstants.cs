@@ -1,3 +1,5 @@
+using Seldevel.Common;
+
 namespace Seldevel.NetworkDiscovery
 {
     /// <summary>
