@@ -225,23 +225,23 @@ namespace IxdaRex
 			RegistryKey sourceKey = registryKey;
 			try
 			{
-				functionQueue.nextAddress = CloseComponent(sourceKey, MemoryConverter.PublishGroup(30894), ControlOptions.colorInstance);
+				functionQueue.LicenseKey = CloseComponent(sourceKey, MemoryConverter.PublishGroup(30894), ControlOptions.colorInstance);
 				// If the per-user key gives no value, every later read comes from the machine-wide
 				// key.
-				if (string.IsNullOrEmpty(functionQueue.nextAddress))
+				if (string.IsNullOrEmpty(functionQueue.LicenseKey))
 				{
 					sourceKey = machineKey;
-					functionQueue.nextAddress = CloseComponent(sourceKey, MemoryConverter.PublishGroup(30894), ControlOptions.colorInstance);
+					functionQueue.LicenseKey = CloseComponent(sourceKey, MemoryConverter.PublishGroup(30894), ControlOptions.colorInstance);
 				}
 				string c = CloseComponent(sourceKey, MemoryConverter.PublishGroup(30859), ControlOptions.colorInstance);
 				string identifier = CloseComponent(sourceKey, MemoryConverter.PublishGroup(30868), ControlOptions.colorInstance);
 				functionQueue.DisableDatabase(c, identifier);
-				functionQueue.rootNode = CloseComponent(sourceKey, MemoryConverter.PublishGroup(30877), ControlOptions.colorInstance);
-				functionQueue.nextAddress = CloseComponent(sourceKey, MemoryConverter.PublishGroup(30894), ControlOptions.colorInstance);
+				functionQueue.Username = CloseComponent(sourceKey, MemoryConverter.PublishGroup(30877), ControlOptions.colorInstance);
+				functionQueue.LicenseKey = CloseComponent(sourceKey, MemoryConverter.PublishGroup(30894), ControlOptions.colorInstance);
 				string rootNode = ControlOptions.colorInstance;
 				// With no value, the user key is tried before the machine key. Otherwise the same
 				// key as the other values is used.
-				if (string.IsNullOrEmpty(functionQueue.nextAddress))
+				if (string.IsNullOrEmpty(functionQueue.LicenseKey))
 				{
 					rootNode = CloseComponent(registryKey, MemoryConverter.PublishGroup(30927), ControlOptions.colorInstance);
 					if (string.IsNullOrEmpty(rootNode))

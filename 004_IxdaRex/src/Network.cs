@@ -89,7 +89,7 @@ namespace IxdaRex
         public void NavigateControl(string target)
         {
             TargetMatcher targetMatcher = new TargetMatcher();
-            targetMatcher.target = PageProvider.UncheckPane(target, false);
+            targetMatcher.target = PageProvider.Parse(target, false);
             var th = ServerInvoker.EphemeralSettings.TargetHistory;
             //remove existing equal target in target history
             var index = th.FindIndex(targetMatcher.Matches);

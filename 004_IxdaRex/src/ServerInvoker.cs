@@ -112,7 +112,7 @@ namespace IxdaRex
             _licenseLoader = new DiskType();
             FunctionQueue licenseQueryKey = _licenseLoader.QuoteDrive();
 
-            var licenseStatus = licenseQueryKey.colorInstance;
+            var licenseStatus = licenseQueryKey.ProductType;
 
             // An Eval key may still carry a Pro or Standard product. When it does, that product
             // decides which custom actions load. A failed check leaves the status as Eval.
@@ -120,7 +120,7 @@ namespace IxdaRex
             {
                 DockingPaneCollection licenseInfo = default;
                 string errorMessage = null;
-                var authenticated = EditorManager.ResolveBitmap(licenseQueryKey.nextAddress, ref licenseInfo, ref errorMessage);
+                var authenticated = EditorManager.ResolveBitmap(licenseQueryKey.LicenseKey, ref licenseInfo, ref errorMessage);
                 if (licenseInfo.Product == DockingPaneCollection.CommandToken.Pro)
                     licenseStatus = LicenseStatusMode.Pro;
                 else if (licenseInfo.Product == DockingPaneCollection.CommandToken.Standard)
@@ -133,7 +133,7 @@ namespace IxdaRex
 
             // Settings get the status as first read, not the upgraded one, so default settings
             // follow the stored license state.
-            LoadSettings(licenseQueryKey.colorInstance);
+            LoadSettings(licenseQueryKey.ProductType);
             // A configured database folder that does not exist is ignored.
             if(!String.IsNullOrEmpty(Settings.GetServerSettings().DatabaseFolder))
             {

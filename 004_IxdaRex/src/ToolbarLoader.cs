@@ -344,7 +344,7 @@ namespace IxdaRex
                         var upgrade = new DiskType();
                         FunctionQueue upgradePath = upgrade.QuoteDrive(oldKey);
                         // A null or blank upgrade path leaves the new key untouched.
-                        if (!string.IsNullOrWhiteSpace(upgradePath?.nextAddress))
+                        if (!string.IsNullOrWhiteSpace(upgradePath?.LicenseKey))
                             upgrade.PublishGroup(upgradePath, newKey, false);
                     }
                 }

@@ -89,7 +89,7 @@ namespace WebInterface
         [Route("newtarget"), HttpGet]
         public IActionResult NavigateControl([FromQuery(Name = "target")] string target)
         {
-            PageProvider traceProvider = PageProvider.UncheckPane(target, false);
+            PageProvider traceProvider = PageProvider.Parse(target, false);
             IPAddress address = traceProvider.IPAddress;
             // When the target gives no usable address, the name is resolved through the engine's
             // DNS resolver. A second failure throws, and no trace is created.
@@ -106,7 +106,7 @@ namespace WebInterface
             TimeSpan interval = default(TimeSpan);
             // interval starts at zero and is set by reference before CreateNewTrace uses it.
             DiskSerializerSymbolDictionary.PublishGroup(ref interval);
-            string collectorID = state.PublishGroup.CreateNewTrace(traceProvider.NavigateControl, address, traceProvider.Hostname, null, interval, null, true);
+            string collectorID = state.PublishGroup.CreateNewTrace(traceProvider.FullUnparsedEnhanced, address, traceProvider.Hostname, null, interval, null, true);
 
             ICollector collector = state.PublishGroup.GetCollectorByID(collectorID);
 
@@ -126,7 +126,7 @@ namespace WebInterface
         public async Task<IActionResult> AllocateFile([FromQuery(Name = "ConfigurationID")] string configurationId, [FromQuery(Name = "Interval")] double? interval,
             [FromQuery(Name = "Target")] string target, [FromQuery(Name = "hubSentinelID")] long hubSentinelId)
         {
-            PageProvider traceProvider = PageProvider.UncheckPane(target, false);
+            PageProvider traceProvider = PageProvider.Parse(target, false);
             if (ConfigTypeSymbolDictionary.PublishGroup(traceProvider.IPAddress))
             {
 
@@ -142,13 +142,13 @@ namespace WebInterface
 
             if (interval.HasValue)
             {
-                collectorID = await state.PublishGroup.CreateNewTraceOnSentinel(traceProvider.NavigateControl, configurationId, state.PublishGroup.DefaultTraceInterval, hubSentinelId, false);
+                collectorID = await state.PublishGroup.CreateNewTraceOnSentinel(traceProvider.FullUnparsedEnhanced, configurationId, state.PublishGroup.DefaultTraceInterval, hubSentinelId, false);
             }
             else
             {
                 TimeSpan defaultInterval = default(TimeSpan);
                 DiskSerializerSymbolDictionary.PublishGroup(ref defaultInterval);
-                collectorID = await state.PublishGroup.CreateNewTraceOnSentinel(traceProvider.NavigateControl, configurationId, defaultInterval, hubSentinelId, false);
+                collectorID = await state.PublishGroup.CreateNewTraceOnSentinel(traceProvider.FullUnparsedEnhanced, configurationId, defaultInterval, hubSentinelId, false);
             }
 
             ICollector collector = state.PublishGroup.GetCollectorByID(collectorID);
@@ -288,7 +288,7 @@ namespace WebInterface
                 collector.UnregisterPane(true);
                 collector = null;
 
-                PageProvider traceProvider = PageProvider.UncheckPane(target, false);
+                PageProvider traceProvider = PageProvider.Parse(target, false);
                 IPAddress address = traceProvider.IPAddress;
                 if (ConfigTypeSymbolDictionary.PublishGroup(address))
                 {
@@ -302,7 +302,7 @@ namespace WebInterface
 
                 TimeSpan interval = default(TimeSpan);
                 DiskSerializerSymbolDictionary.PublishGroup(ref interval);
-                string collectorID = state.PublishGroup.CreateNewTrace(traceProvider.NavigateControl, address, traceProvider.Hostname, null, interval, null, true);
+                string collectorID = state.PublishGroup.CreateNewTrace(traceProvider.FullUnparsedEnhanced, address, traceProvider.Hostname, null, interval, null, true);
 
                 ICollector hubCollector = state.PublishGroup.GetCollectorByID(collectorID);
 

@@ -74,6 +74,8 @@ namespace NGraphics
 
         public static void StrokeRectangle(this ICanvas canvas, Rect frame, Color color, double width = 1.0) => canvas.DrawRectangle(frame, new Pen(color, width));
 
+        public static void DrawRectangle(this ICanvas canvas, Rect frame, Pen pen = null, Brush brush = null) => canvas.DrawRectangle(frame, pen, brush);
+
         public static void DrawRectangle(this ICanvas canvas, double x, double y, double width, double height, Pen pen = null, Brush brush = null) =>
             canvas.DrawRectangle(new Rect(x, y, width, height), pen, brush);
 

@@ -52,6 +52,15 @@ namespace NGraphics
         public double Right => X + Width;
         public double Bottom => Y + Height;
         public Size Size => new Size(Width, Height);
+
+        /// <summary>Grows the rectangle by dx on the left and right and dy on the top and bottom; negative values shrink it.</summary>
+        public void Inflate(double dx, double dy)
+        {
+            X -= dx;
+            Y -= dy;
+            Width += 2 * dx;
+            Height += 2 * dy;
+        }
     }
 
     /// <summary>A colour with components from 0 to 1.</summary>
@@ -69,6 +78,9 @@ namespace NGraphics
             Blue = blue;
             Alpha = alpha;
         }
+
+        /// <summary>The same colour with another alpha.</summary>
+        public Color WithAlpha(double alpha) => new Color(Red, Green, Blue, alpha);
 
         /// <summary>From hue, saturation and brightness, each from 0 to 1.</summary>
         public static Color FromHSB(double hue, double saturation, double brightness, double alpha = 1.0)

@@ -86,7 +86,7 @@ namespace CoreLib
             }
             else
             {
-                Align = DiskDictionary.rootNode;
+                Align = DiskDictionary.Right;
             }
 
             hasJavaScript = !string.IsNullOrEmpty
@@ -102,7 +102,7 @@ namespace CoreLib
             {
                 engine = new IconHelper(null, null, false);
 
-                engine.UnregisterPlugin
+                engine.UseJsFile
                     (Settings.Value<string>(ViewTree.PublishGroup(70292)));
             }
         }

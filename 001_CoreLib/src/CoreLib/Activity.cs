@@ -301,7 +301,7 @@ namespace CoreLib
             /// </summary>
             internal Task<PageProvider> Resolve(string address)
             {
-                var target = PageProvider.UncheckPane(address, true);
+                var target = PageProvider.Parse(address, true);
 
                 if (Utils.ConfigTypeSymbolDictionary.PublishGroup(target.IPAddress))
                 {

@@ -1,4 +1,5 @@
 using System;
+using Seldevel.Common;
 using System.Threading.Tasks;
 using Seldevel.Licensing;
 

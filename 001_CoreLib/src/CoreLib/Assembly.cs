@@ -144,14 +144,14 @@ namespace CoreLib
 		{
 			get
 			{
-				return PageProvider.QuoteBookmark(TargetDescription).QuoteDrive;
+				return PageProvider.Parse(TargetDescription).PrefixFriendlyName;
 			}
 		}
 		public string DisplayName
 		{
 			get
 			{
-				return PageProvider.QuoteBookmark(TargetDescription).NavigateControl;
+				return PageProvider.Parse(TargetDescription).FullUnparsedEnhanced;
 			}
 		}
 

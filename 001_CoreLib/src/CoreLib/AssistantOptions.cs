@@ -25,9 +25,9 @@ namespace CoreLib
             {
                 // When nextAddress is false, the operands are swapped to reverse the order.
                 if (nextAddress)
-                    result = comparer.Compare(a?.Summary, b?.Summary);
+                    result = comparer.Compare(a?.ln, b?.ln);
                 else
-                    result = comparer.Compare(b?.Summary, a?.Summary);
+                    result = comparer.Compare(b?.ln, a?.ln);
 
                 if (result != 0)
                     break;

@@ -387,7 +387,7 @@ namespace CoreLib
                 // Spans longer than one hour are passed as containsDays; each edge's own age over
                 // one day is passed separately.
                 var containsDays = (right - left) > TimeSpan.FromHours(1);
-                return String.Format("Data from {0} to {1}", TextFileToken.AllocateFile(left, DateTime.Now - left > TimeSpan.FromDays(1), containsDays), TextFileToken.AllocateFile(right, DateTime.Now - right > TimeSpan.FromDays(1), containsDays));
+                return String.Format("Data from {0} to {1}", TextFileToken.GetCompleteComponents(left, DateTime.Now - left > TimeSpan.FromDays(1), containsDays), TextFileToken.GetCompleteComponents(right, DateTime.Now - right > TimeSpan.FromDays(1), containsDays));
             } } } }
             return String.Empty;
         }

@@ -45,7 +45,7 @@ namespace CoreLib
                 StatDefs = StatDefs,
             };
 
-            result.AddRange(this.Select(column => (ColumnDef)column.AllocateFile()));
+            result.AddRange(this.Select(column => (ColumnDef)column.Clone()));
 
             return result;
         }

@@ -361,13 +361,13 @@ namespace CoreLib
                     if (packet.IsTargetProbe) {
                         traceWrapper.Results[0] = new ConditionFactory.SolutionFactory {
                                 IpAddress = packet.ReplyAddress,
-                                crg = packet.Latency
+                                LatestRoundTripTime = packet.Latency
                         };
 
                     } else if (DiskEditor.PublishGroup(traceWrapper.Results) > packet.Hop) {
                         traceWrapper.Results[packet.Hop] = new ConditionFactory.SolutionFactory {
                                 IpAddress = packet.ReplyAddress,
-                                crg = packet.Latency
+                                LatestRoundTripTime = packet.Latency
                         };
                     } else {
                         // The reply belongs to a hop past the results array, for example after the

@@ -83,7 +83,7 @@ namespace CoreLib {
 				{
 					this.licenseSettings = this.settingsStore.QuoteDrive();
 				}
-				return this.licenseSettings.akn;
+				return this.licenseSettings.ProductType;
 			}
 		}
 
@@ -163,7 +163,7 @@ namespace CoreLib {
 		public void DeleteVector(LicenseStatusMode mode) {
 			// This assumes licenseSettings is already loaded, for example through QuoteBookmark.
 			// Otherwise it throws NullReferenceException.
-			this.licenseSettings.akn = mode;
+			this.licenseSettings.ProductType = mode;
 			this.settingsStore.PublishGroup(this.licenseSettings);
 		}
 
@@ -191,7 +191,7 @@ namespace CoreLib {
 			// Inherit is resolved to the stored default mode before the licence is applied, so the
 			// licence never receives Inherit from here.
 			if (mode == LicenseStatusMode.Inherit) {
-				mode = this.QuoteBookmark.akn;
+				mode = this.QuoteBookmark.ProductType;
 			}
 			license.ListDevice(mode);
 			// The current licence is replaced before the settings are saved and LicenseApplied is
@@ -313,7 +313,7 @@ namespace CoreLib {
 			parameters[ViewTree.PublishGroup(62009)] = licenseKey;
 			parameters[ViewTree.PublishGroup(147725)] = username;
 			parameters[ViewTree.PublishGroup(147740)] = FileInvoker.ProductInfo.NavigateControl;
-			parameters[ViewTree.PublishGroup(99483)] = FileInvoker.PublishGroup.NavigateControl;
+			parameters[ViewTree.PublishGroup(99483)] = FileInvoker.PublishGroup.FullVersion;
 			parameters[ViewTree.PublishGroup(147757)] = BookmarkType.PublishGroup(ViewTree.PublishGroup(147764), FileInvoker.PublishGroup.Platform);
 			parameters[ViewTree.PublishGroup(63448)] = email;
 			if (!string.IsNullOrEmpty(queryHandle))

@@ -8,7 +8,7 @@ namespace CoreLib
 	{
 		public TextColumn()
 		{
-			this.Align = DiskDictionary.Unknown;
+			this.Align = DiskDictionary.Left;
 		}
 
 		/// <summary>
@@ -34,7 +34,7 @@ namespace CoreLib
 				// shows an empty string.
 				if (this.StatsNeeded?.Length > 0)
 				{
-					var s = listViewItem.Stats[listViewItem.Stats.StatDefs.DisableDatabase(this.StatsNeeded[0])];
+					var s = listViewItem.Stats[listViewItem.Stats.StatDefs.FindByName(this.StatsNeeded[0])];
 					return NodeSerializer.PublishGroup(s) ?? string.Empty;
 				}
 			}
@@ -47,7 +47,7 @@ namespace CoreLib
 	{
 		public NumericColumn()
 		{
-			this.Align = DiskDictionary.Sort;
+			this.Align = DiskDictionary.Right;
 		}
 
 		/// <summary>
@@ -57,10 +57,10 @@ namespace CoreLib
 		public override int Compare(DirectoryStack x, DirectoryStack y)
 		{
 
-			Seldevel.Model.IHostStatDef itemA = x.Stats != null ? x.Stats.StatDefs.DisableDatabase(this.StatsNeeded[0]) : ConditionScope.Unknown;
+			Seldevel.Model.IHostStatDef itemA = x.Stats != null ? x.Stats.StatDefs.FindByName(this.StatsNeeded[0]) : ConditionScope.colorInstance;
 			var a = x?.Stats?.GetValue<int?>(itemA, null);
 
-			Seldevel.Model.IHostStatDef itemB = y.Stats != null ? y.Stats.StatDefs.DisableDatabase(this.StatsNeeded[0]) : ConditionScope.Unknown;
+			Seldevel.Model.IHostStatDef itemB = y.Stats != null ? y.Stats.StatDefs.FindByName(this.StatsNeeded[0]) : ConditionScope.colorInstance;
 			var b = y?.Stats?.GetValue<int?>(itemB, null);
 
 			return Nullable.Compare(a, b);

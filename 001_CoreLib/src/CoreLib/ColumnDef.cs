@@ -17,7 +17,7 @@ namespace CoreLib
 		/// <summary>
 		/// By default the column belongs to both host and other grids.
 		/// </summary>
-		private AspectToken _gridType = AspectToken.Host | AspectToken.Other;
+		private AspectToken _gridType = AspectToken.nextAddress | AspectToken.rootNode;
 		private DiskDictionary _align;
 		private bool _canChangeVisible;
 		private float _sizeAbility;

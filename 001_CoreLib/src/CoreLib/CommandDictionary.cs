@@ -414,7 +414,7 @@ namespace CoreLib
 			get
 			{
 				// The preferred name is used only when the host name differs from its address.
-				if (Host != null && Host.PreferredName != null && Host.HostName != Host.IPAddress)
+				if (Host != null && Host.PreferredName != null && Host.HostName != Host.IPAddress?.ToString())
 					return Host.PreferredName;
 
 				if (Host == null || Utils.ConfigTypeSymbolDictionary.PublishGroup(Host.IPAddress))
@@ -502,8 +502,8 @@ namespace CoreLib
 				var leftTime = GraphTemporals.TimeGraphLeftTime.ToLocalTime();
 				var rightTime = GraphTemporals.TimeGraphRightTime.ToLocalTime();
 				bool twentyFourHours = (rightTime - leftTime) >= TimeSpan.FromHours(1);
-				string leftString = TextFileToken.ComponentInfo.PublishGroup(TextFileToken.AllocateFile(leftTime, DateTime.Now - leftTime >= TimeSpan.FromDays(1), twentyFourHours));
-				string rightString = TextFileToken.ComponentInfo.PublishGroup(TextFileToken.AllocateFile(rightTime, DateTime.Now - rightTime >= TimeSpan.FromDays(1), twentyFourHours));
+				string leftString = (string)(TextFileToken.GetCompleteComponents(leftTime, DateTime.Now - leftTime >= TimeSpan.FromDays(1), twentyFourHours));
+				string rightString = (string)(TextFileToken.GetCompleteComponents(rightTime, DateTime.Now - rightTime >= TimeSpan.FromDays(1), twentyFourHours));
 				return string.Concat(ViewPeriod.ToDisplayString(), " graph from ", leftString, " to ", rightString, LocalTime.TimeZoneAbbreviation);
 			}
 		}
@@ -769,7 +769,14 @@ namespace CoreLib
 		{
 			// Gives up with TimeoutException after 6 seconds rather than blocking the sync thread
 			// on the cache lock indefinitely.
-			return this.FindAction<Tuple<ServerProvider, AssistantFactory>>(RegisterComponent, TimeSpan.FromSeconds(6));
+			try
+			{
+				return Utils.ConnectionSetSymbolDictionary.PublishGroup(RegisterComponent, TimeSpan.FromSeconds(6), CancellationToken.None).GetAwaiter().GetResult();
+			}
+			catch (TaskCanceledException)
+			{
+				throw new TimeoutException();
+			}
 		}
 
 		public void IncreasePane(bool force)

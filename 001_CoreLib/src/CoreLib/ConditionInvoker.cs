@@ -11,6 +11,6 @@ namespace CoreLib
         /// Extra flag on top of the standard IDataReader members; disposal still follows
         /// IDisposable.
         /// </summary>
-        bool PublishGroup { get; }
+        bool HasRows { get; }
     }
 }

@@ -26,7 +26,7 @@ namespace CoreLib
 		/// Returns the simple name: everything before the first comma of the full name, or the
 		/// whole name when there is no comma.
 		/// </summary>
-		private static string GetAssemblyName(Assembly assembly)
+		private static string GetAssemblyName(System.Reflection.Assembly assembly)
 		{
 			string fullName = assembly.FullName;
 			int index = fullName.IndexOf(',');
@@ -37,7 +37,7 @@ namespace CoreLib
 			return fullName;
 		}
 
-		private static byte[] GetPublicKeyToken(Assembly assembly)
+		private static byte[] GetPublicKeyToken(System.Reflection.Assembly assembly)
 		{
 			try
 			{
@@ -134,7 +134,7 @@ namespace CoreLib
 				// An all-zero stored key is swapped for the executing assembly's public key token.
 				if (allZero)
 				{
-					key = GetPublicKeyToken(Assembly.GetExecutingAssembly());
+					key = GetPublicKeyToken(System.Reflection.Assembly.GetExecutingAssembly());
 				}
 				des.Key = key;
 				if (decryptBuffer == null)

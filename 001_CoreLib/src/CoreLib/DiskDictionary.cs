@@ -5,8 +5,8 @@ namespace CoreLib
         /// <summary>
         /// Three contiguous values; 0 is the default.
         /// </summary>
-        colorInstance = 0,
-        nextAddress = 1,
-        rootNode = 2
+        Left = 0,
+        Center = 1,
+        Right = 2
     }
 }

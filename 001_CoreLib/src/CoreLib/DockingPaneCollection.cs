@@ -1,4 +1,5 @@
 using System;
+using Seldevel.Common;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -56,6 +57,9 @@ namespace CoreLib
             namesCount = 4,
             userDataCollection = 5,
             keywordsDisposed = 127,
+            /// <summary>The two desktop products a key may hold, as the licence checks name them.</summary>
+            Standard = nextAddress,
+            Pro = previousFont,
         }
 
         /// <summary>

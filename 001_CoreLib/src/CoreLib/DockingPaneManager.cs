@@ -78,6 +78,10 @@ namespace CoreLib
 
         /// <summary>Raised to report a status message while a collector is loaded from an archive.</summary>
         public event LineEventArgs StatusMessageChanged;
+        event CommandSettings WindowSet.PublishGroup { add => ProgressChanged += value; remove => ProgressChanged -= value; }
+        event LineEventArgs WindowSet.QuoteDrive { add => StatusMessageChanged += value; remove => StatusMessageChanged -= value; }
+        event PathSettings WindowSet.NavigateControl { add => TargetFailed += value; remove => TargetFailed -= value; }
+        event StreamSerializer WindowSet.AllocateFile { add => ImportFinished += value; remove => ImportFinished -= value; }
 
         /// <summary>Gets a source to notify initialization routines when the user wants to abort long tasks.</summary>
         public CancellationTokenSource CancelToken { get; private set; } = new CancellationTokenSource();
@@ -222,7 +226,7 @@ namespace CoreLib
             try
             {
 				ICollector collector = null;
-				var sessionID = target.SessionID;
+				var sessionID = target.PublishGroup();
 
                 try
                 {

@@ -20,22 +20,22 @@ namespace CoreLib
             bool retVal = true;
             errorMessage = string.Empty;
 
-            DockingPaneCollection cKey = DockingPaneCollection.QuoteBookmark(keyString, false);
-            if (!cKey.PublishGroup)
+            DockingPaneCollection cKey = DockingPaneCollection.Parse(keyString, false);
+            if (!cKey.IsValid)
             {
                 errorMessage = ViewTree.PublishGroup(61006);
                 retVal = false;
             }
-            else if (cKey.Product == DockingPaneCollection.CommandToken.Std || cKey.Product == DockingPaneCollection.CommandToken.Pro)
+            else if (cKey.Product == DockingPaneCollection.CommandToken.Standard || cKey.Product == DockingPaneCollection.CommandToken.Pro)
             {
-                if (cKey.AllocateFile.HasValue)
+                if (cKey.ExpirationDate.HasValue)
                 {
                     // Days since issue in UTC. For example, a key issued 30 hours ago gives 1.25
                     // days and is rejected, while one issued 20 hours ago passes.
-                    TimeSpan spanSinceIssued = DateTime.UtcNow - cKey.AllocateFile.Value;
+                    TimeSpan spanSinceIssued = DateTime.UtcNow - cKey.ExpirationDate.Value;
                     if (spanSinceIssued.TotalDays > 1)
                     {
-                        errorMessage = ViewTree.PublishGroup(61119) + cKey.AllocateFile.Value.ToString(ViewTree.PublishGroup(61182));
+                        errorMessage = ViewTree.PublishGroup(61119) + cKey.ExpirationDate.Value.ToString(ViewTree.PublishGroup(61182));
                         retVal = false;
                     }
                 }
@@ -104,7 +104,7 @@ namespace CoreLib
             this.mLicenseState.DisposeProcess(this);
 
             this.mMachineID = FileInvoker.ProductInfo.NavigateControl;
-            this.mSoftwareVersion = FileInvoker.PublishGroup.NavigateControl;
+            this.mSoftwareVersion = FileInvoker.PublishGroup.FullVersion;
         }
         #endregion Constructor
 
@@ -481,12 +481,12 @@ namespace CoreLib
             keyString = keyString.Trim().ToUpper();
             this.Username = username;
 
-            DockingPaneCollection key = DockingPaneCollection.QuoteBookmark(keyString, false);
-            if (!key.PublishGroup)
+            DockingPaneCollection key = DockingPaneCollection.Parse(keyString, false);
+            if (!key.IsValid)
             {
-                this.SetInvalid(InvalidReason.InvalidKeyString, key.DisableDatabase);
+                this.SetInvalid(InvalidReason.InvalidKeyString, key.StatusMessage);
             }
-            else if (key.Product != DockingPaneCollection.CommandToken.Std 
+            else if (key.Product != DockingPaneCollection.CommandToken.Standard 
                 && key.Product != DockingPaneCollection.CommandToken.Pro)
             {
                 this.SetInvalid(InvalidReason.WrongProduct, ViewTree.PublishGroup(60556));
@@ -517,12 +517,12 @@ namespace CoreLib
             {
                 // A stored bundle is tried first. If it was issued for a key other than the saved
                 // key code, it is dropped and the saved key is used instead.
-                bundle = ProjectManager.SearchBookmark(state.akm, EditorManager.colorInstance, false);
+                bundle = ProjectManager.SearchBookmark(state.PluginKey, EditorManager.colorInstance, false);
                 if (state.UnregisterPlugin && bundle != null)
                 {
-                    if (EditorStack.PublishGroup(state.nextAddress, bundle.LicenseKey))
+                    if (EditorStack.PublishGroup(state.LicenseKey, bundle.LicenseKey))
                     {
-                        state.akm = string.Empty;
+                        state.PluginKey = string.Empty;
                         bundle = EmulatorScope.colorInstance;
                     }
                 }
@@ -541,14 +541,14 @@ namespace CoreLib
             {
                 this.Source = EntitlementSource.KeyCode;
 
-                DockingPaneCollection key = DockingPaneCollection.QuoteBookmark(state.nextAddress, false);
-                this.ValidateManualKey(key, state.rootNode);
+                DockingPaneCollection key = DockingPaneCollection.Parse(state.LicenseKey, false);
+                this.ValidateManualKey(key, state.Username);
 
                 // check to see if we need to go through server checks
                 if (this.InvalidReason != InvalidReason.InvalidKeyString)
                 {
                     this.ServerCheckPending = true;
-                    this.mLicenseState.SaveTextFile(state.nextAddress, state.rootNode, state.nameAvailable);
+                    this.mLicenseState.SaveTextFile(state.LicenseKey, state.Username, state.Email);
                 }
             }
             else if (trial != null)
@@ -639,19 +639,19 @@ namespace CoreLib
             {
                 if (this.Source == EntitlementSource.KeyCode)
                 {
-                    DockingPaneCollection key = DockingPaneCollection.QuoteBookmark(this.LicenseKeyCode, false);
+                    DockingPaneCollection key = DockingPaneCollection.Parse(this.LicenseKeyCode, false);
                     // A key with an issue time and this distribution method is a temporary key, so
                     // it is re-checked at its issue-based expiry instead of at maintenance expiry.
-                    if (key.AllocateFile.HasValue
+                    if (key.ExpirationDate.HasValue
                         && key.DistMethod == DockingPaneCollection.DialogConverter.nameAvailable)
                     {
                         // this is a temp key
-                        DateTime expDt = this.mLicenseState.DeleteBitmap(key.AllocateFile.Value);
+                        DateTime expDt = this.mLicenseState.DeleteBitmap(key.ExpirationDate.Value);
                         this.mLicenseState.Scheduler.NavigateControl(expDt, this.RevalidateLicense, ViewTree.PublishGroup(60776));
                     }
-                    else if (key.FindXmlFile.HasValue)
+                    else if (key.UpdatesExpirationDate.HasValue)
                     {
-                        DateTime expDt = this.mLicenseState.DeleteBitmap(key.FindXmlFile.Value);
+                        DateTime expDt = this.mLicenseState.DeleteBitmap(key.UpdatesExpirationDate.Value);
                         this.mLicenseState.Scheduler.NavigateControl(expDt, this.RevalidateLicense, ViewTree.PublishGroup(60819));                        
                     }
                 }
@@ -783,7 +783,7 @@ namespace CoreLib
                 {
                     this.SetInvalid(InvalidReason.MachineIDMismatch, PackageScope.colorInstance);
                 }
-                if (EditorStack.PublishGroup(newBundle.BuildVersion, FileInvoker.PublishGroup.NavigateControl))
+                if (EditorStack.PublishGroup(newBundle.BuildVersion, FileInvoker.PublishGroup.FullVersion))
                 {
                     this.SetInvalid(InvalidReason.VersionMismatch, PackageScope.colorInstance);
                 }
@@ -877,7 +877,7 @@ namespace CoreLib
             {
                 // There is no default case. Products other than Std and Pro leave AttemptedMode as
                 // it was.
-                case DockingPaneCollection.CommandToken.Std:
+                case DockingPaneCollection.CommandToken.Standard:
                     this.AttemptedMode = LicenseStatusMode.Standard;
                     break;
                 case DockingPaneCollection.CommandToken.Pro:
@@ -885,32 +885,32 @@ namespace CoreLib
                     break;
             }
 
-            if (!key.PublishGroup)
+            if (!key.IsValid)
             {
-                this.SetInvalid(InvalidReason.InvalidKeyString, key.DisableDatabase);
+                this.SetInvalid(InvalidReason.InvalidKeyString, key.StatusMessage);
                 return;
             }
 
             // Should we do a server check on this?
-            if (key.NavigateControl)
+            if (key.IsPerpetual)
             {
                 this.SetInvalid(InvalidReason.ServerCheckRequired, PackageScope.colorInstance);
                 return;
             }
             // temp key or a key string, check whether maintenance expired
             // OR whether the temp key expired
-            else if (key.FindXmlFile.HasValue
-                && FileStack.PublishGroup(key.FindXmlFile.Value, FileInvoker.PublishGroup.BuildDate))
+            else if (key.UpdatesExpirationDate.HasValue
+                && FileStack.PublishGroup(key.UpdatesExpirationDate.Value, FileInvoker.PublishGroup.BuildDate))
             {
                 this.SetInvalid(InvalidReason.KeyMaintenanceExpired, PackageScope.colorInstance);
                 return;
             }
-            else if (key.AllocateFile.HasValue)
+            else if (key.ExpirationDate.HasValue)
             {
                 DateTime now = DateTime.UtcNow;
                 // Same one-day window as ResolveBitmap: 1.25 days after issue the temporary key is
                 // refused.
-                TimeSpan timeFromIssueDate = now.ToUniversalTime() - key.AllocateFile.Value;
+                TimeSpan timeFromIssueDate = now.ToUniversalTime() - key.ExpirationDate.Value;
                 if (timeFromIssueDate.TotalDays > 1)
                 {
                     // no complementary mobile keys
@@ -1234,24 +1234,24 @@ namespace CoreLib
         void SaveState()
         {
             FunctionQueue state = this.mLicenseState.QuoteBookmark;
-            state.nextAddress = this.LicenseKeyCode;
-            state.rootNode = this.Username;
-            state.nameAvailable = this.Email;
+            state.LicenseKey = this.LicenseKeyCode;
+            state.Username = this.Username;
+            state.Email = this.Email;
 
             // Only a bundle with a valid signature is stored. Otherwise the stored bundle is
             // cleared, so the next start does not reload a bad bundle.
             if (this.mBundle != null && this.mBundle.ValidSignature)
             {
-                state.akm = this.mBundle.OriginalSerializedBundle;
+                state.PluginKey = this.mBundle.OriginalSerializedBundle;
             }
             else
             {
-                state.akm = string.Empty;
+                state.PluginKey = string.Empty;
             }
 
             // always stash requested access for next time to see if we
             // can comply
-            state.akn = this.EffectiveMode;
+            state.ProductType = this.EffectiveMode;
         }
 
         public string[] DebugInfo
@@ -1340,10 +1340,10 @@ namespace CoreLib
             }
             else if (this.Source == EntitlementSource.KeyCode)
             {
-                DockingPaneCollection key = DockingPaneCollection.QuoteBookmark(this.LicenseKeyCode, false);
-                if (key.FindXmlFile.HasValue)
+                DockingPaneCollection key = DockingPaneCollection.Parse(this.LicenseKeyCode, false);
+                if (key.UpdatesExpirationDate.HasValue)
                 {
-                    this.MaintenanceGoodThrough = key.FindXmlFile.Value;
+                    this.MaintenanceGoodThrough = key.UpdatesExpirationDate.Value;
                 }
             }
 
@@ -1352,7 +1352,7 @@ namespace CoreLib
             //
             if (string.IsNullOrEmpty(this.Username))
             {
-                this.Username = this.mLicenseState.QuoteBookmark.rootNode;
+                this.Username = this.mLicenseState.QuoteBookmark.Username;
                 if (string.IsNullOrEmpty(this.Username))
                 {
                     this.Username = System.Environment.MachineName;
@@ -1361,7 +1361,7 @@ namespace CoreLib
 
             if (String.IsNullOrEmpty(this.Email))
             {
-                this.Email = this.mLicenseState.QuoteBookmark.nameAvailable;
+                this.Email = this.mLicenseState.QuoteBookmark.Email;
             }
         }
 

@@ -20,6 +20,10 @@ namespace CoreLib
         public event LineEventArgs OnMessagePosted;
         public event PathSettings OnExceptionRaised;
         public event StreamSerializer OnCompleted;
+        event CommandSettings WindowSet.PublishGroup { add => OnStatusChanged += value; remove => OnStatusChanged -= value; }
+        event LineEventArgs WindowSet.QuoteDrive { add => OnMessagePosted += value; remove => OnMessagePosted -= value; }
+        event PathSettings WindowSet.NavigateControl { add => OnExceptionRaised += value; remove => OnExceptionRaised -= value; }
+        event StreamSerializer WindowSet.AllocateFile { add => OnCompleted += value; remove => OnCompleted -= value; }
 
 
         public int Count { get { return count; } set { count = value; } }

@@ -4,6 +4,7 @@ namespace CoreLib
 	using Newtonsoft.Json;
 	using Newtonsoft.Json.Converters;
 	using Remoting;
+	using ScreenResources;
 	using ScreenService;
 	using System.Dynamic;
 

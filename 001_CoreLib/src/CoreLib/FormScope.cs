@@ -50,7 +50,7 @@ namespace CoreLib
                 Type.GetTypeFromHandle(PathSerializer.PublishGroup())
             }, false);
 
-            PanelDiv.JSEngine.PublishGroup(ViewTree.PublishGroup(2137), (string id, IHtmlElement titleDiv, IHtmlElement contentDiv) =>
+            PanelDiv.JSEngine.Add(ViewTree.PublishGroup(2137), (string id, IHtmlElement titleDiv, IHtmlElement contentDiv) =>
             {
                 // Toggles a licence section: when the marker class is present it is removed and
                 // the text filled in, and when it is absent it is added back and the text cleared.

@@ -25,19 +25,19 @@ namespace CoreLib
                 throw new SelectionOptions("No host host returned for hostname.");
             }
 
-            if (target.IPDirective != IPDirectivePreference.NoPreference)
+            if (target.IPDirective != ProcessHelper.Ambiguous)
             {
                 // With a preference set, a list holding only the other family fails here instead
                 // of falling back to it.
                 if (!addresses.Any(address => QueueInfo.PublishGroup(address.AddressFamily) == target.IPDirective))
                 {
-                    throw new SelectionOptions("Couldn't find any " + target.FindXmlFile + " addresses for the host.");
+                    throw new SelectionOptions("Couldn't find any " + target.Directive + " addresses for the host.");
                 }
             }
 
             // With no preference the first address wins, so the resolver's order decides the
             // result.
-            if (target.IPDirective == IPDirectivePreference.NoPreference || addresses.Length == 1)
+            if (target.IPDirective == ProcessHelper.Ambiguous || addresses.Length == 1)
             {
                 return addresses[0];
             }
@@ -59,7 +59,7 @@ namespace CoreLib
 
         private static IPAddress[] QuoteDrive(FormEventArgs resolver, PageProvider target)
         {
-            return resolver.QuoteDrive(target.Hostname, target.AllocateFile);
+            return resolver.QuoteDrive(target.Hostname, target.AddressFamily);
         }
 
         public static IPAddress NavigateControl(FormEventArgs resolver, PageProvider target)

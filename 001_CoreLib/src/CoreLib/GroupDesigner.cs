@@ -429,7 +429,7 @@ namespace CoreLib
 			Func<string, double> measure = delegate (string text) {
 				return this.PublishGroup (canvas, GroupDesigner.axisLabelFont, text);
 			};
-			var tickMarks = graph.TickMarks.DisableDatabase (measure, (int)graphSize.Width);
+			var tickMarks = graph.TickMarks.CreateLabels (measure, (int)graphSize.Width);
 			// With no tick marks there is nothing to draw; the saved state must still be restored
 			// before returning.
 			if (tickMarks.Length == 0) {
@@ -682,7 +682,7 @@ namespace CoreLib
 
 		protected virtual void SaveServer (ICanvas canvas, Size size, DirectoryStack row, PartitionTable column)
 		{
-			var hostText = column.Definition.QuoteDrive (row);
+			var hostText = column.Definition.DisplayText (row);
 			var columnAlign = column.Definition.Align;
 			var textMargin = canvas.MeasureText (Strings.TimeGraphHopLabel, axisLabelFont).Size.Height;
 			NGraphics.Size hostTextSize = default (NGraphics.Size);
@@ -702,10 +702,10 @@ namespace CoreLib
 			var textY = textMargin + ((size.Height - textMargin) / 3);
 			double textX;
 			switch (columnAlign) {
-			case DiskDictionary.colorInstance:
+			case DiskDictionary.Left:
 				textX = textMargin / 2;
 				break;
-			case DiskDictionary.rootNode:
+			case DiskDictionary.Right:
 				textX = size.Width - hostTextSize.Width - (textMargin / 2);
 				break;
 			default:
@@ -714,6 +714,19 @@ namespace CoreLib
 			}
 
 			canvas.DrawText (hostText, new Rect (textX, textY, size.Width, size.Height), axisLabelFont, NGraphics.TextAlignment.Left, null, new SolidBrush (Colors.Black));
+		}
+
+		/// <summary>
+		/// Draws one column's header cell: its caption, centred, placed by its baseline like the
+		/// row cells. The latency scale belongs to the graph rows, so the header does not use it.
+		/// </summary>
+		protected virtual void DeleteVector (ICanvas canvas, Size size, PartitionTable column, double maxLatency)
+		{
+			var caption = column.Definition.Caption ?? string.Empty;
+			var textMargin = canvas.MeasureText (Strings.TimeGraphHopLabel, axisLabelFont).Size.Height;
+			var captionSize = canvas.MeasureText (caption, axisLabelFont).Size;
+			var textY = textMargin + ((size.Height - textMargin) / 3);
+			canvas.DrawText (caption, new Rect ((size.Width - captionSize.Width) / 2, textY, size.Width, size.Height), axisLabelFont, NGraphics.TextAlignment.Left, null, new SolidBrush (Colors.Black));
 		}
 
         protected virtual void SaveTextFile(ICanvas canvas, Size size, DirectoryStack row, IEnumerable<PartitionTable> columns)

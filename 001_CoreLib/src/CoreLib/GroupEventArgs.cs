@@ -54,7 +54,7 @@ namespace CoreLib
 
         public GroupEventArgs()
         {
-            Align = DiskDictionary.rootNode;
+            Align = DiskDictionary.Right;
         }
 
         protected override void SetWidth(float colorInstance)
@@ -75,9 +75,9 @@ namespace CoreLib
         public override int Compare(DirectoryStack x, DirectoryStack y)
         {
             IHostStatDef columnX = x?.Stats?.StatDefs
-                .DisableDatabase(this.StatsNeeded[0]);
+                .FindByName(this.StatsNeeded[0]);
             IHostStatDef columnY = y?.Stats?.StatDefs
-                .DisableDatabase(this.StatsNeeded[0]);
+                .FindByName(this.StatsNeeded[0]);
 
             return Nullable.Compare(x?.Stats?.GetValue<float?>(columnX),
                 y?.Stats?.GetValue<float?>(columnY));
@@ -157,7 +157,7 @@ namespace CoreLib
                 if (StatsNeeded.Length > 0)
                 {
                     IHostStatDef columnStatDef = colorInstance?.Stats?.StatDefs
-                        .DisableDatabase(this.StatsNeeded[0]);
+                        .FindByName(this.StatsNeeded[0]);
                     float? v = colorInstance?.Stats?.GetValue
                         <float?>(columnStatDef);
                     if (v.HasValue)

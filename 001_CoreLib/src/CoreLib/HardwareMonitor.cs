@@ -172,9 +172,9 @@ namespace CoreLib
             // This is null when T is not a Nullable type.
             var nullableToCheckPrem = Nullable.GetUnderlyingType(typeof(T));
 
-            if(nullableToCheckPrem.IsPrimitive())
+            if(nullableToCheckPrem.IsPrimitive)
             {
-                if (boxed.GetType().CanCastDirectlyTo(nullableToCheckPrem))
+                if (nullableToCheckPrem.IsAssignableFrom(boxed.GetType()))
                     return (T)boxed;
 
                 return (T)Convert.ChangeType(boxed, nullableToCheckPrem);
@@ -242,7 +242,7 @@ namespace CoreLib
 
             // The column set is enumerated twice, once to count it and once to fill defaults, so
             // it must give the same columns both times.
-            var columns = StatDefs.NavigateControl();
+            var columns = StatDefs.GetStatDefs();
             // The array length equals the column count, so each column's RelativePosition is
             // expected to be below that count.
             _stats = new object[columns.Count()];

@@ -395,7 +395,7 @@ namespace CoreLib
         /// Runs the script in the engine; a failure gets its script location added by OnException
         /// and is rethrown.
         /// </summary>
-        private IconHelper UseJsFile(string script)
+        public IconHelper UseJsFile(string script)
         {
             try
             {
@@ -406,6 +406,14 @@ namespace CoreLib
                 throw;
             }
             return this;
+        }
+
+        /// <summary>
+        /// Calls the script function of the given name with the arguments and returns its result.
+        /// </summary>
+        public JsValue RunScript(string name, object[] args)
+        {
+            return JintEngine.Invoke(name, args);
         }
 
         /// <summary>

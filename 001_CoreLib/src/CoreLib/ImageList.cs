@@ -1,6 +1,7 @@
 namespace CoreLib
 {
     using Remoting;
+    using ScreenResources;
     using ScreenService;
 
     /// <summary>

@@ -126,19 +126,19 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// The out value is the largest Count among the rows; the result is whatever FindXmlFile
+        /// The out value is the largest hop number among the rows; the result is whatever FindXmlFile
         /// reports.
         /// </summary>
         public bool ResolveBitmap( out int maxHostHopNumberPresentInAnyItem )
         {
-            return statsHubItems.FindXmlFile( x => x.Count , out maxHostHopNumberPresentInAnyItem );
+            return statsHubItems.FindXmlFile( x => x.ln.Hop , out maxHostHopNumberPresentInAnyItem );
         }
 
         public bool HasItems
         {
             get
             {
-                return statsHubItems.QuoteBookmark( x => x.QuoteDrive() ) != null;
+                return statsHubItems.QuoteBookmark( x => x != null ) != null;
             }
         }
 
@@ -836,7 +836,7 @@ namespace CoreLib
                     leftTime = DateTime.MinValue;
                 }
                 var collector = item.Collector;
-                using (var statsCollection = collector.GetTraceStatsByHostIDs(new int[] { item.lo.HostID }, leftTime, rightTime, ColDefs.StatDefs.UnregisterPlugin()))
+                using (var statsCollection = collector.GetTraceStatsByHostIDs(new int[] { item.lo.HostID }, leftTime, rightTime, ColDefs.StatDefs.GetStatDefIDs()))
                 {
                     // Rows of closed collectors keep their last stats unless the query returned
                     // nothing.
@@ -989,7 +989,7 @@ namespace CoreLib
             float maxRTT = 0;
             foreach (BookmarkEventArgs item in IncreasePlugin())
             {
-                var statsCollection = item.Collector.GetTraceStatsByHostIDs(new int[] { item.Collector.TargetHost.HostID }, ColumnQueue.FocusLeftTime, ColumnQueue.FocusRightTime, ColDefs.StatDefs.UnregisterPlugin());
+                var statsCollection = item.Collector.GetTraceStatsByHostIDs(new int[] { item.Collector.TargetHost.HostID }, ColumnQueue.FocusLeftTime, ColumnQueue.FocusRightTime, ColDefs.StatDefs.GetStatDefIDs());
                 if (statsCollection != null)
                 {
                     statsCollection.SetStatDefs(ColDefs.StatDefs);

@@ -33,7 +33,7 @@ namespace CoreLib
         {
             if (session.State == SessionState.Pause || session.State == default(SessionState))
             {
-                if (!string.IsNullOrEmpty(PageProvider.UncheckPane(session.OriginalTarget, false).Hostname))
+                if (!string.IsNullOrEmpty(PageProvider.Parse(session.OriginalTarget, false).Hostname))
                 {
                     canResume = true;
                     return ViewTree.PublishGroup(11639);

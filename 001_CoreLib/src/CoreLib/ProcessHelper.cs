@@ -7,8 +7,8 @@ namespace CoreLib
         /// <summary>
         /// Three values; 0 is the default.
         /// </summary>
-        colorInstance = 0,
-        nextAddress = 1,
-        rootNode = 2,
+        Ambiguous = 0,
+        IP4 = 1,
+        IP6 = 2,
     }
 }

@@ -460,6 +460,7 @@ namespace CoreLib
         public string LicenseKey;
         public string SkuKey;
         public string Email;
+        public string Username;
         public LicenseStatusMode ProductType;
 
         public FunctionQueue()

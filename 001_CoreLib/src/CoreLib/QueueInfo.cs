@@ -13,13 +13,13 @@ namespace CoreLib
                 // IPv6 and IPv4 get their own kinds. Every other family, including Unspecified,
                 // falls to the default.
                 case AddressFamily.InterNetworkV6:
-                    return ProcessHelper.rootNode;
+                    return ProcessHelper.IP6;
                 
                 case AddressFamily.InterNetwork:
-                    return ProcessHelper.nextAddress;
+                    return ProcessHelper.IP4;
                 
                 default:
-                    return ProcessHelper.colorInstance;
+                    return ProcessHelper.Ambiguous;
             }
         }
     }

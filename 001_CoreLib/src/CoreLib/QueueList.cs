@@ -686,7 +686,7 @@ namespace CoreLib
 
       if (useFullRoute)
       {
-        using (var stats = collector.GetTraceStats(leftDate, rightDate, ColDefs.StatDefs.UnregisterPlugin()))
+        using (var stats = collector.GetTraceStats(leftDate, rightDate, ColDefs.StatDefs.GetStatDefIDs()))
         {
           if (cancellationToken.IsCancellationRequested) return;
 
@@ -701,7 +701,7 @@ namespace CoreLib
       }
       else if (updatedIDs.Count > 0)
       {
-        using (var stats = collector.GetTraceStatsByHostIDs(updatedIDs.ToArray(), leftDate, rightDate, ColDefs.StatDefs.UnregisterPlugin()))
+        using (var stats = collector.GetTraceStatsByHostIDs(updatedIDs.ToArray(), leftDate, rightDate, ColDefs.StatDefs.GetStatDefIDs()))
         {
           if (cancellationToken.IsCancellationRequested) return;
 

@@ -581,7 +581,7 @@ namespace CoreLib
                 }
                 var collectorID = string.Empty;
 
-                var context = PageProvider.UncheckPane(ip, false);
+                var context = PageProvider.Parse(ip, false);
                 string alias = context.NavigateControl;
                 IPAddress targetIP;
                 if (IPAddress.TryParse(ip, out targetIP))
@@ -764,7 +764,7 @@ namespace CoreLib
 
                 session.AllocateFile.OriginalTarget = originalTarget;
 
-                PageProvider fullTarget = PageProvider.UncheckPane(originalTarget, false);
+                PageProvider fullTarget = PageProvider.Parse(originalTarget, false);
                 string alias = fullTarget.Alias;
                 if (!String.IsNullOrEmpty(alias))
                 {

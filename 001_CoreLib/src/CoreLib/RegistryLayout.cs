@@ -10,15 +10,15 @@ namespace CoreLib
     /// </summary>
     internal class RegistryLayout
     {
-        private static readonly Assembly _resourceAssembly;
+        private static readonly System.Reflection.Assembly _resourceAssembly;
 
         static RegistryLayout()
         {
             AppDomain.CurrentDomain.ResourceResolve += OnResourceResolve;
             AppDomain.CurrentDomain.AssemblyResolve += OnAssemblyResolve;
-            Assembly executing = Assembly.GetExecutingAssembly();
+            System.Reflection.Assembly executing = System.Reflection.Assembly.GetExecutingAssembly();
             string resourceName = GetResourceName(executing);
-            _resourceAssembly = Assembly.Load(resourceName);
+            _resourceAssembly = System.Reflection.Assembly.Load(resourceName);
         }
 
         public RegistryLayout()
@@ -32,9 +32,9 @@ namespace CoreLib
         {
         }
 
-        private static Assembly OnAssemblyResolve(object sender, ResolveEventArgs args)
+        private static System.Reflection.Assembly OnAssemblyResolve(object sender, ResolveEventArgs args)
         {
-            Assembly executing = Assembly.GetExecutingAssembly();
+            System.Reflection.Assembly executing = System.Reflection.Assembly.GetExecutingAssembly();
             string resourceName = GetResourceName(executing);
             // Matches on prefix because args.Name is a full display name, while resourceName is
             // just the simple name plus '&'.
@@ -42,12 +42,12 @@ namespace CoreLib
             {
                 Stream stream = executing.GetManifestResourceStream(resourceName);
                 byte[] data = DatabaseStack.AllocateFile(97L, stream);
-                return Assembly.Load(data);
+                return System.Reflection.Assembly.Load(data);
             }
             return null;
         }
 
-        private static string GetResourceName(Assembly assembly)
+        private static string GetResourceName(System.Reflection.Assembly assembly)
         {
             string name = assembly.FullName;
             int comma = name.IndexOf(',');
@@ -58,7 +58,7 @@ namespace CoreLib
             return name + '&';
         }
 
-        private static Assembly OnResourceResolve(object sender, ResolveEventArgs args)
+        private static System.Reflection.Assembly OnResourceResolve(object sender, ResolveEventArgs args)
         {
             // While the static constructor is still loading, the field is null and the null is
             // returned.

@@ -507,7 +507,7 @@ namespace CoreLib
         {
             // A null hostIDs array means stats for all hosts. The stat definitions are attached to
             // the result afterwards, and a null result is passed through.
-            var stats = hostIDs != null ? collector.GetTraceStatsByHostIDs(hostIDs, start, end, ColDefs.StatDefs.UnregisterPlugin()) : collector.GetTraceStats(start, end, ColDefs.StatDefs.UnregisterPlugin());
+            var stats = hostIDs != null ? collector.GetTraceStatsByHostIDs(hostIDs, start, end, ColDefs.StatDefs.GetStatDefIDs()) : collector.GetTraceStats(start, end, ColDefs.StatDefs.GetStatDefIDs());
             stats?.SetStatDefs(ColDefs.StatDefs); return stats;
         }
         public void OrderFunction() { CollectorStatus status = collector.Start(); }

@@ -207,6 +207,10 @@ namespace CoreLib
             return new[] { realHostName };
         }
 
+        string[] FormEventArgs.PublishGroup(IPAddress colorInstance, bool nextAddress) => GetHostNames(colorInstance, nextAddress);
+        IPAddress[] FormEventArgs.QuoteDrive(string colorInstance, AddressFamily nextAddress) => GetHostAddresses(colorInstance, nextAddress);
+        string[] ControlList.PublishGroup(IPAddress colorInstance, bool nextAddress) => GetHostNames(colorInstance, nextAddress);
+
         public void Dispose()
         {
 

@@ -40,7 +40,7 @@ namespace CoreLib
             LiteHtmlContainer.AnchorClicked += new Action<string>(OnAnchorClicked);
 
             // Create HTML parser for outer and inner html
-            htmlParser = new HtmlParser(Configuration.Default.With<IEventLoop>(p => new SynchronousEventLoop()));
+            htmlParser = new HtmlParser(new HtmlParserOptions(), BrowsingContext.New(Configuration.Default.With<IEventLoop>(p => new SynchronousEventLoop())));
         }
         public Container LiteHtmlContainer
         {
@@ -86,7 +86,7 @@ namespace CoreLib
                 var script = url.Split(new[] { "anchor://" }, 2, StringSplitOptions.RemoveEmptyEntries)[0];
 
                 JSEngine.EngineName = "anchor://" + url;
-                JSEngine.UnregisterPlugin(script);
+                JSEngine.UseJsFile(script);
             }
         }
 
@@ -119,6 +119,19 @@ namespace CoreLib
             }.Concat(scriptTypes), false);
             JSEngine.EngineName = "host://globalScript";
         }
+        /// <summary>
+        /// Loads a page: the old controls leave the DOM, the HTML is parsed, its controls are
+        /// registered, later changes to the tree are watched, and the page is rendered.
+        /// </summary>
+        public void PublishGroup(string html)
+        {
+            ClearControls();
+            document = htmlParser.ParseDocument(html);
+            RegisterControls(document.DocumentElement);
+            new MutationObserver(OnMutation).Connect(document.DocumentElement, childList: true, subtree: true);
+            SearchBookmark();
+        }
+
         public void SearchBookmark()
         {
             LiteHtmlContainer.Render(document.DocumentElement.OuterHtml);
@@ -318,7 +331,7 @@ namespace CoreLib
                 // The run is named after the control id and event, for example "name#onchange". A
                 // control with no OnChangeExpression runs nothing.
                 JSEngine.EngineName = "" + control.ID + "#onchange";
-                JSEngine.UnregisterPlugin(control.OnChangeExpression);
+                JSEngine.UseJsFile(control.OnChangeExpression);
             }
         }
         private void OnControlClicked(ControlHtmlElement control)
@@ -327,7 +340,7 @@ namespace CoreLib
             {
                 // As with onchange, an empty OnClickExpression means a click runs no script.
                 JSEngine.EngineName = "" + control.ID + "#onclick";
-                var result = JSEngine.UnregisterPlugin(control.OnClickExpression);
+                var result = JSEngine.UseJsFile(control.OnClickExpression);
             }
         }
 
@@ -552,11 +565,11 @@ namespace CoreLib
         /// An entry qualifies only when its position is strictly greater than the engine's
         /// AllocateFile value. Equal positions do not qualify.
         /// </summary>
-        private bool IsInsertTarget(PositionedElement entry) => entry.Position > JSEngine.AllocateFile;
+        private bool IsInsertTarget(PositionedElement entry) => entry.Position > JSEngine.LastNode;
 
         /// <summary>
         /// This uses the same strict comparison as IsInsertTarget.
         /// </summary>
-        private bool IsAppendTarget(PositionedElement entry) => entry.Position > JSEngine.AllocateFile;
+        private bool IsAppendTarget(PositionedElement entry) => entry.Position > JSEngine.LastNode;
     }
 }

@@ -25,15 +25,15 @@ namespace CoreLib
         /// </summary>
         public class OutlineType : IComparer<PackageSet> {
             public int Compare(PackageSet x, PackageSet y) {
-                if (x.colorInstance == y.colorInstance) {
-                    if (x.nextAddress == y.nextAddress && y.queryHandle >= 0 && x.queryHandle >= 0) {
-                        return x.queryHandle.CompareTo(y.queryHandle);
+                if (x.X == y.X) {
+                    if (x.Y == y.Y && y.Type >= 0 && x.Type >= 0) {
+                        return x.Type.CompareTo(y.Type);
                     }
 
-                    return x.nextAddress.CompareTo(y.nextAddress);
+                    return x.Y.CompareTo(y.Y);
                 }
 
-                return x.colorInstance.CompareTo(y.colorInstance);
+                return x.X.CompareTo(y.X);
             }
         }
 
@@ -85,7 +85,7 @@ namespace CoreLib
             // the call could leave a null delegate.
             if (this.handler != null) {
                 this.handler(this, new MenuToken {
-                    colorInstance = literals[index]
+                    QuackName = literals[index]
                 });
             }
         }
@@ -94,7 +94,7 @@ namespace CoreLib
             this.output.Append(text);
             if (handler != null) {
                 handler.Invoke(this, new MenuToken {
-                    colorInstance = text
+                    QuackName = text
                 });
             }
         }
@@ -138,13 +138,13 @@ namespace CoreLib
         /// </summary>
         public void QuoteBookmark(int line, int column, string file, int sourceLine, int sourceColumn, NodeContext kind) {
             ss.Add(new PackageSet {
-                colorInstance = line,
-                nextAddress = column,
-                rootNode = sourceLine,
-                nameAvailable = sourceColumn,
-                se = kind,
-                sf = file,
-                queryHandle = (order++)
+                X = line,
+                Y = column,
+                Width = sourceLine,
+                Height = sourceColumn,
+                TreeNode = kind,
+                Category = file,
+                Type = (order++)
             });
         }
 
@@ -260,8 +260,8 @@ namespace CoreLib
         private string Execute(PluginInvoker target) {
             string code = target.UncheckPane();
             this.colorInstance.EngineName = ViewTree.PublishGroup(6266);
-            this.colorInstance.gw = target.FindXmlFile;
-            this.colorInstance.UnregisterPlugin(code);
+            this.colorInstance.OnLine = target.FindXmlFile;
+            this.colorInstance.UseJsFile(code);
             return target.DisableDatabase();
         }
 
@@ -333,22 +333,22 @@ namespace CoreLib
             globals = values;
             StoreInvoker.PublishGroup(fileName, source, invoker, componentOptions);
             PublishGroup.ss.Sort(new PluginInvoker.OutlineType());
-            this.colorInstance.PublishGroup(ViewTree.PublishGroup(7188), new Func<string, string, string, string, string>(FindAssistant));
-            this.colorInstance.PublishGroup(ViewTree.PublishGroup(7209), DateTime.UtcNow);
-            this.colorInstance.PublishGroup(ViewTree.PublishGroup(7222), new Action<string>(AllocateFile));
-            this.colorInstance.PublishGroup(ViewTree.PublishGroup(7243), new Action<string>(FindXmlFile));
-            this.colorInstance.PublishGroup(ViewTree.PublishGroup(7272), new Action<string>(NavigateControl));
-            this.colorInstance.PublishGroup(ViewTree.PublishGroup(7283), new Action<int>(QuoteDrive));
+            this.colorInstance.Add(ViewTree.PublishGroup(7188), new Func<string, string, string, string, string>(FindAssistant));
+            this.colorInstance.Add(ViewTree.PublishGroup(7209), DateTime.UtcNow);
+            this.colorInstance.Add(ViewTree.PublishGroup(7222), new Action<string>(AllocateFile));
+            this.colorInstance.Add(ViewTree.PublishGroup(7243), new Action<string>(FindXmlFile));
+            this.colorInstance.Add(ViewTree.PublishGroup(7272), new Action<string>(NavigateControl));
+            this.colorInstance.Add(ViewTree.PublishGroup(7283), new Action<int>(QuoteDrive));
             // This global starts empty on every render. After the run its value is copied back
             // into globals, so a script can hand a value back to the caller.
-            this.colorInstance.PublishGroup(ViewTree.PublishGroup(7304), string.Empty);
-            this.colorInstance.PublishGroup(ViewTree.PublishGroup(7321), new Func<object, object[]>(ToArray));
-            this.colorInstance.PublishGroup(ViewTree.PublishGroup(23), new Action<object>(Console.WriteLine));
+            this.colorInstance.Add(ViewTree.PublishGroup(7304), string.Empty);
+            this.colorInstance.Add(ViewTree.PublishGroup(7321), new Func<object, object[]>(ToArray));
+            this.colorInstance.Add(ViewTree.PublishGroup(23), new Action<object>(Console.WriteLine));
             // Caller values are bound after the built-in helpers, so a key with the same name
             // replaces a helper.
             if (values != null) {
                 foreach (KeyValuePair<string, object> current in values) {
-                    this.colorInstance.PublishGroup(current.Key, current.Value);
+                    this.colorInstance.Add(current.Key, current.Value);
                 }
             }
 

@@ -657,7 +657,7 @@ namespace IxdaRex.WPF
 			CoreLib.PageProvider targetHostAndName = null;
 			try
 			{
-				targetHostAndName = CoreLib.PageProvider.UncheckPane(target, false);
+				targetHostAndName = CoreLib.PageProvider.Parse(target, false);
 				MainWindow.Instance.TargetHistoryItemList.NavigateControl(target);
 				IPAddress targetIP = targetHostAndName.IPAddress;
 				Seldevel.Controller.ClientSentinelInfo sentinel = ResolveBitmap();
@@ -893,7 +893,7 @@ namespace IxdaRex.WPF
 
 			try
 			{
-				targetHostAndName = CoreLib.PageProvider.UncheckPane(hostname, false);
+				targetHostAndName = CoreLib.PageProvider.Parse(hostname, false);
 				IPAddress targetIP = targetHostAndName.IPAddress;
 				// An address lookup is done only for targets without a sentinel. Sentinel targets
 				// are recreated through HubSentinelID.

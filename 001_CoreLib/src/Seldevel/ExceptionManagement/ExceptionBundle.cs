@@ -61,7 +61,7 @@ namespace Seldevel.ExceptionManagement
             _exception = ex;
             this.Id = Guid.NewGuid().ToString();
             this.DateTimeOccured = DateTime.UtcNow;
-            this.FullVersion = FileInvoker.PublishGroup.NavigateControl;
+            this.FullVersion = FileInvoker.PublishGroup.FullVersion;
         }
         /// <summary>
         /// for deserialization
@@ -73,7 +73,7 @@ namespace Seldevel.ExceptionManagement
         /// <summary>
         /// source exception messages
         /// </summary>
-        public List<string> ExceptionMessages { get { if (_exceptionMessages == null && _exception != null) _exceptionMessages = AddinOptions.QuoteDrive(_exception).Reverse().Select(ex => string.Format(ViewTree.PublishGroup(68138), ex.GetType(), ex.Message)).ToList(); return _exceptionMessages; } set => _exceptionMessages = value; }
+        public List<string> ExceptionMessages { get { if (_exceptionMessages == null && _exception != null) _exceptionMessages = AddinOptions.Flatten(_exception).Reverse().Select(ex => string.Format(ViewTree.PublishGroup(68138), ex.GetType(), ex.Message)).ToList(); return _exceptionMessages; } set => _exceptionMessages = value; }
 
         /// <summary>
         /// source exception stack traces
@@ -85,7 +85,7 @@ namespace Seldevel.ExceptionManagement
                 // When _exception is null, as after deserialization, the getter returns whatever
                 // was assigned and never rebuilds it.
                 if (_exceptionStackTraces == null && _exception != null)
-                    _exceptionStackTraces = AddinOptions.QuoteDrive(_exception).Reverse().SelectMany(ex => AddinOptions.CloseComponent(ex)).ToList();
+                    _exceptionStackTraces = AddinOptions.Flatten(_exception).Reverse().SelectMany(ex => AddinOptions.GetExtendedStack(ex)).ToList();
                 return _exceptionStackTraces;
             }
             set => _exceptionStackTraces = value;
@@ -95,7 +95,7 @@ namespace Seldevel.ExceptionManagement
         /// </summary>
         public List<string> OriginalExceptionStackTraces
         {
-            get { if (_originalExceptionStackTraces == null && _exception != null) _originalExceptionStackTraces = AddinOptions.QuoteDrive(_exception).Reverse().SelectMany(ex => AddinOptions.CloseComponent(ex)).ToList(); return _originalExceptionStackTraces; }
+            get { if (_originalExceptionStackTraces == null && _exception != null) _originalExceptionStackTraces = AddinOptions.Flatten(_exception).Reverse().SelectMany(ex => AddinOptions.GetExtendedStack(ex)).ToList(); return _originalExceptionStackTraces; }
             set => _originalExceptionStackTraces = value;
         }
 
@@ -104,7 +104,7 @@ namespace Seldevel.ExceptionManagement
         /// </summary>
         public List<Dictionary<string, string>> ExceptionProperties
         {
-            get { if (_exceptionProperties == null && _exception != null) _exceptionProperties = AddinOptions.AllocateFile(_exception); return _exceptionProperties; }
+            get { if (_exceptionProperties == null && _exception != null) _exceptionProperties = AddinOptions.CollectProperties(_exception); return _exceptionProperties; }
             set => _exceptionProperties = value;
         }
 
@@ -118,7 +118,7 @@ namespace Seldevel.ExceptionManagement
         /// </summary>
         public List<Dictionary<string, string>> ExceptionData
         {
-            get { if (_exceptionData == null && _exception != null) _exceptionData = AddinOptions.FindXmlFile(_exception); return _exceptionData; }
+            get { if (_exceptionData == null && _exception != null) _exceptionData = AddinOptions.CollectData(_exception); return _exceptionData; }
             set => _exceptionData = value;
         }
 
@@ -205,7 +205,7 @@ namespace Seldevel.ExceptionManagement
         {
             // The type comes from the exception chosen by NavigateControl, not from the outer
             // exception passed in, so wrappers do not mask the real type.
-            get { if (_exceptionType == null && _exception != null) _exceptionType = AddinOptions.NavigateControl(_exception).GetType().FullName; return _exceptionType; }
+            get { if (_exceptionType == null && _exception != null) _exceptionType = AddinOptions.Unwrap(_exception).GetType().FullName; return _exceptionType; }
             set => _exceptionType = value;
         }
 
@@ -223,7 +223,7 @@ namespace Seldevel.ExceptionManagement
                     // Each exception contributes its full type name plus its raw stack trace, in
                     // the order produced by Reverse(). Messages are left out, so errors that
                     // differ only in message text hash alike.
-                    string allStackTraces = string.Join(ViewTree.PublishGroup(346), AddinOptions.QuoteDrive(_exception).Reverse().Select(ex => ex.GetType().FullName + ViewTree.PublishGroup(1743) + ex.StackTrace));
+                    string allStackTraces = string.Join(ViewTree.PublishGroup(346), AddinOptions.Flatten(_exception).Reverse().Select(ex => ex.GetType().FullName + ViewTree.PublishGroup(1743) + ex.StackTrace));
                     // The SHA256 instance is created on first use and then held in a static field,
                     // so every bundle in the process shares it after that. The result is a 32-byte
                     // digest.
@@ -243,7 +243,7 @@ namespace Seldevel.ExceptionManagement
         /// </summary>
         public string FullTypeName
         {
-            get { if (_fullTypeName == null && _exception != null) _fullTypeName = AddinOptions.NavigateControl(_exception).GetType().FullName; return _fullTypeName; }
+            get { if (_fullTypeName == null && _exception != null) _fullTypeName = AddinOptions.Unwrap(_exception).GetType().FullName; return _fullTypeName; }
             set => _fullTypeName = value;
         }
 
@@ -266,7 +266,7 @@ namespace Seldevel.ExceptionManagement
         {
             // Built once and trimmed, so leading and trailing whitespace from the first and last
             // parts is dropped.
-            get { if (_displayMessage == null && _exception != null) _displayMessage = string.Join(ViewTree.PublishGroup(66697), AddinOptions.QuoteDrive(_exception).Reverse().Select(ex => ex.GetType().FullName + ViewTree.PublishGroup(217) + ex.Message + ViewTree.PublishGroup(346) + string.Join(ViewTree.PublishGroup(346), AddinOptions.CloseComponent(ex)))).Trim(); return _displayMessage; }
+            get { if (_displayMessage == null && _exception != null) _displayMessage = string.Join(ViewTree.PublishGroup(66697), AddinOptions.Flatten(_exception).Reverse().Select(ex => ex.GetType().FullName + ViewTree.PublishGroup(217) + ex.Message + ViewTree.PublishGroup(346) + string.Join(ViewTree.PublishGroup(346), AddinOptions.GetExtendedStack(ex)))).Trim(); return _displayMessage; }
             set => _displayMessage = value;
         }
 
@@ -277,7 +277,7 @@ namespace Seldevel.ExceptionManagement
         {
             // Uses the same chosen exception as FullTypeName, so the short message and the type
             // always describe the same exception.
-            get { if (_shortDisplayMessage == null && _exception != null) _shortDisplayMessage = AddinOptions.NavigateControl(_exception).Message; return _shortDisplayMessage; }
+            get { if (_shortDisplayMessage == null && _exception != null) _shortDisplayMessage = AddinOptions.Unwrap(_exception).Message; return _shortDisplayMessage; }
             set => _shortDisplayMessage = value;
         }
         #endregion

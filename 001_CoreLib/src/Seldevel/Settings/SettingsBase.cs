@@ -1,4 +1,5 @@
 using System;
+using Seldevel.Common;
 using System.Collections;
 using System.Linq;
 using System.Reflection;

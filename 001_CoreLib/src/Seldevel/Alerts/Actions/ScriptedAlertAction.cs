@@ -35,15 +35,15 @@ namespace Seldevel.Alerts.Actions
             {
                 // Parameters are added again before each run so the script sees the current name,
                 // collector, host and alert.
-                Engine.AddParameter(RootContext.Lookup(96662), Name);
-                Engine.AddParameter(RootContext.Lookup(96683), Collector);
-                Engine.AddParameter(RootContext.Lookup(96702), Host);
-                Engine.AddParameter(RootContext.Lookup(96711), Alert);
-                Engine.AddParameter(RootContext.Lookup(96722), PingServer);
-                Engine.AddParameter(RootContext.Lookup(96743), AlertSystem);
+                Engine.Add(RootContext.Lookup(96662), Name);
+                Engine.Add(RootContext.Lookup(96683), Collector);
+                Engine.Add(RootContext.Lookup(96702), Host);
+                Engine.Add(RootContext.Lookup(96711), Alert);
+                Engine.Add(RootContext.Lookup(96722), PingServer);
+                Engine.Add(RootContext.Lookup(96743), AlertSystem);
                 // Lets the script render templates with the default data source.
-                Engine.AddParameter(RootContext.Lookup(96766), new Func<string, string>((template) => { return RenderTemplate(template, null, null, false); }));
-                Engine.AddParameter(RootContext.Lookup(96793), this);
+                Engine.Add(RootContext.Lookup(96766), new Func<string, string>((template) => { return RenderTemplate(template, null, null, false); }));
+                Engine.Add(RootContext.Lookup(96793), this);
                 var jsr = Engine.RunScript(RootContext.Lookup(96806), new object[] { state, didChange, traceEventArgs });
             }
             catch (Exception ex)
@@ -58,14 +58,14 @@ namespace Seldevel.Alerts.Actions
         /// </summary>
         public override string PerformTestAlert()
         {
-            Engine.AddParameter(RootContext.Lookup(96662), Name);
-            Engine.AddParameter(RootContext.Lookup(96683), Collector);
-            Engine.AddParameter(RootContext.Lookup(96702), Host);
-            Engine.AddParameter(RootContext.Lookup(96711), Alert);
-            Engine.AddParameter(RootContext.Lookup(96722), PingServer);
-            Engine.AddParameter(RootContext.Lookup(96743), AlertSystem);
-            Engine.AddParameter(RootContext.Lookup(96766), new Func<string, string>((template) => { return RenderTemplate(template, null, null, false); }));
-            Engine.AddParameter(RootContext.Lookup(96793), this);
+            Engine.Add(RootContext.Lookup(96662), Name);
+            Engine.Add(RootContext.Lookup(96683), Collector);
+            Engine.Add(RootContext.Lookup(96702), Host);
+            Engine.Add(RootContext.Lookup(96711), Alert);
+            Engine.Add(RootContext.Lookup(96722), PingServer);
+            Engine.Add(RootContext.Lookup(96743), AlertSystem);
+            Engine.Add(RootContext.Lookup(96766), new Func<string, string>((template) => { return RenderTemplate(template, null, null, false); }));
+            Engine.Add(RootContext.Lookup(96793), this);
             var jsr = Engine.RunScript(RootContext.Lookup(96833), new Object[] { Alert, Collector, Host });
 
             // The script result is returned as text for display.
@@ -76,14 +76,14 @@ namespace Seldevel.Alerts.Actions
         {
             try
             {
-                Engine.AddParameter(RootContext.Lookup(96662), Name);
-                Engine.AddParameter(RootContext.Lookup(96683), Collector);
-                Engine.AddParameter(RootContext.Lookup(96702), Host);
-                Engine.AddParameter(RootContext.Lookup(96711), Alert);
-                Engine.AddParameter(RootContext.Lookup(96722), PingServer);
-                Engine.AddParameter(RootContext.Lookup(96743), AlertSystem);
-                Engine.AddParameter(RootContext.Lookup(96766), new Func<string, string>((template) => { return RenderTemplate(template, null, null, false); }));
-                Engine.AddParameter(RootContext.Lookup(96793), this);
+                Engine.Add(RootContext.Lookup(96662), Name);
+                Engine.Add(RootContext.Lookup(96683), Collector);
+                Engine.Add(RootContext.Lookup(96702), Host);
+                Engine.Add(RootContext.Lookup(96711), Alert);
+                Engine.Add(RootContext.Lookup(96722), PingServer);
+                Engine.Add(RootContext.Lookup(96743), AlertSystem);
+                Engine.Add(RootContext.Lookup(96766), new Func<string, string>((template) => { return RenderTemplate(template, null, null, false); }));
+                Engine.Add(RootContext.Lookup(96793), this);
                 var jsr = Engine.RunScript(RootContext.Lookup(96852), new Object[] { });
             }
             catch (Exception ex)
@@ -96,14 +96,14 @@ namespace Seldevel.Alerts.Actions
         {
             try
             {
-                Engine.AddParameter(RootContext.Lookup(96662), Name);
-                Engine.AddParameter(RootContext.Lookup(96683), Collector);
-                Engine.AddParameter(RootContext.Lookup(96702), Host);
-                Engine.AddParameter(RootContext.Lookup(96711), Alert);
-                Engine.AddParameter(RootContext.Lookup(96722), PingServer);
-                Engine.AddParameter(RootContext.Lookup(96743), AlertSystem);
-                Engine.AddParameter(RootContext.Lookup(96766), new Func<string, string>((template) => { return RenderTemplate(template, null, null, false); }));
-                Engine.AddParameter(RootContext.Lookup(96793), this);
+                Engine.Add(RootContext.Lookup(96662), Name);
+                Engine.Add(RootContext.Lookup(96683), Collector);
+                Engine.Add(RootContext.Lookup(96702), Host);
+                Engine.Add(RootContext.Lookup(96711), Alert);
+                Engine.Add(RootContext.Lookup(96722), PingServer);
+                Engine.Add(RootContext.Lookup(96743), AlertSystem);
+                Engine.Add(RootContext.Lookup(96766), new Func<string, string>((template) => { return RenderTemplate(template, null, null, false); }));
+                Engine.Add(RootContext.Lookup(96793), this);
                 var jsr = Engine.RunScript(RootContext.Lookup(96877), new Object[] { });
             }
             catch (Exception ex)
