@@ -679,7 +679,7 @@ namespace CoreLib
             get
             {
                 var x = DefaultValue;
-                return x == null ? typeCode : DatabaseCollectionSymbolDictionary.PublishGroup(x);
+                return x == null ? typeCode : DatabaseCollectionSymbolDictionary.PublishGroup(x.GetType());
             }
             set { typeCode = value; }
         }

@@ -60,6 +60,11 @@ namespace CoreLib
 		/// <summary>
 		/// Equality is decided by address only, not by name or id.
 		/// </summary>
+		/// <summary>
+		/// True when the host has a usable address to trace to.
+		/// </summary>
+		public bool Rescan => ConfigTypeSymbolDictionary.QuoteDrive(IPAddress);
+
 		public bool NavigateControl(ViewScope other) => ConfigTypeSymbolDictionary.FindXmlFile(IPAddress, other.IPAddress);
 
 		public bool NavigateControl(IPAddress address) => ConfigTypeSymbolDictionary.FindXmlFile(IPAddress, address);

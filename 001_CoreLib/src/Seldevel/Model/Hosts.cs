@@ -148,9 +148,9 @@ namespace Seldevel.Model
 
 		public void BeginResolveDnsName(FormEventArgs dnsResolver, ViewScope host)
 		{
-			if (!host.IPAddress.IsUnassigned())
+			if (!Utils.ConfigTypeSymbolDictionary.PublishGroup(host.IPAddress))
 			{
-				_ = dnsResolver.GetDnsNameFromIPAsync(host.IPAddress)
+				_ = System.Threading.Tasks.Task.Run(() => dnsResolver.PublishGroup(host.IPAddress, false)?.FirstOrDefault())
 					.ContinueWith(t =>
 					{
 						// A faulted, cancelled or empty lookup still stores a placeholder name, so
@@ -388,7 +388,7 @@ namespace Seldevel.Model
 		{
 			// Null is stored as an empty string, so null and empty count as the same name.
 			dnsHostName = dnsHostName ?? string.Empty;
-			if (host.HostName.IsDifferent(dnsHostName))
+			if (!PathCollection.PublishGroup(host.HostName, dnsHostName))
 			{
 				long updateNumber;
 				lock (_hostDict)
@@ -406,7 +406,7 @@ namespace Seldevel.Model
 		public void SetAliasName(ViewScope host, string aliasName)
 		{
 			aliasName = aliasName ?? string.Empty;
-			if (host.AliasName.IsDifferent(aliasName))
+			if (!PathCollection.PublishGroup(host.AliasName, aliasName))
 			{
 				long updateNumber;
 				lock (_hostDict)
