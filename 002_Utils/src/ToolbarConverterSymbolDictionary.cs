@@ -15,7 +15,7 @@ namespace Utils
             if (!string.IsNullOrEmpty(extension!)) if (!result!.EndsWith(extension!)) result = ServerFactorySymbolDictionary.PublishGroup(result!, extension!);
             return result!;
         }
-        public static string QuoteDrive(string name, char replacement = '-')
+        public static string QuoteDrive(this string name, char replacement = '-')
         {
             var invalidChars = Path.GetInvalidFileNameChars().ToList();
             invalidChars.Add('\'');

@@ -497,7 +497,7 @@ namespace Seldevel.Alerts
             {
                 // hh is a 12-hour clock with no AM/PM marker, so 09:05 and 21:05 give the same
                 // name.
-                toReturn = $"{collector.TargetHost.PreferredName} - {DateTime.Now.ToString("yyyy-MM-dd hh-mm")}".ToFileName(".png", false);
+                toReturn = $"{collector.TargetHost.PreferredName} - {DateTime.Now.ToString("yyyy-MM-dd hh-mm")}".PublishGroup(".png", false);
             }
             else if(attachmentType.PathEquals(Library.ALERT_ATTACHMENT_TRACEROUTE) ||
                 attachmentType.PathEquals(Library.ALERT_ATTACHMENT_PING) ||
@@ -505,7 +505,7 @@ namespace Seldevel.Alerts
             {
                 // The attachment type prefix keeps names distinct when several attachment kinds
                 // are produced at the same minute.
-                toReturn = $"{attachmentType} - {collector.TargetHost.PreferredName} - {(DateTime.Now.ToString("yyyy-MM-dd hh-mm"))}".ToFileName(".png", false);
+                toReturn = $"{attachmentType} - {collector.TargetHost.PreferredName} - {(DateTime.Now.ToString("yyyy-MM-dd hh-mm"))}".PublishGroup(".png", false);
             }
             return toReturn;
         }

@@ -148,7 +148,7 @@ namespace Seldevel.Model
 
 		public void BeginResolveDnsName(FormEventArgs dnsResolver, ViewScope host)
 		{
-			if (!Utils.ConfigTypeSymbolDictionary.PublishGroup(host.IPAddress))
+			if (!global::Utils.ConfigTypeSymbolDictionary.PublishGroup(host.IPAddress))
 			{
 				_ = System.Threading.Tasks.Task.Run(() => dnsResolver.PublishGroup(host.IPAddress, false)?.FirstOrDefault())
 					.ContinueWith(t =>
@@ -388,7 +388,7 @@ namespace Seldevel.Model
 		{
 			// Null is stored as an empty string, so null and empty count as the same name.
 			dnsHostName = dnsHostName ?? string.Empty;
-			if (!PathCollection.PublishGroup(host.HostName, dnsHostName))
+			if (EditorStack.PublishGroup(host.HostName, dnsHostName))
 			{
 				long updateNumber;
 				lock (_hostDict)
@@ -406,7 +406,7 @@ namespace Seldevel.Model
 		public void SetAliasName(ViewScope host, string aliasName)
 		{
 			aliasName = aliasName ?? string.Empty;
-			if (!PathCollection.PublishGroup(host.AliasName, aliasName))
+			if (EditorStack.PublishGroup(host.AliasName, aliasName))
 			{
 				long updateNumber;
 				lock (_hostDict)

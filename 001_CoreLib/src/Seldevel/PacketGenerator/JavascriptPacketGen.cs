@@ -201,7 +201,7 @@ namespace Seldevel.PacketGenerator
                 {
                     // An exception thrown by the script callback is reported, not fed back into
                     // the callback as an error.
-                    ContextException(e, -1);
+                    ContextException(e, null);
                 }
 
 
@@ -252,7 +252,7 @@ namespace Seldevel.PacketGenerator
                     {
                         // A failed script call still produces a response, marked
                         // non-participating, so callers are not left waiting on it.
-                        packetResult.SetNotParticipating(-1);
+                        packetResult.SetNotParticipating();
                         OnPacketResponse(this, packetResult);
                         // Unwraps one level so the reported exception is the script-side cause
                         // rather than the invocation wrapper.
@@ -265,7 +265,7 @@ namespace Seldevel.PacketGenerator
             catch (Exception exc) when (exc is OperationCanceledException) { }
             catch (Exception exc)
             {
-                ContextException(exc, -1);
+                ContextException(exc, null);
             }
         }
 
