@@ -490,6 +490,32 @@ namespace CoreLib
 
         }
 
+        /// <summary>
+        /// Readies the connection for use at the given time: a file database without a connection
+        /// gets one if its file exists, a closed connection is opened. False when the database
+        /// can't be used now.
+        /// </summary>
+        private bool FormatImage(DateTime now)
+        {
+            if (_connection == null)
+            {
+                if (DisableDatabase || !File.Exists(UncheckPane))
+                    return false;
+                _connection = StoreScope.ListDevice(UncheckPane);
+            }
+            try
+            {
+                if (_connection.State != ConnectionState.Open)
+                    _connection.Open();
+            }
+            catch (SqliteException)
+            {
+                return false;
+            }
+            LastUseTime = now;
+            return true;
+        }
+
         private void DeleteVector(Exception error)
         {
             // With no handler attached, the exception goes to the caller. With a handler attached,

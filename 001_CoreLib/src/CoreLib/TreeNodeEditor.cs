@@ -263,6 +263,14 @@ namespace CoreLib
         {
         }
 
+        /// <summary>
+        /// Nothing is stored for a session that is not persisted, so nothing is written.
+        /// </summary>
+        public bool FindXmlFile(TreeNodeInvoker invoker, Seldevel.Model.Hosts hosts, bool all = true)
+        {
+            return false;
+        }
+
         public void FormatImage(TreeNodeInvoker invoker, Seldevel.Model.Hosts hosts, System.DateTime start, System.DateTime end)
         {
         }
