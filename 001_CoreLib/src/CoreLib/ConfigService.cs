@@ -5,9 +5,9 @@ using Seldevel.PacketGenerator;
 namespace CoreLib
 {
     /// <summary>
-    /// Empty type; everything it has comes from IPacketGeneratorSettings.
+    /// Empty settings type; what it has comes from SettingsBase, which serializes it for IPacketGeneratorSettings.
     /// </summary>
-    public class ConfigService : IPacketGeneratorSettings
+    public class ConfigService : Seldevel.Settings.SettingsBase, IPacketGeneratorSettings
     {
     }
 }

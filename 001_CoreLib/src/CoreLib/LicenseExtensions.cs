@@ -89,7 +89,7 @@ namespace CoreLib
         {
             string str = ConfigEventArgs.nextAddress;
             if (!string.IsNullOrEmpty(license.LicenseKeyCode))
-                str = ProcessInfo.PublishGroup(str, ViewTree.PublishGroup(60262), new object[1]
+                str += string.Format(ViewTree.PublishGroup(60262), new object[1]
                 {
                     license.LicenseKeyCode
                 });

@@ -10,7 +10,7 @@ internal sealed class ReferenceCollection
     /// A static MetaSettings slot shared by the whole process. It is null until something assigns
     /// it.
     /// </summary>
-    internal static MetaSettings colorInstance;
+    internal static MetaSettings DefaultSettings;
 }
 
 internal sealed class ReferenceProvider

@@ -6,8 +6,8 @@ using CoreLib;
 namespace Seldevel.PacketGenerator
 {
 	/// <summary>
-	/// Describes the interface used to send probes; only the shared automatic instance can be built
-	/// from this class.
+	/// Describes the interface used to send probes: one network adapter, or the shared automatic
+	/// instance.
 	/// </summary>
 	public class NetworkInterfaceData : MenuSerializer
 	{
@@ -15,6 +15,21 @@ namespace Seldevel.PacketGenerator
 		private NetworkInterfaceData () {
 			DisplayName = ViewTree.PublishGroup(57012);
 			ID = PackageScope.colorInstance;
+		}
+
+		/// <summary>
+		/// An adapter with its addresses; its display name is the one the names map gives its ID,
+		/// else the adapter's own name.
+		/// </summary>
+		public NetworkInterfaceData (NetworkInterface networkInterface, UnicastIPAddressInformation[] addresses, System.Collections.Generic.Dictionary<string, string> names) {
+			NetworkInterface = networkInterface;
+			IPAddresses = addresses;
+			FirstIPv4Address = System.Array.Find (addresses, a => a.Address.AddressFamily == AddressFamily.InterNetwork)?.Address;
+			FirstIPv6Address = System.Array.Find (addresses, a => a.Address.AddressFamily == AddressFamily.InterNetworkV6)?.Address;
+			SupportsIPv4 = networkInterface.Supports (NetworkInterfaceComponent.IPv4);
+			SupportsIPv6 = networkInterface.Supports (NetworkInterfaceComponent.IPv6);
+			ID = networkInterface.Id;
+			DisplayName = names != null && names.TryGetValue (ID, out var name) ? name : networkInterface.Name;
 		}
 
 		/// <summary>
