@@ -65,8 +65,8 @@ namespace CoreLib
             }
 
             TgvmCollection = new AddinManager(collectors, this, true, EffectiveMode);
-            TgvmCollection.formHostNameResolutionHelper = DeleteBitmap;
-            TgvmCollection.AllocateFile += ClearMenuItem;
+            TgvmCollection.lv = DeleteBitmap;
+            TgvmCollection.AllocateFile += Raise;
             TgvmCollection.QuoteDrive += ListDevice;
 
             summary.TraceHopEvent += ListVector;
@@ -161,7 +161,7 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// async void: errors other than cancellation are reported through ClearMenuItem.
+        /// async void: errors other than cancellation are reported through Raise.
         /// </summary>
         public override async void NavigateControl(string configID)
         {
@@ -171,7 +171,7 @@ namespace CoreLib
                 await summary.SetConfigIDAsync(configID).ConfigureAwait(false);
             }
             catch (OperationCanceledException) { }
-            catch (Exception ex) { ClearMenuItem(ex); }
+            catch (Exception ex) { Raise(ex); }
         }
 
         public override TimeSpan AllocateFile()
@@ -373,7 +373,7 @@ namespace CoreLib
 
         async void DisposeProcess()
         {
-            try { await SelectMenuItem().ConfigureAwait(false); } catch (Exception ex) { ClearMenuItem(ex); }
+            try { await SelectMenuItem().ConfigureAwait(false); } catch (Exception ex) { Raise(ex); }
         }
 
         /// <summary>
@@ -411,7 +411,7 @@ namespace CoreLib
                 foreach (ISummaryItem collectorStatus in summary.Hosts)
                     await EnableReference( collectorStatus.CollectorID, collectorStatus.HostID ).ConfigureAwait( false );
             }
-            catch (Exception ex) { ClearMenuItem(ex); }
+            catch (Exception ex) { Raise(ex); }
         }
 
         /// <summary>
@@ -499,7 +499,7 @@ namespace CoreLib
                         circuitsUpdated?.Invoke(new NetworkFactory { TargetItem = changedItem, Change = e.ChangeType });
                 }
             }
-            catch (Exception ex) { ClearMenuItem(ex); }
+            catch (Exception ex) { Raise(ex); }
         }
 
         public void AttachReference(string configID)
@@ -582,25 +582,25 @@ namespace CoreLib
         {
             try
             {
-                var newCollectorId = await aware.CreateNewTraceOnSentinel(configID, traceText, tracesMaxAge, resolverWaitCircuitTimeoutMs, saveTrace: false).ConfigureAwait(false);
+                var newCollectorId = await aware.CreateNewTraceOnSentinel(traceText, configID, tracesMaxAge, resolverWaitCircuitTimeoutMs, false).ConfigureAwait(false);
                 var newCollector = await aware.GetCollectorByIDAsync(newCollectorId).ConfigureAwait(false);
                 await FindPartition(newCollector.CollectorID, newCollector.TargetHost.HostID).ConfigureAwait(false);
                 return newCollector;
 
             }
-            catch (Exception ex) { ClearMenuItem(ex); return null; }
+            catch (Exception ex) { Raise(ex); return null; }
         }
 
         public async Task<ICollector> UpdateBuilder(string configID, string traceText, IPAddress targetIP, string targetHostName, TimeSpan collectorTraceMaxAge, bool saveTrace = true)
         {
             try
             {
-                var newCollectorId = await aware.CreateNewTraceAsync(configID, targetIP, traceText, targetHostName, collectorTraceMaxAge, saveTrace: saveTrace).ConfigureAwait(false);
+                var newCollectorId = await aware.CreateNewTraceAsync(traceText, targetIP, targetHostName, configID, collectorTraceMaxAge, null, saveTrace).ConfigureAwait(false);
                 var newCollector = await aware.GetCollectorByIDAsync(newCollectorId).ConfigureAwait(false);
                 await FindPartition(newCollector.CollectorID, newCollector.TargetHost.HostID).ConfigureAwait(false);
                 return newCollector;
             }
-            catch (Exception ex) { ClearMenuItem(ex); return null; }
+            catch (Exception ex) { Raise(ex); return null; }
         }
 
         /// <summary>
@@ -616,7 +616,7 @@ namespace CoreLib
                 return result;
 
             }
-            catch (Exception ex) { ClearMenuItem(ex); return null; }
+            catch (Exception ex) { Raise(ex); return null; }
         }
 
         /// <summary>
@@ -915,7 +915,7 @@ namespace CoreLib
             var uidStat = item.ln;
             ushort newHostHopNumber = (ushort)(stat?.StatDefs?.HostHopNumber[stat, 0] ?? 0);
             if (item.lo != null)
-                changedResolvedHost = uidStat.PublishGroup(newHostHopNumber, item.lo.HostID, item.lo);
+                changedResolvedHost = uidStat.PublishGroup(newHostHopNumber, item.lo.HostID != 0, item.lo);
             if (stat != null)
             {
                 changedStatDefs = uidStat.FindXmlFile(stat);

@@ -71,7 +71,7 @@ namespace CoreLib
 		public IEnumerable<string> AllocateFile()
 		{
 			List<DeviceInfo> list = items;
-			return list.Select(item => string.Join(ViewTree.PublishGroup(214), item.IncreasePlugin())).ToList();
+			return list.Select(item => string.Join(ViewTree.PublishGroup(214), item.GetRowValues())).ToList();
 		}
 	}
 }

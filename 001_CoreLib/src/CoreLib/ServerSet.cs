@@ -298,11 +298,11 @@ namespace CoreLib
         public override TimeSpan AllocateFile() { return traceInterval; }
         /// <summary>
         /// The interval is always stored locally, so it still applies if a collector is bound
-        /// later. Errors from the collector are passed to ClearMenuItem instead of being thrown.
+        /// later. Errors from the collector are passed to Raise instead of being thrown.
         /// </summary>
         public override void FindXmlFile(TimeSpan interval) {
             traceInterval = interval;
-            if (HasCollector) try { collector.SetTraceInterval(interval); } catch (Exception ex) { ClearMenuItem(ex); }
+            if (HasCollector) try { collector.SetTraceInterval(interval); } catch (Exception ex) { Raise(ex); }
         }
         /// <summary>
         /// With a collector bound the mode goes straight to it. Otherwise it is stored as pending
@@ -315,6 +315,7 @@ namespace CoreLib
         }
         public string CollectorID { get { return collector?.CollectorID; } }
         public Seldevel.Controller.ICollector Collector { get { return collector; } }
+        bool HasCollector { get { return collector != null; } }
         /// <summary>
         /// Unbound views report the pending mode, which is null if none was set. Bound views ask
         /// the collector and refresh the cache with its answer.
@@ -595,7 +596,7 @@ namespace CoreLib
         }
         Seldevel.Model.IHost AllocateXmlFile() { return collector.TargetHost; }
         bool ListWindow(IHost host) { return TgvmCollection.EnableVector(host); }
-        void EditAssembly(Exception ex) { ClearMenuItem(ex); }
-        void TestProject(Exception ex) { ClearMenuItem(ex); }
+        void EditAssembly(Exception ex) { Raise(ex); }
+        void TestProject(Exception ex) { Raise(ex); }
     }
 }
