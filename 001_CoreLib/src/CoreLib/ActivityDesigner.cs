@@ -78,7 +78,7 @@ namespace CoreLib
                 "MeldeTec.Licensing.Client.RemoteLicenseService"._(15));
             // Each license that comes back from the server is passed this service before it is
             // returned. ApplyLicense and the other void calls return nothing to pass it to.
-            lic.FindXmlFile(this);
+            lic.SetService(this);
 
             return lic;
         }
@@ -87,7 +87,7 @@ namespace CoreLib
         {
             var lic = await DoRemoteFunctionAsync<RemoteLicense>("MeldeTec.Licensing.Client.RemoteLicenseService"._(16),
                 licenseKey, username, email, overuseOverride);
-            lic.FindXmlFile(this);
+            lic.SetService(this);
             return lic;
         }
 
@@ -95,7 +95,7 @@ namespace CoreLib
         {
             var lic = await DoRemoteFunctionAsync<RemoteLicense>("MeldeTec.Licensing.Client.RemoteLicenseService"._(17),
                 uri);
-            lic.FindXmlFile(this);
+            lic.SetService(this);
             return lic;
         }
 
@@ -119,7 +119,7 @@ namespace CoreLib
         public ILicense ChangeEffectiveMode(LicenseStatusMode mode)
         {
             var lic = DoRemoteFunction<RemoteLicense>("MeldeTec.Licensing.Client.RemoteLicenseService"._(19), mode);
-            lic.FindXmlFile(this);
+            lic.SetService(this);
             return lic;
         }
 

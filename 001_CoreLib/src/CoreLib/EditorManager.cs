@@ -996,11 +996,11 @@ namespace CoreLib
 
             builder.Append(ViewTree.PublishGroup(61226) + (this.Registered ? ViewTree.PublishGroup(25252) : ViewTree.PublishGroup(51288)));
 
-            builder.Append(ViewTree.PublishGroup(61249) + ExpirationDate.SearchBookmark());
-            builder.Append(ViewTree.PublishGroup(61282) + IssueDate.SearchBookmark());
-            builder.Append(ViewTree.PublishGroup(61305) + InstallDate.SearchBookmark());
+            builder.Append(ViewTree.PublishGroup(61249) + ExpirationDate.ToShortDateString());
+            builder.Append(ViewTree.PublishGroup(61282) + IssueDate.ToShortDateString());
+            builder.Append(ViewTree.PublishGroup(61305) + InstallDate.ToShortDateString());
             builder.Append(ViewTree.PublishGroup(61332) + LicenseCount);
-            builder.Append(ViewTree.PublishGroup(61361) + MaintenanceGoodThrough.SearchBookmark());
+            builder.Append(ViewTree.PublishGroup(61361) + MaintenanceGoodThrough.ToShortDateString());
             builder.Append(ViewTree.PublishGroup(61410) + LicenseKeyCode);
             builder.Append(ViewTree.PublishGroup(61447) + Username);
             builder.Append(ViewTree.PublishGroup(61484) + ProgramVersion);
@@ -1266,7 +1266,7 @@ namespace CoreLib
         {
             List<string> info = new List<string>();
 
-            string licenseInfo = string.Format(ViewTree.PublishGroup(61795), StoreResolver.FindAssistant(this), StoreResolver.FindAssistant(this), this.Source.ToString(), this.InvalidReason.ToString());
+            string licenseInfo = string.Format(ViewTree.PublishGroup(61795), LicenseExtensions.GetEffectiveModeName(this), LicenseExtensions.GetEffectiveModeName(this), this.Source.ToString(), this.InvalidReason.ToString());
             if (printLoggedKey)
             {
                 licenseInfo = ProcessInfo.PublishGroup(licenseInfo, ViewTree.PublishGroup(61910), this.LicenseKeyCode);
@@ -1275,8 +1275,8 @@ namespace CoreLib
 
             if (this.Source == EntitlementSource.Trial)
             {
-                info.Add(string.Format(ViewTree.PublishGroup(61929), this.TrialExpirationDate.UncheckPane(),
-                    this.DaysRunInTrial, this.InstallDate.UncheckPane()));
+                info.Add(string.Format(ViewTree.PublishGroup(61929), this.TrialExpirationDate.ToShortDateString(),
+                    this.DaysRunInTrial, this.InstallDate.ToShortDateString()));
             }
             if (printBundle && this.mBundle != null)
             {
@@ -1365,29 +1365,36 @@ namespace CoreLib
             }
         }
 
+        /// <summary>
+        /// The licence holds nothing that needs releasing; the licence state keeps its record of it.
+        /// </summary>
+        public void Dispose()
+        {
+        }
+
         public bool IsFreeMode()
         {
-            return StoreResolver.PublishGroup(this);
+            return LicenseExtensions.IsFree(this);
         }
 
         public bool IsStdMode()
         {
-            return StoreResolver.NavigateControl(this);
+            return LicenseExtensions.IsStandard(this);
         }
 
         public bool IsProMode()
         {
-            return StoreResolver.QuoteDrive(this);
+            return LicenseExtensions.IsPro(this);
         }
 
         public bool IsCloudConnectEnabled()
         {
-            return StoreResolver.AllocateFile(this);
+            return LicenseExtensions.IsCloudConnectEnabled(this);
         }
 
         public bool IsMaintenanceActive()
         {
-            return StoreResolver.FindXmlFile(this);
+            return LicenseExtensions.IsMaintenanceActive(this);
         }
 
         void OnSubscriptionRenewal()

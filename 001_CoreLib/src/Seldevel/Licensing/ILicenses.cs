@@ -214,7 +214,8 @@ namespace Seldevel.Licensing
 		Active = 1,
 		Cancelled = 2,
 		Failed = 3,
-		ExpiredNoServer = 4
+		ExpiredNoServer = 4,
+		Expired = 5
 	}
 
 	/// <summary>

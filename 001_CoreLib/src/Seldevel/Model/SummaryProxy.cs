@@ -98,6 +98,21 @@ namespace Seldevel.Model
         }
 
         /// <summary>
+        /// Sets the configuration of the summary's traces, here and on the server.
+        /// </summary>
+        public void SetConfigID(string configID)
+        {
+            this.m_strCmx = configID;
+            this.DoRemoteFunction(this.GetMemberName(), new object[] { configID });
+        }
+
+        public System.Threading.Tasks.Task SetConfigIDAsync(string configID)
+        {
+            this.m_strCmx = configID;
+            return this.DoRemoteFunctionAsync(this.GetMemberName(), new object[] { configID });
+        }
+
+        /// <summary>
         /// Removes all references to hosts currently stored in this summary.
         /// </summary>
         public void RemoveAllHostsFromSession(string sessionID)
