@@ -14,7 +14,7 @@ namespace CoreLib {
 		private EditorManager currentLicense;
 		private ClientCollection settingsStore;
 		private PaneManager scheduler = new PaneManager();
-		private DriveType licenseServer = new SelectionSerializer();
+		private DriveType licenseServer = new LicenseServerClient();
 		private ActivityEditor bundleRegistry = new ActivityEditor();
 		private FunctionQueue licenseSettings;
 		private bool bundlesEnabled = true;
@@ -350,7 +350,7 @@ namespace CoreLib {
 				await Task.Delay(TimeSpan.FromMilliseconds(10))
 				    .ConfigureAwait(continueOnCapturedContext: false);
 
-				throw new DockingPaneDesigner(e);
+				throw new LicenseServerException(e);
 			}
 			return ProjectManager.SearchBookmark(key, EditorManager.colorInstance, true);
 		}

@@ -70,5 +70,9 @@ namespace CoreLib
             dictionary[ViewTree.PublishGroup(60285)] = value;
             return this.PostFormAsync(dictionary);
         }
+
+        Task<string> DriveType.PublishGroup(Dictionary<string, string> colorInstance) => PostFormAsync(colorInstance);
+        Task<string> DriveType.QuoteDrive(string colorInstance, bool nextAddress) => RequestAsync(colorInstance, nextAddress);
+        Task DriveType.NavigateControl(string colorInstance) => PostValueAsync(colorInstance);
     }
 }

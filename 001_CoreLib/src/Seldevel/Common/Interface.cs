@@ -8,6 +8,7 @@ using CoreLib;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.Reflection;
+using Activator = System.Activator;
 using System.Threading;
 
 namespace Seldevel.Common {

@@ -12,6 +12,8 @@ namespace Seldevel.Licensing
 	[Contract(1)]
 	public enum LicenseStatusMode
 	{
+		/// <summary>Asks for the stored default mode when a licence is applied.</summary>
+		Inherit = -1,
 		Unknown,
 		Standard,
 		Professional = 3,
