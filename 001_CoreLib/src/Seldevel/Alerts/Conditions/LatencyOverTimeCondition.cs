@@ -1,4 +1,5 @@
 using System;
+using CoreLib;
 using Seldevel.Settings;
 using Seldevel.Common;
 

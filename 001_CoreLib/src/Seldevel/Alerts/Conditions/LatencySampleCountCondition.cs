@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using CoreLib;
 using Seldevel.Settings;
 using Seldevel.Common;
 

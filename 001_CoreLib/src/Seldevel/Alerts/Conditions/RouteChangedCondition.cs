@@ -36,9 +36,9 @@ namespace Seldevel.Alerts.Conditions
 
         public override void NewSample(float sample, DateTime timeStamp)
         {
-            IPMask routeMask = null;
+            EmulatorConverterSymbolDictionary routeMask = null;
             if (!String.IsNullOrEmpty(this.RouteMask))
-                routeMask = IPMask.FromString(this.RouteMask);
+                routeMask = EmulatorConverterSymbolDictionary.FromString(this.RouteMask);
 
             lock (Collector.Entities)
             {

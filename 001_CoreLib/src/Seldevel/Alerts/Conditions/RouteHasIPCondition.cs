@@ -41,9 +41,9 @@ namespace Seldevel.Alerts.Conditions
             // Parsed on every sample; an invalid UserEnteredIP throws here before any route is
             // examined.
             var IPForAlert = IPAddress.Parse(this.UserEnteredIP);
-            IPMask mask = null;
+            EmulatorConverterSymbolDictionary mask = null;
             if (!String.IsNullOrEmpty(this.AlertIPMask))
-                mask = IPMask.FromString(this.AlertIPMask);
+                mask = EmulatorConverterSymbolDictionary.FromString(this.AlertIPMask);
 
             lock (Collector.Entities)
             {
