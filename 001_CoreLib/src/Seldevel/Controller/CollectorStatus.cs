@@ -13,5 +13,6 @@ public enum CollectorStatus
     Closed = 1,
     Running = 2,
     Paused = 3,
-    AdminPaused = 4
+    AdminPaused = 4,
+    Closing = 5
 }
