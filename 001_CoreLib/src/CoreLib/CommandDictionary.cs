@@ -502,8 +502,8 @@ namespace CoreLib
 				var leftTime = GraphTemporals.TimeGraphLeftTime.ToLocalTime();
 				var rightTime = GraphTemporals.TimeGraphRightTime.ToLocalTime();
 				bool twentyFourHours = (rightTime - leftTime) >= TimeSpan.FromHours(1);
-				string leftString = (string)(TextFileToken.GetCompleteComponents(leftTime, DateTime.Now - leftTime >= TimeSpan.FromDays(1), twentyFourHours));
-				string rightString = (string)(TextFileToken.GetCompleteComponents(rightTime, DateTime.Now - rightTime >= TimeSpan.FromDays(1), twentyFourHours));
+				string leftString = TextFileToken.GetCompleteComponents(leftTime, DateTime.Now - leftTime >= TimeSpan.FromDays(1), twentyFourHours);
+				string rightString = TextFileToken.GetCompleteComponents(rightTime, DateTime.Now - rightTime >= TimeSpan.FromDays(1), twentyFourHours);
 				return string.Concat(ViewPeriod.ToDisplayString(), " graph from ", leftString, " to ", rightString, LocalTime.TimeZoneAbbreviation);
 			}
 		}
