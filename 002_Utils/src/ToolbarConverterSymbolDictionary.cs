@@ -15,6 +15,7 @@ namespace Utils
             if (!string.IsNullOrEmpty(extension!)) if (!result!.EndsWith(extension!)) result = ServerFactorySymbolDictionary.PublishGroup(result!, extension!);
             return result!;
         }
+        public static bool PathEquals(this string path, string other) => string.Equals(path, other, System.StringComparison.OrdinalIgnoreCase);
         public static string QuoteDrive(this string name, char replacement = '-')
         {
             var invalidChars = Path.GetInvalidFileNameChars().ToList();

@@ -516,6 +516,11 @@ namespace CoreLib
             return true;
         }
 
+        /// <summary>
+        /// True while this database holds a connection that can be released.
+        /// </summary>
+        public bool CloseComponent() => parent == null && _connection != null;
+
         private void DeleteVector(Exception error)
         {
             // With no handler attached, the exception goes to the caller. With a handler attached,

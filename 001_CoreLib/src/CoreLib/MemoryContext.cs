@@ -12,7 +12,7 @@ using Seldevel.Common;
 
 namespace CoreLib
 {
-    public class MemoryContext : StubConverter, IDisposable
+    public partial class MemoryContext : StubConverter, IDisposable
     {
         public DirectoryType xe;
         public Action<Exception> xf;

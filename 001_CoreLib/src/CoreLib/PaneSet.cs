@@ -495,7 +495,7 @@ namespace CoreLib
                                 // list files that no longer exist.
                                 if (tree || File.Exists(path))
                                 {
-                                    DirectoryType session = tree ? liveDatabase.IncreasePlugin(liveDatabase) : new DirectoryType(label, pathName, false, @"");
+                                    DirectoryType session = tree ? liveDatabase.IncreasePlugin(liveDatabase) : new DirectoryType(label, pathName, false, DirectoryEventArgs.colorInstance);
                                     session.colorInstance += CloseConnection;
                                     using (var loader2 = session.UnregisterPlugin())
                                     {

@@ -263,6 +263,11 @@ public interface ICollector
     event Action<string> UINotice;
 
     /// <summary>
+    /// Reports a failure message to the collector; true when the collector has taken it.
+    /// </summary>
+    bool GenerateException(string message);
+
+    /// <summary>
     /// The focus bounds are longs rather than DateTimes, and the date format applies to the output
     /// text.
     /// </summary>
