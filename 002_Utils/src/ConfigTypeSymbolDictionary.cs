@@ -20,7 +20,7 @@ namespace Utils
         /// <summary>
         /// True when the address can be used, the opposite of PublishGroup.
         /// </summary>
-        public static bool QuoteDrive(IPAddress address) => !PublishGroup(address);
+        public static bool QuoteDrive(this IPAddress address) => !PublishGroup(address);
 
         /// <summary>
         /// The address as an unsigned number in network order, for sorting; null gives 0.

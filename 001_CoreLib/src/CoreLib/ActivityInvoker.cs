@@ -66,10 +66,10 @@ namespace CoreLib
         ActivityConverter ResolveBitmap(TreeNodeInvoker colorInstance, Hosts nextAddress, long rootNode);
         List<ActivityConverter> ClearIcon(TreeNodeInvoker colorInstance, Hosts nextAddress, int rootNode);
         /// <summary>
-        /// Takes a time range plus two ints, so an implementation can limit how much it removes per
-        /// call.
+        /// Loads a time range plus a number of samples before it, up to a maximum (negative: no
+        /// limit).
         /// </summary>
-        void DeleteVector(TreeNodeInvoker colorInstance, Hosts nextAddress, DateTime rootNode, DateTime nameAvailable, int queryHandle, int versionHeader);
+        void DeleteVector(TreeNodeInvoker colorInstance, Hosts nextAddress, DateTime rootNode, DateTime nameAvailable, int queryHandle = 0, int versionHeader = -1);
         void SaveServer(Hosts colorInstance);
         ActivityConverter SaveTextFile(TreeNodeInvoker colorInstance, Hosts nextAddress, DateTime rootNode);
         void FormatImage(TreeNodeInvoker colorInstance, Hosts nextAddress, DateTime rootNode, DateTime nameAvailable);

@@ -649,11 +649,9 @@ namespace CoreLib
             int maxSampleCount,
             ILicense license)
         {
-            // An unknown ID gives a null collector and so an exception at the call below; SaveCsv
+            // An unknown ID gives a null collector and so an exception in the export; SaveCsv
             // behaves the same way.
-            BitmapProvider collector = this.EnableReference(collectorID);
-
-            var pp2 = await collector.ViewVideo(startTime, endTime, maxSampleCount, license);
+            var pp2 = await this.MemoryDesigner(maxSampleCount, license, startTime, endTime, collectorID);
 
             return pp2;
         }

@@ -96,7 +96,7 @@ namespace CoreLib
 
             internal bool UnregisterPlugin(KeyValuePair<string, BitmapProvider> colorInstance)
             {
-                return colorInstance.Value.axg == CollectorMode.Magneto;
+                return colorInstance.Value.CollectorMode == CollectorMode.Magneto;
             }
 
             internal ClientSentinelInfo FindAssistant(SentinelInfo colorInstance)
@@ -116,7 +116,7 @@ namespace CoreLib
 
             internal bool SearchBookmark(BitmapProvider colorInstance)
             {
-                return colorInstance.AttachReference == SessionPersistenceMode.AdHoc;
+                return colorInstance.GetPersistenceMode() == SessionPersistenceMode.AdHoc;
             }
 
             internal MagHubShared.SessionSyncState.MagnetoSessionSyncState IncreasePlugin(ISessionSyncState colorInstance)

@@ -134,7 +134,7 @@ public partial class QueueResolver
         {
             // Only Magneto collectors can match. Any other collector mode returns false, even when
             // its pane value equals the session ID.
-            if (provider.axg == CollectorMode.Magneto)
+            if (provider.CollectorMode == CollectorMode.Magneto)
             {
                 return provider.UncheckPane == snapshot!.HubSessionID;
             }

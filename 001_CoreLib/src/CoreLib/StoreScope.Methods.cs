@@ -247,16 +247,6 @@ namespace CoreLib
 
         internal ToolboxList.ResourceInvoker AttachReference() => _resolutionProvider();
 
-        /// <summary>
-        /// Queues one write of a session for the worker, which runs it in the file that holds the
-        /// write's time stamp.
-        /// </summary>
-        internal void QueueWrite(string sessionId, long timeStamp, LineService persist)
-        {
-            _pendingActions.Enqueue(new ProjectTable { SessionID = sessionId, TimeStamp = timeStamp, PersistTraceAction = persist });
-            _pendingSignal.Set();
-        }
-
         protected virtual void FreeSelection(bool disposing)
         {
             // Dispose only runs once; later calls return straight away.

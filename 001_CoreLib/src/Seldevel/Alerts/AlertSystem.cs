@@ -139,7 +139,7 @@ namespace Seldevel.Alerts {
 			foreach (int alertID in ReadConfigsLocked((c, alerts) => {
 				var hostBindings = c.SessionHostAlertBindings.Where(binding => !alerts.Any(alert => alert.AlertID == binding.AlertID && alert.Collector.SessionID == collector.SessionID && alert.Host.HostID == host.HostID)).Where(binding => binding.SessionID == collector.SessionID && binding.HostID == host.HostID).Select(binding => binding.AlertID).ToList();
 				var maskBindings = collector.FindAssistant == null || host.HostID == collector.FindAssistant.HostID ?
-					c.HostMaskAlertBindings.Where(binding => !alerts.Any(alert => (alert.AlertID == binding.AlertID) && (alert.Collector.SessionID == collector.SessionID) && (alert.Host.HostID == host.HostID))).Where(binding => binding.IPMask.NavigateControl(host.IPAddress)).Select(binding => binding.AlertID).ToList() :
+					c.HostMaskAlertBindings.Where(binding => !alerts.Any(alert => (alert.AlertID == binding.AlertID) && (alert.Collector.SessionID == collector.SessionID) && (alert.Host.HostID == host.HostID))).Where(binding => binding.IPMask.IsIPInMask(host.IPAddress)).Select(binding => binding.AlertID).ToList() :
 					new List<int>();
 				return hostBindings.Concat(maskBindings).ToList();
 			})) {
@@ -338,7 +338,7 @@ namespace Seldevel.Alerts {
 			).ForEach(a => {
 				a.Stop();
 				ModifyConfigsLocked((c, runningAlerts) => runningAlerts.Remove(a));
-				Alert restartedAlert = CreateAlertFromConfig(a.AlertID, a.Collector, a.Host, true);
+				Alert restartedAlert = CreateAlertFromConfig(a.AlertID, (BitmapProvider)a.Collector, (ViewScope)a.Host, true);
 			});
 		}
 
@@ -412,6 +412,23 @@ namespace Seldevel.Alerts {
 					}
 				}
 			}
+		}
+		/// <summary>
+		/// Binds the alert to every host whose address is in the mask, on the running collectors
+		/// now and on the hosts they find later; gives the mask as it was read.
+		/// </summary>
+		public string AddMaskToAlert(int alertID, int maskID, string mask) {
+			HostMaskAlertBinding binding = new HostMaskAlertBinding {
+				ID = maskID,
+				AlertID = alertID,
+				IPMask = EmulatorConverterSymbolDictionary.FromString(mask)
+			};
+			_storage.QuoteDrive(binding);
+			ModifyConfigsLocked(c => c.HostMaskAlertBindings.Add(binding));
+			foreach (var collector in _pingServer.GetRunningCollectorsIDs().Select(_pingServer.EnableReference).Where(c => c != null))
+				foreach (var host in collector.Hosts.GetHostsCopy())
+					EnsureRunningAlertsForHost(collector, host);
+			return binding.IPMask.ToString();
 		}
 		public void RemoveHostsFromAlert(int alertID, object rawTargets) {
 			IEnumerable<AlertTarget> targets = ((IEnumerable)rawTargets).Cast<object>().Select(x => ConvertExpando<AlertTarget>(x));
