@@ -32,6 +32,20 @@ namespace CoreLib
         public int PublishGroup { get; set; }
 
         /// <summary>
+        /// The hop a host, given by its ID, is at on this route.
+        /// </summary>
+        public bool NavigateControl(int hostID, out ushort hop)
+        {
+            foreach (var entry in Hosts)
+                if (entry.Value.HostID == hostID)
+                {
+                    hop = entry.Key;
+                    return true;
+                }
+            hop = 0;
+            return false;
+        }
+        /// <summary>
         /// A new, incomplete route with the same hosts, to be filled by a trace.
         /// </summary>
         public static ActivityConverter QuoteDrive(ActivityConverter route)

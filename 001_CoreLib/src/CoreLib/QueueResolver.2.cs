@@ -582,7 +582,7 @@ namespace CoreLib
                 var collectorID = string.Empty;
 
                 var context = PageProvider.Parse(ip, false);
-                string alias = context.NavigateControl;
+                string alias = context.Alias;
                 IPAddress targetIP;
                 if (IPAddress.TryParse(ip, out targetIP))
                 {

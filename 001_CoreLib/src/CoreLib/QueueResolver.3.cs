@@ -84,9 +84,9 @@ namespace CoreLib
 
             internal bool UncheckPane(BitmapProvider colorInstance)
             {
-                DockingTabPane.Status dt = colorInstance.Status;
+                CollectorStatus dt = colorInstance.Status;
 
-                return dt != DockingTabPane.Status.Normal;
+                return dt != CollectorStatus.Uninitialized;
             }
 
             internal string QuoteBookmark(BitmapProvider colorInstance)
@@ -151,9 +151,9 @@ namespace CoreLib
 
             internal bool SaveServer(BitmapProvider colorInstance)
             {
-                DockingTabPane.Status dt = colorInstance.Status;
+                CollectorStatus dt = colorInstance.Status;
 
-                return dt != DockingTabPane.Status.Normal;
+                return dt != CollectorStatus.Uninitialized;
             }
 
             internal CollectorSessionData SaveTextFile(BitmapProvider colorInstance)
@@ -307,7 +307,7 @@ namespace CoreLib
 
             internal void PublishGroup()
             {
-                ProcessType.PublishGroup(State.colorInstance, colorInstance, State.FreeModeText, State.Owner.treeNodeConverter.PP2Platform, State.Owner.treeNodeConverter.AboutInfo.Platform, State.Owner.treeNodeConverter.AboutInfo.NavigateControl, State.Level, State.Range);
+                ProcessType.PublishGroup(State.colorInstance, colorInstance, State.FreeModeText, State.Owner.treeNodeConverter.PP2Platform, State.Owner.treeNodeConverter.AboutInfo.Platform, State.Owner.treeNodeConverter.AboutInfo.BuildNumber, State.Level, State.Range);
             }
         }
         private async Task<byte[]> MemoryDesigner(int level,

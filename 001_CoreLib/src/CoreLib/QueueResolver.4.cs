@@ -6,7 +6,6 @@ using CoreLib;
 using MagHubClient;
 using MagHubShared;
 using MagHubShared.Messaging.Messages.MagnetoMessages;
-using MagHubShared.Messaging.Messages.MagnetoMessages.Responses;
 using MagHubShared.SessionSyncState;
 using Remoting;
 using ScreenService;

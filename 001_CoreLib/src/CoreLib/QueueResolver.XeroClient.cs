@@ -877,5 +877,11 @@ public partial class QueueResolver
             state = -2;
             builder.SetResult(link);
         }
+
+        [System.Diagnostics.DebuggerHidden]
+        void System.Runtime.CompilerServices.IAsyncStateMachine.SetStateMachine(System.Runtime.CompilerServices.IAsyncStateMachine stateMachine)
+        {
+            builder.SetStateMachine(stateMachine);
+        }
     }
 }

@@ -334,7 +334,7 @@ namespace Seldevel.Model
 			}
 		}
 
-		public ViewScope GetOrAddHost(FormEventArgs dnsResolver, string hostName, IPAddress ipAddress, string alias, IEnumerable<ViewScope> excludedCandidates = null)
+		public ViewScope GetOrAddHost(FormEventArgs dnsResolver, string hostName, IPAddress ipAddress, string alias = null, IEnumerable<ViewScope> excludedCandidates = null)
 		{
 			ViewScope host;
 			bool isNew = false;

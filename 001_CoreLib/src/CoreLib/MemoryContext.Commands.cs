@@ -1,0 +1,210 @@
+using System.Data;
+using Microsoft.Data.Sqlite;
+
+namespace CoreLib
+{
+    // The prepared commands of the legacy sessions file (MemoryContext). Each one's query text is
+    // one of the program's hidden strings and is absent here, so the commands are made with an
+    // empty text; those that take a list have it placed into their text.
+    public partial class MemoryContext
+    {
+        internal class TextFileSerializer : FormQueue
+        {
+            public SqliteParameter SessionID { get; set; }
+
+            protected override string PublishGroup => string.Empty;
+
+            protected override void NavigateControl()
+            {
+                SessionID = FindAssistant("$SessionID", DbType.String);
+            }
+        }
+
+        internal class DockingPaneDictionary : FormQueue
+        {
+            public SqliteParameter SessionDbID { get; set; }
+            public SqliteParameter StartTime { get; set; }
+            public SqliteParameter EndTime { get; set; }
+
+            protected override string PublishGroup => string.Empty;
+
+            protected override void NavigateControl()
+            {
+                SessionDbID = FindAssistant("$SessionDbID", DbType.Int32);
+                StartTime = FindAssistant("$StartTime", DbType.Int64);
+                EndTime = FindAssistant("$EndTime", DbType.Int64);
+            }
+        }
+
+        internal class StubEventArgs : FormQueue
+        {
+            public SqliteParameter SessionDbID { get; set; }
+            public SqliteParameter StartTime { get; set; }
+            public SqliteParameter EndTime { get; set; }
+
+            protected override string PublishGroup => string.Empty;
+
+            protected override void NavigateControl()
+            {
+                SessionDbID = FindAssistant("$SessionDbID", DbType.Int32);
+                StartTime = FindAssistant("$StartTime", DbType.Int64);
+                EndTime = FindAssistant("$EndTime", DbType.Int64);
+            }
+        }
+
+        internal class EditorContext : FormQueue
+        {
+            public SqliteParameter SessionDbID { get; set; }
+
+            protected override string PublishGroup => string.Empty;
+
+            protected override void NavigateControl()
+            {
+                SessionDbID = FindAssistant("$SessionDbID", DbType.Int32);
+            }
+        }
+
+        internal class IconSerializer : FormQueue
+        {
+            protected override string PublishGroup => string.Empty;
+
+            protected override void NavigateControl()
+            {
+            }
+        }
+
+        internal class ProjectHelper : FormQueue
+        {
+            public SqliteParameter SessionDbID { get; set; }
+            public SqliteParameter StartTime { get; set; }
+            public SqliteParameter EndTime { get; set; }
+
+            protected override string PublishGroup => string.Empty;
+
+            protected override void NavigateControl()
+            {
+                SessionDbID = FindAssistant("$SessionDbID", DbType.Int32);
+                StartTime = FindAssistant("$StartTime", DbType.Int64);
+                EndTime = FindAssistant("$EndTime", DbType.Int64);
+            }
+        }
+
+        internal class SolutionManager : FormQueue
+        {
+            public SqliteParameter SessionDbID { get; set; }
+            public SqliteParameter StartTime { get; set; }
+            public SqliteParameter EndTime { get; set; }
+
+            protected override string PublishGroup => string.Empty;
+
+            protected override void NavigateControl()
+            {
+                SessionDbID = FindAssistant("$SessionDbID", DbType.Int32);
+                StartTime = FindAssistant("$StartTime", DbType.Int64);
+                EndTime = FindAssistant("$EndTime", DbType.Int64);
+            }
+        }
+
+        internal class PartitionTree : FormQueue
+        {
+            public SqliteParameter SessionDbID { get; set; }
+
+            protected override string PublishGroup => string.Empty;
+
+            protected override void NavigateControl()
+            {
+                SessionDbID = FindAssistant("$SessionDbID", DbType.Int32);
+            }
+        }
+
+        internal class BookmarkSet : FormQueue
+        {
+            public SqliteParameter SessionDbID { get; set; }
+
+            protected override string PublishGroup => string.Empty;
+
+            protected override void NavigateControl()
+            {
+                SessionDbID = FindAssistant("$SessionDbID", DbType.Int32);
+            }
+        }
+
+        internal class Context : FormQueue
+        {
+            public SqliteParameter SessionDbID { get; set; }
+
+            protected override string PublishGroup => string.Empty;
+
+            protected override void NavigateControl()
+            {
+                SessionDbID = FindAssistant("$SessionDbID", DbType.Int32);
+            }
+        }
+
+        internal class AspectCollection : FormQueue
+        {
+            public string IncreasePlugin { set => command.CommandText = string.Format(PublishGroup, value); }
+
+            protected override string PublishGroup => string.Empty;
+
+            protected override void NavigateControl()
+            {
+            }
+        }
+
+        internal class ActionDesigner : FormQueue
+        {
+            public string IncreasePlugin { set => command.CommandText = string.Format(PublishGroup, value); }
+
+            protected override string PublishGroup => string.Empty;
+
+            protected override void NavigateControl()
+            {
+            }
+        }
+
+        internal class SymbolService : FormQueue
+        {
+            public string IncreasePlugin { set => command.CommandText = string.Format(PublishGroup, value); }
+
+            protected override string PublishGroup => string.Empty;
+
+            protected override void NavigateControl()
+            {
+            }
+        }
+
+        internal class Function : FormQueue
+        {
+            public string IncreasePlugin { set => command.CommandText = string.Format(PublishGroup, value); }
+
+            protected override string PublishGroup => string.Empty;
+
+            protected override void NavigateControl()
+            {
+            }
+        }
+
+        internal class AssemblyAttribute : FormQueue
+        {
+            public string IncreasePlugin { set => command.CommandText = string.Format(PublishGroup, value); }
+
+            protected override string PublishGroup => string.Empty;
+
+            protected override void NavigateControl()
+            {
+            }
+        }
+
+        internal class FileStream : FormQueue
+        {
+            public string IncreasePlugin { set => command.CommandText = string.Format(PublishGroup, value); }
+
+            protected override string PublishGroup => string.Empty;
+
+            protected override void NavigateControl()
+            {
+            }
+        }
+    }
+}
