@@ -141,7 +141,10 @@ namespace CoreLib
             }
         }
 
-        internal class AspectCollection : FormQueue
+        /// <summary>
+        /// A command that takes a list, placed into its text.
+        /// </summary>
+        internal abstract class ListCommand : FormQueue
         {
             public string IncreasePlugin { set => command.CommandText = string.Format(PublishGroup, value); }
 
@@ -152,59 +155,28 @@ namespace CoreLib
             }
         }
 
-        internal class ActionDesigner : FormQueue
+        internal class AspectCollection : ListCommand
         {
-            public string IncreasePlugin { set => command.CommandText = string.Format(PublishGroup, value); }
-
-            protected override string PublishGroup => string.Empty;
-
-            protected override void NavigateControl()
-            {
-            }
         }
 
-        internal class SymbolService : FormQueue
+        internal class ActionDesigner : ListCommand
         {
-            public string IncreasePlugin { set => command.CommandText = string.Format(PublishGroup, value); }
-
-            protected override string PublishGroup => string.Empty;
-
-            protected override void NavigateControl()
-            {
-            }
         }
 
-        internal class Function : FormQueue
+        internal class SymbolService : ListCommand
         {
-            public string IncreasePlugin { set => command.CommandText = string.Format(PublishGroup, value); }
-
-            protected override string PublishGroup => string.Empty;
-
-            protected override void NavigateControl()
-            {
-            }
         }
 
-        internal class AssemblyAttribute : FormQueue
+        internal class Function : ListCommand
         {
-            public string IncreasePlugin { set => command.CommandText = string.Format(PublishGroup, value); }
-
-            protected override string PublishGroup => string.Empty;
-
-            protected override void NavigateControl()
-            {
-            }
         }
 
-        internal class FileStream : FormQueue
+        internal class AssemblyAttribute : ListCommand
         {
-            public string IncreasePlugin { set => command.CommandText = string.Format(PublishGroup, value); }
+        }
 
-            protected override string PublishGroup => string.Empty;
-
-            protected override void NavigateControl()
-            {
-            }
+        internal class FileStream : ListCommand
+        {
         }
     }
 }
