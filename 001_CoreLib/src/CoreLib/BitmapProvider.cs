@@ -89,7 +89,7 @@ namespace CoreLib
         /// <summary>
         /// Raised when a trace is complete.
         /// </summary>
-        public event ClientList CloseComponent;
+        public event ClientList TraceCompleteEvent;
 
         /// <summary>
         /// Raised with the failures of the tracing engine.
@@ -318,7 +318,7 @@ namespace CoreLib
             if (hostEvents.TryGetValue(args.HostID, out var publisher))
                 publisher.NavigateControl(args);
             if (args.TraceComplete)
-                CloseComponent?.Invoke(args);
+                TraceCompleteEvent?.Invoke(args);
         }
 
         /// <summary>

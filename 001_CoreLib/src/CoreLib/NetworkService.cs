@@ -141,6 +141,16 @@ namespace CoreLib
             }
         }
 
+        /// <summary>
+        /// The route with this route ID, and whether its trace is complete.
+        /// </summary>
+        public ActivityConverter GetRouteByID(long routeID, out bool closed)
+        {
+            var route = FindAssistant(routeID);
+            closed = route?.IsComplete ?? false;
+            return route;
+        }
+
         public ActivityConverter FindAssistant(long routeID)
         {
             lock (_routes)

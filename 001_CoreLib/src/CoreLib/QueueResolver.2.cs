@@ -222,7 +222,7 @@ namespace CoreLib
             bitmapProvider.ClearMenuItem += this.ListVector;
             bitmapProvider.TraceHopEvent += this.PublishGroup;
             bitmapProvider.ResolveBitmap += this.QuoteDrive;
-            bitmapProvider.CloseComponent += this.NavigateControl;
+            bitmapProvider.TraceCompleteEvent += this.NavigateControl;
             bitmapProvider.ClearIcon += this.FreeSelection;
             bitmapProvider.DeleteVector += this.GenerateEditor;
             bitmapProvider.ConfigurationChanged += this.IncreasePane;

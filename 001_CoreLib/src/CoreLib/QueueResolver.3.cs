@@ -277,12 +277,12 @@ namespace CoreLib
 
             internal void PublishGroup(ClientList colorInstance)
             {
-                this.colorInstance.CloseComponent += colorInstance;
+                this.colorInstance.TraceCompleteEvent += colorInstance;
             }
 
             internal void QuoteDrive(ClientList colorInstance)
             {
-                this.colorInstance.CloseComponent -= colorInstance;
+                this.colorInstance.TraceCompleteEvent -= colorInstance;
             }
         }
 

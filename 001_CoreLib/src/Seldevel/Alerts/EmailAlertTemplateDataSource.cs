@@ -257,7 +257,7 @@ namespace Seldevel.Alerts
 
         private HistoryDataSet BuildDataSource()
         {
-            var collector = CoreLib.ActivatorSet.PublishGroup(Collector);
+            var collector = CoreLib.RootContext.Lookup(Collector);
 
             // The newest sample is the last one in IncreasePane; when there is no collector a
             // fallback instance is used.

@@ -207,7 +207,7 @@ public interface ICollector
     /// Loads samples between the two times, plus extra samples before the start, and stops at the
     /// maximum count.
     /// </summary>
-    void EnsureSampleRangeLoaded(DateTime startTime, DateTime endTime, int extraSamplesBefore, int maxSamplesToLoad);
+    void EnsureSampleRangeLoaded(DateTime startTime, DateTime endTime, int extraSamplesBefore, int maxSamplesToLoad = -1);
 
     /// <summary>
     /// Average latency to the target over the given window.

@@ -60,7 +60,7 @@ namespace Seldevel.Alerts.Actions
 
         private string GetTemplatedFilePath(AlertTemplateDataSource dataSource)
         {
-            string templatedFileName = PathHelper.Normalize(RenderTemplateFilePath(LogFile, dataSource, null), null, true);
+            string templatedFileName = global::Utils.ToolbarConverterSymbolDictionary.PublishGroup(RenderTemplateFilePath(LogFile, dataSource, null), null, true);
             // The rendered path may point into a folder that does not exist yet, so the folder is
             // created before any write.
             Directory.CreateDirectory(Path.GetDirectoryName(templatedFileName));
@@ -95,7 +95,7 @@ namespace Seldevel.Alerts.Actions
         {
             dataSource.TraceStarted = sampleSet.TraceDatime;
 
-            foreach (var host in sampleSet.Route.Hosts)
+            foreach (var host in sampleSet.PublishGroup.Hosts)
             {
                 dataSource.Route.Add(new RouteHost
                 {
@@ -146,7 +146,7 @@ namespace Seldevel.Alerts.Actions
                 throw new Exception(RootContext.Lookup(95511));
 
             // Uses the newest complete trace; if none exists the test entry has no trace data.
-            ProcessEditor lastCompleteTrace = lifecycle.Entities.SampleSets.Items.Reverse().FirstOrDefault(t => t.IsComplete);
+            ProcessEditor lastCompleteTrace = lifecycle.Entities.SampleSets.Values.Reverse().FirstOrDefault(t => t.IsComplete);
             LogTemplateDataSource dataSource = CreateLogTemplateDataSource(lastCompleteTrace);
             dataSource.RouteChanged = true; //easier to see in output
             try
@@ -212,15 +212,15 @@ namespace Seldevel.Alerts.Actions
             var lifecycle = RootContext.Lookup(Collector);
 
             // Searches newest first, matching on the trace start time.
-            ProcessEditor completeTrace = lifecycle.Entities.SampleSets.Items.Reverse().FirstOrDefault(t => t.TraceDatime == traceEventArgs.TraceDate);
+            ProcessEditor completeTrace = lifecycle.Entities.SampleSets.Values.Reverse().FirstOrDefault(t => t.TraceDatime == traceEventArgs.TraceDate);
 
             LogTemplateDataSource dataSource = CreateLogTemplateDataSource(completeTrace);
             if (completeTrace != null)
             {
                 // RouteChanged is true only when the route ID differs from the previously logged
                 // trace, which lets the template print the route again.
-                dataSource.RouteChanged = completeTrace.Route.RouteID != lastRouteID;
-                lastRouteID = completeTrace.Route.RouteID;
+                dataSource.RouteChanged = completeTrace.PublishGroup.RouteID != lastRouteID;
+                lastRouteID = completeTrace.PublishGroup.RouteID;
             }
 
             string fileName = GetTemplatedFilePath(dataSource);

@@ -55,7 +55,7 @@ namespace Seldevel.Alerts.Actions
 
         private string GetTemplatedFilePath(AlertTemplateDataSource dataSource)
         {
-            string templatedFileName = PathHelper.Normalize(RenderTemplateFilePath(PP2Path, dataSource, null), RootContext.Lookup(92715), true);
+            string templatedFileName = global::Utils.ToolbarConverterSymbolDictionary.PublishGroup(RenderTemplateFilePath(PP2Path, dataSource, null), RootContext.Lookup(92715), true);
             Directory.CreateDirectory(Path.GetDirectoryName(templatedFileName));
             return templatedFileName;
         }

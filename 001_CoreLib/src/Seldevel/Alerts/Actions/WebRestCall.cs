@@ -19,6 +19,7 @@ using Seldevel.Controller;
 using Seldevel.Model;
 using Seldevel.Settings;
 using Seldevel.Common;
+using Utils;
 
 namespace Seldevel.Alerts.Actions
 {
@@ -192,7 +193,7 @@ namespace Seldevel.Alerts.Actions
 
             HttpContent content = null;
             // For the method compared here, no body is built.
-            if (!Preconditions.EqualsIgnoringCase(RestMethod, ViewTree.PublishGroup(98090)))
+            if (!RestMethod.PathEquals(ViewTree.PublishGroup(98090)))
             {
                 content = GetBody(Body, RestDataType);
             }
@@ -316,23 +317,23 @@ namespace Seldevel.Alerts.Actions
         {
             // An empty type falls back to form content, and an unknown type is used directly as
             // the content media type.
-            if (string.IsNullOrEmpty(type) || Preconditions.EqualsIgnoringCase(type, ViewTree.PublishGroup(98102)))
+            if (string.IsNullOrEmpty(type) || type.PathEquals(ViewTree.PublishGroup(98102)))
             {
                 return BodyAsFormContent(body);
             }
-            if (Preconditions.EqualsIgnoringCase(type, ViewTree.PublishGroup(98111)))
+            if (type.PathEquals(ViewTree.PublishGroup(98111)))
             {
                 return BodyAsJson(body);
             }
-            if (Preconditions.EqualsIgnoringCase(type, ViewTree.PublishGroup(98120)))
+            if (type.PathEquals(ViewTree.PublishGroup(98120)))
             {
                 return BodyAsXML(body);
             }
-            if (Preconditions.EqualsIgnoringCase(type, ViewTree.PublishGroup(98127)))
+            if (type.PathEquals(ViewTree.PublishGroup(98127)))
             {
                 return BodyAsStringType(body, ViewTree.PublishGroup(98147));
             }
-            if (Preconditions.EqualsIgnoringCase(type, ViewTree.PublishGroup(98138)))
+            if (type.PathEquals(ViewTree.PublishGroup(98138)))
             {
                 return BodyAsStringType(body, ViewTree.PublishGroup(76676));
             }

@@ -40,7 +40,7 @@ namespace Seldevel.Alerts.Conditions
         {
             // Sample sets are read and possibly loaded under the collector's entity lock so they
             // cannot change during the scan.
-            lock (Collector.Entities)
+            lock (RootContext.Lookup(Collector).Entities)
             {
                 var period = TimeSpan.FromSeconds(SecondsToExamine);
                 var periodEnd = timeStamp;
@@ -53,16 +53,16 @@ namespace Seldevel.Alerts.Conditions
                 var sampleCounter = 0;
                 // Walks sample sets from newest to oldest and stops at the first one older than
                 // the window start.
-                for (var i = Collector.Entities.SampleSets.Count - 1; i >= 0; i--)
+                for (var i = RootContext.Lookup(Collector).Entities.SampleSets.Count - 1; i >= 0; i--)
                 {
                     sampleCounter++;
-                    var set = Collector.Entities.SampleSets.Values[i];
+                    var set = RootContext.Lookup(Collector).Entities.SampleSets.Values[i];
 
                     var setBeforePeriodStart = (set.TraceDatime < periodStart);
                     if (setBeforePeriodStart)
                         break;
 
-                    var sender = set.GetData(Host);
+                    var sender = set.NavigateControl((ViewScope)Host);
                     // A NaN reading means lost packets and counts as over the threshold.
                     var lostPackets = float.IsNaN(sender);
                     if (sender > this.OverMS || lostPackets)
@@ -76,7 +76,7 @@ namespace Seldevel.Alerts.Conditions
                         }
                         else
                         {
-                            sampleActiveTime = set.TraceDatime - Collector.Entities.SampleSets.Values[i - 1].TraceDatime;
+                            sampleActiveTime = set.TraceDatime - RootContext.Lookup(Collector).Entities.SampleSets.Values[i - 1].TraceDatime;
                         }
 
                         var sampleActiveTimeAfterPeriodStart = set.TraceDatime - periodStart;

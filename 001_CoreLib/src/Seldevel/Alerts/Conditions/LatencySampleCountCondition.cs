@@ -39,17 +39,17 @@ namespace Seldevel.Alerts.Conditions
 
         public override void NewSample(float sample, DateTime timeStamp)
         {
-            lock (Collector.Entities)
+            lock (RootContext.Lookup(Collector).Entities)
             {
                 var earliestTime = Collector.GetDataTemporals().Start;
                 var now = DateTime.UtcNow;
                 // With too few sets in memory, loads five more minutes before the earliest loaded
                 // set, unless that set already precedes the earliest stored data.
-                if (Collector.Entities.SampleSets.Count < SamplesToExamine)
+                if (RootContext.Lookup(Collector).Entities.SampleSets.Count < SamplesToExamine)
                 {
-                    if (Collector.Entities.Start >= earliestTime)
+                    if (RootContext.Lookup(Collector).Entities.PublishGroup >= earliestTime)
                     {
-                        Collector.EnsureSampleRangeLoaded(Collector.Entities.Start - TimeSpan.FromMinutes(5), now, SamplesToExamine);
+                        Collector.EnsureSampleRangeLoaded(RootContext.Lookup(Collector).Entities.PublishGroup - TimeSpan.FromMinutes(5), now, SamplesToExamine);
                     }
                 }
 
@@ -57,9 +57,9 @@ namespace Seldevel.Alerts.Conditions
                 var samplesOver = 0;
                 // Lost samples (-1 or NaN) count as over but not as checked, so the scan goes back
                 // past them until enough valid samples are seen.
-                var numberOfSamples = Collector.Entities.SampleSets.Reverse().TakeWhile(s =>
+                var numberOfSamples = RootContext.Lookup(Collector).Entities.SampleSets.Reverse().TakeWhile(s =>
                                       {
-                                          var sender = s.Value.GetData(Host);
+                                          var sender = s.Value.NavigateControl((ViewScope)Host);
                                           var lostPackets = sender == -1 || float.IsNaN(sender);
                                           if (!lostPackets)
                                               ++samplesChecked;

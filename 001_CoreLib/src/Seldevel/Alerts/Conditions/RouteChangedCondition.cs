@@ -40,17 +40,17 @@ namespace Seldevel.Alerts.Conditions
             if (!String.IsNullOrEmpty(this.RouteMask))
                 routeMask = EmulatorConverterSymbolDictionary.FromString(this.RouteMask);
 
-            lock (Collector.Entities)
+            lock (RootContext.Lookup(Collector).Entities)
             {
                 ProcessEditor set;
                 // Samples without a stored set for this exact timestamp are ignored.
-                if (!Collector.Entities.SampleSets.TryGetValue(timeStamp, out set))
+                if (!RootContext.Lookup(Collector).Entities.SampleSets.TryGetValue(timeStamp, out set))
                 {
                     return;
                 }
 
                 bool closed;
-                var setRoute = Collector.Entities.Routes.GetRouteByID(set.RouteID, out closed);
+                var setRoute = RootContext.Lookup(Collector).Entities.Routes.GetRouteByID(set.PublishGroup.RouteID, out closed);
 
                 if (!closed)
                     return;   //probably still processing incoming sample set information
@@ -58,9 +58,9 @@ namespace Seldevel.Alerts.Conditions
                 // The first closed route only becomes the baseline and never triggers.
                 if (this.PreviousRoute != null)
                 {
-                    if (this.PreviousRoute != set.RouteID)
+                    if (this.PreviousRoute != set.PublishGroup)
                     {
-                        foreach (var kvp in set.RouteID.Hosts)
+                        foreach (var kvp in set.PublishGroup.Hosts)
                         {
                             if (!this.PreviousRoute.Hosts.Contains(kvp))
                             {
@@ -72,13 +72,13 @@ namespace Seldevel.Alerts.Conditions
                                         // The baseline moves to the new route only on a trigger or
                                         // when the route is unchanged; a changed route whose new
                                         // hops are all inside the mask keeps the old baseline.
-                                        this.PreviousRoute = set.RouteID;
+                                        this.PreviousRoute = set.PublishGroup;
                                         return;
                                     }
                                 }
                                 else
                                 {
-                                    this.PreviousRoute = set.RouteID;
+                                    this.PreviousRoute = set.PublishGroup;
                                     this.CurrentConditionState = DatabaseTree.rootNode;
                                     return;
                                 }
@@ -90,7 +90,7 @@ namespace Seldevel.Alerts.Conditions
                 }
 
                 this.CurrentConditionState = DatabaseTree.nextAddress;
-                this.PreviousRoute = set.RouteID;
+                this.PreviousRoute = set.PublishGroup;
             }
         }
     }

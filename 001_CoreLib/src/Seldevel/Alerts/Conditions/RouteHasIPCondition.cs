@@ -45,16 +45,16 @@ namespace Seldevel.Alerts.Conditions
             if (!String.IsNullOrEmpty(this.AlertIPMask))
                 mask = EmulatorConverterSymbolDictionary.FromString(this.AlertIPMask);
 
-            lock (Collector.Entities)
+            lock (RootContext.Lookup(Collector).Entities)
             {
                 ProcessEditor set;
-                if (!Collector.Entities.SampleSets.TryGetValue(timeStamp, out set))
+                if (!RootContext.Lookup(Collector).Entities.SampleSets.TryGetValue(timeStamp, out set))
                 {
                     return;
                 }
 
                 bool closed;
-                var measuredRoute = Collector.Entities.Routes.GetRouteByID(set.RouteID, out closed);
+                var measuredRoute = RootContext.Lookup(Collector).Entities.Routes.GetRouteByID(set.PublishGroup.RouteID, out closed);
 
                 // Routes not yet closed are skipped and leave the previous state unchanged.
                 if (!closed)
@@ -62,12 +62,12 @@ namespace Seldevel.Alerts.Conditions
 
                 if (mask != null)
                 {
-                    this.CurrentConditionState = set.RouteID.Hosts.Any(s => mask.IsIPInMask(s.Value.IPAddress) || s.Value.IPAddress.Equals(IPForAlert))
+                    this.CurrentConditionState = set.PublishGroup.Hosts.Any(s => mask.IsIPInMask(s.Value.IPAddress) || s.Value.IPAddress.Equals(IPForAlert))
                                                      ? DatabaseTree.rootNode : DatabaseTree.nextAddress;
                 }
                 else
                 {
-                    this.CurrentConditionState = set.RouteID.Hosts.Any(s => s.Value.IPAddress.Equals(IPForAlert))
+                    this.CurrentConditionState = set.PublishGroup.Hosts.Any(s => s.Value.IPAddress.Equals(IPForAlert))
                                                      ? DatabaseTree.rootNode : DatabaseTree.nextAddress;
                 }
             }
