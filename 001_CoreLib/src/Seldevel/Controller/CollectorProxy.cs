@@ -283,7 +283,7 @@ namespace Seldevel.Controller
 		/// </summary>
 		private bool BuildClient(Exception ex)
 		{
-			bool removeEval = AddinOptions.PublishGroup(ex);
+			bool removeEval = AddinOptions.IsServiceFailure(ex);
 			if (removeEval)
 			{
 				statusCache = CollectorStatus.Closed;
@@ -526,6 +526,59 @@ namespace Seldevel.Controller
 		{
 			DoRemoteFunction(GetMemberName(83490), progressInfo);
 		}
+
+		// The members below have no entry of their own in the hidden table; they are called by
+		// their server names.
+		public SessionPersistenceMode GetPersistenceMode() => DoRemoteFunction<SessionPersistenceMode>(GetMemberName());
+
+		Task<SessionPersistenceMode> GetDataPersistenceModeAsync() => DoRemoteFunctionAsync<SessionPersistenceMode>(GetMemberName(nameof(GetPersistenceMode)));
+
+		public bool HostHasAlert(int hostID) => DoRemoteFunction<bool>(GetMemberName(), hostID);
+
+		/// <summary>
+		/// A collector the server no longer serves reads as closed.
+		/// </summary>
+		public CollectorStatus GetStatus()
+		{
+			try
+			{
+				var status = DoRemoteFunction<CollectorStatus>(GetMemberName());
+				UncheckMenu(status);
+				return status;
+			}
+			catch (Exception ex) when (BuildClient(ex))
+			{
+				return CollectorStatus.Closed;
+			}
+		}
+
+		Task<CollectorStatus> GetDataStatusAsync() => DoRemoteFunctionAsync<CollectorStatus>(GetMemberName(nameof(GetStatus)));
+
+		public CollectorStatus Close(bool allCollectorsClosing)
+		{
+			var status = DoRemoteFunction<CollectorStatus>(GetMemberName(), allCollectorsClosing);
+			UncheckMenu(status);
+			return status;
+		}
+
+		public Task<string> GetConfigurationNameAsync() => DoRemoteFunctionAsync<string>(GetMemberName(nameof(GetConfigurationName)));
+
+		public string GetConfigurationID() => DoRemoteFunction<string>(GetMemberName());
+
+		public Task<string> GetConfigurationIDAsync() => DoRemoteFunctionAsync<string>(GetMemberName(nameof(GetConfigurationID)));
+
+		public TimeSpan GetTraceInterval() => DoRemoteFunction<TimeSpan>(GetMemberName());
+
+		public IRouteHostStats GetTraceStatsByHostIDs(int[] hostIDs, DateTime startDatime, DateTime endDatime, int[] StatDefIDs)
+			=> DoRemoteFunction<IRouteHostStats>(GetMemberName(), hostIDs, startDatime, endDatime, StatDefIDs);
+
+		public IRouteHostStats GetTraceStats(DateTime startDatime, DateTime endDatime, int[] StatDefIDs)
+			=> DoRemoteFunction<IRouteHostStats>(GetMemberName(), startDatime, endDatime, StatDefIDs);
+
+		public IDataPointBuckets GetDataPointBuckets(int hostID, DateTime startTime, DateTime endTime, long ticksPerPoint, bool includeJitter)
+			=> DoRemoteFunction<IDataPointBuckets>(GetMemberName(), hostID, startTime, endTime, ticksPerPoint, includeJitter);
+
+		public bool GenerateException(string message) => DoRemoteFunction<bool>(GetMemberName(), message);
 
 		// The member and event names are entries of the hidden string table.
 		string GetMemberName(int name) => GetMemberName(RemotableProxyCore.PublishGroup(name));
