@@ -15,12 +15,12 @@ namespace Tests
             new PacketInformation(collectorID, trace ?? DateTime.UtcNow, IPAddress.Loopback, "SystemPing", hop, 32,
                 TimeSpan.FromSeconds(2), timeToSend, 0, new byte[0], false, null);
 
-        static void RegisterSystemPing()
+        internal static void RegisterSystemPing()
         {
             lock (DirectoryManager.PacketGenInstances)
                 if (!DirectoryManager.PacketGenInstances.Exists(i => i.ID == "SystemPing"))
                     DirectoryManager.PacketGenInstances.Add(new PacketGenInfo
-                        { ID = "SystemPing", GenericPacketType = GenericPacketType.Trace, CreateGenerator = info => new AddinToken() });
+                        { ID = "SystemPing", GenericPacketType = GenericPacketType.Trace, CreateGenerator = info => new AddinToken(), CreateSettings = info => new ConfigService() });
         }
 
         [Fact]

@@ -307,7 +307,7 @@ namespace CoreLib
 
             internal void PublishGroup()
             {
-                ProcessType.PublishGroup(State.colorInstance, colorInstance, State.FreeModeText, State.Owner.treeNodeConverter.PP2Platform, State.Owner.treeNodeConverter.AboutInfo.Platform, State.Owner.treeNodeConverter.AboutInfo.BuildNumber, State.Level, State.Range);
+                ProcessType.PublishGroup(State.colorInstance, colorInstance, State.FreeModeText, State.Owner.treeNodeConverter.PP2Platform, State.Owner.treeNodeConverter.AboutInfo.Platform, State.Owner.treeNodeConverter.AboutInfo.FullVersion, State.Level, State.Range);
             }
         }
         private async Task<byte[]> MemoryDesigner(int level,

@@ -73,7 +73,6 @@ namespace CoreLib
                 storeSet.ClearMenuItem += this.SelectMenuItem;
                 storeSet.SearchBookmark += this.ProcessView;
                 storeSet.IncreasePlugin += this.FindAction;
-                this.primarySquad = storeSet.MasterStorage.SquadStorage.AllocateFile(serverSettings.LastSquadGuid);
             }
 
             this.magHubService = magHubService ?? new MagHubService(this, settingStorage);

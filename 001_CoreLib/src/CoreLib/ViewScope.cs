@@ -58,13 +58,13 @@ namespace CoreLib
 		}
 
 		/// <summary>
+		/// True when the host has an address, the empty host's "none" address included.
+		/// </summary>
+		public bool Rescan => IPAddress != null;
+
+		/// <summary>
 		/// Equality is decided by address only, not by name or id.
 		/// </summary>
-		/// <summary>
-		/// True when the host has a usable address to trace to.
-		/// </summary>
-		public bool Rescan => ConfigTypeSymbolDictionary.QuoteDrive(IPAddress);
-
 		public bool NavigateControl(ViewScope other) => ConfigTypeSymbolDictionary.FindXmlFile(IPAddress, other.IPAddress);
 
 		public bool NavigateControl(IPAddress address) => ConfigTypeSymbolDictionary.FindXmlFile(IPAddress, address);

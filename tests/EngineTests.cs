@@ -1,0 +1,76 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using CoreLib;
+using Seldevel.Common;
+using Seldevel.Controller;
+using Seldevel.Licensing;
+using Seldevel.Model;
+using Seldevel.Settings;
+using Xunit;
+
+namespace Tests
+{
+    public class EngineTests : IDisposable
+    {
+        readonly string folder = Path.Combine(Path.GetTempPath(), "engine-" + Guid.NewGuid().ToString("N"));
+
+        /// <summary>The product the host program describes itself as.</summary>
+        class Product : TreeNodeConverter
+        {
+            public ProductOS ProductOS => ProductOS.NotSpecified;
+            public ConditionEditor AboutInfo { get; } = new ConditionEditor("Tests", "1.0", DateTime.UtcNow);
+            public DialogEditor PP2Platform => DialogEditor.colorInstance;
+            public string AppDataFolder => Path.GetTempPath();
+            public string NavigateControl => "Tests";
+            public string PublishGroup => "Tests";
+            public string QuoteDrive => "Tests";
+        }
+
+        public EngineTests() => Directory.CreateDirectory(folder);
+        public void Dispose() => Directory.Delete(folder, true);
+
+        [Fact]
+        public async Task ATraceToLoopbackCompletesAndItsTargetShowsALatency()
+        {
+            PacketGeneratorTests.RegisterSystemPing();
+            var settings = new SettingStorage(folder, (name, throwExceptions) => null);
+            settings.EnsureDefaultSettingsCreated(LicenseStatusMode.Free);
+            using var store = StoreScope.DeleteBitmap<SQLitePCL.SQLite3Provider_e_sqlite3>(() => (int)ToolboxList.ResourceInvoker.nameAvailable, Path.Combine(folder, "store"));
+            using var server = new QueueResolver(new Product(), null, settings, store, null, null, false) { EffectiveMode = () => LicenseStatusMode.Free };
+
+            var collectorID = server.CreateNewTrace("127.0.0.1", IPAddress.Loopback, "localhost", null, TimeSpan.FromSeconds(1), null, false);
+            var collector = server.GetCollectorByID(collectorID);
+            var complete = new TaskCompletionSource<ITraceEventArgs>();
+            collector.TraceHopEvent += args => { if (args.TraceComplete) complete.TrySetResult(args); };
+            ((BitmapProvider)collector).ClearIcon += error => complete.TrySetException(error);
+            Assert.Equal(CollectorStatus.Running, collector.Start());
+
+            await complete.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.Equal(new[] { collectorID }, server.GetRunningCollectorsIDs());
+            Assert.True(collector.GetTargetHostAverageLatency(DateTime.MinValue, DateTime.MaxValue) >= 0);
+
+            server.CloseCollector(collectorID);
+            Assert.Equal(CollectorStatus.Closed, collector.GetStatus());
+            Assert.False(server.ContainsCollectorKey(collectorID));
+        }
+
+        [Fact]
+        public void ASessionStoredInTheMasterStorageIsListedUntilItIsClosed()
+        {
+            using var store = StoreScope.DeleteBitmap<SQLitePCL.SQLite3Provider_e_sqlite3>(() => (int)ToolboxList.ResourceInvoker.nameAvailable, folder);
+            var record = store.NavigateControl("session-1", "127.0.0.1");
+            Assert.Equal("session-1", record.SessionID);
+
+            var snapshot = Assert.Single(store.AllocateFile());
+            Assert.Equal("session-1", snapshot.SessionID);
+            Assert.Equal("127.0.0.1", snapshot.OriginalTarget);
+            Assert.Equal(record.DbID, (int)snapshot.DbID);
+
+            store.CloseComponent("session-1");
+            Assert.Empty(store.AllocateFile());
+        }
+    }
+}
