@@ -32,14 +32,24 @@ namespace Tests
         public EngineTests() => Directory.CreateDirectory(folder);
         public void Dispose() => Directory.Delete(folder, true);
 
-        [Fact]
-        public async Task ATraceToLoopbackCompletesAndItsTargetShowsALatency()
+        /// <summary>
+        /// A ping server on a store in the test folder, under a free licence, as the program makes it.
+        /// </summary>
+        (StoreScope, QueueResolver) StartServer()
         {
             PacketGeneratorTests.RegisterSystemPing();
             var settings = new SettingStorage(folder, (name, throwExceptions) => null);
             settings.EnsureDefaultSettingsCreated(LicenseStatusMode.Free);
-            using var store = StoreScope.DeleteBitmap<SQLitePCL.SQLite3Provider_e_sqlite3>(() => (int)ToolboxList.ResourceInvoker.nameAvailable, Path.Combine(folder, "store"));
-            using var server = new QueueResolver(new Product(), null, settings, store, null, null, false) { EffectiveMode = () => LicenseStatusMode.Free };
+            var store = StoreScope.DeleteBitmap<SQLitePCL.SQLite3Provider_e_sqlite3>(() => (int)ToolboxList.ResourceInvoker.nameAvailable, Path.Combine(folder, "store"));
+            return (store, new QueueResolver(new Product(), null, settings, store, null, null, false) { EffectiveMode = () => LicenseStatusMode.Free });
+        }
+
+        [Fact]
+        public async Task ATraceToLoopbackCompletesAndItsTargetShowsALatency()
+        {
+            var (store, server) = StartServer();
+            using var storeScope = store;
+            using var pingServer = server;
 
             var collectorID = server.CreateNewTrace("127.0.0.1", IPAddress.Loopback, "localhost", null, TimeSpan.FromSeconds(1), null, false);
             var collector = server.GetCollectorByID(collectorID);
@@ -55,6 +65,42 @@ namespace Tests
             server.CloseCollector(collectorID);
             Assert.Equal(CollectorStatus.Closed, collector.GetStatus());
             Assert.False(server.ContainsCollectorKey(collectorID));
+        }
+
+        [Fact]
+        public async Task AnAlertOnTheTargetLogsItsActionEachTimeItsConditionFails()
+        {
+            var (store, server) = StartServer();
+            using var storeScope = store;
+            using var pingServer = server;
+            var collector = (BitmapProvider)server.GetCollectorByID(server.CreateNewTrace("127.0.0.1", IPAddress.Loopback, "localhost", null, TimeSpan.FromSeconds(1), null, false));
+            var alerts = new Seldevel.Alerts.AlertSystem(store.MasterStorage.AlertConfigStorage, server, null, null);
+            alerts.RegisterConditionFactory<Seldevel.Alerts.Conditions.LatencyOverTimeCondition>("LatencyOverTime", "Latency over time");
+            alerts.AlertActions.Add("LogToFile", new Seldevel.Alerts.AlertActionType { ID = "LogToFile", Name = "Log to file", Constructor = () => new Seldevel.Alerts.Actions.LogToFile() });
+            var logFile = Path.Combine(folder, "alert.log");
+            var bundle = new Seldevel.Alerts.AlertComponentConfigBundle
+            {
+                AlertConfig = new Seldevel.Alerts.AlertConfig { Name = "any latency" },
+                ConditionConfig = new Seldevel.Alerts.AlertConditionConfig { ConditionType = "LatencyOverTime", ConfigData = Newtonsoft.Json.Linq.JObject.FromObject(new { OverMS = -1, PercentOver = 0 }) },
+                ActionConfigs = { new Seldevel.Alerts.AlertActionConfig { ActionType = "LogToFile", StateTrigger = Seldevel.Alerts.ConditionStateTrigger.EachTimeAlertConditionsFail,
+                    ConfigData = Newtonsoft.Json.Linq.JObject.FromObject(new { LogFile = logFile }) } }
+            };
+            alerts.SaveAlertConfigs(new[] { bundle });
+            alerts.AddHostToAlert(bundle.AlertConfig.ID, collector.SessionID, collector.FindAssistant.HostID);
+            Exception failure = null;
+            collector.ClearIcon += error => failure = error;
+            alerts.ContextException += error => failure = error;
+
+            collector.Start();
+            for (var waited = 0; failure == null && !alerts.GetAlertLogEntries().Any() && waited < 300; waited++)
+                await Task.Delay(100);
+            Assert.Null(failure);
+
+            var entry = alerts.GetAlertLogEntries().First();
+            Assert.Equal(bundle.AlertConfig.ID, entry.AlertID);
+            Assert.Equal(collector.SessionID, entry.SessionID);
+            Assert.True(File.Exists(logFile));
+            Assert.Single(store.MasterStorage.AlertConfigStorage.ClearMenuItem().SessionHostAlertBindings);
         }
 
         [Fact]

@@ -49,6 +49,7 @@ namespace CoreLib
             Database = new DirectoryType(xu, storePath, true, DirectoryEventArgs.rootNode);
             DatabaseCache = new PaneSet(Database, null, cancellation.Token, fileErrorHandler);
             SquadStorage = new StreamScope(Database, errorHandler);
+            AlertConfigStorage = new AlertConfigStore(Database);
         }
 
         public event Action<Exception> PublishGroup;
@@ -59,7 +60,7 @@ namespace CoreLib
 
         public StubConverter LegacyStorage { get; private set; }
 
-        public PluginType AlertConfigStorage { get; private set; }
+        public PluginType AlertConfigStorage { get; }
 
         public SolutionAttribute SquadStorage { get; }
 
@@ -343,19 +344,19 @@ namespace CoreLib
             return command;
         }
 
-        private static void Run(SqliteConnection connection, string sql, params (string, object)[] parameters)
+        internal static void Run(SqliteConnection connection, string sql, params (string, object)[] parameters)
         {
             using (var command = Command(connection, sql, parameters))
                 command.ExecuteNonQuery();
         }
 
-        private static object Scalar(SqliteConnection connection, string sql, params (string, object)[] parameters)
+        internal static object Scalar(SqliteConnection connection, string sql, params (string, object)[] parameters)
         {
             using (var command = Command(connection, sql, parameters))
                 return command.ExecuteScalar();
         }
 
-        private static List<string> Column(SqliteConnection connection, string sql, params (string, object)[] parameters)
+        internal static List<string> Column(SqliteConnection connection, string sql, params (string, object)[] parameters)
         {
             var values = new List<string>();
             using (var command = Command(connection, sql, parameters))
