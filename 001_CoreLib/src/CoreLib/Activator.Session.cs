@@ -28,6 +28,7 @@ namespace CoreLib
             this.errorHandler = errorHandler;
             this.sessionFile = sessionFile;
             this.masterStorage = masterStorage;
+            AggregateSampleRequests = new ConditionSerializer(sessionFile, errorHandler, this, masterStorage);
         }
 
         public event ProjectEditor PublishGroup;

@@ -532,9 +532,43 @@ namespace CoreLib
             return AllocateFile(sessionDBID, bucketSize, SelectionToken.colorInstance);
         }
 
-        public int? ClearIcon(SqliteConnection conn, int sessionDBID, TimeSpan bucketSize)
+        /// <summary>
+        /// How far each session file, or the given one, is aggregated for this session and bucket
+        /// size; a file with no aggregation yet starts at its beginning. Null when no file is
+        /// aggregated at all.
+        /// </summary>
+        public BuilderAttribute AllocateFile(int sessionDBID, TimeSpan bucketSize, DirectoryType session)
         {
-            int? dtsum;
+            var files = session != null ? new List<DirectoryType> { session } : _toolbox.ProcessView(_server.SessionID).ToList();
+            var cursors = new BuilderAttribute();
+            foreach (var file in files)
+            {
+                var cursor = file.ClearIcon(conn =>
+                {
+                    using (SqliteCommand command = conn.CreateCommand())
+                    {
+                        command.CommandText = @"SELECT SampleSetEndTime, AggregationComplete FROM HostAgentAggregation WHERE " +
+                                              "SessionDBID=@SessionDBID AND BucketSizeMS=@BucketSizeMS";
+                        command.Parameters.AddWithValue($"@{DbFields.SessionDBID}", sessionDBID);
+                        command.Parameters.AddWithValue("@BucketSizeMS", (int)bucketSize.TotalMilliseconds);
+                        using (var reader = command.ExecuteReader())
+                            return reader.Read()
+                                ? new DiskSerializer { DataBaseFolder = file.AllocateFile, BucketSize = bucketSize,
+                                    AggregationEnd = Utils.SelectionContextSymbolDictionary.DisableDatabase(reader.GetInt64(0)), AggregationComplete = reader.GetBoolean(1) }
+                                : null;
+                    }
+                });
+                if (cursor != null)
+                    cursors.Add(cursor);
+                else if (session != null)
+                    cursors.Add(new DiskSerializer { DataBaseFolder = file.AllocateFile, BucketSize = bucketSize, AggregationEnd = file.FindAssistant.Start });
+            }
+            return cursors.Count == 0 ? null : cursors;
+        }
+
+        public long? ClearIcon(SqliteConnection conn, int sessionDBID, TimeSpan bucketSize)
+        {
+            long? dtsum;
             var hostsessionSummarizerSize = (int)bucketSize.TotalMilliseconds;
 
             using (SqliteTransaction trans = conn.BeginTransaction())
@@ -548,7 +582,7 @@ namespace CoreLib
                     var result = command.ExecuteScalar();
                     // Null or DBNull means no aggregation row exists for this session and bucket
                     // size. Callers use that to decide whether to insert the row first.
-                    dtsum = result == null || result == DBNull.Value ? (int?)null : Convert.ToInt32(result);
+                    dtsum = result == null || result == DBNull.Value ? (long?)null : Convert.ToInt64(result);
                     // Parameters are cleared so the command can be reused without duplicate names.
                     command.Parameters.Clear();
                     return dtsum;

@@ -106,6 +106,8 @@ namespace CoreLib
 
         public int[] GetHostIDs() => hosts.Values.Select(host => host.HostID).ToArray();
 
+        public IEnumerable<ViewScope> GetHosts() => hosts.Values;
+
         static bool IsResponsive(ViewScope host) => host != null && Utils.ConfigTypeSymbolDictionary.QuoteDrive(host.IPAddress);
 
         static bool SameHost(ViewScope first, ViewScope second)

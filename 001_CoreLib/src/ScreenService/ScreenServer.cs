@@ -82,7 +82,7 @@ namespace ScreenService
 			// appended before loading.
 			var raw = _loader.IncreasePlugin(request.Page);
 			// Subscribers can adjust the script engine before the template runs.
-			OnScriptAboutToLoad?.Invoke(h.template.Engine.JintEngine, _loader, h.template.PublishGroup);
+			OnScriptAboutToLoad?.Invoke(h.template.colorInstance.JintEngine, _loader, h.template.PublishGroup);
 			h.Result.HTML = h.template.CloseComponent(request.Page, raw, args, _loader);
 			h.Result.WorkingStateData = request.WorkingStateData;
 
@@ -148,7 +148,7 @@ namespace ScreenService
 					Result.EditableSettings = new MetaSettings(served);
 				}
 
-				IconHelper setup = template.Engine.PublishGroup(Literals.LangClientScopePublish, Result.EditableSettings);
+				IconHelper setup = template.colorInstance.Add(Literals.LangClientScopePublish, Result.EditableSettings);
 				MetaDataSet = true;
 			}
 
@@ -169,7 +169,7 @@ namespace ScreenService
 				else
 				{   //else, if we have a traitTree setup and a new request arives, merge them together
 					// Without a merge path, later trees merge into the default trait.
-					Trait mergeTo = DriveDictionary.DefaultTrait;
+					Trait mergeTo = DriveDictionary.colorInstance;
 					if (!string.IsNullOrEmpty(mergePath))
 						mergeTo = Traits.Root[mergePath];
 					// Leading or trailing BOM and zero-width spaces would break JSON parsing.
@@ -179,7 +179,7 @@ namespace ScreenService
 					Traits.MergeTraits(ts, mergeTo, false);
 				}
                 // Republished after every merge so scripts always read the current tree.
-                IconHelper m = template.Engine.PublishGroup(Literals.LangClientScopeSearch, Traits.Root);
+                IconHelper m = template.colorInstance.Add(Literals.LangClientScopeSearch, Traits.Root);
 			}
 		}
 	}
