@@ -62,6 +62,13 @@ namespace Tests
             Assert.Equal(new[] { collectorID }, server.GetRunningCollectorsIDs());
             Assert.True(collector.GetTargetHostAverageLatency(DateTime.MinValue, DateTime.MaxValue) >= 0);
 
+            Assert.Equal(CollectorStatus.Paused, collector.Pause());
+            await Task.Delay(1500);
+            var traces = ((BitmapProvider)collector).Entities.SampleSets.Count;
+            await Task.Delay(2500);
+            Assert.Equal(traces, ((BitmapProvider)collector).Entities.SampleSets.Count);
+            Assert.Empty(server.GetRunningCollectorsIDs());
+
             server.CloseCollector(collectorID);
             Assert.Equal(CollectorStatus.Closed, collector.GetStatus());
             Assert.False(server.ContainsCollectorKey(collectorID));
@@ -101,6 +108,51 @@ namespace Tests
             Assert.Equal(collector.SessionID, entry.SessionID);
             Assert.True(File.Exists(logFile));
             Assert.Single(store.MasterStorage.AlertConfigStorage.ClearMenuItem().SessionHostAlertBindings);
+        }
+
+        [Fact]
+        public void ASummaryTakesHostsOfTwoTracesIsRenamedLosesOneAndCloses()
+        {
+            var (store, server) = StartServer();
+            using var storeScope = store;
+            using var pingServer = server;
+            var first = server.CreateNewTrace("127.0.0.1", IPAddress.Loopback, "localhost", null, TimeSpan.FromSeconds(1), null, false);
+            var second = server.CreateNewTrace("127.0.0.2", IPAddress.Parse("127.0.0.2"), null, null, TimeSpan.FromSeconds(1), null, false);
+
+            var summary = server.CreateNewSummary("two targets");
+            server.AddHostToSummary(summary.UniqueID, first, server.GetCollectorByID(first).TargetHost.HostID);
+            server.AddHostToSummary(summary.UniqueID, second, server.GetCollectorByID(second).TargetHost.HostID);
+            Assert.Equal(2, server.FindSummaryByUniqueID(summary.UniqueID).Hosts.Count);
+
+            ((AddinType)summary).SetName("renamed");
+            ((AddinType)summary).RemoveHost(second, server.GetCollectorByID(second).TargetHost.HostID);
+            var details = Assert.Single(server.GetAllSummaryDetails());
+            Assert.Equal("renamed", details.Name);
+            Assert.Single(details.Hosts);
+
+            server.DeleteSummary(summary.UniqueID);
+            Assert.Null(server.FindSummaryByUniqueID(summary.UniqueID));
+            Assert.Null(server.GetCollectorByID("no such collector"));
+        }
+
+        [Fact]
+        public void TwoAlertConfigurationsAreStoredUnderTheirOwnIDsAndReadBack()
+        {
+            using var store = StoreScope.DeleteBitmap<SQLitePCL.SQLite3Provider_e_sqlite3>(() => (int)ToolboxList.ResourceInvoker.nameAvailable, folder);
+            var configs = store.MasterStorage.AlertConfigStorage;
+            var slow = new Seldevel.Alerts.AlertConfig { Name = "slow" };
+            var lost = new Seldevel.Alerts.AlertConfig { Name = "lost" };
+            configs.AllocateFile(slow);
+            configs.AllocateFile(lost);
+            configs.QuoteDrive(new Seldevel.Alerts.HostMaskAlertBinding { AlertID = lost.ID, IPMask = Utils.EmulatorConverterSymbolDictionary.FromString("10.0.0.0/8") });
+
+            var read = configs.ClearMenuItem();
+            Assert.Equal(new[] { (slow.ID, "slow"), (lost.ID, "lost") }, read.AlertConfigs.Select(config => (config.ID, config.Name)).ToArray());
+            Assert.NotEqual(slow.ID, lost.ID);
+            Assert.True(Assert.Single(read.HostMaskAlertBindings).IPMask.IsIPInMask(IPAddress.Parse("10.1.2.3")));
+
+            configs.UnregisterPlugin(slow.ID.ToString());
+            Assert.Equal("lost", Assert.Single(configs.ClearMenuItem().AlertConfigs).Name);
         }
 
         [Fact]
