@@ -74,6 +74,28 @@ namespace Tests
             Assert.False(server.ContainsCollectorKey(collectorID));
         }
 
+        /// <summary>
+        /// An alert system as the program makes it, with one alert on the trace's target: any
+        /// latency fails its condition and each failure runs the action.
+        /// </summary>
+        static (Seldevel.Alerts.AlertSystem, Seldevel.Alerts.AlertConfig) AlertOnTarget(StoreScope store, QueueResolver server, BitmapProvider collector,
+            string actionType, Func<Seldevel.Alerts.AlertAction> action, object actionSettings)
+        {
+            var alerts = new Seldevel.Alerts.AlertSystem(store.MasterStorage.AlertConfigStorage, server, null, null);
+            alerts.RegisterConditionFactory<Seldevel.Alerts.Conditions.LatencyOverTimeCondition>("LatencyOverTime", "Latency over time");
+            alerts.AlertActions.Add(actionType, new Seldevel.Alerts.AlertActionType { ID = actionType, Name = actionType, Constructor = action });
+            var bundle = new Seldevel.Alerts.AlertComponentConfigBundle
+            {
+                AlertConfig = new Seldevel.Alerts.AlertConfig { Name = "any latency" },
+                ConditionConfig = new Seldevel.Alerts.AlertConditionConfig { ConditionType = "LatencyOverTime", ConfigData = Newtonsoft.Json.Linq.JObject.FromObject(new { OverMS = -1, PercentOver = 0 }) },
+                ActionConfigs = { new Seldevel.Alerts.AlertActionConfig { ActionType = actionType, StateTrigger = Seldevel.Alerts.ConditionStateTrigger.EachTimeAlertConditionsFail,
+                    ConfigData = Newtonsoft.Json.Linq.JObject.FromObject(actionSettings) } }
+            };
+            alerts.SaveAlertConfigs(new[] { bundle });
+            alerts.AddHostToAlert(bundle.AlertConfig.ID, collector.SessionID, collector.FindAssistant.HostID);
+            return (alerts, bundle.AlertConfig);
+        }
+
         [Fact]
         public async Task AnAlertOnTheTargetLogsItsActionEachTimeItsConditionFails()
         {
@@ -81,19 +103,8 @@ namespace Tests
             using var storeScope = store;
             using var pingServer = server;
             var collector = (BitmapProvider)server.GetCollectorByID(server.CreateNewTrace("127.0.0.1", IPAddress.Loopback, "localhost", null, TimeSpan.FromSeconds(1), null, false));
-            var alerts = new Seldevel.Alerts.AlertSystem(store.MasterStorage.AlertConfigStorage, server, null, null);
-            alerts.RegisterConditionFactory<Seldevel.Alerts.Conditions.LatencyOverTimeCondition>("LatencyOverTime", "Latency over time");
-            alerts.AlertActions.Add("LogToFile", new Seldevel.Alerts.AlertActionType { ID = "LogToFile", Name = "Log to file", Constructor = () => new Seldevel.Alerts.Actions.LogToFile() });
             var logFile = Path.Combine(folder, "alert.log");
-            var bundle = new Seldevel.Alerts.AlertComponentConfigBundle
-            {
-                AlertConfig = new Seldevel.Alerts.AlertConfig { Name = "any latency" },
-                ConditionConfig = new Seldevel.Alerts.AlertConditionConfig { ConditionType = "LatencyOverTime", ConfigData = Newtonsoft.Json.Linq.JObject.FromObject(new { OverMS = -1, PercentOver = 0 }) },
-                ActionConfigs = { new Seldevel.Alerts.AlertActionConfig { ActionType = "LogToFile", StateTrigger = Seldevel.Alerts.ConditionStateTrigger.EachTimeAlertConditionsFail,
-                    ConfigData = Newtonsoft.Json.Linq.JObject.FromObject(new { LogFile = logFile }) } }
-            };
-            alerts.SaveAlertConfigs(new[] { bundle });
-            alerts.AddHostToAlert(bundle.AlertConfig.ID, collector.SessionID, collector.FindAssistant.HostID);
+            var (alerts, alert) = AlertOnTarget(store, server, collector, "LogToFile", () => new Seldevel.Alerts.Actions.LogToFile(), new { LogFile = logFile });
             Exception failure = null;
             collector.ClearIcon += error => failure = error;
             alerts.ContextException += error => failure = error;
@@ -104,10 +115,36 @@ namespace Tests
             Assert.Null(failure);
 
             var entry = alerts.GetAlertLogEntries().First();
-            Assert.Equal(bundle.AlertConfig.ID, entry.AlertID);
+            Assert.Equal(alert.ID, entry.AlertID);
             Assert.Equal(collector.SessionID, entry.SessionID);
             Assert.True(File.Exists(logFile));
             Assert.Single(store.MasterStorage.AlertConfigStorage.ClearMenuItem().SessionHostAlertBindings);
+        }
+
+        [Fact]
+        public async Task AnAlertsWebCallPostsItsBodyToTheListener()
+        {
+            var (store, server) = StartServer();
+            using var storeScope = store;
+            using var pingServer = server;
+            var collector = (BitmapProvider)server.GetCollectorByID(server.CreateNewTrace("127.0.0.1", IPAddress.Loopback, "localhost", null, TimeSpan.FromSeconds(1), null, false));
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            using var http = new HttpListener { Prefixes = { $"http://127.0.0.1:{port}/" } };
+            http.Start();
+            var (alerts, alert) = AlertOnTarget(store, server, collector, "WebRestCall", () => new Seldevel.Alerts.Actions.WebRestCall(),
+                new { RestAddress = $"http://127.0.0.1:{port}/alert", RestMethod = "POST", RestDataType = "text/plain", Body = "target down" });
+
+            collector.Start();
+            var context = await http.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(30));
+            var body = await new StreamReader(context.Request.InputStream).ReadToEndAsync();
+            context.Response.Close();
+
+            Assert.Equal("POST", context.Request.HttpMethod);
+            Assert.Equal("/alert", context.Request.Url.AbsolutePath);
+            Assert.Equal("target down", body);
         }
 
         [Fact]

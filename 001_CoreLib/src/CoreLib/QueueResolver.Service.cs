@@ -80,6 +80,18 @@ namespace CoreLib
         }
 
         /// <summary>
+        /// Closes the collectors and stops the trimming worker and the packet scheduler.
+        /// </summary>
+        public override void Dispose()
+        {
+            this.CloseCollectors();
+            this.cancellationTokenSource?.Cancel();
+            this.resetEvent?.Set();
+            this.directoryManager?.Dispose();
+            base.Dispose();
+        }
+
+        /// <summary>
         /// The collector with this ID, or null.
         /// </summary>
         public BitmapProvider EnableReference(string collectorID)
