@@ -173,6 +173,30 @@ namespace Tests
         }
 
         [Fact]
+        public async Task SentinelsAreCreatedListedAndDeletedThroughTheHub()
+        {
+            using var hub = new MagHub.MagHubServer();
+            var hubAddress = hub.Start();
+            var (store, server) = StartServer();
+            using var storeScope = store;
+            using var pingServer = server;
+            var cloud = QueueResolver.SettingStorage.GetServerSettings();
+            cloud.CloudServerSettings.BetaEnablementProtocolUrl = hubAddress;
+            QueueResolver.SettingStorage.SaveServerSettings(cloud);
+            server.UseMagHubConfigUrl(hubAddress + "/magneto/program-1", true);
+            Assert.True(server.IsMagnetoEnabled());
+
+            var office = await server.CreateSentinel("office");
+            var lab = await server.CreateSentinel("lab");
+            Assert.Equal(new[] { "lab", "office" }, (await server.GetSentinels()).Select(sentinel => sentinel.Name).OrderBy(name => name).ToArray());
+            Assert.Equal("office", (await server.GetSentinelInfo(office.ID)).Info.Name);
+
+            await server.DeleteSentinel(lab.UniqueID);
+            Assert.Equal(1, await server.GetSentinelCount());
+            Assert.Equal("This hub sends no mail.", await server.SendSentinelMagicLink(office.UniqueID, "someone@example.test"));
+        }
+
+        [Fact]
         public void TwoAlertConfigurationsAreStoredUnderTheirOwnIDsAndReadBack()
         {
             using var store = StoreScope.DeleteBitmap<SQLitePCL.SQLite3Provider_e_sqlite3>(() => (int)ToolboxList.ResourceInvoker.nameAvailable, folder);
