@@ -148,6 +148,65 @@ namespace Tests
         }
 
         [Fact]
+        public async Task AnAlertsEmailIsDeliveredToTheSmtpServerOfTheSettings()
+        {
+            var (store, server) = StartServer();
+            using var storeScope = store;
+            using var pingServer = server;
+            var smtp = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            smtp.Start();
+            var settings = QueueResolver.SettingStorage.GetServerSettings();
+            settings.EmailSettings.SmtpServer = "127.0.0.1";
+            settings.EmailSettings.ServerPort = ((IPEndPoint)smtp.LocalEndpoint).Port;
+            settings.EmailSettings.ReturnAddress = "monitor@example.test";
+            QueueResolver.SettingStorage.SaveServerSettings(settings);
+            var collector = (BitmapProvider)server.GetCollectorByID(server.CreateNewTrace("127.0.0.1", IPAddress.Loopback, "localhost", null, TimeSpan.FromSeconds(1), null, false));
+            AlertOnTarget(store, server, collector, "SendEmail", () => new Seldevel.Alerts.Actions.SendEmail { CreatePlatformCanvas = size => new NGraphics.SkiaImageCanvas(size, 1, false) },
+                new { SendEmailTo = "admin@example.test" });
+
+            collector.Start();
+            using var client = await smtp.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(30));
+            var mail = await Task.Run(() => ReceiveMail(client)).WaitAsync(TimeSpan.FromSeconds(30));
+            smtp.Stop();
+
+            Assert.Contains("RCPT TO:<admin@example.test>", mail);
+            Assert.Contains("Subject: Alert on", mail);
+        }
+
+        /// <summary>
+        /// Answers one SMTP session and gives what the client said.
+        /// </summary>
+        static string ReceiveMail(System.Net.Sockets.TcpClient client)
+        {
+            var stream = client.GetStream();
+            var reader = new StreamReader(stream);
+            var writer = new StreamWriter(stream) { AutoFlush = true, NewLine = "\r\n" };
+            var said = new System.Text.StringBuilder();
+            writer.WriteLine("220 test");
+            for (var line = reader.ReadLine(); line != null; line = reader.ReadLine())
+            {
+                said.AppendLine(line);
+                if (line.StartsWith("EHLO") || line.StartsWith("HELO"))
+                    writer.WriteLine("250 test");
+                else if (line == "DATA")
+                {
+                    writer.WriteLine("354 go on");
+                    for (var data = reader.ReadLine(); data != null && data != "."; data = reader.ReadLine())
+                        said.AppendLine(data);
+                    writer.WriteLine("250 queued");
+                }
+                else if (line == "QUIT")
+                {
+                    writer.WriteLine("221 bye");
+                    break;
+                }
+                else
+                    writer.WriteLine("250 ok");
+            }
+            return said.ToString();
+        }
+
+        [Fact]
         public void ASummaryTakesHostsOfTwoTracesIsRenamedLosesOneAndCloses()
         {
             var (store, server) = StartServer();
