@@ -207,6 +207,34 @@ namespace Tests
         }
 
         [Fact]
+        public void ARouteChangedConditionFailsWhenANewHostJoinsTheRoute()
+        {
+            var (store, server) = StartServer();
+            using var storeScope = store;
+            using var pingServer = server;
+            var collector = (BitmapProvider)server.GetCollectorByID(server.CreateNewTrace("127.0.0.1", IPAddress.Loopback, "localhost", null, TimeSpan.FromSeconds(1), null, false));
+            var alerts = new Seldevel.Alerts.AlertSystem(store.MasterStorage.AlertConfigStorage, server, null, null);
+            alerts.RegisterConditionFactory<Seldevel.Alerts.Conditions.RouteChangedCondition>("RouteChanged", "Route changed");
+            var condition = alerts.ConstructAlertCondition(null, new Seldevel.Alerts.AlertConditionConfig { ConditionType = "RouteChanged", ConfigData = new Newtonsoft.Json.Linq.JObject() },
+                collector, collector.FindAssistant);
+            var gateway = collector.Hosts.GetOrAddHost(null, "gateway", IPAddress.Parse("10.0.0.1"));
+            var other = collector.Hosts.GetOrAddHost(null, "other", IPAddress.Parse("10.0.0.2"));
+            var start = DateTime.UtcNow;
+            void Trace(int second, params ViewScope[] hops)
+            {
+                var route = collector.Entities.Routes.CloseComponent(new ActivityConverter(hops), out _);
+                collector.Entities.SampleSets.EnableVector(new ProcessEditor(false, start.AddSeconds(second), TimeSpan.FromSeconds(1), route));
+                condition.NewSample(1, start.AddSeconds(second));
+            }
+
+            Trace(0, gateway, collector.FindAssistant);
+            Trace(1, gateway, collector.FindAssistant);
+            Assert.Equal(DatabaseTree.nextAddress, condition.CurrentConditionState);
+            Trace(2, other, collector.FindAssistant);
+            Assert.Equal(DatabaseTree.rootNode, condition.CurrentConditionState);
+        }
+
+        [Fact]
         public void ASummaryTakesHostsOfTwoTracesIsRenamedLosesOneAndCloses()
         {
             var (store, server) = StartServer();
