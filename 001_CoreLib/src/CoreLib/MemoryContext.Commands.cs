@@ -20,7 +20,10 @@ namespace CoreLib
             }
         }
 
-        internal class DockingPaneDictionary : FormQueue
+        /// <summary>
+        /// A command on one session's rows of a time range.
+        /// </summary>
+        internal abstract class RangeCommand : FormQueue
         {
             public SqliteParameter SessionDbID { get; set; }
             public SqliteParameter StartTime { get; set; }
@@ -36,20 +39,12 @@ namespace CoreLib
             }
         }
 
-        internal class StubEventArgs : FormQueue
+        internal class DockingPaneDictionary : RangeCommand
         {
-            public SqliteParameter SessionDbID { get; set; }
-            public SqliteParameter StartTime { get; set; }
-            public SqliteParameter EndTime { get; set; }
+        }
 
-            protected override string PublishGroup => string.Empty;
-
-            protected override void NavigateControl()
-            {
-                SessionDbID = FindAssistant("$SessionDbID", DbType.Int32);
-                StartTime = FindAssistant("$StartTime", DbType.Int64);
-                EndTime = FindAssistant("$EndTime", DbType.Int64);
-            }
+        internal class StubEventArgs : RangeCommand
+        {
         }
 
         internal class EditorContext : FormQueue
@@ -73,36 +68,12 @@ namespace CoreLib
             }
         }
 
-        internal class ProjectHelper : FormQueue
+        internal class ProjectHelper : RangeCommand
         {
-            public SqliteParameter SessionDbID { get; set; }
-            public SqliteParameter StartTime { get; set; }
-            public SqliteParameter EndTime { get; set; }
-
-            protected override string PublishGroup => string.Empty;
-
-            protected override void NavigateControl()
-            {
-                SessionDbID = FindAssistant("$SessionDbID", DbType.Int32);
-                StartTime = FindAssistant("$StartTime", DbType.Int64);
-                EndTime = FindAssistant("$EndTime", DbType.Int64);
-            }
         }
 
-        internal class SolutionManager : FormQueue
+        internal class SolutionManager : RangeCommand
         {
-            public SqliteParameter SessionDbID { get; set; }
-            public SqliteParameter StartTime { get; set; }
-            public SqliteParameter EndTime { get; set; }
-
-            protected override string PublishGroup => string.Empty;
-
-            protected override void NavigateControl()
-            {
-                SessionDbID = FindAssistant("$SessionDbID", DbType.Int32);
-                StartTime = FindAssistant("$StartTime", DbType.Int64);
-                EndTime = FindAssistant("$EndTime", DbType.Int64);
-            }
         }
 
         internal class PartitionTree : FormQueue
