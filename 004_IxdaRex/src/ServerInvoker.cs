@@ -316,7 +316,7 @@ namespace IxdaRex
             if (_screenService == null)
                 _screenService = new ScreenServer(new ProcessService(), Transport);
 
-            DirectoryManager.colorInstance.Clear();
+            DirectoryManager.PacketGenInstances.Clear();
             _alertSystem.AlertActions.Clear();
             _alertSystem.AlertConditions.Clear();
 
@@ -332,7 +332,7 @@ namespace IxdaRex
         /// </summary>
         public void QuoteBookmark()
         {
-            DirectoryManager.colorInstance.Clear();
+            DirectoryManager.PacketGenInstances.Clear();
             _alertSystem.AlertActions.Clear();
             _alertSystem.AlertConditions.Clear();
 
@@ -948,7 +948,7 @@ namespace IxdaRex
                 if (args.Enabled)
                     _pingServer.ListNode();
             };
-            _pingServer.colorInstance = new QueueResolver.PaneAttribute(StoreScope.SelectMenuItem);
+            _pingServer.bde = new QueueResolver.PaneAttribute(StoreScope.SelectMenuItem);
 
             _licenseService = new BookmarkLoader(_licenseLoader, Transport);
             _licenseService.NavigateControl += controller.FindAssistant;

@@ -282,7 +282,33 @@ namespace CoreLib
             return collector.CollectorID;
         }
 
+        /// <summary>
+        /// Makes packet generators available to the traces.
+        /// </summary>
+        public void AllocateMethod(Seldevel.PacketGenerator.PacketGenInfo[] generators)
+        {
+            lock (DirectoryManager.PacketGenInstances)
+                DirectoryManager.PacketGenInstances.AddRange(generators);
+        }
+
+        /// <summary>
+        /// Connects this program to the hub as a sentinel.
+        /// </summary>
+        public void ListNode() => this.magHubService?.SentinelClient?.StartConnectionMaintainer();
+
         #region Squads
+
+        /// <summary>
+        /// Resumes the squad that ran last, or starts a new one when there is none.
+        /// </summary>
+        public void HideSolution()
+        {
+            var last = this.storeSet.MasterStorage.SquadStorage.AllocateFile(SettingStorage.GetServerSettings().LastSquadGuid);
+            if (last == null)
+                this.StartNewSquad(null);
+            else
+                this.OpenSquad(last.Guid.ToString());
+        }
 
         public ISquad[] GetAllStoredSquads()
         {
