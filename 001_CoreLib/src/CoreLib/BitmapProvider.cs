@@ -456,7 +456,12 @@ namespace CoreLib
 
         public Task<CollectorStatus> GetStatusAsync() => Task.FromResult(status);
 
-        public string GetSentinelName() => SentinelID ?? string.Empty;
+        /// <summary>
+        /// The name the hub gave the sentinel this collector runs on, as last fetched; empty for a
+        /// local collector.
+        /// </summary>
+        public string GetSentinelName()
+            => QueueResolver.SettingStorage?.GetMagHubClientSettings().SentinelInfos.FirstOrDefault(sentinel => sentinel.UniqueID == SentinelID)?.Name ?? string.Empty;
 
         public Task<string> GetSentinelNameAsync() => Task.FromResult(GetSentinelName());
 
