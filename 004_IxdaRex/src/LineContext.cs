@@ -16,6 +16,11 @@ namespace IxdaRex
         public string DescriptionText { get; set; }
         public string NoOptionsText { get; set; }
 
+        /// <summary>
+        /// True when a header is set to print above the options.
+        /// </summary>
+        public bool PublishGroup => !string.IsNullOrEmpty(Header);
+
         public LineContext()
         {
             ValueText = "Value";
