@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class EngineTests : IDisposable
+    public partial class EngineTests : IDisposable
     {
         readonly string folder = Path.Combine(Path.GetTempPath(), "engine-" + Guid.NewGuid().ToString("N"));
 

@@ -756,9 +756,9 @@ namespace IxdaRex
         /// <summary>
         /// Returns null for any other exception type.
         /// </summary>
-        internal static Microsoft.AspNetCore.Server.Kestrel.Internal.Networking.UvException PublishGroup(object colorInstance)
+        internal static Microsoft.AspNetCore.Connections.ConnectionResetException PublishGroup(object colorInstance)
         {
-            return colorInstance as Microsoft.AspNetCore.Server.Kestrel.Internal.Networking.UvException;
+            return colorInstance as Microsoft.AspNetCore.Connections.ConnectionResetException;
         }
     }
 

@@ -1230,8 +1230,6 @@ namespace IxdaRex
 
                    if (Settings.GetServerSettings().WebServerSettings.ServerEnabled)
                    {
-                       StoreStream.QuoteDrive();
-
                        var serverClient = ServerConnection.Create(null, _pingServer, _licenseService, _alertSystem, _screenService).GetAwaiter().GetResult();
 
                        var directoryCurrentExecute = Path.Combine(new[]

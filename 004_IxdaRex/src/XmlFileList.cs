@@ -6,12 +6,10 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using System.IO;
-using Microsoft.AspNetCore.Server.Kestrel.Internal.Networking;
 using NLog;
 using System.Threading.Tasks;
 using Seldevel.ExceptionManagement;
 using CoreLib;
-using Microsoft.AspNetCore.Server.Kestrel.Internal.Http;
 
 namespace IxdaRex
 {
@@ -403,11 +401,11 @@ namespace IxdaRex
                 (PartitionServiceSymbolDictionary.PublishGroup(innermost) != null && ReferenceSetSymbolDictionary.PublishGroup(innermost).SocketErrorCode == System.Net.Sockets.SocketError.Shutdown))
                 return true;
 
-            // Catch UvExceptions - When client disconnects unexpectedly.
+            // Catch connection resets - When client disconnects unexpectedly.
             if (ReferenceLayoutSymbolDictionary.PublishGroup(innermost) != null)
             {
-                var uve = VectorProviderSymbolDictionary.PublishGroup(innermost.InnerException);
-                if (uve != null && uve.StatusCode == -4077)
+                var reset = VectorProviderSymbolDictionary.PublishGroup(innermost);
+                if (reset != null)
                     return true;
             }
 

@@ -17,7 +17,7 @@ namespace WebInterface
     /// command, including ones that change state, returns a redrawn page.
     /// </summary>
     [Route("cmd")]
-    class AssistantConverterSymbolDictionary : Controller
+    public class AssistantConverterSymbolDictionary : Controller
     {
 
         private readonly PageTableSymbolDictionary state;

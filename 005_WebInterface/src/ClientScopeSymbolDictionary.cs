@@ -9,7 +9,7 @@ using Utils;
 namespace WebInterface
 {
     [Route("getsampledata")]
-    class ClientScopeSymbolDictionary : Controller
+    public class ClientScopeSymbolDictionary : Controller
     {
         private PageTableSymbolDictionary archives;
 

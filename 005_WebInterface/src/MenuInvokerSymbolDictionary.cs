@@ -1,4 +1,7 @@
+using System.IO;
+using CoreLib;
 using Microsoft.AspNetCore.Mvc;
+using NGraphics;
 
 namespace WebInterface
 {
@@ -6,7 +9,7 @@ namespace WebInterface
     /// Routed under getimage. The constructor only stores the injected state and settings.
     /// </summary>
     [Route("getimage")]
-    class MenuInvokerSymbolDictionary : Controller
+    public class MenuInvokerSymbolDictionary : Controller
     {
         private PageTableSymbolDictionary state;
         private AssemblySettingsSymbolDictionary settings;
@@ -15,6 +18,25 @@ namespace WebInterface
         {
             this.state = state;
             this.settings = settings;
+        }
+
+        /// <summary>
+        /// The trace of the ID drawn as the program draws it, as a PNG.
+        /// </summary>
+        [HttpGet, Route("")]
+        public IActionResult PublishGroup([FromQuery(Name = "ID")] string id)
+        {
+            ServerSet span = state.DisableDatabase(id);
+            IImageCanvas canvas = null;
+            lock (span)
+            {
+                new GroupDesigner(span, span.TraceGraphViewModel).GenerateEditor(800, 100, span.ColDefs, null,
+                    (width, height) => canvas = settings.CanvasFactory(new Size(width, height)));
+            }
+            var stream = new MemoryStream();
+            canvas.GetImage().SaveAsPng(stream);
+            stream.Position = 0;
+            return File(stream, "image/png");
         }
     }
 }
