@@ -7,11 +7,11 @@ namespace IxdaRex
     internal sealed class GroupDictionary
     {
         /// <summary>
-        /// Null when the object is not an ICMPv6Packet, e.g. ICMPv4 traffic.
+        /// Null when the object is not an IcmpV6Packet, e.g. ICMPv4 traffic.
         /// </summary>
-        internal static ICMPv6Packet PublishGroup(object colorInstance)
+        internal static IcmpV6Packet PublishGroup(object colorInstance)
         {
-            return colorInstance as ICMPv6Packet;
+            return colorInstance as IcmpV6Packet;
         }
     }
 }

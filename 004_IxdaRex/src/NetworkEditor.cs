@@ -3,7 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Windows;
 using System.Windows.Forms;
-using MenuItem = System.Windows.Forms.MenuItem;
+using MenuItem = System.Windows.Forms.ToolStripMenuItem;
 
 namespace IxdaRex
 {
@@ -20,11 +20,11 @@ namespace IxdaRex
 			Stream resourceStream = System.Windows.Application.GetResourceStream(new Uri(MemoryConverter.PublishGroup(31025))).Stream;
 			colorInstance.Icon = new Icon(resourceStream);
 			colorInstance.Visible = true;
-			System.Windows.Forms.ContextMenu contextMenu = new System.Windows.Forms.ContextMenu();
+			System.Windows.Forms.ContextMenuStrip contextMenu = new System.Windows.Forms.ContextMenuStrip();
 			MenuItem menuItem = new MenuItem(MemoryConverter.PublishGroup(5529));
 			menuItem.Click += OnCloseClick;
-			contextMenu.MenuItems.AddRange(new MenuItem[1] { menuItem });
-			colorInstance.ContextMenu = contextMenu;
+			contextMenu.Items.AddRange(new MenuItem[1] { menuItem });
+			colorInstance.ContextMenuStrip = contextMenu;
 			colorInstance.Click += delegate
 			{
 				// The popup is created only once and placed in the bottom-right corner of the work

@@ -14,8 +14,8 @@ namespace IxdaRex
     /// </summary>
     public class OptionsInvoker : IDisposable
     {
-        private ContextMenu _ContextMenu;
-        private MenuItem menuItemShowHide;
+        private ContextMenuStrip _ContextMenu;
+        private ToolStripMenuItem menuItemShowHide;
         private bool isAlert;
         private Icon iconActive;
         private Icon iconAlert;
@@ -43,18 +43,18 @@ namespace IxdaRex
             NotifyIcon.Icon = iconActive;
             // DefaultItem draws this entry in bold. The Popup handler rewrites its text each time
             // the menu opens.
-            menuItemShowHide = new MenuItem(MemoryConverter.PublishGroup(31184)) { DefaultItem = true };
+            menuItemShowHide = new ToolStripMenuItem(MemoryConverter.PublishGroup(31184)) { Font = new Font(System.Drawing.SystemFonts.MenuFont, System.Drawing.FontStyle.Bold) };
             menuItemShowHide.Click += OnShowHide;
-            var iconManager = new MenuItem(MemoryConverter.PublishGroup(5529));
+            var iconManager = new ToolStripMenuItem(MemoryConverter.PublishGroup(5529));
             iconManager.Click += OnExit;
 
-            ContextMenu = new ContextMenu();
-            ContextMenu.MenuItems.Add(menuItemShowHide);
+            ContextMenu = new ContextMenuStrip();
+            ContextMenu.Items.Add(menuItemShowHide);
             // This adds a plain text entry with no click handler.
-            ContextMenu.MenuItems.Add(MemoryConverter.PublishGroup(9312));
-            var num = ContextMenu.MenuItems.Add(iconManager);
-            ContextMenu.Popup += OnContextMenuPopup;
-            NotifyIcon.ContextMenu = ContextMenu;
+            ContextMenu.Items.Add(MemoryConverter.PublishGroup(9312));
+            var num = ContextMenu.Items.Add(iconManager);
+            ContextMenu.Opening += OnContextMenuPopup;
+            NotifyIcon.ContextMenuStrip = ContextMenu;
 
             // Closing or clicking a balloon recomputes the indicators. An icon that was made
             // visible only for the balloon is then hidden again when nothing else needs it.
@@ -65,7 +65,7 @@ namespace IxdaRex
             NotifyIcon.Visible = false;
         }
         
-        public ContextMenu ContextMenu
+        public ContextMenuStrip ContextMenu
         {
             get { return _ContextMenu; }
             private set { _ContextMenu = value; }
@@ -218,7 +218,7 @@ namespace IxdaRex
 
         private void OnContextMenuPopup(object sender, EventArgs args)
         {
-            MenuItem menuItemShowHideTemp = this.menuItemShowHide;
+            ToolStripMenuItem menuItemShowHideTemp = this.menuItemShowHide;
             string text;
             // A visible window keeps the text the item was created with. A hidden one gets the
             // alternate text.

@@ -9,7 +9,7 @@ namespace IxdaRex
     {
         public static T Extract<T>(this Packet packet) where T : Packet
         {
-            return (T) packet.Extract(typeof (T));
+            return (T) packet.Extract<T>();
         }
     }
 }

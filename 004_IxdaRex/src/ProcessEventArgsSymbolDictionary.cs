@@ -5,9 +5,9 @@ namespace IxdaRex;
 
 internal sealed class ProcessEventArgsSymbolDictionary
 {
-	internal static MenuItem[] PublishGroup(int colorInstance)
+	internal static ToolStripMenuItem[] PublishGroup(int colorInstance)
 	{
-		// Creates Windows Forms MenuItem slots that are all null, so no menu items are made.
-		return new MenuItem[colorInstance];
+		// Creates Windows Forms menu item slots that are all null, so no menu items are made.
+		return new ToolStripMenuItem[colorInstance];
 	}
 }

@@ -132,9 +132,9 @@ namespace IxdaRex
         /// Accepts both IPv4 and IPv6 packets, since both derive from IpPacket; anything else gives
         /// null.
         /// </summary>
-        internal static PacketDotNet.IpPacket PublishGroup(object colorInstance)
+        internal static PacketDotNet.IPPacket PublishGroup(object colorInstance)
         {
-            return colorInstance as PacketDotNet.IpPacket;
+            return colorInstance as PacketDotNet.IPPacket;
         }
     }
 
@@ -942,9 +942,9 @@ namespace IxdaRex
 
     internal sealed class XmlFileEditor
     {
-        internal static PacketDotNet.ICMPv4Packet PublishGroup(object colorInstance)
+        internal static PacketDotNet.IcmpV4Packet PublishGroup(object colorInstance)
         {
-            return colorInstance as PacketDotNet.ICMPv4Packet;
+            return colorInstance as PacketDotNet.IcmpV4Packet;
         }
     }
 

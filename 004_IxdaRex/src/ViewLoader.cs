@@ -13,7 +13,7 @@ using MiscUtil.Conversion;
 using PacketDotNet;
 using PacketDotNet.Utils;
 using SharpPcap;
-using SharpPcap.WinPcap;
+using SharpPcap.LibPcap;
 using Seldevel.PacketGenerator;
 
 namespace IxdaRex
@@ -24,7 +24,7 @@ namespace IxdaRex
 		{
 			private NetworkInterface networkInterface;
 
-			private WinPcapDevice packetCommunicator;
+			private LibPcapLiveDevice packetCommunicator;
 
 			private PhysicalAddress sourceMacAddress;
 
@@ -48,7 +48,7 @@ namespace IxdaRex
 				}
 			}
 
-			public WinPcapDevice PacketCommunicator
+			public LibPcapLiveDevice PacketCommunicator
 			{
 				get
 				{
@@ -469,7 +469,7 @@ namespace IxdaRex
 				return;
 			}
 			EthernetPacket pkt;
-			IpPacket iPPkt;
+			IPPacket iPPkt;
 			BuildHeaders(packetCommunicator, packetInformation, out pkt, out iPPkt);
 			// The source port 0 is replaced once a port is reserved for the matching address
 			// family.
@@ -477,7 +477,7 @@ namespace IxdaRex
 			{
 				SequenceNumber = NextSequenceNumber(),
 				AcknowledgmentNumber = 0u,
-				Syn = true,
+				Synchronize = true,
 				WindowSize = 100
 			};
 			byte[] cargoData = WindowAttribute.colorInstance;
@@ -511,7 +511,7 @@ namespace IxdaRex
 			iPPkt.PayloadPacket = tcpPacket;
 			pkt.PayloadPacket = iPPkt;
 			tcpPacket.UpdateCalculatedValues();
-			tcpPacket.UpdateTCPChecksum();
+			tcpPacket.UpdateTcpChecksum();
 			iPPkt.UpdateCalculatedValues();
 			(iPPkt as IPv4Packet)?.UpdateIPChecksum();
 			pkt.UpdateCalculatedValues();
@@ -529,7 +529,7 @@ namespace IxdaRex
 				return;
 			}
 			EthernetPacket pkt;
-			IpPacket iPPkt;
+			IPPacket iPPkt;
 			BuildHeaders(packetCommunicator, packetInformation, out pkt, out iPPkt);
 			// The reset reuses the reply's addresses and ports. Its sequence number is the peer's
 			// acknowledgment, our initial sequence + 1, so the target accepts it and drops the
@@ -538,13 +538,13 @@ namespace IxdaRex
 			{
 				SequenceNumber = reply.AcknowledgmentNumber,
 				AcknowledgmentNumber = reply.SequenceNumber + 1u,
-				Rst = true,
+				Reset = true,
 				WindowSize = 100
 			};
 			iPPkt.PayloadPacket = tcpPacket;
 			pkt.PayloadPacket = iPPkt;
 			tcpPacket.UpdateCalculatedValues();
-			tcpPacket.UpdateTCPChecksum();
+			tcpPacket.UpdateTcpChecksum();
 			iPPkt.UpdateCalculatedValues();
 			(iPPkt as IPv4Packet)?.UpdateIPChecksum();
 			pkt.UpdateCalculatedValues();
@@ -553,13 +553,13 @@ namespace IxdaRex
 
 		private void HandleCapturedPacket(SharpPcap.RawCapture capture)
 		{
-			IpPacket ipPacket = Packet.ParsePacket(capture.LinkLayerType, capture.Data).PayloadPacket as IpPacket;
-			if (ipPacket.Version == IpVersion.IPv4)
+			IPPacket ipPacket = Packet.ParsePacket(capture.LinkLayerType, capture.Data).PayloadPacket as IPPacket;
+			if (ipPacket.Version == IPVersion.IPv4)
 			{
-				if (ipPacket.Protocol == IPProtocolType.ICMP)
+				if (ipPacket.Protocol == PacketDotNet.ProtocolType.Icmp)
 				{
-					ICMPv4Packet iCMPv4Packet = ipPacket.PayloadPacket as ICMPv4Packet;
-					if (iCMPv4Packet.TypeCode == ICMPv4TypeCodes.TimeExceeded_TimeToLiveExceededInTransit)
+					IcmpV4Packet iCMPv4Packet = ipPacket.PayloadPacket as IcmpV4Packet;
+					if (iCMPv4Packet.TypeCode == IcmpV4TypeCode.TimeExceeded)
 					{
 						// The ICMPv4 time-exceeded body quotes the probe's IPv4 header and then
 						// its TCP header. Offset 20 skips a 20-byte header without options and
@@ -575,18 +575,18 @@ namespace IxdaRex
 						}
 					}
 				}
-				else if (ipPacket.Protocol == IPProtocolType.TCP)
+				else if (ipPacket.Protocol == PacketDotNet.ProtocolType.Tcp)
 				{
 					TcpPacket tcpPacket = ipPacket.PayloadPacket as TcpPacket;
 					// The capture also sees our own outgoing SYN. Its capture time becomes the
 					// send time, so timing excludes queueing in the send path. The timeout thread
 					// is woken because a new, possibly earlier deadline now exists.
-					if (tcpPacket.Syn && pendingPackets.TryGetValue(tcpPacket.SourcePort, out PacketInformation value2))
+					if (tcpPacket.Synchronize && pendingPackets.TryGetValue(tcpPacket.SourcePort, out PacketInformation value2))
 					{
 						value2.SetSentAtDate(capture.Timeval.Date, CoreLib.QueueProvider.GetAbsoluteTime());
 						timeoutSignal.Set();
 					}
-					else if (tcpPacket.Syn && tcpPacket.Ack && pendingPackets.TryRemove(tcpPacket.DestinationPort, out value2))
+					else if (tcpPacket.Synchronize && tcpPacket.Acknowledgment && pendingPackets.TryRemove(tcpPacket.DestinationPort, out value2))
 					{
 						value2.SetDidReplyAtDate(capture.Timeval.Date);
 						value2.SetReplyAddress(ipPacket.SourceAddress);
@@ -598,19 +598,19 @@ namespace IxdaRex
 			}
 			else
 			{
-				if (ipPacket.Version != IpVersion.IPv6)
+				if (ipPacket.Version != IPVersion.IPv6)
 				{
 					return;
 				}
-				if (ipPacket.Protocol == IPProtocolType.ICMPV6)
+				if (ipPacket.Protocol == PacketDotNet.ProtocolType.IcmpV6)
 				{
-					ICMPv6Packet iCMPv6Packet = ipPacket.PayloadPacket as ICMPv6Packet;
-					ByteArraySegment bytesHighPerformance = iCMPv6Packet.BytesHighPerformance;
+					IcmpV6Packet iCMPv6Packet = ipPacket.PayloadPacket as IcmpV6Packet;
+					ByteArraySegment bytesHighPerformance = iCMPv6Packet.BytesSegment;
 					// An ICMPv6 time-exceeded message has 8 bytes of ICMPv6 header, then the
 					// quoted 40-byte IPv6 header: 8 + 40 = 48 is where the probe's TCP source port
 					// starts.
 					ushort key2 = EndianBitConverter.Big.ToUInt16(bytesHighPerformance.Bytes, bytesHighPerformance.Offset + 48);
-					if (iCMPv6Packet.Type == ICMPv6Types.TimeExceeded && pendingPackets.TryRemove(key2, out PacketInformation value3))
+					if (iCMPv6Packet.Type == IcmpV6Type.TimeExceeded && pendingPackets.TryRemove(key2, out PacketInformation value3))
 					{
 						value3.SetDidReplyAtDate(capture.Timeval.Date);
 						value3.SetReplyAddress(ipPacket.SourceAddress);
@@ -620,17 +620,17 @@ namespace IxdaRex
 				}
 				else
 				{
-					if (ipPacket.Protocol != IPProtocolType.TCP)
+					if (ipPacket.Protocol != PacketDotNet.ProtocolType.Tcp)
 					{
 						return;
 					}
 					TcpPacket tcpPacket2 = ipPacket.PayloadPacket as TcpPacket;
-					if (tcpPacket2.Syn && pendingPackets.TryGetValue(tcpPacket2.SourcePort, out PacketInformation value4))
+					if (tcpPacket2.Synchronize && pendingPackets.TryGetValue(tcpPacket2.SourcePort, out PacketInformation value4))
 					{
 						value4.SetSentAtDate(capture.Timeval.Date, CoreLib.QueueProvider.GetAbsoluteTime());
 						timeoutSignal.Set();
 					}
-					else if (tcpPacket2.Syn && tcpPacket2.Ack && pendingPackets.TryRemove(tcpPacket2.DestinationPort, out value4))
+					else if (tcpPacket2.Synchronize && tcpPacket2.Acknowledgment && pendingPackets.TryRemove(tcpPacket2.DestinationPort, out value4))
 					{
 						value4.SetDidReplyAtDate(capture.Timeval.Date);
 						value4.SetReplyAddress(ipPacket.SourceAddress);
@@ -654,7 +654,7 @@ namespace IxdaRex
 					return iconList;
 				}
 				iconList = new IconList();
-				WinPcapDevice winPcapDevice = FindCaptureDevice(networkInterface);
+				LibPcapLiveDevice winPcapDevice = FindCaptureDevice(networkInterface);
 				OpenCaptureDevice(winPcapDevice);
 				iconList.PacketCommunicator = winPcapDevice;
 				iconList.SourceMacAddress = networkInterface.GetPhysicalAddress();
@@ -709,7 +709,7 @@ namespace IxdaRex
 			return iconList;
 		}
 
-		private void BuildHeaders(IconList capture, PacketInformation packetInformation, out EthernetPacket ethernetPacket, out IpPacket ipPacket)
+		private void BuildHeaders(IconList capture, PacketInformation packetInformation, out EthernetPacket ethernetPacket, out IPPacket ipPacket)
 		{
 			if (packetInformation.TargetAddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
 			{
@@ -719,11 +719,11 @@ namespace IxdaRex
 				}
 				// Frames always go to the gateway's hardware address, even for a target on the
 				// local link.
-				ethernetPacket = new EthernetPacket(capture.SourceMacAddress, capture.GatewayMacAddressIPv4, EthernetPacketType.None);
+				ethernetPacket = new EthernetPacket(capture.SourceMacAddress, capture.GatewayMacAddressIPv4, EthernetType.None);
 				IPv4Packet iPv4Packet = new IPv4Packet(capture.SourceIPAddressIPv4, packetInformation.TargetAddress)
 				{
 					Id = ipIdentification,
-					Protocol = IPProtocolType.TCP,
+					Protocol = PacketDotNet.ProtocolType.Tcp,
 					TimeToLive = (int)packetInformation.Hop,
 					TypeOfService = (int)packetInformation.ToS
 				};
@@ -735,11 +735,11 @@ namespace IxdaRex
 				{
 					throw new Exception(MemoryConverter.PublishGroup(2241));
 				}
-				ethernetPacket = new EthernetPacket(capture.SourceMacAddress, capture.GatewayMacAddressIPv6, EthernetPacketType.None);
+				ethernetPacket = new EthernetPacket(capture.SourceMacAddress, capture.GatewayMacAddressIPv6, EthernetType.None);
 				IPv6Packet iPv6Packet = new IPv6Packet(capture.SourceIPAddressIPv6, packetInformation.TargetAddress)
 				{
 					HopLimit = (int)packetInformation.Hop,
-					NextHeader = IPProtocolType.TCP,
+					NextHeader = PacketDotNet.ProtocolType.Tcp,
 					TrafficClass = (int)packetInformation.ToS
 				};
 				ipPacket = iPv6Packet;
@@ -818,11 +818,11 @@ namespace IxdaRex
 			return new PhysicalAddress(Enumerable.ToArray(Enumerable.Take(neighborRow.physicalAddress, 6)));
 		}
 
-		private WinPcapDevice FindCaptureDevice(NetworkInterface networkInterface)
+		private LibPcapLiveDevice FindCaptureDevice(NetworkInterface networkInterface)
 		{
 			// WinPcap device names embed the adapter GUID, which NetworkInterface.Id returns on
 			// Windows.
-			WinPcapDevice winPcapDevice = Enumerable.FirstOrDefault(CaptureDeviceList.Instance, (ICaptureDevice device) => device.Name.Contains(networkInterface.Id)) as WinPcapDevice;
+			LibPcapLiveDevice winPcapDevice = Enumerable.FirstOrDefault(CaptureDeviceList.Instance, (ICaptureDevice device) => device.Name.Contains(networkInterface.Id)) as LibPcapLiveDevice;
 			if (winPcapDevice == null)
 			{
 				throw new NetworkInterfaceDiscoveryException(OptionsDesigner.PublishGroup(MemoryConverter.PublishGroup(2444), networkInterface.Id), NetworkInterfaceDiscoveryException.DiscoveryFailureType.LivePacketDeviceMatch);
@@ -830,9 +830,9 @@ namespace IxdaRex
 			return winPcapDevice;
 		}
 
-		private void OpenCaptureDevice(WinPcapDevice device)
+		private void OpenCaptureDevice(LibPcapLiveDevice device)
 		{
-			device.Open(OpenFlags.MaxResponsiveness, 1000);
+			device.Open(DeviceModes.MaxResponsiveness, 1000);
 			// Frames are built with Ethernet headers, so other link types cannot be used.
 			if (device.LinkType != LinkLayers.Ethernet)
 			{
@@ -908,13 +908,13 @@ namespace IxdaRex
 			ProcessSendQueue();
 		}
 
-		private void OnPacketArrival(object sender, SharpPcap.CaptureEventArgs e)
+		private void OnPacketArrival(object sender, SharpPcap.PacketCapture e)
 		{
 			// Parsing throws on non-IP frames or unexpected payloads. Swallowing those exceptions
 			// keeps the capture callback running.
 			try
 			{
-				HandleCapturedPacket(e.Packet);
+				HandleCapturedPacket(e.GetPacket());
 			}
 			catch
 			{
