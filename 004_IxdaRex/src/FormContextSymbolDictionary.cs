@@ -1,5 +1,4 @@
 using IxdaRex.WPF;
-using ActiproSoftware.SyntaxEditor;
 using CoreLib;
 using System.Windows.Controls;
 

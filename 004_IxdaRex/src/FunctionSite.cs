@@ -1,5 +1,4 @@
 using IxdaRex.WPF;
-using ActiproSoftware.Text.Implementation;
 using System.Collections.Concurrent;
 using System.Linq.Expressions;
 using System.Security;

@@ -1,10 +1,6 @@
 using System.Windows;
 using ActiproSoftware.Windows.Controls.SyntaxEditor;
-using ActiproSoftware.Windows.Controls.SyntaxEditor.Highlighting;
-using ActiproSoftware.Windows.Controls.SyntaxEditor.Margins;
-using ActiproSoftware.Windows.Input;
 using ActiproSoftware.Text;
-using ActiproSoftware.Windows.Data;
 
 
 namespace IxdaRex;

@@ -1,4 +1,3 @@
-using ActiproSoftware.Windows.Shapes;
 
 
 namespace IxdaRex;

@@ -1,8 +1,5 @@
 using System;
-using ActiproSoftware.Shared;
 using ActiproSoftware.Windows.Controls.SyntaxEditor;
-using ActiproSoftware.Windows.Controls.SyntaxEditor.Snippets;
-using ActiproSoftware.Windows.Controls.SyntaxEditor.Snippets.Xml;
 
 
 namespace IxdaRex;

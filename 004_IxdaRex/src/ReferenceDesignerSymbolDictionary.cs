@@ -1,6 +1,4 @@
-using ActiproSoftware.Windows.Imaging;
 using ActiproSoftware.Windows.Controls.Docking;
-using ActiproSoftware.Windows.Controls.SyntaxEditor.Commands;
 
 namespace IxdaRex
 {

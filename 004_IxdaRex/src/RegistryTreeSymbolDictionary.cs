@@ -1,11 +1,7 @@
 using ActiproSoftware.Windows;
-using ActiproSoftware.Windows.Data;
-using ActiproSoftware.Windows.Media;
 using ActiproSoftware.Windows.Controls.PropertyGrid;
-using ActiproSoftware.Windows.Controls.PropertyGrid.Controls;
 using System.Windows.Threading;
 using System.Diagnostics.CodeAnalysis;
-using ActiproSoftware.ComponentModel;
 
 
 namespace IxdaRex;

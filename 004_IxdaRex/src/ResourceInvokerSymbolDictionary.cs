@@ -1,5 +1,4 @@
 using System;
-using ActiproSoftware.Windows.Controls.SyntaxEditor.CodeBlocks;
 
 namespace IxdaRex
 {

@@ -1,5 +1,3 @@
-using ActiproSoftware.Shared.Primitives;
-using ActiproSoftware.Windows.Controls.SyntaxEditor.Highlighting.SemanticParsing;
 using System;
 
 namespace IxdaRex

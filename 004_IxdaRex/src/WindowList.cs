@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using ActiproSoftware.Windows.Controls.Docking;
-using ActiproSoftware.Windows.Controls.Docking.Serialization;
 using IxdaRex;
 using IxdaRex.Properties;
 using IxdaRex.WPF;

@@ -1,0 +1,15 @@
+// Stand-in for the Actipro theme manager (not served by any registry): it keeps the theme the
+// program asks for; the plain WPF controls have no themes to switch.
+namespace ActiproSoftware.Windows.Themes
+{
+    public enum ThemeName
+    {
+    }
+
+    public static class ThemeManager
+    {
+        public static bool AreNativeThemesEnabled { get; set; }
+
+        public static string CurrentTheme { get; set; }
+    }
+}
