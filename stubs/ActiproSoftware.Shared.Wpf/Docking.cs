@@ -95,7 +95,10 @@ namespace ActiproSoftware.Windows.Controls.Docking
 
     public class DocumentWindow : DockingWindow
     {
-        public DocumentWindow()
+        /// <summary>
+        /// A document window made without a dock site; the flag changes nothing here.
+        /// </summary>
+        public DocumentWindow(bool register)
         {
         }
 
@@ -107,10 +110,6 @@ namespace ActiproSoftware.Windows.Controls.Docking
     public class ToolWindow : DockingWindow
     {
         public ToolWindow()
-        {
-        }
-
-        public ToolWindow(DockSite dockSite) : base(dockSite)
         {
         }
 

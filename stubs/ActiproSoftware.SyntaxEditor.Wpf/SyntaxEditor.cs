@@ -22,39 +22,6 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.Primitives
     }
 }
 
-namespace ActiproSoftware.Text
-{
-    /// <summary>
-    /// The document an editor shows.
-    /// </summary>
-    public interface IEditorDocument
-    {
-    }
-
-    /// <summary>
-    /// A range of text offsets.
-    /// </summary>
-    public struct TextRange
-    {
-        public int StartOffset { get; set; }
-
-        public int EndOffset { get; set; }
-    }
-
-    /// <summary>
-    /// A range of text offsets in one version of a document.
-    /// </summary>
-    public struct TextSnapshotRange
-    {
-        public TextRange TextRange { get; set; }
-
-        public static explicit operator TextRange(TextSnapshotRange range)
-        {
-            return range.TextRange;
-        }
-    }
-}
-
 namespace ActiproSoftware.Text.Utility
 {
     public struct Ordering
