@@ -19,7 +19,6 @@ using System.ComponentModel;
 using System.Windows.Markup;
 using System.Windows.Threading;
 using ActiproSoftware.Windows.Controls.DataGrid;
-using ActiproSoftware.Windows.Controls.DataGrid.Models;
 using CoreLib;
 using Seldevel.Controller;
 using Seldevel.Model;

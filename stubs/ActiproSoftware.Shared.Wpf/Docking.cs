@@ -3,6 +3,7 @@
 // docks or auto-hides for real.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -47,10 +48,17 @@ namespace ActiproSoftware.Windows.Controls.Docking
             WindowAutoHidePopupOpened?.Invoke(this, new DockingWindowEventArgs(window));
         }
 
-        internal void Closing(DockingWindow window)
+        /// <summary>
+        /// Tells the listeners the window closes; false when one of them cancels it.
+        /// </summary>
+        internal bool Closing(DockingWindow window)
         {
-            WindowsClosing?.Invoke(this, new DockingWindowsEventArgs(new[] { window }));
+            var args = new DockingWindowsEventArgs(new[] { window });
+            WindowsClosing?.Invoke(this, args);
+            if (args.Cancel)
+                return false;
             windows.Remove(window);
+            return true;
         }
     }
 
@@ -79,6 +87,8 @@ namespace ActiproSoftware.Windows.Controls.Docking
 
         public bool IsOpen { get; private set; } = true;
 
+        public DockingWindowState State { get; protected set; }
+
         public void Activate()
         {
             IsSelected = true;
@@ -87,7 +97,8 @@ namespace ActiproSoftware.Windows.Controls.Docking
 
         public virtual void Close()
         {
-            DockSite?.Closing(this);
+            if (DockSite != null && !DockSite.Closing(this))
+                return;
             IsOpen = false;
             (Parent as ItemsControl)?.Items.Remove(this);
         }
@@ -113,13 +124,20 @@ namespace ActiproSoftware.Windows.Controls.Docking
         {
         }
 
+        /// <summary>
+        /// Whether the window may auto-hide; null leaves it to the dock site.
+        /// </summary>
+        public bool? CanAutoHide { get; set; }
+
         public void Dock()
         {
+            State = DockingWindowState.Docked;
             Activate();
         }
 
         public void AutoHide()
         {
+            State = DockingWindowState.AutoHide;
             DockSite?.AutoHidden(this);
         }
     }
@@ -162,7 +180,13 @@ namespace ActiproSoftware.Windows.Controls.Docking
         public DockingWindow Window { get; }
     }
 
-    public class DockingWindowsEventArgs : EventArgs
+    public enum DockingWindowState
+    {
+        Docked,
+        AutoHide
+    }
+
+    public class DockingWindowsEventArgs : CancelEventArgs
     {
         public DockingWindowsEventArgs(IEnumerable<DockingWindow> windows)
         {
@@ -170,5 +194,15 @@ namespace ActiproSoftware.Windows.Controls.Docking
         }
 
         public IList<DockingWindow> Windows { get; }
+    }
+}
+
+namespace ActiproSoftware.Windows.Controls.Docking.Serialization
+{
+    /// <summary>
+    /// A dock site's layout as the program keeps it with a squad; the stand-in's layout has no parts.
+    /// </summary>
+    public class XmlDockSiteLayout
+    {
     }
 }

@@ -85,35 +85,35 @@ namespace ActiproSoftware.Text
     /// </summary>
     public struct TextSnapshotRange
     {
+        public TextSnapshotRange(ITextSnapshot snapshot, int startOffset, int endOffset)
+        {
+            Snapshot = snapshot;
+            StartOffset = startOffset;
+            EndOffset = endOffset;
+        }
+
         /// <summary>
         /// The range of the one character at the offset.
         /// </summary>
-        public TextSnapshotRange(ITextSnapshot snapshot, int offset)
+        public TextSnapshotRange(ITextSnapshot snapshot, int offset) : this(snapshot, offset, offset + 1)
         {
-            Snapshot = snapshot;
-            StartOffset = offset;
-            EndOffset = offset + 1;
         }
 
-        /// <summary>
-        /// The same range in another snapshot.
-        /// </summary>
-        internal TextSnapshotRange In(ITextSnapshot snapshot)
+        public TextSnapshotRange(TextSnapshotOffset offset) : this(offset.Snapshot, offset.Offset)
         {
-            var range = this;
-            range.Snapshot = snapshot;
-            return range;
         }
 
-        public ITextSnapshot Snapshot { get; private set; }
+        public ITextSnapshot Snapshot { get; }
 
         public int StartOffset { get; }
 
         public int EndOffset { get; }
 
+        public TextRange TextRange => new TextRange(StartOffset, EndOffset);
+
         public static explicit operator TextRange(TextSnapshotRange range)
         {
-            return new TextRange(range.StartOffset, range.EndOffset);
+            return range.TextRange;
         }
     }
 
@@ -131,7 +131,7 @@ namespace ActiproSoftware.Text
 
         public TextSnapshotRange Translate(ITextSnapshot snapshot)
         {
-            return range.In(snapshot);
+            return new TextSnapshotRange(snapshot, range.StartOffset, range.EndOffset);
         }
     }
 }
