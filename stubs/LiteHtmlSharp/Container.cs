@@ -22,6 +22,11 @@ namespace LiteHtmlSharp
         internal readonly Dictionary<int, ElementInfo> Elements = new Dictionary<int, ElementInfo>();
 
         public ElementInfo GetElementInfo(int ident) => Elements.TryGetValue(ident, out var info) ? info : null;
+
+        /// <summary>Raised when a page has been read and its elements' boxes are to be placed.</summary>
+        public event Action ViewElementsNeedLayout;
+
+        internal void OnViewElementsNeedLayout() => ViewElementsNeedLayout?.Invoke();
     }
 
     public class Container
@@ -56,6 +61,7 @@ namespace LiteHtmlSharp
                 if (ident != 0)
                     Document.Elements[ident] = info;
             }
+            Document.OnViewElementsNeedLayout();
         }
 
         /// <summary>Passes a click on a link to the AnchorClicked handlers.</summary>
