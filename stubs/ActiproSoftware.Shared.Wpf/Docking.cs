@@ -38,8 +38,14 @@ namespace ActiproSoftware.Windows.Controls.Docking
             WindowRegistered?.Invoke(this, new DockingWindowEventArgs(window));
         }
 
+        /// <summary>
+        /// The window activated last.
+        /// </summary>
+        public DockingWindow ActiveWindow { get; private set; }
+
         internal void Activated(DockingWindow window)
         {
+            ActiveWindow = window;
             WindowActivated?.Invoke(this, new DockingWindowEventArgs(window));
         }
 

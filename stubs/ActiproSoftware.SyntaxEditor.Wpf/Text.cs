@@ -14,6 +14,11 @@ namespace ActiproSoftware.Text
 {
     public interface ITextDocument
     {
+        bool IsReadOnly { get; set; }
+
+        bool IsModified { get; set; }
+
+        ITextSnapshot CurrentSnapshot { get; }
     }
 
     /// <summary>
@@ -22,6 +27,73 @@ namespace ActiproSoftware.Text
     public interface ITextSnapshot
     {
         ITextDocument Document { get; }
+
+        /// <summary>
+        /// The text's lines, without their line ends.
+        /// </summary>
+        IList<string> Lines { get; }
+
+        int PositionToOffset(TextPosition position);
+
+        TextPosition OffsetToPosition(int offset);
+    }
+
+    /// <summary>
+    /// A line and a character in it, both from zero.
+    /// </summary>
+    public struct TextPosition
+    {
+        public TextPosition(int line, int character)
+        {
+            Line = line;
+            Character = character;
+        }
+
+        public int Line { get; }
+
+        public int Character { get; }
+
+        public int DisplayLine => Line + 1;
+
+        public int DisplayCharacter => Character + 1;
+    }
+
+    /// <summary>
+    /// Reads a snapshot token by token from an offset.
+    /// </summary>
+    public interface ITextSnapshotReader
+    {
+        int Offset { get; set; }
+
+        string TokenText { get; }
+
+        ActiproSoftware.Text.Lexing.IToken ReadToken();
+
+        ActiproSoftware.Text.Lexing.IToken ReadTokenReverse();
+
+        bool ReadCharacterReverseThrough(char character);
+    }
+
+    public interface IClassificationType
+    {
+        string Key { get; }
+    }
+
+    public interface ISyntaxLanguage
+    {
+        string Key { get; }
+
+        void RegisterService<T>(T service);
+    }
+
+    public class SyntaxLanguageChangedEventArgs : EventArgs
+    {
+        public SyntaxLanguageChangedEventArgs(ISyntaxLanguage newLanguage)
+        {
+            NewLanguage = newLanguage;
+        }
+
+        public ISyntaxLanguage NewLanguage { get; }
     }
 
     /// <summary>
@@ -171,6 +243,13 @@ namespace ActiproSoftware.Text.Tagging.Implementation
     {
         public bool IsEnabled { get; set; }
     }
+
+    /// <summary>
+    /// What puts breakpoint tags on a document.
+    /// </summary>
+    public class BreakpointIndicatorTagger
+    {
+    }
 }
 
 namespace ActiproSoftware.Windows.Controls.SyntaxEditor.Indicators
@@ -180,15 +259,20 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.Indicators
     /// </summary>
     public class IndicatorManager
     {
-        public TextRangeIndicators<BreakpointIndicatorTag> Breakpoints { get; } = new TextRangeIndicators<BreakpointIndicatorTag>();
+        public TextRangeIndicatorManager<BreakpointIndicatorTagger, BreakpointIndicatorTag> Breakpoints { get; } = new TextRangeIndicatorManager<BreakpointIndicatorTagger, BreakpointIndicatorTag>();
 
         public CurrentStatementIndicator CurrentStatement { get; } = new CurrentStatementIndicator();
+    }
+
+    public interface ITextRangeIndicatorManager<TTagger, TTag>
+    {
+        IEnumerable<TagVersionRange<TTag>> GetInstances(TextSnapshotRange range);
     }
 
     /// <summary>
     /// Tags on offsets of a document, at most one per offset, in offset order.
     /// </summary>
-    public class TextRangeIndicators<T>
+    public class TextRangeIndicatorManager<TTagger, T> : ITextRangeIndicatorManager<TTagger, T>
     {
         private readonly List<TagVersionRange<T>> tags = new List<TagVersionRange<T>>();
 
@@ -199,6 +283,14 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.Indicators
         {
             return tags.OrderBy(tag => tag.Offset)
                 .FirstOrDefault(tag => tag.Offset >= offset.Offset && (options?.Filter == null || options.Filter(tag)));
+        }
+
+        /// <summary>
+        /// The tags within the range.
+        /// </summary>
+        public IEnumerable<TagVersionRange<T>> GetInstances(TextSnapshotRange range)
+        {
+            return tags.Where(tag => tag.Offset >= range.StartOffset && tag.Offset < range.EndOffset).ToList();
         }
 
         /// <summary>
