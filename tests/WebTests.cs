@@ -96,6 +96,8 @@ namespace Tests
                 var summary = server.GetAllSummaryDetails().Single(details => details.Name == "first");
                 await client.GetStringAsync("/cmd/addhost?ID=" + summaryID + "&host=" + collectorID);
                 Assert.Single(server.FindSummaryByUniqueID(summary.UniqueID).Hosts);
+                await client.GetStringAsync("/cmd/removefromsummary?ID=" + summaryID + "&host=" + collectorID + ":" + collector.TargetHost.HostID);
+                Assert.Empty(server.FindSummaryByUniqueID(summary.UniqueID).Hosts);
                 await client.GetStringAsync("/cmd/renamesummary?ID=" + summaryID + "&name=second");
                 Assert.Equal("second", server.FindSummaryByUniqueID(summary.UniqueID).Name);
                 await client.GetStringAsync("/cmd/closesummary?ID=" + summaryID);
