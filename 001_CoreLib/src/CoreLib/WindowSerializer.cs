@@ -38,10 +38,10 @@ namespace CoreLib
                 if (StubTree.PublishGroup[ViewTree.PublishGroup(99293)] != null)
                     GalleryPath = StubTree.PublishGroup.Value<string>(ViewTree.PublishGroup(99293));
             byte[] buffer;
-            var focusLeft = session._GraphService.FocusLeftTime;
-            var focusRight = session._GraphService.FocusRightTime;
-            var stat = session.GetRawDataForTargetInLocalTimePeriod(new[] { session.TargetHost.HostID }, session._GraphService.OldestTrace, session._GraphService.MostRecentTrace).Stats[0];
-            var statFocus = session.GetRawDataForTargetInLocalTimePeriod(new[] { session.TargetHost.HostID }, session._GraphService.FocusLeftTime, session._GraphService.FocusRightTime).Stats[0];
+            var focusLeft = session.ColumnQueue.FocusLeftTime;
+            var focusRight = session.ColumnQueue.FocusRightTime;
+            var stat = session.PublishEditor(new[] { session.TargetHost.HostID }, session.ColumnQueue.OldestTrace, session.ColumnQueue.MostRecentTrace).Stats[0];
+            var statFocus = session.PublishEditor(new[] { session.TargetHost.HostID }, session.ColumnQueue.FocusLeftTime, session.ColumnQueue.FocusRightTime).Stats[0];
             int PacketCountFocussed = statFocus.StatDefs.TotalPacketCount[statFocus, 0];
 
             // A capture of 10,000 packets or fewer is sent whole: the window spans the oldest to
@@ -50,8 +50,8 @@ namespace CoreLib
             if (stat.StatDefs.TotalPacketCount[stat, 0] <= 10000)
             {
                 PacketCountFocussed = 10000;
-                focusLeft = session._GraphService.OldestTrace;
-                focusRight = session._GraphService.MostRecentTrace;
+                focusLeft = session.ColumnQueue.OldestTrace;
+                focusRight = session.ColumnQueue.MostRecentTrace;
             }
             else
             {
@@ -66,24 +66,24 @@ namespace CoreLib
                         // original span. A left edge that passes the oldest trace is only pulled
                         // back on the next pass, and the count taken in between covers that wider
                         // range.
-                        if (focusLeft > session._GraphService.OldestTrace)
+                        if (focusLeft > session.ColumnQueue.OldestTrace)
                         {
                             // we can subtract from the left to double the time period
                             focusLeft = focusLeft - (focusRight - focusLeft);
                         }
                         else
                         {
-                            focusLeft = session._GraphService.OldestTrace;
+                            focusLeft = session.ColumnQueue.OldestTrace;
                         }
 
-                        if (focusRight < session._GraphService.MostRecentTrace)
+                        if (focusRight < session.ColumnQueue.MostRecentTrace)
                         {
                             // we can add to the right to double the time period
                             focusRight = focusRight + (focusRight - focusLeft);
                         }
                         else
                         {
-                            focusRight = session._GraphService.MostRecentTrace;
+                            focusRight = session.ColumnQueue.MostRecentTrace;
                         }
                     }
                     else if (PacketCountFocussed > 50000)
@@ -93,11 +93,11 @@ namespace CoreLib
                         focusLeft = focusLeft + new TimeSpan((focusRight - focusLeft).Ticks / 4);
                     }
 
-                    var statFocus2 = session.GetRawDataForTargetInLocalTimePeriod(new[] { session.TargetHost.HostID }, focusLeft, focusRight).Stats[0];
+                    var statFocus2 = session.PublishEditor(new[] { session.TargetHost.HostID }, focusLeft, focusRight).Stats[0];
                     PacketCountFocussed = statFocus2.GetValue<int>(statFocus2.StatDefs.TotalPacketCount);
                     // Once the window covers the whole capture it can grow no further, so the loop
                     // ends even when the count is still outside the range.
-                    if (focusRight == session._GraphService.MostRecentTrace && focusLeft == session._GraphService.OldestTrace)
+                    if (focusRight == session.ColumnQueue.MostRecentTrace && focusLeft == session.ColumnQueue.OldestTrace)
                     {
                         // sometimes its not possible to get to get below 50,000
                         break;
