@@ -122,7 +122,7 @@ namespace IxdaRex
                 string errorMessage = null;
                 var authenticated = EditorManager.ResolveBitmap(licenseQueryKey.LicenseKey, ref licenseInfo, ref errorMessage);
                 if (licenseInfo.Product == DockingPaneCollection.CommandToken.Pro)
-                    licenseStatus = LicenseStatusMode.Pro;
+                    licenseStatus = LicenseStatusMode.Professional;
                 else if (licenseInfo.Product == DockingPaneCollection.CommandToken.Standard)
                     licenseStatus = LicenseStatusMode.Standard;
             }
@@ -320,9 +320,9 @@ namespace IxdaRex
             _alertSystem.AlertActions.Clear();
             _alertSystem.AlertConditions.Clear();
 
-            RegisterAlertTypes(LicenseStatusMode.Pro, _alertSystem);
-            RegisterPacketGenerators(LicenseStatusMode.Pro);
-            RegisterPlugins(LicenseStatusMode.Pro);
+            RegisterAlertTypes(LicenseStatusMode.Professional, _alertSystem);
+            RegisterPacketGenerators(LicenseStatusMode.Professional);
+            RegisterPlugins(LicenseStatusMode.Professional);
         }
 
 
@@ -592,7 +592,7 @@ namespace IxdaRex
             // Create the web call action
             ResolveBitmap<WebRestCall>("WebRestCall", null);
 
-            if (licenseStatus == LicenseStatusMode.Pro)
+            if (licenseStatus == LicenseStatusMode.Professional)
             {
                 ResolveBitmap<ModifySummary>("ModifySummary", null);
                 ResolveBitmap<RouteAdjustment>("RouteAdjustment", null);
@@ -1061,7 +1061,7 @@ namespace IxdaRex
 
             _pingServer.CloseComponent.CreateBundleFromException = controller.CloseComponent;
 
-            if (license.EffectiveMode == LicenseStatusMode.Pro)
+            if (license.EffectiveMode == LicenseStatusMode.Professional)
             {
                 AddOutline(controller);
             }
@@ -1225,7 +1225,7 @@ namespace IxdaRex
                {
                    // Checked again inside the delegate because it is also run after settings
                    // changes, when the license may have dropped below Pro.
-                   if (_licenseService.FindXmlFile != LicenseStatusMode.Pro)
+                   if (_licenseService.FindXmlFile != LicenseStatusMode.Professional)
                        return;
 
                    if (Settings.GetServerSettings().WebServerSettings.ServerEnabled)
