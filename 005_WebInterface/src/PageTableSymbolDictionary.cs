@@ -62,9 +62,9 @@ namespace WebInterface
         /// </summary>
         public IHost UncheckPane(ServerSet span, string host)
         {
-            string[] parts = host.Split(HostSeparator);
             if (span == null)
                 return null;
+            string[] parts = host.Split(HostSeparator);
             return parts.Length > 1 && int.TryParse(parts[1], out int hostID) ? span.DetachBuilder(hostID) : span.TargetHost;
         }
 
