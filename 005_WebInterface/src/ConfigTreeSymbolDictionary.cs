@@ -55,7 +55,7 @@ namespace WebInterface
                 var rows = span.TraceGraphViewModel.UncheckPane().ToList();
                 Table(html, span.ColDefs, rows, row => string.Join(" ", summaryIDs.Select(summaryID =>
                     Link("cmd/addhost", summaryID, "cmd/addhost", HostID(span.CollectorID, row)))));
-                html.Append("<img src=\"getimage?ID=").Append(Uri.EscapeDataString(span.CollectorID)).Append("\">");
+                html.Append("<img src=\"/getimage?ID=").Append(Uri.EscapeDataString(span.CollectorID)).Append("\">");
             }
             if (traceSummary != null)
             {
