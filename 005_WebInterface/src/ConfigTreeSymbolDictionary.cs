@@ -28,7 +28,7 @@ namespace WebInterface
         {
             var html = new StringBuilder("<!DOCTYPE html><html><body>");
             var summaryIDs = state.PublishGroup.GetAllSummaryDetails()
-                .Select(details => DriveListSymbolDictionary.PublishGroup(645) + details.UniqueID).ToList();
+                .Select(details => SummaryID(details.UniqueID)).ToList();
 
             html.Append("<ul>");
             foreach (var data in state.PublishGroup.GetCollectorSessionData())
@@ -59,7 +59,7 @@ namespace WebInterface
             }
             if (traceSummary != null)
             {
-                var summaryID = DriveListSymbolDictionary.PublishGroup(645) + traceSummary.UniqueID;
+                var summaryID = SummaryID(traceSummary.UniqueID);
                 var items = traceSummary.IncreasePlugin();
                 Table(html, traceSummary.ColDefs, items.Select(item => item.ln).ToList(), row => Link("cmd/removefromsummary", summaryID,
                     "cmd/removefromsummary", HostID(row.Collector?.CollectorID, row)));
@@ -105,6 +105,14 @@ namespace WebInterface
                 html.Append("<td>").Append(row.Host == null ? "" : commands(row)).Append("</td></tr>");
             }
             html.Append("</table>");
+        }
+
+        /// <summary>
+        /// A summary's ID on the page, in the form the commands read back.
+        /// </summary>
+        private static string SummaryID(string uniqueID)
+        {
+            return ConditionTokenSymbolDictionary.PublishGroup(DriveListSymbolDictionary.PublishGroup(645), ConditionStreamSymbolDictionary.QuoteDrive(uniqueID));
         }
 
         private static string HostID(string collectorID, DirectoryStack row)

@@ -21,19 +21,31 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// A command on one session's rows of a time range.
+        /// A command on one session's rows.
         /// </summary>
-        internal abstract class RangeCommand : FormQueue
+        internal abstract class SessionCommand : FormQueue
         {
             public SqliteParameter SessionDbID { get; set; }
-            public SqliteParameter StartTime { get; set; }
-            public SqliteParameter EndTime { get; set; }
 
             protected override string PublishGroup => string.Empty;
 
             protected override void NavigateControl()
             {
                 SessionDbID = FindAssistant("$SessionDbID", DbType.Int32);
+            }
+        }
+
+        /// <summary>
+        /// A command on one session's rows of a time range.
+        /// </summary>
+        internal abstract class RangeCommand : SessionCommand
+        {
+            public SqliteParameter StartTime { get; set; }
+            public SqliteParameter EndTime { get; set; }
+
+            protected override void NavigateControl()
+            {
+                base.NavigateControl();
                 StartTime = FindAssistant("$StartTime", DbType.Int64);
                 EndTime = FindAssistant("$EndTime", DbType.Int64);
             }
@@ -47,16 +59,8 @@ namespace CoreLib
         {
         }
 
-        internal class EditorContext : FormQueue
+        internal class EditorContext : SessionCommand
         {
-            public SqliteParameter SessionDbID { get; set; }
-
-            protected override string PublishGroup => string.Empty;
-
-            protected override void NavigateControl()
-            {
-                SessionDbID = FindAssistant("$SessionDbID", DbType.Int32);
-            }
         }
 
         internal class IconSerializer : FormQueue
@@ -76,40 +80,16 @@ namespace CoreLib
         {
         }
 
-        internal class PartitionTree : FormQueue
+        internal class PartitionTree : SessionCommand
         {
-            public SqliteParameter SessionDbID { get; set; }
-
-            protected override string PublishGroup => string.Empty;
-
-            protected override void NavigateControl()
-            {
-                SessionDbID = FindAssistant("$SessionDbID", DbType.Int32);
-            }
         }
 
-        internal class BookmarkSet : FormQueue
+        internal class BookmarkSet : SessionCommand
         {
-            public SqliteParameter SessionDbID { get; set; }
-
-            protected override string PublishGroup => string.Empty;
-
-            protected override void NavigateControl()
-            {
-                SessionDbID = FindAssistant("$SessionDbID", DbType.Int32);
-            }
         }
 
-        internal class Context : FormQueue
+        internal class Context : SessionCommand
         {
-            public SqliteParameter SessionDbID { get; set; }
-
-            protected override string PublishGroup => string.Empty;
-
-            protected override void NavigateControl()
-            {
-                SessionDbID = FindAssistant("$SessionDbID", DbType.Int32);
-            }
         }
 
         /// <summary>
