@@ -487,16 +487,16 @@ namespace CoreLib
 
         public string AllocateFile()
         {
-            int recordStart = PluginKey.IndexOf("details=") + 4;
-            int recordLength = PluginKey.IndexOf("signature=") - 4;
+            int recordStart = PluginKey.IndexOf("details=") + 8;
+            int recordLength = PluginKey.IndexOf("signature=") - recordStart - 1;
 
             return PluginKey.Substring(recordStart, recordLength).Replace(",xx", "");
         }
 
         public string FindXmlFile()
         {
-            int recordStart = PluginKey.IndexOf("signature=") + 4;
-            return PluginKey.Substring(recordStart).Replace(",xx", "");
+            int recordStart = PluginKey.IndexOf("signature=") + 10;
+            return PluginKey.Substring(recordStart).Replace(",xx", "").TrimEnd('\n');
         }
 
         public void DisableDatabase(string serializedLicense, string signatureBase64)
@@ -546,10 +546,10 @@ namespace CoreLib
         {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
 
-            sb.AppendLine(BookmarkType.PublishGroup("version", String.Empty + 1));
-            sb.AppendLine(BookmarkType.PublishGroup("email", Email));
-            sb.AppendLine(BookmarkType.PublishGroup("productType", ProductType.ToString()));
-            sb.AppendLine(BookmarkType.PublishGroup("licenseKeyString", SkuKey));
+            sb.AppendLine(BookmarkType.PublishGroup("version=", String.Empty + 1));
+            sb.AppendLine(BookmarkType.PublishGroup("email=", Email));
+            sb.AppendLine(BookmarkType.PublishGroup("productTypeString=", ProductType.ToString()));
+            sb.AppendLine(BookmarkType.PublishGroup("skuKeyString=", SkuKey));
 
             return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(sb.ToString()));
         }
