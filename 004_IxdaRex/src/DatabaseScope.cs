@@ -46,7 +46,7 @@ namespace IxdaRex
                 case "HKEY_CLASSES_ROOT":
                     return RegistryHive.ClassesRoot;
                 case "HKEY_DYN_DATA":
-                    return RegistryHive.DynData;
+                    return unchecked((RegistryHive)(int)0x80000006);
                 case "HKEY_PERFORMANCE_DATA":
                     return RegistryHive.PerformanceData;
             }

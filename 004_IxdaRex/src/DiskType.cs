@@ -145,7 +145,7 @@ namespace IxdaRex
 
 		private string FindAssistant()
 		{
-			string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+			string path = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 			// The product code is reversed before use, so "ABC" becomes "CBA".
 			string reversedCode = Utils.BuilderEditorSymbolDictionary.PublishGroup(new string(FileInvoker.ProductInfo.NavigateControl.ToCharArray().Reverse().ToArray()));
 			return Path.GetFullPath(Path.Combine(path, StoreCollection.PublishGroup(MemoryConverter.PublishGroup(30623), reversedCode, MemoryConverter.PublishGroup(30630))));
@@ -190,7 +190,7 @@ namespace IxdaRex
 
 		public void PublishGroup(FunctionQueue colorInstance)
 		{
-			RegistryKey registryKey = DatabaseScope.AllocateFile();
+			RegistryKey registryKey = DatabaseScope.OpenCurrentUser();
 			try
 			{
 				PublishGroup(colorInstance, registryKey, true);
@@ -201,9 +201,26 @@ namespace IxdaRex
 			}
 		}
 
+		/// <summary>
+		/// Writes the values that QuoteDrive(RegistryKey) reads into that key's subkey, through
+		/// ClearMenuItem, so each goes machine-wide when that works. A value left empty is read
+		/// back as absent.
+		/// </summary>
+		public void PublishGroup(FunctionQueue colorInstance, RegistryKey nextAddress, bool rootNode)
+		{
+			using (RegistryKey registryKey = nextAddress.CreateSubKey(MemoryConverter.PublishGroup(13526)))
+			{
+				ClearMenuItem(MemoryConverter.PublishGroup(30894), colorInstance.LicenseKey ?? string.Empty, registryKey, rootNode);
+				ClearMenuItem(MemoryConverter.PublishGroup(30859), colorInstance.NavigateControl ? colorInstance.AllocateFile() : string.Empty, registryKey, rootNode);
+				ClearMenuItem(MemoryConverter.PublishGroup(30868), colorInstance.NavigateControl ? colorInstance.FindXmlFile() : string.Empty, registryKey, rootNode);
+				ClearMenuItem(MemoryConverter.PublishGroup(30877), colorInstance.Username ?? string.Empty, registryKey, rootNode);
+				ClearMenuItem(MemoryConverter.PublishGroup(30927), colorInstance.QuoteBookmark(), registryKey, rootNode);
+			}
+		}
+
 		public FunctionQueue QuoteDrive()
 		{
-			RegistryKey registryKey = DatabaseScope.AllocateFile();
+			RegistryKey registryKey = DatabaseScope.OpenCurrentUser();
 			try
 			{
 				return QuoteDrive(registryKey);
@@ -221,7 +238,7 @@ namespace IxdaRex
 		{
 			FunctionQueue functionQueue = new FunctionQueue();
 			RegistryKey registryKey = colorInstance.OpenSubKey(MemoryConverter.PublishGroup(13526));
-			RegistryKey machineKey = DatabaseScope.FindXmlFile(MemoryConverter.PublishGroup(13526));
+			RegistryKey machineKey = DatabaseScope.OpenLocalMachine(MemoryConverter.PublishGroup(13526));
 			RegistryKey sourceKey = registryKey;
 			try
 			{
@@ -275,7 +292,7 @@ namespace IxdaRex
 		{
 			try
 			{
-				return DatabaseScope.QuoteDrive<string>(colorInstance, nextAddress, rootNode);
+				return DatabaseScope.GetValue<string>(colorInstance, nextAddress, rootNode);
 			}
 			catch
 			{
@@ -298,7 +315,7 @@ namespace IxdaRex
 					{
 						this.nextAddress = true;
 						PluginSite.PublishGroup(ref valueKind);
-						DatabaseScope.DisableDatabase(RegistryHive.LocalMachine, MemoryConverter.PublishGroup(13526), colorInstance, nextAddress, valueKind);
+						DatabaseScope.SetValue(RegistryHive.LocalMachine, MemoryConverter.PublishGroup(13526), colorInstance, nextAddress, valueKind);
 						machineWriteWorks = true;
 						result = true;
 					}
@@ -313,7 +330,7 @@ namespace IxdaRex
 					try
 					{
 						PluginSite.PublishGroup(ref valueKind);
-						DatabaseScope.DisableDatabase(rootNode, colorInstance, nextAddress, valueKind);
+						DatabaseScope.SetValue(rootNode, colorInstance, nextAddress, valueKind);
 					}
 					catch
 					{
@@ -327,7 +344,7 @@ namespace IxdaRex
 						// nameAvailable is true.
 						if (nameAvailable)
 						{
-							DatabaseScope.UncheckPane(rootNode, colorInstance);
+							DatabaseScope.DeleteValue(rootNode, colorInstance);
 						}
 					}
 					catch
@@ -344,7 +361,7 @@ namespace IxdaRex
 
 		public void NavigateControl()
 		{
-			RegistryKey registryKey = DatabaseScope.AllocateFile();
+			RegistryKey registryKey = DatabaseScope.OpenCurrentUser();
 			try
 			{
 				NavigateControl(registryKey);
@@ -360,7 +377,7 @@ namespace IxdaRex
 		/// </summary>
 		public void NavigateControl(RegistryKey colorInstance)
 		{
-			DatabaseScope.QuoteBookmark(colorInstance, MemoryConverter.PublishGroup(13526));
+			DatabaseScope.DeleteKeyTree(colorInstance, MemoryConverter.PublishGroup(13526));
 		}
 	}
 }

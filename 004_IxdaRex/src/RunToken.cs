@@ -16,22 +16,22 @@ namespace IxdaRex
         /// </summary>
         public static Seldevel.Common.CloudConnectAgentConfig PublishGroup ()
         {
-            using (var rk = DatabaseScope.AllocateFile())
+            using (var rk = DatabaseScope.OpenCurrentUser())
             using (var av = rk.OpenSubKey(MemoryConverter.PublishGroup(13526)))
-            using (var sw = DatabaseScope.FindXmlFile(MemoryConverter.PublishGroup(13526)))
+            using (var sw = DatabaseScope.OpenLocalMachine(MemoryConverter.PublishGroup(13526)))
             {
                 var sourceKey = av;
 
                 // The agent name is read from whichever key supplied the link ID, so the two
                 // values never come from different keys.
-                string configLinkID = DatabaseScope.QuoteDrive<string>(sourceKey, MemoryConverter.PublishGroup(13605), "");
+                string configLinkID = DatabaseScope.GetValue<string>(sourceKey, MemoryConverter.PublishGroup(13605), "");
                 if (string.IsNullOrEmpty(configLinkID))
                 {
                     sourceKey = sw;
-                    configLinkID = DatabaseScope.QuoteDrive<string>(sourceKey, MemoryConverter.PublishGroup(13605), "");
+                    configLinkID = DatabaseScope.GetValue<string>(sourceKey, MemoryConverter.PublishGroup(13605), "");
                 }
 
-                string agentName = DatabaseScope.QuoteDrive<string>(sourceKey, MemoryConverter.PublishGroup(13630), "");
+                string agentName = DatabaseScope.GetValue<string>(sourceKey, MemoryConverter.PublishGroup(13630), "");
                 // If either value is missing, the shared fallback instance is returned instead of
                 // a partly filled config.
                 if (string.IsNullOrEmpty(configLinkID) || string.IsNullOrEmpty(agentName))

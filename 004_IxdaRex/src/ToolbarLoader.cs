@@ -337,9 +337,9 @@ namespace IxdaRex
         {
             try
             {
-                using (RegistryKey oldKey = DatabaseScope.NavigateControl())
+                using (RegistryKey oldKey = DatabaseScope.OpenUserKey())
                 {
-                    using (RegistryKey newKey = DatabaseScope.FindXmlFile())
+                    using (RegistryKey newKey = DatabaseScope.OpenLocalMachine())
                     {
                         var upgrade = new DiskType();
                         FunctionQueue upgradePath = upgrade.QuoteDrive(oldKey);
