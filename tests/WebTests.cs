@@ -18,29 +18,9 @@ namespace Tests
     public partial class EngineTests
     {
         /// <summary>
-        /// The licence service the program hands the web interface; its own can't be built here
-        /// (README), so this one answers the free licence a new install has and does nothing else.
-        /// </summary>
-        class FreeLicenseService : ILicenseService
-        {
-            public event SelectionTable LicenseApplied { add { } remove { } }
-            public event SelectionTable RemoteLicenseApplied { add { } remove { } }
-            public ILicense GetCurrent() => new RemoteLicense { EffectiveMode = LicenseStatusMode.Free };
-            public bool CanApplyLicenseKey(string licenseKey, out DockingPaneCollection parsedKey, out string error) => throw new NotSupportedException();
-            public ILicense ValidateLicense() => throw new NotSupportedException();
-            public Task<ILicense> ValidateLicenseKey(string licenseKey, string username, string email, string overuseOverride) => throw new NotSupportedException();
-            public Task<ILicense> HandlePowerUpUrl(Uri uri) => throw new NotSupportedException();
-            public void ApplyLicense(string licenseID, LicenseStatusMode effectiveMode) => throw new NotSupportedException();
-            public void ContinueOveruse(string licenseID) => throw new NotSupportedException();
-            public void RefreshFromServer(string licenseID) => throw new NotSupportedException();
-            public ILicense ChangeEffectiveMode(LicenseStatusMode mode) => throw new NotSupportedException();
-            public void ApplyLicenseOnRestart(string licenseID, LicenseStatusMode mode) => throw new NotSupportedException();
-            public string[] GetDebugInfo(bool incBundleValues, bool includeKey) => throw new NotSupportedException();
-        }
-
-        /// <summary>
         /// The web interface started as the program starts it once its licence allows, on a free
-        /// port of this machine with an account; the client logs in with the given password.
+        /// port of this machine with an account, over the program's licence service; the client
+        /// logs in with the given password.
         /// </summary>
         async Task<HttpClient> StartWeb(QueueResolver server, string password, Action<Exception> exceptions)
         {
@@ -53,7 +33,8 @@ namespace Tests
             ws.Port = port;
             ws.Username = "web";
             ws.Password = "secret";
-            var connection = await ServerConnection.Create(null, server, new FreeLicenseService(), null, null);
+            var (licensing, _) = StartLicensing();
+            var connection = await ServerConnection.Create(null, server, licensing, null, null);
             DeviceEventArgsSymbolDictionary.FindXmlFile(connection, QueueResolver.SettingStorage,
                 size => NGraphics.Platforms.Current.CreateImageCanvas(size, 1.0, true), folder, exceptions);
             var client = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + port) };
@@ -86,7 +67,7 @@ namespace Tests
 
                 // The download's content type is hidden text (README), so the file is read
                 // through the state the download reads it from.
-                var state = new PageTableSymbolDictionary(await ServerConnection.Create(null, server, new FreeLicenseService(), null, null));
+                var state = new PageTableSymbolDictionary(await ServerConnection.Create(null, server, StartLicensing().Item1, null, null));
                 var samples = new System.IO.MemoryStream();
                 await state.DisableDatabase(collectorID).RebuildPciture(samples);
                 Assert.NotEqual(0, samples.Length);

@@ -47,7 +47,7 @@ public partial class DialogContext : UserControl
 		var lic = MainWindow.Instance.License;
 		// The item stays hidden while unlicensed, and also while there are fewer than two filter
 		// entries to choose from.
-		SettlementsComboBoxItem.Visibility = lic.EffectiveMode == Seldevel.Licensing.LicenseStatusMode.UNLICENSED || (FilterComboBox.Items.Count < 2)
+		SettlementsComboBoxItem.Visibility = lic.EffectiveMode == Seldevel.Licensing.LicenseStatusMode.Unlicensed || (FilterComboBox.Items.Count < 2)
 			? Visibility.Collapsed
 			: Visibility.Visible;
 	}

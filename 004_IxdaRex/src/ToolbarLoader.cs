@@ -178,8 +178,8 @@ namespace IxdaRex
 
         /// <summary>
         /// The key is logged masked. Client listening stops and SaveTextFile runs only when the
-        /// mode changes between two modes that are both not Unlicened. A change into or out of
-        /// Unlicened only updates the stored mode.
+        /// mode changes between two modes that are both not Unlicensed. A change into or out of
+        /// Unlicensed only updates the stored mode.
         /// </summary>
         private void OnLicenseApplied(ILicense license)
         {
@@ -188,7 +188,7 @@ namespace IxdaRex
 
             if (lastLicenseMode != license.EffectiveMode)
             {
-                if (license.EffectiveMode != LicenseStatusMode.Unlicened && lastLicenseMode != LicenseStatusMode.Unlicened)
+                if (license.EffectiveMode != LicenseStatusMode.Unlicensed && lastLicenseMode != LicenseStatusMode.Unlicensed)
                 {
                     ServerInvoker.Transport?.StopListeningForClients();
                     SaveTextFile();

@@ -10,10 +10,11 @@ public static class FileInvoker
 {
 	#region Member Variables
 	/// <summary>
-	/// Both defaults are built when the class is first touched; replacing the platform later does
-	/// not rebuild the feature set.
+	/// The default platform is built when ProductInfo is first read without one having been set;
+	/// the feature set is built when the class is first touched, and replacing the platform later
+	/// does not rebuild it.
 	/// </summary>
-	private static TreeNodeConverter platform = new MenuItemDictionary();
+	private static TreeNodeConverter platform;
 	private static AssemblyInvoker features = new AssemblyInvoker();
 	#endregion
 
@@ -21,7 +22,7 @@ public static class FileInvoker
 	/// <summary>
 	/// Platform specific component
 	/// </summary>
-	public static TreeNodeConverter ProductInfo { get => platform; private set => platform = value; }
+	public static TreeNodeConverter ProductInfo { get => platform ??= new MenuItemDictionary(); private set => platform = value; }
 	/// <summary>
 	/// Information about the product of the current platform.
 	/// </summary>

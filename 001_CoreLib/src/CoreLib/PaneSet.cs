@@ -47,17 +47,18 @@ namespace CoreLib
         /// </summary>
         public void PublishGroup()
         {
+            // The backups are released outside this object's lock: a failing write holds its
+            // file's lock while its error handler asks this object for the session's backups.
+            List<DirectoryType> entries;
             lock (this)
             {
-                foreach (var item in rotations.Values)
+                entries = rotations.Values.SelectMany(item => item).ToList();
+            }
+            foreach (var it in entries)
+            {
+                using (var loader = it.UnregisterPlugin())
                 {
-                    foreach (var it in item)
-                    {
-                        using (var loader = it.UnregisterPlugin())
-                        {
-                            loader.DisableDatabase(false);
-                        }
-                    }
+                    loader.DisableDatabase(false);
                 }
             }
 

@@ -380,7 +380,7 @@ namespace CoreLib
                 if (RegistryType.PublishGroup(pathLoader.AllocateFile, currentDate.Start))
                 {
                     var parentSession = _masterStorage.AddOutline(directory.SessionID, DateTime.MinValue, DateTime.MaxValue, false)
-                        .LastOrDefault(candidate => FileStack.PublishGroup(candidate.QuoteBookmark().NavigateControl, pathLoader.NavigateControl));
+                        .LastOrDefault(candidate => { using (var candidateLoader = candidate.QuoteBookmark()) return FileStack.PublishGroup(candidateLoader.NavigateControl, pathLoader.NavigateControl); });
 
                     if (!(parentSession is null))
                     {

@@ -293,7 +293,7 @@ namespace IxdaRex.WPF
 					}
 					switch (license.InvalidReason)
 					{
-					case InvalidReason.TrialEnded:
+					case InvalidReason.TrialExpired:
 						window = new BuilderSettings(this.Connection)
 						{
 							Owner = this
@@ -312,7 +312,7 @@ namespace IxdaRex.WPF
 							Owner = this
 						}.IncreasePlugin(false);
 						break;
-					case InvalidReason.OverMaximumAllowed:
+					case InvalidReason.Overuse:
 						window = new DomainAttribute(this.Connection, false)
 						{
 							Owner = this
@@ -426,7 +426,7 @@ namespace IxdaRex.WPF
 			{
 				this.AttachMemory();
 			}
-			bool flag9 = license.InvalidReason == InvalidReason.OK && !string.IsNullOrEmpty(license.MessageForUser);
+			bool flag9 = license.InvalidReason == InvalidReason.None && !string.IsNullOrEmpty(license.MessageForUser);
 			if (flag9)
 			{
 				MessageBoxResult messageBoxResult2 = MessageBox.Show(license.MessageForUser, ServerInvoker.AppName, MessageBoxButton.OK);

@@ -17,7 +17,19 @@ namespace Seldevel.Licensing
 		Unknown,
 		Standard,
 		Professional = 3,
-		Free = 100
+		Free = 100,
+		// Modes the program tests for that the engine does not produce: each is its own value.
+		Eval,
+		Trial,
+		Valid,
+		ValidProfessional,
+		Expired,
+		Unlicensed,
+		Ok,
+		OpenSource,
+		SupporterEdition,
+		NotActivated,
+		InstanceStyle
 	}
 
 	/// <summary>
@@ -29,7 +41,9 @@ namespace Seldevel.Licensing
 		None,
 		Bundle,
 		KeyCode,
-		Trial
+		Trial,
+		// Tested for by the program, not produced by the engine.
+		PortalOrOfflineLicense
 	}
 
 	/// <summary>
@@ -217,7 +231,9 @@ namespace Seldevel.Licensing
 		Cancelled = 2,
 		Failed = 3,
 		ExpiredNoServer = 4,
-		Expired = 5
+		Expired = 5,
+		// Tested for by the program, not produced by the engine.
+		Grace = 6
 	}
 
 	/// <summary>
@@ -245,6 +261,14 @@ namespace Seldevel.Licensing
 		TrialExpired,
 		Overuse,
 		EffectiveModeNotEntitled,
-		ExceptionOccured
+		ExceptionOccured,
+		// Reasons the program tests for that the engine does not produce: each is its own value.
+		InvalidAccount,
+		Expired,
+		NetworkActivationRevoked,
+		PortalLicenseExpired,
+		EnterpriseLicenseDeploymentTypeNotSupported,
+		ActivationCorrupt,
+		InvalidLocalUseActivationSignature
 	}
 }
