@@ -17,15 +17,15 @@ namespace IxdaRex
     }
 
     /// <summary>
-    /// A disposable source of ReferenceSite entries controlled by Start and Stop. Enumerating
+    /// A disposable source of IProcessConnection entries controlled by Start and Stop. Enumerating
     /// Connections does not report later changes, so consumers should also handle
     /// ConnectionsChanged.
     /// </summary>
     public interface ActionResolver : IDisposable
     {
-        IEnumerable<ReferenceSite> Connections { get; }
+        IEnumerable<IProcessConnection> Connections { get; }
 
-        event ProjectDictionary<ReferenceSite> ConnectionsChanged;
+        event CollectionChangedHandler<IProcessConnection> ConnectionsChanged;
 
         bool IsRunning { get; }
 

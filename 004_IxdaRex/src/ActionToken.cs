@@ -24,6 +24,15 @@ namespace IxdaRex
         public string agm;
 
         /// <summary>
+        /// The named resource file from the base folder; null when there is none.
+        /// </summary>
+        public override byte[] AllocateFile(string asResName)
+        {
+            var path = FreeSelection(asResName);
+            return File.Exists(path) ? File.ReadAllBytes(path) : null;
+        }
+
+        /// <summary>
         /// A matching extension stores the file's folder in agm, or leaves agm unchanged if the
         /// file is missing; any other extension enables preview and stores the whole path.
         /// </summary>

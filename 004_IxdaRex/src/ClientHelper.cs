@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using IxdaRex.WPF.Alerts;
 using Seldevel.Alerts;
+using AlertLogEntryModel = IxdaRex.WPF.Alerts.AlertLogEntryModel;
 using System.Collections;
 using System.Windows.Input;
 
@@ -10,7 +11,7 @@ namespace IxdaRex
     /// <summary>
     /// Sample designtime data for the ViewModel
     /// </summary>
-    public class ClientHelper : ProjectResolver
+    public class ClientHelper : IAlertLogViewModel
     {
         /// <summary>
         /// Unlike the runtime view model, this command is settable and stays null unless assigned.
@@ -23,7 +24,7 @@ namespace IxdaRex
             set { _OnCancel = value; }
         }
 
-        public NodeConverter CloseContext { get; set; }
+        public IClosable ClosableParent { get; set; }
 
         /// <summary>
         /// Every read builds a new one-row array, so the designer shows one sample entry dated a
@@ -38,7 +39,7 @@ namespace IxdaRex
                     new AlertLogEntryModel(new AlertLogEntry()
                     {
                             ActionDesc = @"Log a web request",
-                            ConditionState = ConditionTriggeredState.ConditionMet,
+                            ConditionState = ConditionTriggeredState.FailChanged,
                             Timestamp = DateTime.UtcNow.AddDays(-1),
                             AlertActionType = @"My Webhook",
                     }, @"sample.org - Default Session")

@@ -66,9 +66,9 @@ namespace IxdaRex
         /// <returns>
         /// The <see cref="string"/>.
         /// </returns>
-        public static string GetDatabaseFilename(FormProvider.SelectionType platform = FormProvider.SelectionType.colorInstance, bool flag = false)
+        public static string GetDatabaseFilename(DataPaths.SelectionType platform = DataPaths.SelectionType.Auto, bool flag = false)
         {
-            return Path.Combine(FormProvider.UncheckPane(platform, flag), DatabaseFile);
+            return Path.Combine(DataPaths.GetDataPath(platform, flag), DatabaseFile);
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace IxdaRex
                 // This is the folder GetDatabaseFilename uses with its defaults, so the move only
                 // renames the file in place.
                 string givenValue = Path.Combine(
-                    FormProvider.UncheckPane(FormProvider.SelectionType.colorInstance, false),
+                    DataPaths.GetDataPath(DataPaths.SelectionType.Auto, false),
                     "plugins.db");
 
                 if (File.Exists(givenValue))
@@ -107,7 +107,7 @@ namespace IxdaRex
             // serverSettings.FlexStoragePeriod afresh.
             this.StorageManager = StoreScope.DeleteBitmap<SQLitePCL.SQLite3Provider_e_sqlite3>(
                 () => serverSettings.FlexStoragePeriod, 
-                FormProvider.UncheckPane(FormProvider.SelectionType.colorInstance, false), 
+                DataPaths.GetDataPath(DataPaths.SelectionType.Auto, false), 
                 serverSettings.FlexMigrationEnabled, 
                 null,
                 notifyWarning);

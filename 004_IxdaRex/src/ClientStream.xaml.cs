@@ -353,7 +353,7 @@ namespace IxdaRex {
 		private void ShowSessionManagement() {
 			var sessionViewModel = new SessionManagementViewModel(IxdaRex.WPF.MainWindow.Instance.PingServer);
 
-			var sessionWindow = new ConnectionResolver(sessionViewModel) {
+			var sessionWindow = new ManageSessionsDialog(sessionViewModel) {
 				Owner = this
 			};
 
@@ -444,7 +444,7 @@ namespace IxdaRex {
 		}
 
 		private void RestartForDataDirectory() {
-			if (MessageBox.Show(Strings.DataDirectoryChangedMessage, Strings.DataDirectoryChangedTitle,
+			if (MessageBox.Show(LocalizationResources.Strings.DataDirectoryChangedMessage, LocalizationResources.Strings.DataDirectoryChangedTitle,
 				MessageBoxButton.OKCancel) == MessageBoxResult.OK) {
 				// Settings are saved before the new process starts, so the restarted instance sees
 				// the changed data folder. Choosing Cancel saves nothing and keeps running.

@@ -9,23 +9,23 @@ namespace IxdaRex
     /// <summary>
     /// Downloads one URI to a temporary file and relays progress and completion through its events.
     /// </summary>
-    public class ConditionQueue : OutlineConverter {
+    public class ConditionQueue : IDownloader {
         private readonly Uri address;
 
         public ConditionQueue(Uri address) {
             this.address = address;
         }
 
-        public Uri PublishGroup => address;
+        public Uri Uri => address;
 
-        public event DialogResolver NavigateControl;
+        public event DialogResolver ProgressChanged;
 
-        public event PageDictionary AllocateFile;
+        public event VoidHandler Completed;
 
         /// <summary>
         /// Returns the saved file. Download exceptions propagate to the caller.
         /// </summary>
-        public async Task<FileInfo> QuoteDrive(string name)
+        public async Task<FileInfo> DownloadAsync(string name)
         {
             FileInfo downloadedFile;
             WebClient client = new WebClient();
@@ -36,7 +36,7 @@ namespace IxdaRex
                 client.DownloadFileCompleted += this.OnDownloadFileCompleted;
                 client.DownloadProgressChanged += this.OnDownloadProgressChanged;
                 string tempPath = Path.ChangeExtension(Path.GetTempFileName(), "." + MemoryConverter.PublishGroup(40671));
-                await client.DownloadFileTaskAsync(this.PublishGroup, tempPath);
+                await client.DownloadFileTaskAsync(this.Uri, tempPath);
                 downloadedFile = new FileInfo(tempPath);
             }
             finally
@@ -50,7 +50,7 @@ namespace IxdaRex
         {
             // Copying the delegate first avoids a race with an unsubscribe between the null check
             // and the call.
-            PageDictionary handler = this.AllocateFile;
+            VoidHandler handler = this.Completed;
 
             if (handler == null)
                 return;
@@ -60,7 +60,7 @@ namespace IxdaRex
 
         private void OnDownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            DialogResolver handler = this.NavigateControl;
+            DialogResolver handler = this.ProgressChanged;
 
             if (handler == null)
                 return;

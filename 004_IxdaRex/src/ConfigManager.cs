@@ -44,7 +44,7 @@ namespace IxdaRex
                          pipeSecurity.SetAccessRule(new PipeAccessRule(sid, PipeAccessRights.ReadWrite, AccessControlType.Allow));
                          // Only one server instance is allowed. If creating it fails with an
                          // access or IO error, the listener stops without calling errorHandler.
-                         using (var namedPipeServer = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 10000, 10000, pipeSecurity))
+                         using (var namedPipeServer = NamedPipeServerStreamAcl.Create(_pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 10000, 10000, pipeSecurity))
                          using (var sr = new StreamReader(namedPipeServer, Encoding.UTF8, false, 10000, true))
                          {
                              try

@@ -150,8 +150,8 @@ namespace IxdaRex
 
         private async Task<string> SendReportAsync(string name, string email, string subject, string description, string[] lines, List<PageManager> attachments, CancellationToken cancellationToken)
         {
-            var userFiles = new[] { new ConnectionLoader("Event Log", Path.Combine(FormProvider.NavigateControl(FormProvider.SelectionType.nextAddress), EnvironmentSettings.PublishGroup(7, 162))), new ConnectionLoader("IxdaRex Files", Path.Combine(FormProvider.NavigateControl(FormProvider.SelectionType.nextAddress), EnvironmentSettings.PublishGroup(7, 145))), new ConnectionLoader("IxdaRex Files", Path.Combine(FormProvider.NavigateControl(FormProvider.SelectionType.nextAddress), EnvironmentSettings.PublishGroup(7, 143))), new ConnectionLoader("System Report", FormProvider.DisableDatabase(FormProvider.SelectionType.nextAddress)) };
-            var publicFiles = new[] { new ConnectionLoader("Event Log", Path.Combine(FormProvider.NavigateControl(FormProvider.SelectionType.rootNode), EnvironmentSettings.PublishGroup(7, 162))), new ConnectionLoader("IxdaRex Files", Path.Combine(FormProvider.NavigateControl(FormProvider.SelectionType.rootNode), EnvironmentSettings.PublishGroup(7, 145))), new ConnectionLoader("IxdaRex Files", Path.Combine(FormProvider.NavigateControl(FormProvider.SelectionType.rootNode), EnvironmentSettings.PublishGroup(7, 143))), new ConnectionLoader("System Report", FormProvider.DisableDatabase(FormProvider.SelectionType.rootNode)) };
+            var userFiles = new[] { new ConnectionLoader("Event Log", Path.Combine(DataPaths.GetLocalDataPath(DataPaths.SelectionType.Other), EnvironmentSettings.PublishGroup(7, 162))), new ConnectionLoader("IxdaRex Files", Path.Combine(DataPaths.GetLocalDataPath(DataPaths.SelectionType.Other), EnvironmentSettings.PublishGroup(7, 145))), new ConnectionLoader("IxdaRex Files", Path.Combine(DataPaths.GetLocalDataPath(DataPaths.SelectionType.Other), EnvironmentSettings.PublishGroup(7, 143))), new ConnectionLoader("System Report", DataPaths.GetLogFilePath(DataPaths.SelectionType.Other)) };
+            var publicFiles = new[] { new ConnectionLoader("Event Log", Path.Combine(DataPaths.GetLocalDataPath(DataPaths.SelectionType.AllUsers), EnvironmentSettings.PublishGroup(7, 162))), new ConnectionLoader("IxdaRex Files", Path.Combine(DataPaths.GetLocalDataPath(DataPaths.SelectionType.AllUsers), EnvironmentSettings.PublishGroup(7, 145))), new ConnectionLoader("IxdaRex Files", Path.Combine(DataPaths.GetLocalDataPath(DataPaths.SelectionType.AllUsers), EnvironmentSettings.PublishGroup(7, 143))), new ConnectionLoader("System Report", DataPaths.GetLogFilePath(DataPaths.SelectionType.AllUsers)) };
             // Gathered on a worker thread from both the per-user and the public locations. If
             // nothing comes back, it is simply not attached.
             var osInformation = await Task.Run(() => _xmlFileList.ExceptionLogManager.NavigateControl(userFiles.Concat(publicFiles)));
@@ -159,7 +159,7 @@ namespace IxdaRex
                 attachments.Add(new PageManager(osInformation.ZipData, "OS_Information.xml", "OS_Information.xml"));
             try
             {
-                var result = await MethodList.PublishGroup(FileInvoker.ProductInfo.AboutInfo, StoreList.PublishGroup(), name, email, subject, description, lines, attachments.ToArray(), cancellationToken);
+                var result = await MethodList.PublishGroup(FileInvoker.ProductInfo.AboutInfo, StoreList.GetMachineId(), name, email, subject, description, lines, attachments.ToArray(), cancellationToken);
                 osInformation?.PublishGroup();
                 return result;
             }
@@ -227,7 +227,7 @@ namespace IxdaRex
             cancellationToken.ThrowIfCancellationRequested();
             try
             {
-                var syslogEntries = await BuilderToken.AllocateFile(FormProvider.UncheckPane(FormProvider.SelectionType.colorInstance, false), cancellationToken);
+                var syslogEntries = await BuilderToken.AllocateFile(DataPaths.GetDataPath(DataPaths.SelectionType.Auto, false), cancellationToken);
                 if (!string.IsNullOrEmpty(syslogEntries))
                     dataLog.Add($@"Syslog entries in IxdaRex\Log: {syslogEntries}");
             }
@@ -241,12 +241,12 @@ namespace IxdaRex
                 {
                     new BuilderToken.AssemblySet
                     {
-                        Path = ClientInvoker.PublishGroup(FormProvider.SelectionType.nextAddress, true),
+                        Path = ClientInvoker.GetDatabaseFilename(DataPaths.SelectionType.Other, true),
                         Description = "User"
                     },
                     new BuilderToken.AssemblySet
                     {
-                        Path = ClientInvoker.PublishGroup(FormProvider.SelectionType.rootNode, true),
+                        Path = ClientInvoker.GetDatabaseFilename(DataPaths.SelectionType.AllUsers, true),
                         Description = "Public: Local data"
                     }
                 };

@@ -51,20 +51,40 @@ namespace IxdaRex
             /// <summary>
             /// Access from all users. This is the default save location for services.
             /// </summary>
-            AllUsers
+            AllUsers,
+
+            /// <summary>
+            /// The user's application data, which a service install moves to <see cref="ProgramData"/>.
+            /// </summary>
+            AppData,
+
+            /// <summary>
+            /// The machine's application data, shared by all users.
+            /// </summary>
+            ProgramData,
+
+            /// <summary>
+            /// The user's local application data.
+            /// </summary>
+            Local,
+
+            /// <summary>
+            /// The data of the running mode, selected like <see cref="Auto"/>.
+            /// </summary>
+            GroupMode
         }
 
         public static string GetLocalDataPath(SelectionType selectionType = SelectionType.Auto)
         {
             string localDataPath;
 
-            if (selectionType == SelectionType.Auto)
+            if (selectionType == SelectionType.Auto || selectionType == SelectionType.GroupMode)
             {
                 localDataPath = IsService ? GetAllUsersDataPath() : GetCurrentUserDataPath();
             }
             else
             {
-                localDataPath = selectionType == SelectionType.AllUsers ? GetAllUsersDataPath() : GetCurrentUserDataPath();
+                localDataPath = selectionType == SelectionType.AllUsers || selectionType == SelectionType.ProgramData ? GetAllUsersDataPath() : GetCurrentUserDataPath();
             }
 
             // Only the first call checks for and creates a folder. Later calls, even with another

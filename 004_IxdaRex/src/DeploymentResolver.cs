@@ -34,7 +34,7 @@ namespace IxdaRex
         /// </summary>
         public DeploymentResolver()
         {
-            this.appDataFolder = FormProvider.NavigateControl(FormProvider.SelectionType.colorInstance);
+            this.appDataFolder = DataPaths.GetLocalDataPath(DataPaths.SelectionType.Auto);
             this.aboutInfo = new ConditionEditor("Compiled at ", Version, GetBuildDate());
             this.productOS = ProductOS.Windows;
             this.platform = DialogEditor.PP2;
@@ -94,6 +94,20 @@ namespace IxdaRex
                 return Environment.UserName;
             }
         }
+
+        /// <summary>
+        ///   The product's machine ID, machine name and user name, as the engine reads them
+        /// </summary>
+        string TreeNodeConverter.NavigateControl => this.MachineId;
+
+        string TreeNodeConverter.PublishGroup => this.MachineName;
+
+        string TreeNodeConverter.QuoteDrive => this.UserName;
+
+        /// <summary>
+        ///   What stands between two switches in the command-line help
+        /// </summary>
+        public const string FindXmlFile = " -";
 
         /// <summary>
         /// Gets the build date from the calling assembly's header

@@ -13,6 +13,9 @@ using IniParser.Model.Configuration;
 using IniParser.Parser;
 using IxdaRex.WPF;
 using Utils;
+using IxdaRex.WPF.LegacyMigrations;
+using static IxdaRex.WPF.LegacyMigrations.LegacySettingsPocos;
+using static IxdaRex.WPF.LegacyMigrations.LegacyAlertSettings;
 
 namespace IxdaRex
 {

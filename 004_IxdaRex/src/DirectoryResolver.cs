@@ -5,7 +5,7 @@ using CoreLib;
 using System.Diagnostics;
 using System.Windows.Media;
 using System.Threading;
-using static Seldevel.ScriptedDOMPage;
+using Seldevel.ScriptedDOMPage;
 using System.Windows;
 using LiteHtmlSharp;
 using LiteHtmlSharp.Wpf;

@@ -24,7 +24,7 @@ namespace IxdaRex
         /// return of 0 means the handle was signaled.
         /// </summary>
         [DllImport("kernel32.dll", EntryPoint = "WaitForSingleObjectEx")]
-        public static extern MemoryFactory PublishGroup(
+        public static extern WaitResult PublishGroup(
             Microsoft.Win32.SafeHandles.SafeWaitHandle handle,
             uint milliseconds, bool alertable);
 
@@ -59,13 +59,13 @@ namespace IxdaRex
         public static extern int FindXmlFile(
              IntPtr icmpHandle,
              IntPtr eventHandle,
-             StreamLayout apcRoutine,
+             ApcRoutine apcRoutine,
              uint apcContext,
              AssistantStack sourceAddress,
              AssistantStack destinationAddress,
              IntPtr requestData,
              short requestSize,
-             ref PageScope requestOptions,
+             ref IpOptionInformation requestOptions,
              IntPtr replyBuffer,
              int replySize,
              int timeout
@@ -78,7 +78,7 @@ namespace IxdaRex
         public static extern int FindXmlFile(
              IntPtr icmpHandle,
              IntPtr eventHandle,
-             StreamLayout apcRoutine,
+             ApcRoutine apcRoutine,
              uint apcContext,
              AssistantStack sourceAddress,
              AssistantStack destinationAddress,
@@ -103,7 +103,7 @@ namespace IxdaRex
              AssistantStack destinationAddress,
              IntPtr requestData,
              short requestSize,
-             ref PageScope requestOptions,
+             ref IpOptionInformation requestOptions,
              IntPtr replyBuffer,
              int replySize,
              int timeout
@@ -117,13 +117,13 @@ namespace IxdaRex
         public static extern int DisableDatabase(
              IntPtr icmpHandle,
              IntPtr eventHandle,
-             StreamLayout apcRoutine,
+             ApcRoutine apcRoutine,
              uint apcContext,
              ref WindowDesigner sourceAddress,
              ref WindowDesigner destinationAddress,
              IntPtr requestData,
              short requestSize,
-             ref PageScope requestOptions,
+             ref IpOptionInformation requestOptions,
              IntPtr replyBuffer,
              int replySize,
              int timeout

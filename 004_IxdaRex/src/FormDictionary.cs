@@ -41,7 +41,7 @@ namespace IxdaRex
 
 		public abstract ToolWindow AlertToolWindow { get; }
 
-		protected abstract WindowDetails FindXmlFile();
+		protected abstract Seldevel.ViewModel.WindowDetails FindXmlFile();
 
 		protected abstract BitmapQueue GraphTemporals { get; }
 
@@ -353,9 +353,9 @@ namespace IxdaRex
 			alertsPanel.SetTargets(DisableDatabase(), UncheckPane());
 		}
 
-		public WindowDetails FormatImage()
+		public Seldevel.ViewModel.WindowDetails FormatImage()
 		{
-			WindowDetails windowDetails = FindXmlFile();
+			Seldevel.ViewModel.WindowDetails windowDetails = FindXmlFile();
 			// A null result is returned as is. Column states and the graph period are filled in
 			// only when details exist.
 			if (windowDetails == null)
@@ -385,13 +385,13 @@ namespace IxdaRex
 	}
 	public class AspectResolver
 	{
-		private ServerSerializer actionTaken;
+		private ClientSetsQuery actionTaken;
 
 		private LicenseStatusMode effectiveMode;
 
 		private Seldevel.Licensing.ILicense newLicense;
 
-		public ServerSerializer ActionTaken
+		public ClientSetsQuery ActionTaken
 		{
 			get
 			{

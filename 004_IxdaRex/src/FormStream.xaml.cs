@@ -53,8 +53,8 @@ namespace IxdaRex
             InitializeComponent();
             // Delete removes the selected target and Return selects it. Each key only acts when
             // its CanExecute delegate allows it.
-            Target.InputBindings.Add(new KeyBinding(new DelegatedCommand() { CanExecuteDelegate = NavigateControl, ExecuteDelegate = RemoveSelectedItem }, new KeyGesture(Key.Delete)));
-            Target.InputBindings.Add(new KeyBinding(new DelegatedCommand() { CanExecuteDelegate = FindXmlFile, ExecuteDelegate = SelectSelectedItem }, new KeyGesture(Key.Return)));
+            Target.InputBindings.Add(new KeyBinding(new BuilderInvoker() { CanExecuteDelegate = NavigateControl, ExecuteDelegate = RemoveSelectedItem }, new KeyGesture(Key.Delete)));
+            Target.InputBindings.Add(new KeyBinding(new BuilderInvoker() { CanExecuteDelegate = FindXmlFile, ExecuteDelegate = SelectSelectedItem }, new KeyGesture(Key.Return)));
 
             // Subscribes to license changes. If no license exists yet, the first DomainInfo
             // notification sets the visibility instead.

@@ -3,9 +3,9 @@ namespace IxdaRex
 {
     internal sealed class FunctionStack
     {
-        internal static void PublishGroup(ref PageScope colorInstance) {
-            // Overwrites the caller's PageScope with its default value.
-            colorInstance = default(PageScope);
+        internal static void PublishGroup(ref IpOptionInformation colorInstance) {
+            // Overwrites the caller's IpOptionInformation with its default value.
+            colorInstance = default(IpOptionInformation);
         }
     }
 }

@@ -1,4 +1,3 @@
-using IxdaRex.Loc;
 using System;
 using System.Windows;
 using System.Windows.Controls;

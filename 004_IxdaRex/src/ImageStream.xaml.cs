@@ -53,7 +53,7 @@ namespace IxdaRex
 		private ReferenceToken _loadingRow;
 		private ConnectionDictionary _latencyGraphDrawer;
 		private SymbolQueue _registry;
-		public LineList IconDoubleClicked;
+		public HopRowHandler IconDoubleClicked;
 		private ScrollViewer listScrollViewer;
 		private ObservableCollection<HopRow> _hopRows;
 		private TextBlock _focusLabel;
@@ -68,7 +68,7 @@ namespace IxdaRex
 		private bool _isResizingColumns;
 
 
-		private RegistryScope _registryScope;
+		private HistoryHelper _registryScope;
 
 		public event System.Action<HopRow> HopRowAdded;
 		private const Int32 CELL_PADDING_ALLOWANCE_PER_SIDE = 2;
@@ -680,7 +680,7 @@ namespace IxdaRex
             _registry = registry;
 
             // reset registry scope
-            _registryScope = new RegistryScope(columnMenu, GetSelectedHopRow);
+            _registryScope = new HistoryHelper(columnMenu, GetSelectedHopRow);
 			_registryScope.ReResolveDnsRequest += _regMan_ReResolveDnsRequest;
 			_registryScope.RenameRequest += _regMan_RenameRequest;
 

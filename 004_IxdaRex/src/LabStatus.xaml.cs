@@ -14,12 +14,12 @@ namespace IxdaRex
 	    /// The token source is shared with the caller, so the button and window closing both cancel
 	    /// the same operation.
 	    /// </summary>
-	    public Memory(OutlineConverter reporter, CancellationTokenSource cancellation, string message) {
+	    public Memory(IDownloader reporter, CancellationTokenSource cancellation, string message) {
 	        InitializeComponent();
 
 	        this.cancellation = cancellation;
-	        reporter.NavigateControl += this.OnProgressChanged;
-	        reporter.AllocateFile += this.OnCompleted;
+	        reporter.ProgressChanged += this.OnProgressChanged;
+	        reporter.Completed += this.OnCompleted;
 	        statusLabel.Content = message;
 	    }
 

@@ -1,6 +1,5 @@
 using LiteHtmlSharp;
 using Newtonsoft.Json.Linq;
-using IxdaRex.Loc;
 using IxdaRex.WPF;
 using System;
 using System.ComponentModel;

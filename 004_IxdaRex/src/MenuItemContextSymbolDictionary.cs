@@ -7,11 +7,11 @@ namespace IxdaRex;
 internal sealed class MenuItemContextSymbolDictionary
 {
 	/// <summary>
-	/// Direct cast: an object that is not a ConnectionResolver throws InvalidCastException, and
+	/// Direct cast: an object that is not a ManageSessionsDialog throws InvalidCastException, and
 	/// null returns null.
 	/// </summary>
-	internal static ConnectionResolver PublishGroup(object colorInstance)
+	internal static ManageSessionsDialog PublishGroup(object colorInstance)
 	{
-		return (ConnectionResolver)colorInstance;
+		return (ManageSessionsDialog)colorInstance;
 	}
 }

@@ -22,7 +22,7 @@ public class MethodProvider : IEquatable<MethodProvider>
         hashCode = Tuple.Create(processId, ip).GetHashCode();
     }
 
-    public MethodProvider(ReferenceSite site)
+    public MethodProvider(IProcessConnection site)
         : this(site.ProcessID, site.IP)
     {
     }

@@ -99,7 +99,7 @@ namespace IxdaRex
             }
 
             //insert or add to beginning of list
-            th.Insert(0, targetMatcher.target.NavigateControl);
+            th.Insert(0, targetMatcher.target.FullUnparsedEnhanced);
 
             //save the changes
             ServerInvoker.EphemeralSettings.QuoteDrive();
@@ -121,7 +121,7 @@ namespace IxdaRex
             public PageProvider target;
             internal bool Matches(string item)
             {
-                return item.Equals(this.target.NavigateControl, StringComparison.InvariantCultureIgnoreCase);
+                return item.Equals(this.target.FullUnparsedEnhanced, StringComparison.InvariantCultureIgnoreCase);
             }
         }
     }

@@ -465,7 +465,7 @@ namespace IxdaRex
 
         public double VertUnitsPerMs { get; set; }
         public double VertTotalMs { get; set; }
-        public SolutionOptions CanvasSize { get; set; }
+        public Size CanvasSize { get; set; }
 
         /// <summary>
         /// Recomputes the scale and band rectangles only when the canvas size or the scale maximum
@@ -474,7 +474,7 @@ namespace IxdaRex
         public void PublishGroup(ContextSettings canvas, MenuList graph)
         {
             Seldevel.Settings.ISharedSettings sharedSettings = graph.DisplaySettings.BaseConfiguration.Shared;
-            SolutionOptions size = canvas.DisableDatabase;
+            Size size = canvas.DisableDatabase;
             this.sh = false;
 
             // We have to flush on any related setting change - does not need to run to completion
@@ -632,9 +632,9 @@ namespace IxdaRex
         /// A new size value on every read; NodeType compares it with the stored size to decide on a
         /// flush.
         /// </summary>
-        public SolutionOptions DisableDatabase
+        public Size DisableDatabase
         {
-            get { return new SolutionOptions(this.ActualWidth, this.ActualHeight); }
+            get { return new Size(this.ActualWidth, this.ActualHeight); }
         }
 
         /// <summary>

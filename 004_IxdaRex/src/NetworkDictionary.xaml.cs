@@ -89,7 +89,9 @@ using IxdaRex.WPF;
 
         private async void DownloadAndRun()
         {
-            FileInfo downloadedFile = await (new ConditionQueue(new Uri(downloadUrl))).QuoteDrive ("Version wp download file name");
+            var download = new ConditionQueue(new Uri(downloadUrl));
+            new Memory(download, new System.Threading.CancellationTokenSource(), downloadUrl) { Owner = this }.Show();
+            FileInfo downloadedFile = await download.DownloadAsync ("Version wp download file name");
             if (downloadedFile != null)
             {
                 Process.Start(downloadedFile.FullName);

@@ -6,11 +6,11 @@ namespace IxdaRex;
 internal sealed class OptionsEditorSymbolDictionary
 {
 	/// <summary>
-	/// The cast checks the full generic type, so a ProjectDictionary with another type argument
+	/// The cast checks the full generic type, so a CollectionChangedHandler with another type argument
 	/// throws.
 	/// </summary>
-	internal static ProjectDictionary<ReferenceSite> PublishGroup(object colorInstance)
+	internal static CollectionChangedHandler<IProcessConnection> PublishGroup(object colorInstance)
 	{
-		return (ProjectDictionary<ReferenceSite>)colorInstance;
+		return (CollectionChangedHandler<IProcessConnection>)colorInstance;
 	}
 }

@@ -1,3 +1,4 @@
+using GalaSoft.MvvmLight.CommandWpf;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -5,6 +6,7 @@ using System.Windows.Input;
 using CoreLib;
 using IxdaRex.WPF.Alerts;
 using Seldevel.Alerts;
+using AlertLogEntryModel = IxdaRex.WPF.Alerts.AlertLogEntryModel;
 using Seldevel.Controller;
 
 namespace IxdaRex
@@ -13,13 +15,13 @@ namespace IxdaRex
     /// View model for the alert log. Each past alert event is matched to its monitoring session by
     /// session ID.
     /// </summary>
-    public class OutlineProvider : ProjectResolver
+    public class OutlineProvider : IAlertLogViewModel
     {
         IList<AlertLogEntryModel> _LogEntries = new List<AlertLogEntryModel>();
 
         public IEnumerable<AlertLogEntryModel> LogEntries { get { return _LogEntries; } }
 
-        public NodeConverter CloseContext { get; set; }
+        public IClosable ClosableParent { get; set; }
 
         private readonly ICommand _OnCancel;
         public ICommand CancelCommand { get { return _OnCancel; } }
@@ -32,7 +34,7 @@ namespace IxdaRex
         /// </summary>
         private OutlineProvider()
         {
-            _OnCancel = new PartitionCollection(FindXmlFile);
+            _OnCancel = new RelayCommand(FindXmlFile);
         }
 
         private async Task<OutlineProvider> QuoteDrive(IAlertSystem alertSystem, IPingServer pingServer)
@@ -87,8 +89,8 @@ namespace IxdaRex
         }
 
         /// <summary>
-        /// CloseContext must be set before CancelCommand runs.
+        /// ClosableParent must be set before CancelCommand runs.
         /// </summary>
-        private void FindXmlFile() => CloseContext.PublishGroup();
+        private void FindXmlFile() => ClosableParent.Close();
     }
 }

@@ -2,12 +2,12 @@ using System.Windows;
 using IxdaRex.WPF;
 
 namespace IxdaRex {
-    public partial class PartitionFactory : Window, NodeConverter {
-        public PartitionFactory(ProjectResolver viewModel) {
+    public partial class PartitionFactory : Window, IClosable {
+        public PartitionFactory(IAlertLogViewModel viewModel) {
             Owner = MainWindow.Instance;
             DataContext = viewModel;
-            // The view model receives this window so it can close it through NodeConverter.
-            viewModel.CloseContext = this;
+            // The view model receives this window so it can close it through IClosable.
+            viewModel.ClosableParent = this;
 
             InitializeComponent();
         }
@@ -15,11 +15,11 @@ namespace IxdaRex {
         /// <summary>
         /// This works only for a window shown with ShowDialog, and setting it closes the window.
         /// </summary>
-        public void PublishGroup(bool result) {
+        public void Close(bool result) {
             DialogResult = result;
         }
 
-        void NodeConverter.PublishGroup() {
+        void IClosable.Close() {
             Close();
         }
     }

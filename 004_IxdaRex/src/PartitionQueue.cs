@@ -10,7 +10,7 @@ internal static class PartitionQueue
 {
 	private const string LaunchExecutableAlertEnabledKey = "launch_executable_alert_enabled";
 
-	private static string SettingFilePath => Path.Combine(FormProvider.NavigateControl(FormProvider.SelectionType.rootNode), MemoryConverter.PublishGroup(40251));
+	private static string SettingFilePath => Path.Combine(DataPaths.GetLocalDataPath(DataPaths.SelectionType.AllUsers), MemoryConverter.PublishGroup(40251));
 
 	/// <summary>
 	/// The setting is written by an elevated process. The flag is passed as "true" or "false",
@@ -50,7 +50,7 @@ internal static class PartitionQueue
 		try
 		{
 			// When both checks are false, this returns true without reading the file.
-			if (!FormProvider.PublishGroup() && !IxdaRex.WPF.MainWindow.IsServiceConnected)
+			if (!DataPaths.IsAdministrator() && !IxdaRex.WPF.MainWindow.IsServiceConnected)
 			{
 				return true;
 			}

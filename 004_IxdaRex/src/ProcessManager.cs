@@ -15,7 +15,7 @@ namespace IxdaRex
     public class ProcessManager : ContentControl
     {
         public event EventHandler<RoutedEventArgs> Click;
-        public event PreviewProcessFile PreviewPreview;
+        public event BitmapDesigner PreviewPreview;
         public static DependencyProperty CommandProperty =
             DependencyProperty.Register("Command", typeof(ICommand), typeof(ProcessManager));
 

@@ -6,9 +6,20 @@ namespace IxdaRex
 {
     public class ProcessService : CoreLib.ComponentOptions
     {
+        private readonly string dir;
+
         public ProcessService()
         {
-            var dir = Path.GetDirectoryName(Assembly.GetCallingAssembly().Location);
+            dir = Path.GetDirectoryName(Assembly.GetCallingAssembly().Location);
+        }
+
+        /// <summary>
+        /// The named resource file from the program's folder; null when there is none.
+        /// </summary>
+        public override byte[] AllocateFile(string asResName)
+        {
+            var path = Path.Combine(dir, SaveTextFile(asResName));
+            return File.Exists(path) ? File.ReadAllBytes(path) : null;
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace IxdaRex
         {
             ProjectToken dlg = new ProjectToken();
             dlg.Owner = IxdaRex.WPF.MainWindow.Instance;
-            dlg.focusRun.Text = string.Format(Strings.ExportAsTextDialogInFocus, viewController.DisableDatabase());
+            dlg.focusRun.Text = string.Format(LocalizationResources.Strings.ExportAsTextDialogInFocus, viewController.DisableDatabase());
             bool? result = dlg.ShowDialog();
 
             // A false or null result both mean the user did not confirm.

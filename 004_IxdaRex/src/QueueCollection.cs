@@ -3,6 +3,7 @@ using MetaUI;
 using Newtonsoft.Json.Linq;
 using IxdaRex.WPF;
 using IxdaRex.WPF.LegacyMigrations;
+using static IxdaRex.WPF.LegacyMigrations.LegacySettingsPocos;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,7 +28,7 @@ namespace IxdaRex
         /// The summary path is rebuilt on every read. Relative log-file paths in CreateAlertAction
         /// are resolved against the same folder.
         /// </summary>
-        public static string PublishGroup => Path.Combine(FormProvider.NavigateControl(FormProvider.SelectionType.colorInstance), "MigrationSummary.txt");
+        public static string PublishGroup => Path.Combine(DataPaths.GetLocalDataPath(DataPaths.SelectionType.Auto), "MigrationSummary.txt");
 
         /// <summary>
         /// Runs the selected options in a fixed order: General, WebServer, Email, TargetHistory,
@@ -614,7 +615,7 @@ namespace IxdaRex
                 // A relative log file name is resolved against the same folder as the migration
                 // summary.
                 if (!Path.IsPathRooted(logFile))
-                    logFile = Path.Combine(FormProvider.NavigateControl(FormProvider.SelectionType.colorInstance), logFile);
+                    logFile = Path.Combine(DataPaths.GetLocalDataPath(DataPaths.SelectionType.Auto), logFile);
 
                 logToFile.LogFile = DeviceProvider.FindAssistant(logFile);
                 // Added for every log-to-file action, yet the action is still returned and kept on

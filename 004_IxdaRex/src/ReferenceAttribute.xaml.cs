@@ -16,7 +16,7 @@ namespace IxdaRex
 
       // A left click anywhere on the control raises Click. The command can always execute, so the
       // click never depends on the control's state.
-      this.InputBindings.Add(new MouseBinding(new WPF.DelegatedCommand()
+      this.InputBindings.Add(new MouseBinding(new BuilderInvoker()
       { CanExecuteDelegate = () => true, ExecuteDelegate = RaiseClick }, new MouseGesture(MouseAction.LeftClick)));
     }
 

@@ -51,8 +51,8 @@ namespace IxdaRex
             Result = result;
             // The validation in FormatImage is started and not awaited, so Close runs right away.
             // Result is set first, so the Closing handler never asks for confirmation.
-            if (Equals(ServerSerializer.colorInstance, Result.ActionTaken) ||
-                (Equals(ServerSerializer.rootNode, Result.ActionTaken) && ForLEG))
+            if (Equals(ClientSetsQuery.Cancel, Result.ActionTaken) ||
+                (Equals(ClientSetsQuery.OK, Result.ActionTaken) && ForLEG))
             {
                 FormatImage();
             }
@@ -85,7 +85,7 @@ namespace IxdaRex
             {
                 if (nextAddress)
                 {
-                    AllocateFile(new AspectResolver { ActionTaken = ServerSerializer.rootNode });
+                    AllocateFile(new AspectResolver { ActionTaken = ClientSetsQuery.OK });
                 }
             }
             else if (btn == MemoryConverter.PublishGroup(15293))
@@ -142,7 +142,7 @@ namespace IxdaRex
                 {
                     if (nextAddress)
                     {
-                        var result = new AspectResolver { ActionTaken = ServerSerializer.nextAddress, EffectiveMode = extraMode.Value };
+                        var result = new AspectResolver { ActionTaken = ClientSetsQuery.Save, EffectiveMode = extraMode.Value };
                         AllocateFile(result);
                     }
                     else
@@ -172,7 +172,7 @@ namespace IxdaRex
                 {
                     if (ClearIcon())
                     {
-                        Result = new AspectResolver { ActionTaken = ServerSerializer.rootNode };
+                        Result = new AspectResolver { ActionTaken = ClientSetsQuery.OK };
                     }
                     else
                     {
@@ -187,7 +187,7 @@ namespace IxdaRex
             {
                 if (Result == null)
                 {
-                    Result = new AspectResolver { ActionTaken = ServerSerializer.colorInstance };
+                    Result = new AspectResolver { ActionTaken = ClientSetsQuery.Cancel };
                 }
             }
         }
@@ -216,7 +216,7 @@ namespace IxdaRex
             while(openWindows.Count > 0)
             {
                 openWindows[0].ls = !UpdateLicense;
-                openWindows[0].Result = new AspectResolver { ActionTaken = ServerSerializer.queryHandle };
+                openWindows[0].Result = new AspectResolver { ActionTaken = ClientSetsQuery.LicenseCleared };
                 openWindows[0].Close();
             }
         }
@@ -242,13 +242,13 @@ namespace IxdaRex
         protected async void SaveServer()
         {
             var newLicense = await ClearMenuItem.ValidateLicenseKey(CloseComponent.LicenseKeyCode, CloseComponent.Username, null, ControlOptions.colorInstance);
-            AllocateFile(new AspectResolver { ActionTaken = ServerSerializer.nameAvailable, NewLicense = newLicense });
+            AllocateFile(new AspectResolver { ActionTaken = ClientSetsQuery.isPortalLicense, NewLicense = newLicense });
         }
 
         protected async void SaveTextFile()
         {
             var newLicense = await ClearMenuItem.ValidateLicenseKey(CloseComponent.LicenseKeyCode, CloseComponent.Username, null, CloseComponent.OveruseOverrideKey);
-            AllocateFile(new AspectResolver { ActionTaken = ServerSerializer.nameAvailable, NewLicense = newLicense });
+            AllocateFile(new AspectResolver { ActionTaken = ClientSetsQuery.isPortalLicense, NewLicense = newLicense });
         }
 
         protected async void FormatImage()
@@ -447,7 +447,7 @@ namespace IxdaRex
                     // close.
                     if (nextAddress)
                     {
-                        var result = new AspectResolver { ActionTaken = ServerSerializer.nameAvailable, NewLicense = newLicenseResult, EffectiveMode = targetTestingLicenseMode };
+                        var result = new AspectResolver { ActionTaken = ClientSetsQuery.isPortalLicense, NewLicense = newLicenseResult, EffectiveMode = targetTestingLicenseMode };
                         AllocateFile(result);
                     }
                     else

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Navigation;
 using System.Windows.Threading;
 using IxdaRex.WPF.LegacyMigrations;
-using GardeDor.Localization;
 
 namespace IxdaRex;
 

@@ -8,10 +8,10 @@ namespace IxdaRex;
 
 internal sealed class RegistryTreeSymbolDictionary
 {
-	internal static PageDictionary PublishGroup(object colorInstance)
+	internal static VoidHandler PublishGroup(object colorInstance)
 	{
-		// Direct cast: any object that is not a PageDictionary throws InvalidCastException, while
+		// Direct cast: any object that is not a VoidHandler throws InvalidCastException, while
 		// a null reference is returned unchanged.
-		return (PageDictionary)colorInstance;
+		return (VoidHandler)colorInstance;
 	}
 }

@@ -41,7 +41,7 @@ namespace IxdaRex
                 {
                     AgentName = agentName,
                     ConfigLinkID = configLinkID,
-                    MachineID = StoreList.PublishGroup()
+                    MachineID = StoreList.GetMachineId()
                 };
             }
         }

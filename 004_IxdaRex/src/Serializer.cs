@@ -667,9 +667,9 @@ namespace IxdaRex
 
     internal sealed class TreeNodeLoader
     {
-        internal static ReferenceType PublishGroup(object colorInstance)
+        internal static WindowsUdpSettings PublishGroup(object colorInstance)
         {
-            return colorInstance as ReferenceType;
+            return colorInstance as WindowsUdpSettings;
         }
     }
 
@@ -844,9 +844,9 @@ namespace IxdaRex
 
     internal sealed class ViewDictionarySymbolDictionary
     {
-        internal static ServerList PublishGroup(object colorInstance)
+        internal static EmailTemplateDialog PublishGroup(object colorInstance)
         {
-            return (ServerList)colorInstance;
+            return (EmailTemplateDialog)colorInstance;
         }
     }
 

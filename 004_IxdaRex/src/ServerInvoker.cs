@@ -138,13 +138,13 @@ namespace IxdaRex
             if(!String.IsNullOrEmpty(Settings.GetServerSettings().DatabaseFolder))
             {
                 if(System.IO.Directory.Exists(Settings.GetServerSettings().DatabaseFolder))
-                { FormProvider.UnregisterPlugin(Settings.GetServerSettings().DatabaseFolder); }
+                { DataPaths.SetAssemblyLoadPath(Settings.GetServerSettings().DatabaseFolder); }
             }
 
-            if (!new ControlInvoker().PublishGroup<SQLitePCL.SQLite3Provider_e_sqlite3>(Path.Combine(FormProvider.UncheckPane(FormProvider.SelectionType.colorInstance, false), ClientInvoker.rootNode), new DomainInvoker(controller.ClearMenuItem)))
+            if (!new ControlInvoker().PublishGroup<SQLitePCL.SQLite3Provider_e_sqlite3>(Path.Combine(DataPaths.GetDataPath(DataPaths.SelectionType.Auto, false), ClientInvoker.DatabaseFile), new DomainInvoker(controller.ClearMenuItem)))
             {
                 // The local database could not be opened: back it up and start over.
-                var localClientDirectory = FormProvider.UncheckPane(FormProvider.SelectionType.colorInstance, false);
+                var localClientDirectory = DataPaths.GetDataPath(DataPaths.SelectionType.Auto, false);
                 // Whole seconds since 1970 name the backup. For example, 1700000000.4 formats as
                 // "ClientDatabaseBackup_1700000000", so two failures within the same second map to
                 // the same target.
@@ -153,14 +153,14 @@ namespace IxdaRex
 
                 // The entry named exactly rootNode is moved into the backup. Any other entry whose
                 // name merely contains it is deleted.
-                foreach (var directory in new DirectoryInfo(localClientDirectory).GetFileSystemInfos().Where(d => d.Name.Contains(ClientInvoker.rootNode)).ToList())
+                foreach (var directory in new DirectoryInfo(localClientDirectory).GetFileSystemInfos().Where(d => d.Name.Contains(ClientInvoker.DatabaseFile)).ToList())
                 {
-                    if(directory.Name.Equals(ClientInvoker.rootNode))
+                    if(directory.Name.Equals(ClientInvoker.DatabaseFile))
                     {
                         if (!System.IO.Directory.Exists(Path.Combine(localClientDirectory, "ClientDatabaseBackup")))
                         { DirectoryInfo di = System.IO.Directory.CreateDirectory(Path.Combine(localClientDirectory, "ClientDatabaseBackup")); };
 
-                        System.IO.File.Move(Path.Combine(localClientDirectory, ClientInvoker.rootNode), newDatabaseDirectoryPath);
+                        System.IO.File.Move(Path.Combine(localClientDirectory, ClientInvoker.DatabaseFile), newDatabaseDirectoryPath);
                     }
                     else
                     {
@@ -366,7 +366,7 @@ namespace IxdaRex
                         },
                         CreateSettings = info =>
                         {
-                            return new GroupOptions();
+                            return new ConfigService();
                         },
                         SettingMetaFactory = GetIcmpSettingsMeta
                     },
@@ -378,11 +378,11 @@ namespace IxdaRex
                         Name = "Raw Socket",
                         CreateGenerator = info =>
                         {
-                            return new TextFileConverter();
+                            return new IcmpSocketsPInvoke();
                         },
                         CreateSettings = info =>
                         {
-                            return new OptionsSerializer();
+                            return new MethodSite();
                         },
                         SettingMetaFactory = GetSocketSettingsMeta
                     },
@@ -394,11 +394,11 @@ namespace IxdaRex
                         Name = "Simple Client TCP",
                         CreateGenerator = info =>
                         {
-                            return new ActivityResolver();
+                            return new WindowsUdpPacketGenerator();
                         },
                         CreateSettings = info =>
                         {
-                            return new ReferenceType();
+                            return new WindowsUdpSettings();
                         },
                         SettingMetaFactory = GetTcpSettingsMeta
                     },
@@ -585,7 +585,7 @@ namespace IxdaRex
         {
             ResolveBitmap<LogToFile>("LogToFile", action =>
             {
-                if (string.IsNullOrEmpty(action.LogFile)) action.LogFile = Path.Combine(FormProvider.NavigateControl(FormProvider.SelectionType.colorInstance), action.DefaultLogFileName + ".log");
+                if (string.IsNullOrEmpty(action.LogFile)) action.LogFile = Path.Combine(DataPaths.GetLocalDataPath(DataPaths.SelectionType.Auto), action.DefaultLogFileName + ".log");
             });
             ResolveBitmap<PlaySound>("PlaySound", action => action.HandleSoundCallback = PluginConverter.PublishGroup);
 
@@ -930,7 +930,7 @@ namespace IxdaRex
             ApplyProtocolUrl();
 
             var clientInvoker = new ClientInvoker();
-            clientInvoker.QuoteDrive(Settings, controller.FindAssistant);
+            clientInvoker.Open(Settings, controller.FindAssistant);
             clientInvoker.StorageManager.PublishGroup += ex => controller.FindAssistant(ex);
 
             _pingServer = new QueueResolver(FileInvoker.ProductInfo, Transport, Settings, clientInvoker.StorageManager, RaiseThreadPriority, null, true)
@@ -979,7 +979,7 @@ namespace IxdaRex
             _screenService.ScriptAddins.Add("IxdaRex.AlertSystem", _alertSystem);
             _screenService.ScriptAddins.Add("Magneto.AlertSystem", _alertSystem);
             _screenService.ScriptAddins.Add("IxdaRex.PingServer", _pingServer);
-            _screenService.ScriptAddins.Add("CL.RebootMachine", new Func<bool>(() => FormProvider.PublishGroup() || IxdaRex.WPF.MainWindow.IsServiceConnected));
+            _screenService.ScriptAddins.Add("CL.RebootMachine", new Func<bool>(() => DataPaths.IsAdministrator() || IxdaRex.WPF.MainWindow.IsServiceConnected));
             _screenService.ScriptAddinSetters.Add("IxdaRex.IMetaSettings", () => Settings.GetServerSettings());
             _screenService.ScriptAddinSetters.Add("PL", () => _licenseService.GetCurrent());
             _screenService.ScriptAddinSetters.Add("PE", () => _pingServer.IsCloudConnectBetaEnabled());
@@ -1111,7 +1111,7 @@ namespace IxdaRex
         /// </summary>
         private string GetExistingClientKey()
         {
-            return DatabaseContext.QuoteDrive("HKEY_LOCAL_MACHINE\\SOFTWARE\\IxdaRex\\Installer",
+            return DatabaseScope.GetValue<string>("HKEY_LOCAL_MACHINE\\SOFTWARE\\IxdaRex\\Installer",
                                                     Environment.MachineName + "-" + Environment.UserName,
                                                     "").Trim();
         }
@@ -1353,10 +1353,10 @@ namespace IxdaRex
 
         private void MigrateLegacyDataFolder()
         {
-            if (!FormProvider.QuoteDrive)
+            if (!DataPaths.IsService)
             {
-                string legacyFolder = FormProvider.QuoteBookmark();
-                string dataFolder = FormProvider.UncheckPane(FormProvider.SelectionType.colorInstance, false);
+                string legacyFolder = DataPaths.GetRoamingDataPath();
+                string dataFolder = DataPaths.GetDataPath(DataPaths.SelectionType.Auto, false);
                 // The legacy folder is copied and then deleted recursively. The target is created
                 // first if needed.
                 if (Directory.Exists(legacyFolder))
@@ -1366,7 +1366,7 @@ namespace IxdaRex
 
                     var source = new DirectoryInfo(legacyFolder);
                     var target = new DirectoryInfo(dataFolder);
-                    FormProvider.CloseComponent(source, target);
+                    DataPaths.MoveContentsTo(source, target);
                     source.Delete(true);
                 }
             }
@@ -1391,7 +1391,7 @@ namespace IxdaRex
 
         private static Lazy<NLog.Targets.FileTarget> _nlogFileTarget = new Lazy<NLog.Targets.FileTarget>(() =>
         {
-            var file = FormProvider.DisableDatabase(FormProvider.SelectionType.colorInstance);
+            var file = DataPaths.GetLogFilePath(DataPaths.SelectionType.Auto);
             // Rolls over above 1,000,000 bytes and keeps 3 archives, so about 4 MB at most across
             // the live file and archives. Timestamps are UTC with the offset shown.
             var target = new NLog.Targets.FileTarget
@@ -1400,7 +1400,6 @@ namespace IxdaRex
                 FileName = file,
                 ArchiveAboveSize = 1000000,
                 MaxArchiveFiles = 3,
-                ArchiveNumbering = NLog.Targets.ArchiveNumberingMode.Rolling,
                 Layout = "${date:universalTime=true:format=[yyyy-MM-dd HH\\:mm\\:ss zzz]} ${threadid}|${logger}|${message}${onexception:EXCEPTION OCCURRED\\:${exception:format=ToString}"
             };
             return target;
@@ -1435,7 +1434,7 @@ namespace IxdaRex
                 // Computed once and then reused for the life of the process.
                 if (md5Cpf == null)
                 {
-                    md5Cpf = StoreList.PublishGroup();
+                    md5Cpf = StoreList.GetMachineId();
                     _machineMD5 = md5Cpf;
                 }
 
@@ -1779,7 +1778,7 @@ namespace IxdaRex
 
                     try
                     {
-                        File.WriteAllText(Path.Combine(FormProvider.NavigateControl(FormProvider.SelectionType.colorInstance), "StartupException.json"), SerializeException(ex));
+                        File.WriteAllText(Path.Combine(DataPaths.GetLocalDataPath(DataPaths.SelectionType.Auto), "StartupException.json"), SerializeException(ex));
                         Logger.Error("Startup exception written to file: " + ex.Message);
                     }
                     catch

@@ -59,7 +59,7 @@ namespace IxdaRex
     /// This structure is copied from the one defined in IcmpApi.h.  It represents
     /// the result of an IPv4 echo request.
     /// </summary>
-    internal struct ActionConverter : MemoryTree
+    internal struct ActionConverter : IPingReply
     {
         /// <summary> The replier's address (always an IPv4 format address) </summary>
         public AssistantStack colorInstance;
@@ -82,7 +82,7 @@ namespace IxdaRex
         /// Options in the reply like time-to-live, time stamp, record route, and source
         /// route information. 
         /// </summary>
-        public PageScope cs;
+        public IpOptionInformation cs;
 
         /// <summary>
         /// Marshaled inline as a fixed 250-character field, which counts toward the reply struct
@@ -95,18 +95,18 @@ namespace IxdaRex
         /// <summary>
         /// These accessors let ProcessReply read IPv4 and IPv6 replies through one interface.
         /// </summary>
-        public byte[] PublishGroup { get { return this.colorInstance.colorInstance; } }
+        public byte[] Buffer { get { return this.colorInstance.colorInstance; } }
 
-        public int QuoteDrive { get { return this.cp; } }
+        public int RoundtripTime { get { return this.cp; } }
 
-        public AssistantProvider NavigateControl { get { return this.co; } }
+        public AssistantProvider Status { get { return this.co; } }
     }
 
     /// <summary>
     /// This structure is copied from the one defined in IcmpApi.h.  It represents
     /// the result of an IPv6 echo request.
     /// </summary>
-    internal struct MenuSettings : MemoryTree
+    internal struct MenuSettings : IPingReply
     {
         /// <summary>
         /// Port and flow information of the reply; not used.
@@ -130,10 +130,10 @@ namespace IxdaRex
         /// Exposes the same three values as the IPv4 reply, so the caller need not know the address
         /// family.
         /// </summary>
-        public byte[] PublishGroup { get { return this.nextAddress; } }
+        public byte[] Buffer { get { return this.nextAddress; } }
 
-        public int QuoteDrive { get { return this.cw; } }
+        public int RoundtripTime { get { return this.cw; } }
 
-        public AssistantProvider NavigateControl { get { return this.cv; } }
+        public AssistantProvider Status { get { return this.cv; } }
     }
 }

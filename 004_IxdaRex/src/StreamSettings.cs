@@ -188,7 +188,7 @@ namespace IxdaRex
 
                     var formValues = new Dictionary<String, String>
                     {
-                        {MemoryConverter.PublishGroup(60053), FileInvoker.ProductInfo.AboutInfo.NavigateControl},
+                        {MemoryConverter.PublishGroup(60053), FileInvoker.ProductInfo.AboutInfo.FullVersion},
                     };
                     // Only explicit checks send this extra form field.
                     if (ignoreNotifyMethodSetting)
@@ -224,7 +224,7 @@ namespace IxdaRex
 
                         results = JsonConvert.DeserializeObject<XmlFile>(result);
                         chatSettings.LastVersionCheckDate = DateTime.UtcNow;
-                        chatSettings.LastCheckedVersionNumber = FileInvoker.ProductInfo.AboutInfo.NavigateControl;
+                        chatSettings.LastCheckedVersionNumber = FileInvoker.ProductInfo.AboutInfo.FullVersion;
                         if (chatSettings.NotifyVersionMethod == NotifyVersionMethod.NextVersion)
                         {
                             // A missing or malformed cache is ignored here, and the setting is

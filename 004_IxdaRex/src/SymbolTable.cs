@@ -169,12 +169,12 @@ namespace IxdaRex
             state.Ping.IsIPv4 = (destination.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
             state.Ping.Completion = new TaskCompletionSource<GroupLoader>();
 
-            state.Ping.Callback = new StreamLayout(state.OnReply);
+            state.Ping.Callback = new ApcRoutine(state.OnReply);
 
-            var options = default(PageScope);
+            var options = default(IpOptionInformation);
             FunctionStack.PublishGroup(ref options);
-            options.colorInstance = ttl;
-            options.nextAddress = typeOfService;
+            options.Ttl = ttl;
+            options.Tos = typeOfService;
             state.Options = options;
 
             // Alloc pins a boxed copy of the options. The IPv4 send passes this copy's address.
@@ -221,7 +221,7 @@ namespace IxdaRex
                 // Stamped before marshaling, so parsing time is not counted in the round trip.
                 ping.ReceivedTimestamp = Stopwatch.GetTimestamp();
 
-                MemoryTree reply;
+                IPingReply reply;
 
                 if (ping.IsIPv4)
                 {
@@ -235,13 +235,13 @@ namespace IxdaRex
                 // Converts Stopwatch ticks to 100 ns TimeSpan ticks in double to avoid overflow.
                 // At 10,000,000 Hz, a difference of 150,000 gives 15 ms.
                 var measured = TimeSpan.FromTicks((long)((double)(ping.ReceivedTimestamp - ping.SentTimestamp) / (double)Stopwatch.Frequency * 1e7));
-                var reported = TimeSpan.FromMilliseconds(reply.QuoteDrive);
+                var reported = TimeSpan.FromMilliseconds(reply.RoundtripTime);
 
                 TimeSpan roundTrip;
                 // A reported time of 0 falls back to the measured time. Within 2 ms of each other,
                 // the finer measured value wins. Otherwise the reported value wins, for example
                 // measured 40.2 and reported 15 gives 15.
-                if (0 == reply.QuoteDrive)
+                if (0 == reply.RoundtripTime)
                 {
                     roundTrip = measured;
                 }
@@ -254,13 +254,13 @@ namespace IxdaRex
                     roundTrip = reported;
                 }
 
-                if (reply.NavigateControl == 0 || reply.NavigateControl == AssistantProvider.lockDisposed)
+                if (reply.Status == 0 || reply.Status == AssistantProvider.lockDisposed)
                 {
-                    ping.Result = new GroupLoader(ping.Destination, new IPAddress(reply.PublishGroup), roundTrip, reply.NavigateControl.ToString());
+                    ping.Result = new GroupLoader(ping.Destination, new IPAddress(reply.Buffer), roundTrip, reply.Status.ToString());
                 }
                 else
                 {
-                    ping.Result = new GroupLoader(ping.Destination, reply.NavigateControl.ToString());
+                    ping.Result = new GroupLoader(ping.Destination, reply.Status.ToString());
                 }
 
                 // The completer thread sets the task result off the sender thread.
@@ -320,7 +320,7 @@ namespace IxdaRex
             public IntPtr ReplyBuffer;
             public long ReceivedTimestamp;
             public long SentTimestamp;
-            public StreamLayout Callback;
+            public ApcRoutine Callback;
             public GCHandle OptionsHandle;
             public GCHandle DataHandle;
             public GroupLoader Result;
@@ -343,7 +343,7 @@ namespace IxdaRex
             public byte[] Data;
             public int ReplySize;
             public int Timeout;
-            public PageScope Options;
+            public IpOptionInformation Options;
 
             /// <summary>
             /// Invoked as a queued callback, on the sender thread, during its alertable wait.

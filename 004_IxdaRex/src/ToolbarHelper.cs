@@ -96,7 +96,7 @@ namespace IxdaRex
         /// </summary>
         public void PublishGroup()
         {
-            settingsFile = new SettingsFile(FormProvider.NavigateControl(FormProvider.SelectionType.colorInstance)
+            settingsFile = new SettingsFile(DataPaths.GetLocalDataPath(DataPaths.SelectionType.Auto)
                 , MemoryConverter.PublishGroup(14491), this);
             settingsFile.Load();
         }

@@ -57,7 +57,7 @@ namespace IxdaRex
             errorHandler = new Lazy<XmlFileList>(() => new XmlFileList());
 
             IsRunningAsService = true;
-            Log.Info(Strings.PublishGroup79 + FileInvoker.ProductInfo.AboutInfo.NavigateControl);
+            Log.Info(Strings.PublishGroup79 + FileInvoker.ProductInfo.AboutInfo.FullVersion);
 
             try
             {
@@ -127,7 +127,7 @@ namespace IxdaRex
         void StartServer(int port)
         {
             var invoker = ServerInvoker.Current;
-            var server = new BasicTcpServer(new APIInfo(Strings.PublishGroup72, 1, 1), FileInvoker.ProductInfo.AboutInfo.NavigateControl);
+            var server = new BasicTcpServer(new APIInfo(Strings.PublishGroup72, 1, 1), FileInvoker.ProductInfo.AboutInfo.FullVersion);
             server.Start(port);
             this.transport = server;
             transport.ContextExceptionEvent += OnContextException;
@@ -258,7 +258,7 @@ namespace IxdaRex
                 var everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
                 var security = new MutexSecurity();
                 security.AddAccessRule(new MutexAccessRule(everyone, MutexRights.FullControl, AccessControlType.Allow));
-                serviceMutex = new System.Threading.Mutex(true, ServiceMutexName, out var createdNew, security);
+                serviceMutex = System.Threading.MutexAcl.Create(true, ServiceMutexName, out var createdNew, security);
 
                 Log.Info(Strings.PublishGroup90);
             }
@@ -359,11 +359,11 @@ namespace IxdaRex
                 var files = new TreeNodeDictionary<string[], string[]>(new string[] { WindowBin, ErrorLog }, new string[] { Strings.PublishGroup73, Strings.PublishGroup75, Strings.PublishGroup76 });
                 var fileNames = new List<string>();
                 fileNames.AddRange(files.Settings);
-                if (VectorSerializer.PublishGroup(FormProvider.UncheckPane(FormProvider.SelectionType.AppData, true), FormProvider.UncheckPane(FormProvider.SelectionType.AppData, false)))
+                if (VectorSerializer.PublishGroup(DataPaths.GetDataPath(DataPaths.SelectionType.AppData, true), DataPaths.GetDataPath(DataPaths.SelectionType.AppData, false)))
                     fileNames.AddRange(files.DB);
 
-                string sourceFolder = FormProvider.NavigateControl(FormProvider.SelectionType.AppData);
-                string targetFolder = FormProvider.NavigateControl(FormProvider.SelectionType.ProgramData);
+                string sourceFolder = DataPaths.GetLocalDataPath(DataPaths.SelectionType.AppData);
+                string targetFolder = DataPaths.GetLocalDataPath(DataPaths.SelectionType.ProgramData);
 
                 // Returns without moving anything if no source entry exists, if any target entry
                 // already exists (existing files are never overwritten), or if
@@ -513,7 +513,7 @@ namespace IxdaRex
 
         static string EnsureLocalFilePath()
         {
-            string filePath = Path.Combine(FormProvider.NavigateControl(FormProvider.SelectionType.Local), Strings.PublishGroup115);
+            string filePath = Path.Combine(DataPaths.GetLocalDataPath(DataPaths.SelectionType.Local), Strings.PublishGroup115);
             string folder = Path.GetDirectoryName(filePath);
             // CreateDirectory would also succeed on an existing folder. The check only skips the
             // call.

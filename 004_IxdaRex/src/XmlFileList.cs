@@ -17,7 +17,7 @@ namespace IxdaRex
 
     public class XmlFileList
     {
-        private MenuItemEditor externalHandler;
+        private ExceptionBundleHandler externalHandler;
 
         public const string hz = "error_log.json";
 
@@ -37,7 +37,7 @@ namespace IxdaRex
 
         public XmlFileList()
         {
-            var logDirectory = Path.Combine(FormProvider.NavigateControl(FormProvider.SelectionType.colorInstance), "error_logs");
+            var logDirectory = Path.Combine(DataPaths.GetLocalDataPath(DataPaths.SelectionType.Auto), "error_logs");
 
             ExceptionLogManager = new EmulatorService(logDirectory, GrantEveryoneAccess);
 
@@ -47,7 +47,7 @@ namespace IxdaRex
             handlerThread.Start();
         }
 
-        public MenuItemEditor ExternalExceptionBundlerHandler
+        public ExceptionBundleHandler ExternalExceptionBundlerHandler
         {
             get { return externalHandler; }
             set { externalHandler = value; }
@@ -152,7 +152,7 @@ namespace IxdaRex
                         Completion = new TaskCompletionSource<object>()
                     };
 
-                    var window = new BookmarkStream(bundle, this)
+                    var window = new ControlType(bundle, this)
                     {
                         ShowInTaskbar = true,
                         WindowStartupLocation = WindowStartupLocation.CenterScreen
@@ -242,7 +242,7 @@ namespace IxdaRex
             if (IconHelperSymbolDictionary.PublishGroup(exception) != null)
                 return;
 
-            var dialogResult = new BookmarkStream(CreateBundle(exception), this)
+            var dialogResult = new ControlType(CreateBundle(exception), this)
             {
                 ShowInTaskbar = true
             }.ShowDialog();
@@ -326,7 +326,7 @@ namespace IxdaRex
             }
             catch (Exception ex)
             {
-                bundle.SystemState = new List<string> {TemplateOptions.PublishGroup(1)[0] =  "Unable to gather system state: " + ex};
+                bundle.SystemState = new List<string> { "Unable to gather system state: " + ex };
             }
 
             try

@@ -130,6 +130,10 @@ namespace ActiproSoftware.Windows.Controls.Docking
         {
         }
 
+        public ToolWindow(DockSite dockSite) : base(dockSite)
+        {
+        }
+
         /// <summary>
         /// Whether the window may auto-hide; null leaves it to the dock site.
         /// </summary>

@@ -17,7 +17,7 @@ namespace LiteHtmlSharp.Wpf
         string GetResourceString(string resource);
     }
 
-    public class WpfContainer : Container
+    public class WpfContainer : ViewportContainer
     {
         /// <summary>
         /// The styles and the loader are what a renderer would lay the page out with; nothing is
@@ -59,6 +59,14 @@ namespace LiteHtmlSharp.Wpf
 
         public WpfContainer Container { get; }
 
+        /// <summary>The native input controls of the page, by the id of their tag.</summary>
+        public InputCollection Inputs { get; } = new InputCollection();
+
+        /// <summary>Whether the page takes the whole height of its view; nothing is laid out.</summary>
+        public void SetViewport(bool fullHeight)
+        {
+        }
+
         public event Action<string> LinkClicked;
 
         public void AddChildControl(UIElement control)
@@ -81,6 +89,29 @@ namespace LiteHtmlSharp.Wpf
         private void OnAnchorClicked(string url)
         {
             LinkClicked?.Invoke(url);
+        }
+    }
+
+    /// <summary>A native input control of a page: its text box or its button.</summary>
+    public class Input
+    {
+        public TextBox TextBox { get; set; }
+
+        public Button Button { get; set; }
+    }
+
+    /// <summary>
+    /// The native input controls of a page. A tag asked for gets its controls on first ask.
+    /// </summary>
+    public class InputCollection
+    {
+        private readonly System.Collections.Generic.Dictionary<string, Input> inputs = new System.Collections.Generic.Dictionary<string, Input>();
+
+        public Input GetInputByTagID(string id)
+        {
+            if (!inputs.TryGetValue(id, out var input))
+                inputs[id] = input = new Input { TextBox = new TextBox(), Button = new Button() };
+            return input;
         }
     }
 }

@@ -27,6 +27,24 @@ namespace LiteHtmlSharp
         public event Action ViewElementsNeedLayout;
 
         internal void OnViewElementsNeedLayout() => ViewElementsNeedLayout?.Invoke();
+
+        /// <summary>Lays the page out at the width; nothing is laid out, so the page has no height.</summary>
+        public int Render(int maxWidth) => 0;
+
+        public int Height() => 0;
+    }
+
+    /// <summary>A width and a height.</summary>
+    public struct LiteHtmlSize
+    {
+        public double Width;
+        public double Height;
+
+        public LiteHtmlSize(double width, double height)
+        {
+            Width = width;
+            Height = height;
+        }
     }
 
     public class Container
@@ -66,5 +84,11 @@ namespace LiteHtmlSharp
 
         /// <summary>Passes a click on a link to the AnchorClicked handlers.</summary>
         public void OnAnchorClicked(string url) => AnchorClicked?.Invoke(url);
+    }
+
+    /// <summary>A container that knows the size of the view it is shown in.</summary>
+    public class ViewportContainer : Container
+    {
+        public LiteHtmlSize Size { get; set; }
     }
 }

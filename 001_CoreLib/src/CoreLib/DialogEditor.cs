@@ -12,6 +12,9 @@ namespace CoreLib
         nameAvailable = 3, 
         queryHandle = 4, 
         versionHeader = 5, 
-        lastNode = 6
+        lastNode = 6,
+        // Named by the program, appended after the seven.
+        PP2 = 7,
+        Passphrase = 8
     }
 }

@@ -110,7 +110,7 @@ namespace CoreLib
                         testString += "." + new string('9', decimalDigits);
                     }
 
-                    width = TextMeasurer.PublishGroup(this, testString);
+                    width = TextMeasurer.MeasureText(this, testString);
                     widthCache.Add(decimalDigits, width);
                 }
 

@@ -38,6 +38,6 @@ internal sealed class VectorManager
 /// <summary>
 /// The type of VectorManager's static slot; nothing reads the slot.
 /// </summary>
-internal sealed class VectorContext
+public sealed class VectorContext
 {
 }

@@ -18,7 +18,7 @@ public interface WindowProvider
     /// <summary>
     /// Computes a float from an ColumnDef and a string.
     /// </summary>
-    float PublishGroup(ColumnDef colorInstance, string nextAddress);
+    float MeasureText(ColumnDef colorInstance, string nextAddress);
 }
 
 /// <summary>

@@ -32,5 +32,26 @@ namespace LocalizationResources
     public static class Text
     {
         public const string ConfigureSentinel_Failed_AutoConfig_Title = "Configure sentinel failed";
+        public const string DataDirectoryChangedMessage = "The data folder has changed. Restart now?";
+        public const string DataDirectoryChangedTitle = "Data folder changed";
+        public const string DaysFromNow = " days from now.";
+        public const string ExpirationDateFormat = "d";
+        public const string ExpirationWarningMessageA = "Maintenance ends in ";
+        public const string ExpirationWarningMessageB = " days, on ";
+        public const string ExpirationWarningMessageExpired = "Maintenance ended on ";
+        public const string ExportAsTextDialogInFocus = "Focus: {0}";
+        public const string FocusKeysDisposed = "The licence stops on ";
+        public const string LicenseActivationFailedDefaultMessage = "Licence activation failed ({0}).{1}{2}";
+        public const string LicenseActivationFailedMidSentence = " does not hold ";
+        public const string LicenseActivationFailedStartMessage = "Licence activation failed: ";
+        public const string LicenseInvalid = "The licence is not valid.";
+        public const string MaintenanceReminderTitle = "Maintenance";
+        public const string ManualTraceFinalHopComment = "Manual trace to the final hop";
+        public const string ManualTraceFullRouteComment = "Manual trace of the full route";
+        public const string ProductMenuText = "Network route monitor";
+        public const string SubscriptionExpiredInfoMessage = "The subscription has expired.";
+        public const string SubscriptionExpiredInfoMessageTitle = "Subscription expired";
+        public const string SubscriptionInGraceInfoMessage = "The subscription is past its term.";
+        public const string SubscriptionInGraceInfoMessageTitle = "Subscription renewal";
     }
 }

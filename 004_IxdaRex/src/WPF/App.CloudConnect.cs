@@ -1,7 +1,6 @@
 using System;
 using GalaSoft.MvvmLight.CommandWpf;
 using LiteHtmlSharp;
-using IxdaRex.Loc;
 using Seldevel;
 using System.Windows;
 using CoreLib;

@@ -39,7 +39,7 @@ namespace IxdaRex.WPF
             QuoteVector();
         }
 
-        private void UncheckToolbox(SymbolProvider pm)
+        private void UncheckToolbox(SessionPathModel pm)
         {
             QuoteBookmark(pm.SessionIDs);
         }
@@ -136,7 +136,7 @@ namespace IxdaRex.WPF
         private void TestDisk()
         {
             var vm = new SessionManagementViewModel(PingServer);
-            var sessionWindow = new ConnectionResolver(vm) { Owner = this };
+            var sessionWindow = new ManageSessionsDialog(vm) { Owner = this };
 
             vm.Window = sessionWindow;
             sessionWindow.Show();

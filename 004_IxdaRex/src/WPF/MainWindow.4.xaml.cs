@@ -546,7 +546,7 @@ namespace IxdaRex.WPF
             public AsyncVoidMethodBuilder builder;
             public MainWindow mainWindow;
 
-            private Seldevel.Controller.MagHubClientSettings settings;
+            private Seldevel.Settings.MagHubClientSettings settings;
             private TaskAwaiter<IEnumerable<Seldevel.Controller.ClientSentinelInfo>> pendingAwaiter;
 
             void IAsyncStateMachine.MoveNext()
@@ -624,7 +624,7 @@ namespace IxdaRex.WPF
                                     // and then persisted.
                                     settings.SentinelInfos.Clear();
                                     settings.SentinelInfos.AddRange(array);
-                                    Seldevel.Controller.MagHubClientSettings magHubClientSettings3 = MainWindow._settings.SaveMagHubClientSettings(settings);
+                                    Seldevel.Settings.MagHubClientSettings magHubClientSettings3 = MainWindow._settings.SaveMagHubClientSettings(settings);
                                 }
 
                                 foreach (Seldevel.Controller.ClientSentinelInfo info in array)

@@ -320,7 +320,7 @@ namespace IxdaRex.WPF
 						break;
 					case InvalidReason.NetworkActivationRevoked:
 					case InvalidReason.PortalLicenseExpired:
-						window = new RegistryEventArgs(this.Connection, StringsLoader.LicenseInvalid)
+						window = new RegistryEventArgs(this.Connection, LocalizationResources.Strings.LicenseInvalid)
 						{
 							Owner = this
 						}.IncreasePlugin(false);
@@ -342,15 +342,15 @@ namespace IxdaRex.WPF
 							}
 							else
 							{
-								string text = string.Format(StringsLoader.LicenseActivationFailedDefaultMessage, license.InvalidReason, Environment.NewLine, license.MessageForUser);
+								string text = string.Format(LocalizationResources.Strings.LicenseActivationFailedDefaultMessage, license.InvalidReason, Environment.NewLine, license.MessageForUser);
 								bool flag6 = license.InvalidReason == InvalidReason.ActivationCorrupt || license.InvalidReason == InvalidReason.InvalidLocalUseActivationSignature;
 								if (flag6)
 								{
 									text = string.Concat(new string[]
 									{
-										StringsLoader.LicenseActivationFailedStartMessage,
+										LocalizationResources.Strings.LicenseActivationFailedStartMessage,
 										license.UnregisterPlugin(),
-										StringsLoader.LicenseActivationFailedMidSentence,
+										LocalizationResources.Strings.LicenseActivationFailedMidSentence,
 										license.UncheckPane()
 									});
 								}
@@ -441,13 +441,13 @@ namespace IxdaRex.WPF
 			{
 				if (this.License.SubscriptionStatus == SubscriptionStatus.Grace)
 				{
-					text = StringsLoader.SubscriptionInGraceInfoMessage;
-					text2 = StringsLoader.SubscriptionInGraceInfoMessageTitle;
+					text = LocalizationResources.Strings.SubscriptionInGraceInfoMessage;
+					text2 = LocalizationResources.Strings.SubscriptionInGraceInfoMessageTitle;
 				}
 				else if (this.License.SubscriptionStatus == SubscriptionStatus.Expired)
 				{
-					text2 = StringsLoader.SubscriptionExpiredInfoMessageTitle;
-					text = StringsLoader.SubscriptionExpiredInfoMessage;
+					text2 = LocalizationResources.Strings.SubscriptionExpiredInfoMessageTitle;
+					text = LocalizationResources.Strings.SubscriptionExpiredInfoMessage;
 				}
 			}
 			else
@@ -459,11 +459,11 @@ namespace IxdaRex.WPF
 				DateTime dateTime = DateTime.Now + TimeSpan.FromDays(7.0);
 				if (stopDate != null && stopDate.GetValueOrDefault() >= dateTime)
 				{
-					text2 = StringsLoader.FocusKeysDisposed;
-					string focusKeysDisposed = StringsLoader.FocusKeysDisposed;
+					text2 = LocalizationResources.Strings.FocusKeysDisposed;
+					string focusKeysDisposed = LocalizationResources.Strings.FocusKeysDisposed;
 					stopDate = this.License.StopDate;
 					dateTime = stopDate.Value;
-					text = focusKeysDisposed + dateTime.ToString(StringsLoader.ExpirationDateFormat) + StringsLoader.DaysFromNow;
+					text = focusKeysDisposed + dateTime.ToString(LocalizationResources.Strings.ExpirationDateFormat) + LocalizationResources.Strings.DaysFromNow;
 				}
 				else if (!this.License.Registered || this.GeneralSettings.HideMaintReminderTill >= DateTime.Now)
 				{
@@ -471,21 +471,21 @@ namespace IxdaRex.WPF
 				}
 				else
 				{
-					text2 = StringsLoader.MaintenanceReminderTitle;
+					text2 = LocalizationResources.Strings.MaintenanceReminderTitle;
 					if (this.License.MaintenanceGoodThrough < DateTime.Now)
 					{
-						string expiredMessage = StringsLoader.ExpirationWarningMessageExpired;
+						string expiredMessage = LocalizationResources.Strings.ExpirationWarningMessageExpired;
 						dateTime = this.License.MaintenanceGoodThrough;
-						text = expiredMessage + dateTime.ToString(StringsLoader.ExpirationDateFormat);
+						text = expiredMessage + dateTime.ToString(LocalizationResources.Strings.ExpirationDateFormat);
 					}
 					else if ((this.License.MaintenanceGoodThrough - DateTime.Now).TotalDays < 21.0)
 					{
-						string messageStart = StringsLoader.ExpirationWarningMessageA;
+						string messageStart = LocalizationResources.Strings.ExpirationWarningMessageA;
 						double totalDays = (this.License.MaintenanceGoodThrough - DateTime.Now).TotalDays;
 						string days = totalDays.ToString("#0");
-						string messageMiddle = StringsLoader.ExpirationWarningMessageB;
+						string messageMiddle = LocalizationResources.Strings.ExpirationWarningMessageB;
 						dateTime = this.License.MaintenanceGoodThrough;
-						text = messageStart + days + messageMiddle + dateTime.ToString(StringsLoader.ExpirationDateFormat);
+						text = messageStart + days + messageMiddle + dateTime.ToString(LocalizationResources.Strings.ExpirationDateFormat);
 					}
 					else
 					{
@@ -498,7 +498,7 @@ namespace IxdaRex.WPF
 			if (string.IsNullOrEmpty(text))
 			{
 				text = this.License.MessageForUser;
-				text2 = StringsLoader.MaintenanceReminderTitle;
+				text2 = LocalizationResources.Strings.MaintenanceReminderTitle;
 			}
 			if (!string.IsNullOrEmpty(text))
 			{
@@ -604,7 +604,7 @@ namespace IxdaRex.WPF
 			// os is recorded first so a later ListVector with the same mode does not repeat this
 			// setup.
 			this.os = this.License.EffectiveMode;
-			base.Title = string.Format("{0} {1}", ScreenResources.ProductMenuText, this.License.UncheckPane());
+			base.Title = string.Format("{0} {1}", LocalizationResources.Strings.ProductMenuText, this.License.UncheckPane());
 			// Non-Free portal or offline licenses get the activation dialog instead of the welcome
 			// window.
 			bool flag = this.License.EffectiveMode != LicenseStatusMode.Free && this.License.Source == EntitlementSource.PortalOrOfflineLicense;
@@ -684,11 +684,11 @@ namespace IxdaRex.WPF
 			{
 				// The title prefix comes from _activeTraceWindow, not from the docking site's
 				// active window.
-				this.Title = string.Format("{0} - {1} {2}", this._activeTraceWindow.Title, ScreenResources.ProductMenuText, this.License.UncheckPane());
+				this.Title = string.Format("{0} - {1} {2}", this._activeTraceWindow.Title, LocalizationResources.Strings.ProductMenuText, this.License.UncheckPane());
 			}
 			else
 			{
-				this.Title = string.Format("{0} {1}", ScreenResources.ProductMenuText, this.License.UncheckPane());
+				this.Title = string.Format("{0} {1}", LocalizationResources.Strings.ProductMenuText, this.License.UncheckPane());
 			}
 		}
 

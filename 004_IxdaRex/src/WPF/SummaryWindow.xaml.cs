@@ -29,7 +29,7 @@ using Seldevel.Alerts;
 
 namespace IxdaRex.WPF
 {
-	public partial class SummaryWindow : IxdaRex.WPF.FormDictionary
+	public partial class SummaryWindow : FormDictionary
 	{
 		private MainWindow mainWindow;
 
@@ -548,7 +548,7 @@ namespace IxdaRex.WPF
 
 		public void NavigateDisk(SummaryWindowDetails details)
 		{
-			WindowDetails windowDetails = details;
+			Seldevel.ViewModel.WindowDetails windowDetails = details;
 			// FocusPeriod is in milliseconds: 30000 focuses on 30 seconds. -1 selects Auto and -2
 			// selects ShowAll. Zero and other negative values keep the current mode.
 			if (windowDetails.FocusPeriod > 0d)
@@ -612,7 +612,7 @@ namespace IxdaRex.WPF
 					}
 				}
 			}
-			WindowDetails windowDetails = details;
+			Seldevel.ViewModel.WindowDetails windowDetails = details;
 			if (windowDetails.ColumnDisplayStates != null)
 			{
 				traceGrid.DeleteVector(windowDetails.ColumnDisplayStates);
@@ -703,7 +703,7 @@ namespace IxdaRex.WPF
 			{
 				string text = MemoryConverter.PublishGroup(53149);
 				object[] array = DeviceManager.PublishGroup(4);
-				array[0] = targetHostAndName.NavigateControl;
+				array[0] = targetHostAndName.FullUnparsedEnhanced;
 				array[1] = Environment.NewLine;
 				array[2] = ex2.NativeErrorCode;
 				array[3] = ex2.SocketErrorCode;
@@ -816,7 +816,7 @@ namespace IxdaRex.WPF
 				bool targetFinalHop = menuItem.Header.ToString().ToLowerInvariant().Contains(MemoryConverter.PublishGroup(27183));
 				// One instance, stamped with the current UTC time, is shared by every selected
 				// collector.
-				OutlineDictionary instance = new OutlineDictionary(DateTime.UtcNow, targetFinalHop ? Strings.ManualTraceFinalHopComment : Strings.ManualTraceFullRouteComment);
+				OutlineDictionary instance = new OutlineDictionary(DateTime.UtcNow, targetFinalHop ? LocalizationResources.Strings.ManualTraceFinalHopComment : LocalizationResources.Strings.ManualTraceFullRouteComment);
 				using (List<BookmarkEventArgs>.Enumerator enumerator = list.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
@@ -930,7 +930,7 @@ namespace IxdaRex.WPF
 			{
 				string text = MemoryConverter.PublishGroup(53149);
 				object[] array = DeviceManager.PublishGroup(4);
-				array[0] = targetHostAndName.NavigateControl;
+				array[0] = targetHostAndName.FullUnparsedEnhanced;
 				array[1] = Environment.NewLine;
 				array[2] = ex2.NativeErrorCode;
 				array[3] = ex2.SocketErrorCode;

@@ -95,7 +95,7 @@ namespace Seldevel.Persistence
         {
             // The file name is fixed, so every save to a given group-mode folder overwrites the
             // same file.
-            get { return Path.Combine(FormProvider.NavigateControl(FormProvider.SelectionType.GroupMode), MemoryConverter.PublishGroup(31295)); }
+            get { return Path.Combine(DataPaths.GetLocalDataPath(DataPaths.SelectionType.GroupMode), MemoryConverter.PublishGroup(31295)); }
         }
 
         public static XmlDockSiteLayout QuoteDrive(this WorkspaceState workspaceState)

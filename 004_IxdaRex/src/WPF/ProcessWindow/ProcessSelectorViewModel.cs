@@ -1,3 +1,4 @@
+using GalaSoft.MvvmLight.CommandWpf;
 using IxdaRex.WPF.WpfUtilities;
 using System;
 using System.Collections.Concurrent;
@@ -15,8 +16,8 @@ using IpHlpApidotnet;
 using System.Net.Sockets;
 using System.Collections;
 using System.Collections.Specialized;
-using IxdaRex.Interop;
 using CoreLib;
+using Process = System.Diagnostics.Process;
 
 namespace IxdaRex.WPF.ProcessWindow
 {
@@ -24,9 +25,9 @@ namespace IxdaRex.WPF.ProcessWindow
     /// One row per connection found. Tag is created on first access and then reused, so a given
     /// model always yields the same key object.
     /// </summary>
-    public class ProcessConnectionModel : IListable
+    public class ProcessConnectionModel : IProcessConnection
     {
-        private ProcessConnectionModelListing _tag;
+        private MethodProvider _tag;
         public int ProcessID { get; set; }
         public string ProcessName { get; set; }
         public string Host { get; set; }
@@ -36,29 +37,29 @@ namespace IxdaRex.WPF.ProcessWindow
 
         public ProcessConnectionModel() { }
 
-        public ProcessConnectionModelListing Tag => _tag ?? (_tag = new ProcessConnectionModelListing(this));
+        public MethodProvider Tag => _tag ?? (_tag = new MethodProvider(this));
     }
 
     /// <summary>
     /// Lists connections of other processes that TCPUDPConnections reports, and shows them in a
     /// view grouped by process name.
     /// </summary>
-    public class ProcessSelectorViewModel : IProcessSelectorViewModelCommands, INotifyPropertyChanged, IListableCollection, IDisposable
+    public class ProcessSelectorViewModel : IProcessSelectorViewModelCommands, INotifyPropertyChanged, ActionResolver, IDisposable
     {
-        private readonly ObservableConcurrentTaggedList<ProcessConnectionModelListing, ProcessConnectionModel> _foundConnections =
-            new ObservableConcurrentTaggedList<ProcessConnectionModelListing, ProcessConnectionModel>();
+        private readonly ObservableConcurrentTaggedList<MethodProvider, ProcessConnectionModel> _foundConnections =
+            new ObservableConcurrentTaggedList<MethodProvider, ProcessConnectionModel>();
         private readonly TCPUDPConnections _connections;
         private readonly Dispatcher _dispatcher;
         private readonly Process _currentProcess;
 
         public IEnumerable<ProcessConnectionModel> FoundConnections => _foundConnections;
-        public IEnumerable<IListable> Connections => FoundConnections;
-        private event ItemsChangedHandler<IListable> CollectionChanged;
+        public IEnumerable<IProcessConnection> Connections => FoundConnections;
+        private event CollectionChangedHandler<IProcessConnection> CollectionChanged;
         public ICollectionView FoundConnectionsView { get; }
         public ICommand StartTraceCommand { get; }
         public bool IsRunning { get; private set; }
         public event PropertyChangedEventHandler PropertyChanged;
-        public event ItemsChangedHandler<IListable> ConnectionsChanged;
+        public event CollectionChangedHandler<IProcessConnection> ConnectionsChanged;
 
         public ProcessSelectorViewModel()
         {
@@ -66,7 +67,7 @@ namespace IxdaRex.WPF.ProcessWindow
             FoundConnectionsView = CollectionViewSource.GetDefaultView(FoundConnections);
             FoundConnectionsView.GroupDescriptions.Add(new PropertyGroupDescription(nameof(ProcessConnectionModel.ProcessName)));
 
-            StartTraceCommand = new DelegateCommand<ProcessConnectionModel>(StartTrace);
+            StartTraceCommand = new RelayCommand<ProcessConnectionModel>(StartTrace);
 
             // The current process id is kept so that IsRelevantConnection can exclude this
             // application's own connections.
@@ -115,7 +116,7 @@ namespace IxdaRex.WPF.ProcessWindow
                 .Cast<ProcessConnectionModel>()
                 .ToList();
 
-            ConnectionsChanged?.Invoke(e.Action, changedItems.ToArray<IListable>());
+            ConnectionsChanged?.Invoke(e.Action, changedItems.ToArray<IProcessConnection>());
         }
 
         private void StartTrace(ProcessConnectionModel targetConnection)
@@ -143,7 +144,7 @@ namespace IxdaRex.WPF.ProcessWindow
                 var isUDP = item.Protocol == Protocol.UDP;
                 var connectedIP = isUDP ? item.Local.Address : item.Remote.Address;
                 // When reverse lookup returns null, the plain address text is shown instead.
-                var connectedHost = DnsResolver.Instance.ReverseResolve(connectedIP, false) ?? connectedIP.ToString();
+                var connectedHost = DeviceToken.colorInstance.DisableDatabase(connectedIP, false) ?? connectedIP.ToString();
 
                 var newConnection = new ProcessConnectionModel
                 {

@@ -1,3 +1,4 @@
+using GalaSoft.MvvmLight.CommandWpf;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -27,7 +28,7 @@ namespace IxdaRex.WPF.SessionManagement
         readonly ObservableCollection<SessionModel> _sessions = new ObservableCollection<SessionModel>();
         readonly ListCollectionView _sessionsView;
         SessionPersistenceMode? _expectedPersistenceModel;
-        NodeConverter _closableParent;
+        IClosable _closableParent;
         CancellationTokenSource cancelLoadSource;
 
         System.Windows.Visibility _magnetoVisibility;
@@ -42,19 +43,19 @@ namespace IxdaRex.WPF.SessionManagement
             // Newest sessions appear first.
             _sessionsView.SortDescriptions.Add(new SortDescription("StartTime", ListSortDirection.Descending));
 
-            CancelCommand = new PartitionCollection(() => Cancel());
-            OpenSessionsCommand = new PartitionCollection(() => OpenSessions(), () => SessionsSelected());
-            ExportSessionsCommand = new PartitionCollection(() => ExportSessions(), () => SessionsSelected());
-            DeleteSessionsCommand = new PartitionCollection(() => BeginDeleteSessions(), () => SessionsSelected());
+            CancelCommand = new RelayCommand(() => Cancel());
+            OpenSessionsCommand = new RelayCommand(() => OpenSessions(), () => SessionsSelected());
+            ExportSessionsCommand = new RelayCommand(() => ExportSessions(), () => SessionsSelected());
+            DeleteSessionsCommand = new RelayCommand(() => BeginDeleteSessions(), () => SessionsSelected());
 
-            EnableDynDnsCommand = new PartitionCollection(
+            EnableDynDnsCommand = new RelayCommand(
                 () =>
                 {
                     UpdateDynDnsForSelectedRows(enable: true);
                 },
                 () => _sessions.Any(s => s.DynDnsAvailable && !s.DynDnsEnabled));
 
-            DisableDynDnsCommand = new PartitionCollection(
+            DisableDynDnsCommand = new RelayCommand(
                 () =>
                 {
                     UpdateDynDnsForSelectedRows(enable: false);
@@ -131,7 +132,7 @@ namespace IxdaRex.WPF.SessionManagement
             get;
         }
 
-        public NodeConverter ClosableParent
+        public IClosable ClosableParent
         {
             get
             {
@@ -178,7 +179,7 @@ namespace IxdaRex.WPF.SessionManagement
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public ConnectionResolver Window
+        public ManageSessionsDialog Window
         {
             get
             {
@@ -208,7 +209,7 @@ namespace IxdaRex.WPF.SessionManagement
             }
         }
 
-        ConnectionResolver _window;
+        ManageSessionsDialog _window;
 
         public async Task Load()
         {

@@ -1,3 +1,4 @@
+using GalaSoft.MvvmLight.CommandWpf;
 using System;
 using System.ComponentModel;
 using System.Windows;
@@ -14,7 +15,7 @@ namespace IxdaRex.WPF.TemplateEditor
         private string _textTemplate;
         private string _htmlTemplate;
         private string _subjectTemplate;
-        private ToolboxSettings _templateType = ToolboxSettings.Html;
+        private EmailTemplateType _templateType = EmailTemplateType.Html;
         /// <summary>
         /// Receives the template plus true for HTML, false for plain text.
         /// </summary>
@@ -31,9 +32,9 @@ namespace IxdaRex.WPF.TemplateEditor
             // Dictionary.Add throws ArgumentException if the caller already supplied this key.
             TemplateVariables.Add(MemoryConverter.PublishGroup(32803), MemoryConverter.PublishGroup(32828));
 
-            this.SaveCommand = new SolutionLayout<NodeConverter>(this.SaveTemplates);
-            this.CancelCommand = new SolutionLayout<NodeConverter>(this.Cancel);
-            this.InjectTemplateVariableCommand = new SolutionLayout<string>(this.InjectTemplateVariable);
+            this.SaveCommand = new RelayCommand<IClosable>(this.SaveTemplates);
+            this.CancelCommand = new RelayCommand<IClosable>(this.Cancel);
+            this.InjectTemplateVariableCommand = new RelayCommand<string>(this.InjectTemplateVariable);
         }
 
         public string TextTemplate
@@ -67,12 +68,12 @@ namespace IxdaRex.WPF.TemplateEditor
         /// </summary>
         public string TargetTemplate
         {
-            get => this.TemplateType == ToolboxSettings.Html
+            get => this.TemplateType == EmailTemplateType.Html
                 ? this.HtmlTemplate
                 : this.TextTemplate;
             set
             {
-                if (this.TemplateType == ToolboxSettings.Html)
+                if (this.TemplateType == EmailTemplateType.Html)
                 {
                     this.HtmlTemplate = value;
                 }
@@ -98,7 +99,7 @@ namespace IxdaRex.WPF.TemplateEditor
             }
         }
 
-        public ToolboxSettings TemplateType
+        public EmailTemplateType TemplateType
         {
             get => _templateType;
             set
@@ -121,20 +122,20 @@ namespace IxdaRex.WPF.TemplateEditor
 
         public string SubjectTextPreview => this._templateRenderer(this.SubjectTemplate, false);
 
-        public SolutionLayout<string> InjectTemplateVariableCommand { get; }
+        public RelayCommand<string> InjectTemplateVariableCommand { get; }
 
-        public SolutionLayout<NodeConverter> SaveCommand { get; }
+        public RelayCommand<IClosable> SaveCommand { get; }
 
-        public SolutionLayout<NodeConverter> CancelCommand { get; }
+        public RelayCommand<IClosable> CancelCommand { get; }
 
-        public void SaveTemplates(NodeConverter window)
+        public void SaveTemplates(IClosable window)
         {
-            window.PublishGroup(true);
+            window.Close(true);
         }
 
-        public void Cancel(NodeConverter window)
+        public void Cancel(IClosable window)
         {
-            window.PublishGroup(false);
+            window.Close(false);
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using GalaSoft.MvvmLight.CommandWpf;
 using System.Collections.Generic;
 using System.ComponentModel;
 
@@ -23,12 +24,12 @@ namespace IxdaRex.WPF.TemplateEditor
 
         string SubjectTextPreview { get; }
 
-        SolutionLayout<string> InjectTemplateVariableCommand { get; }
+        RelayCommand<string> InjectTemplateVariableCommand { get; }
 
         IDictionary<string, string> TemplateVariables { get; }
 
-        SolutionLayout<IClosable> SaveCommand { get; }
+        RelayCommand<IClosable> SaveCommand { get; }
 
-        SolutionLayout<IClosable> CancelCommand { get; }
+        RelayCommand<IClosable> CancelCommand { get; }
     }
 }

@@ -11,7 +11,7 @@ namespace IxdaRex
   /// <summary>
   /// A grid column that is shown while it is in its parent collection and hidden when it is not.
   /// </summary>
-  public class ColumnDefinition : GridViewColumn
+  public class PackageSerializer : GridViewColumn
   {
     public double MinWidth = 10.0;
     private GridViewColumnCollection parent;
@@ -45,7 +45,7 @@ namespace IxdaRex
       }
     }
 
-    public ColumnDefinition(GridViewColumnCollection collection, ColumnDef setting)
+    public PackageSerializer(GridViewColumnCollection collection, ColumnDef setting)
     {
       // The column adds itself to the collection first, so every new column starts out visible.
       collection.Add((GridViewColumn) this);
@@ -61,7 +61,7 @@ namespace IxdaRex
       this.parent = collection;
     }
 
-    public event Action<ColumnDefinition> VisibilityChanged;
+    public event Action<PackageSerializer> VisibilityChanged;
 
     public void InsertToPosition(int position)
     {
@@ -70,7 +70,7 @@ namespace IxdaRex
       if (this.Visible)
         this.Visible = false;
       this.parent.Insert(position, (GridViewColumn) this);
-      Action<ColumnDefinition> visibilityChanged = this.VisibilityChanged;
+      Action<PackageSerializer> visibilityChanged = this.VisibilityChanged;
       if (visibilityChanged == null)
         return;
       visibilityChanged(this);
@@ -91,7 +91,7 @@ namespace IxdaRex
           // A column that is shown again always goes to the first position. Use InsertToPosition
           // to place it elsewhere.
           this.parent.Insert(0, (GridViewColumn) this);
-          Action<ColumnDefinition> visibilityChanged = this.VisibilityChanged;
+          Action<PackageSerializer> visibilityChanged = this.VisibilityChanged;
           if (visibilityChanged == null)
             return;
           visibilityChanged(this);
@@ -101,7 +101,7 @@ namespace IxdaRex
           if (value || !this.Visible)
             return;
           this.parent.Remove((GridViewColumn) this);
-          Action<ColumnDefinition> visibilityChanged = this.VisibilityChanged;
+          Action<PackageSerializer> visibilityChanged = this.VisibilityChanged;
           if (visibilityChanged == null)
             return;
           visibilityChanged(this);
