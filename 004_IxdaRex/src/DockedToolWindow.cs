@@ -18,10 +18,10 @@ namespace IxdaRex
         {
         }
 
-        public override void Close()
+        public override bool Close()
         {
             OnClosing();
-            base.Close();
+            return base.Close();
         }
     }
 }

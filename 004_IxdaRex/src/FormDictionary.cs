@@ -51,9 +51,9 @@ namespace IxdaRex
 			{
 				if (NetworkResolverSymbolDictionary.PublishGroup(this) == null)
 				{
-					return AspectToken.EdgeToDomainTarget;
+					return AspectToken.nextAddress;
 				}
-				return AspectToken.EdgeToDomainSummary;
+				return AspectToken.rootNode;
 			}
 		}
 
@@ -131,13 +131,13 @@ namespace IxdaRex
 		{
 			// The index is taken from the active trace window's list, then the active summary
 			// window's. If neither is active it is 0.
-			int selectedIndex = MainWindow.Instance.oi.FirstOrDefault(window => window.IsActive)?.wg.hl.SelectedIndex ?? (-1);
+			int selectedIndex = MainWindow.Instance.traceWindows.FirstOrDefault(window => window.IsActive)?.controlPanel.FilterComboBox.SelectedIndex ?? (-1);
 			if (selectedIndex == -1)
 			{
-				SummaryWindow summaryWindow = MainWindow.Instance.oj.FirstOrDefault(window => window.IsActive);
-				selectedIndex = (summaryWindow == null) ? 0 : summaryWindow.un.hl.SelectedIndex;
+				SummaryWindow summaryWindow = MainWindow.Instance.summaryWindows.FirstOrDefault(window => window.IsActive);
+				selectedIndex = (summaryWindow == null) ? 0 : summaryWindow.controlPanel.FilterComboBox.SelectedIndex;
 			}
-			ControlPanelControl.hl.SelectedIndex = selectedIndex;
+			ControlPanelControl.FilterComboBox.SelectedIndex = selectedIndex;
 		}
 
 		public void SearchBookmark()
@@ -157,7 +157,7 @@ namespace IxdaRex
 			}
 			try
 			{
-				ControlPanelControl.hi.Visibility = MainWindow.Instance.IsMagnetoEnabled ? Visibility.Visible : Visibility.Collapsed;
+				ControlPanelControl.TestHostPanel.Visibility = MainWindow.Instance.IsMagnetoEnabled ? Visibility.Visible : Visibility.Collapsed;
 				ControlPanelControl.UnregisterPlugin();
 			}
 			catch (Exception exception)
@@ -168,7 +168,7 @@ namespace IxdaRex
 
 		public ClientSentinelInfo ResolveBitmap()
 		{
-			ComboBoxSentinelItem comboBoxSentinelItem = ControlPanelControl.hj.SelectedItem as ComboBoxSentinelItem;
+			ComboBoxSentinelItem comboBoxSentinelItem = ControlPanelControl.TestHostComboBox.SelectedItem as ComboBoxSentinelItem;
 			if (comboBoxSentinelItem == null)
 			{
 				return null;
@@ -190,7 +190,7 @@ namespace IxdaRex
 			{
 				return;
 			}
-			ControlPanelControl.hj.SelectedItem = ControlPanelControl.hj.Items[0];
+			ControlPanelControl.TestHostComboBox.SelectedItem = ControlPanelControl.TestHostComboBox.Items[0];
 			MainWindow.Instance.ClearIcon();
 		}
 
@@ -331,14 +331,14 @@ namespace IxdaRex
 			// Rows are left out when PublishGroup matches them, when they have no graph row, or
 			// when their host is empty. UncheckPane applies the same filter to the selected rows
 			// only.
-			return from row in TraceGrid.yj.Items.OfType<HopRow>()
+			return from row in TraceGrid.list.Items.OfType<HopRow>()
 				where AddinManagerSymbolDictionary.PublishGroup(row) == null && row.TraceGraphRow != null && !row.TraceGraphRow.Host.IsEmpty()
 				select (DirectoryStack)row.TraceGraphRow;
 		}
 
 		protected virtual IEnumerable<DirectoryStack> UncheckPane()
 		{
-			return from row in TraceGrid.yj.SelectedItems.OfType<HopRow>()
+			return from row in TraceGrid.list.SelectedItems.OfType<HopRow>()
 				where AddinManagerSymbolDictionary.PublishGroup(row) == null && row.TraceGraphRow != null && !row.TraceGraphRow.Host.IsEmpty()
 				select (DirectoryStack)row.TraceGraphRow;
 		}

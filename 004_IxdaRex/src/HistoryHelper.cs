@@ -108,7 +108,7 @@ namespace IxdaRex
       else
         obj = (object) hopRow.IP;
       Clipboard.SetDataObject(obj);
-      MainWindow.Instance.professionalPricing(Tr.PalList.ResourceID, string.Empty, null, true, null, -1);
+      MainWindow.Instance.DisposeBuilder(Tr.PalList.ResourceID, string.Empty, null, true, null, -1);
     }
 
     private void CopyHostname(object sender, RoutedEventArgs e)
@@ -120,7 +120,7 @@ namespace IxdaRex
       else
         obj = (object) hopRow.Name;
       Clipboard.SetDataObject(obj);
-      MainWindow.Instance.professionalPricing(Tr.PalList.UserId, string.Empty, null, true, null, -1);
+      MainWindow.Instance.DisposeBuilder(Tr.PalList.UserId, string.Empty, null, true, null, -1);
     }
   }
 }

@@ -835,7 +835,7 @@ namespace IxdaRex
 			}
 
 
-			if (IxdaRex.WPF.MainWindow.Instance._sentinelNames.Count == 2) { return; }
+			if (IxdaRex.WPF.MainWindow.Instance.comboBoxItems.Count == 2) { return; }
 
 			// Only a single selected row drives the summary window's sentinel selection.
 			if (list.SelectedItems.Count >= 2 ||list.SelectedItems.Count == 0)
@@ -845,7 +845,7 @@ namespace IxdaRex
 
 			string sentinel = (list.SelectedItem as HopRow)?.Collector?.SentinelID;
 
-			var sentinelItem = IxdaRex.WPF.MainWindow.Instance._sentinelNames.FirstOrDefault(psn => psn.SentinelInfo?.UniqueID == sentinel);
+			var sentinelItem = IxdaRex.WPF.MainWindow.Instance.comboBoxItems.FirstOrDefault(psn => psn.SentinelInfo?.UniqueID == sentinel);
 			if (sentinelItem == null)
 			{
 				return;
@@ -853,9 +853,9 @@ namespace IxdaRex
 
 			var summaryWindow = IxdaRex.WPF.MainWindow.Instance.GetSummaryWindow();
 
-			var selIndex = summaryWindow?.sentinelPanel.sentinelComboBox.Items.IndexOf(sentinelItem) ?? default(int?);
+			var selIndex = summaryWindow?.controlPanel.TestHostComboBox.Items.IndexOf(sentinelItem) ?? default(int?);
 			if (selIndex.HasValue)
-				IxdaRex.WPF.MainWindow.Instance.GetSummaryWindow().sentinelPanel.sentinelComboBox.SelectedItem = IxdaRex.WPF.MainWindow.Instance.GetSummaryWindow().sentinelPanel.sentinelComboBox.Items[selIndex.Value];
+				IxdaRex.WPF.MainWindow.Instance.GetSummaryWindow().controlPanel.TestHostComboBox.SelectedItem = IxdaRex.WPF.MainWindow.Instance.GetSummaryWindow().controlPanel.TestHostComboBox.Items[selIndex.Value];
 		}
 
         private void Header_Click(object sender, RoutedEventArgs e)

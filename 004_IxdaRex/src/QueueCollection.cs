@@ -404,7 +404,7 @@ namespace IxdaRex
                     var workspaceContent = ComponentList.PublishGroup(global::Utils.MenuItemCollectionSymbolDictionary.PublishGroup(workspacePath));
                     // This is the only await in the method, so every earlier step runs
                     // synchronously before the returned task first yields.
-                    await MainWindow.Instance.NavigateBitmap(workspace.CurrentWorkspace, workspace.SaveDataWithWorkspace.GetValueOrDefault());
+                    await MainWindow.Instance.ImportWorkspaceAsync(workspace.CurrentWorkspace, workspace.SaveDataWithWorkspace.GetValueOrDefault());
 
                     result.AddMigrationNote(MigrationOption.Workspace, MigrationNoteType.Info, string.Concat("Workspace '", workspace.CurrentWorkspace, "' was migrated loaded successfully."));
 

@@ -1045,7 +1045,7 @@ namespace IxdaRex
             if (dialog.ShowDialog() == true)
             {
                 var comment = new OutlineDictionary(dialog.colorInstance.ToUniversalTime(), dialog.mz.Text);
-                UpdateComment(comment, CommentAction.Add);
+                UpdateComment(comment, CommentAction.Create);
             }
         }
 
@@ -1101,7 +1101,7 @@ namespace IxdaRex
 
         private void miShowTraceWindow_Click(object sender, RoutedEventArgs e)
         {
-            IxdaRex.WPF.MainWindow.Instance.AddImage(this.GraphVM.Collector, true);
+            IxdaRex.WPF.MainWindow.Instance.OpenTraceWindow(this.GraphVM.Collector, true);
         }
 
         protected override void OnRender(DrawingContext drawingContext)
@@ -1129,7 +1129,7 @@ namespace IxdaRex
                     // "Anonymous" is shown when the collector has no sentinel or no known sentinel
                     // matches its ID.
                     MagnetoIndicator.Text = MagnetoIndicator.Text = GraphVM.Collector.SentinelID != null
-                        ? IxdaRex.WPF.MainWindow.Instance.oc.FirstOrDefault(IsCollectorSentinel)?.Name ?? "Anonymous"
+                        ? IxdaRex.WPF.MainWindow.Instance.Sentinels.FirstOrDefault(IsCollectorSentinel)?.Name ?? "Anonymous"
                         : "Anonymous";
                     var old = MagnetoIndicator.Text;
                     // The configuration name is appended to the sentinel name. A null name counts

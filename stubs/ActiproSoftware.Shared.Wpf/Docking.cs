@@ -22,6 +22,7 @@ namespace ActiproSoftware.Windows.Controls.Docking
 
         public event EventHandler<DockingWindowEventArgs> WindowRegistered;
         public event EventHandler<DockingWindowEventArgs> WindowActivated;
+        public event EventHandler<DockingWindowEventArgs> WindowDeactivated;
         public event EventHandler<DockingWindowEventArgs> WindowAutoHidePopupOpened;
         public event EventHandler<DockingWindowsEventArgs> WindowsClosing;
 
@@ -45,8 +46,28 @@ namespace ActiproSoftware.Windows.Controls.Docking
 
         internal void Activated(DockingWindow window)
         {
+            if (ActiveWindow == window)
+                return;
+            // A document shows as a tab of the site's document host once it is first activated.
+            if (window is DocumentWindow && window.Parent == null)
+                FindHost(Content as DependencyObject)?.Items.Add(window);
+            if (ActiveWindow != null)
+                WindowDeactivated?.Invoke(this, new DockingWindowEventArgs(ActiveWindow));
             ActiveWindow = window;
             WindowActivated?.Invoke(this, new DockingWindowEventArgs(window));
+        }
+
+        private static TabbedMdiHost FindHost(DependencyObject element)
+        {
+            if (element == null || element is TabbedMdiHost)
+                return element as TabbedMdiHost;
+            foreach (var child in LogicalTreeHelper.GetChildren(element).OfType<DependencyObject>())
+            {
+                var host = FindHost(child);
+                if (host != null)
+                    return host;
+            }
+            return null;
         }
 
         internal void AutoHidden(DockingWindow window)
@@ -93,6 +114,23 @@ namespace ActiproSoftware.Windows.Controls.Docking
 
         public bool IsOpen { get; private set; } = true;
 
+        /// <summary>
+        /// Whether the window is its dock site's active window.
+        /// </summary>
+        public bool IsActive => DockSite != null && DockSite.ActiveWindow == this;
+
+        /// <summary>
+        /// Whether the user may close the window; null leaves it to the dock site.
+        /// </summary>
+        public bool? CanClose { get; set; } = true;
+
+        /// <summary>
+        /// The window's name in a saved layout.
+        /// </summary>
+        public string SerializationId { get; set; }
+
+        public Guid UniqueId { get; } = Guid.NewGuid();
+
         public DockingWindowState State { get; protected set; }
 
         public void Activate()
@@ -101,12 +139,16 @@ namespace ActiproSoftware.Windows.Controls.Docking
             DockSite?.Activated(this);
         }
 
-        public virtual void Close()
+        /// <summary>
+        /// Closes the window; false when a listener of the dock site keeps it open.
+        /// </summary>
+        public virtual bool Close()
         {
             if (DockSite != null && !DockSite.Closing(this))
-                return;
+                return false;
             IsOpen = false;
             (Parent as ItemsControl)?.Items.Remove(this);
+            return true;
         }
     }
 
@@ -178,6 +220,10 @@ namespace ActiproSoftware.Windows.Controls.Docking
     /// </summary>
     public class TabbedMdiHost : TabControl
     {
+        /// <summary>
+        /// Whether the tab strips offer a button for a new tab; nothing shows it here.
+        /// </summary>
+        public bool ContainersHaveNewTabButtons { get; set; }
     }
 
     public class DockingWindowEventArgs : EventArgs

@@ -126,14 +126,14 @@ namespace IxdaRex.WPF
             // left empty.
             if (!BaseTraceWindows.Any())
             {
-                var tw = ToggleDisk(true, true, false, false);
+                var tw = SwitchTabToTrace(true, true, false, false);
             }
             // New-tab buttons follow DeleteRegistry(false), the same check that stops session
             // loading at the target limit.
             pu.ContainersHaveNewTabButtons = DeleteRegistry(false);
         }
 
-        private void TestDisk()
+        public void ShowSessionBrowser()
         {
             var vm = new SessionManagementViewModel(PingServer);
             var sessionWindow = new ManageSessionsDialog(vm) { Owner = this };
@@ -186,7 +186,7 @@ namespace IxdaRex.WPF
 
             internal bool PublishGroup(TraceWindow colorInstance) { return colorInstance.IsActive; }
             internal bool QuoteDrive(SummaryWindow colorInstance) { return colorInstance.IsActive; }
-            internal bool NavigateControl(SummaryWindow colorInstance) { return colorInstance.tw.HasItems; }
+            internal bool NavigateControl(SummaryWindow colorInstance) { return colorInstance.summaryModel.HasItems; }
             internal bool AllocateFile(TraceWindow colorInstance) { return colorInstance.IsActive; }
             internal bool FindXmlFile(TraceWindow colorInstance) { return colorInstance.vm.HasCollector; }
             internal bool DisableDatabase(SummaryWindow colorInstance) { return colorInstance.IsAllTargets; }
@@ -254,11 +254,11 @@ namespace IxdaRex.WPF
                 if (window.AllTargetsSummaryWindow != null)
                 {
                     window.AllTargetsSummaryWindow.Activate();
-                    window.AllTargetsSummaryWindow.up.yj.UnselectAll();
+                    window.AllTargetsSummaryWindow.traceGrid.list.UnselectAll();
                 }
                 else
                     window.DeployProject();
-                foreach (object item in window.AllTargetsSummaryWindow.up.yj.Items)
+                foreach (object item in window.AllTargetsSummaryWindow.traceGrid.list.Items)
                 {
                     PageCollection match = new PageCollection();
                     match.colorInstance = item;
@@ -267,7 +267,7 @@ namespace IxdaRex.WPF
                     {
                         if (colorInstance.Any(match.PublishGroup))
                         {
-                            window.AllTargetsSummaryWindow.up.yj.SelectedItems.Add(match.colorInstance);
+                            window.AllTargetsSummaryWindow.traceGrid.list.SelectedItems.Add(match.colorInstance);
                         }
                     }
                 }
@@ -349,7 +349,7 @@ namespace IxdaRex.WPF
                 // shown through the summary selection instead.
                 if (parent.scope.colorInstance)
                 {
-                    parent.scope.owner.window.AddImage(colorInstance, true);
+                    parent.scope.owner.window.OpenTraceWindow(colorInstance, true);
                 }
             }
         }
@@ -529,22 +529,22 @@ namespace IxdaRex.WPF
             public Func<TraceWindow, bool> matchesCollector;
             internal void PublishGroup()
             {
-                if (colorInstance.Action == CollectorAction.CollectorAdded)
+                if (colorInstance.Action == CollectorAction.Initialized)
                 {
                     // The collector may already be gone by the time this runs. A null lookup then
                     // adds no window.
                     ICollector col = owner.PingServer.GetCollectorByID(colorInstance.CollectorID);
                     if (col != null)
                     {
-                        owner.AddImage(col, true);
+                        owner.OpenTraceWindow(col, true);
                     }
                     return;
                 }
-                if (colorInstance.Action == CollectorAction.CollectorRemoved)
+                if (colorInstance.Action == CollectorAction.Closed)
                 {
                     // Removal closes only the first trace window whose CollectorID matches.
                     // Actions other than add and remove are ignored.
-                    TraceWindow tw = owner.oi.FirstOrDefault(matchesCollector ?? (matchesCollector = new Func<TraceWindow, bool>(QuoteDrive)));
+                    TraceWindow tw = owner.traceWindows.FirstOrDefault(matchesCollector ?? (matchesCollector = new Func<TraceWindow, bool>(QuoteDrive)));
                     if (tw != null)
                     {
                         tw.Close();

@@ -31,15 +31,15 @@ namespace IxdaRex.WPF {
 					if(sumWindow.Equals(AllTargetsSummaryWindow)) {
 						sumWindow=CreateSummaryWindow(type);
 						if(wwWindow!=null) {
-							sumWindow.toolbar.targetComboBox.SelectedItem=wwWindow.toolbar.targetComboBox.SelectedItem;
+							sumWindow.controlPanel.TestHostComboBox.SelectedItem=wwWindow.controlPanel.TestHostComboBox.SelectedItem;
 						} else {
-							sumWindow.toolbar.targetComboBox.SelectedItem=AllTargetsSummaryWindow.toolbar.targetComboBox.SelectedItem;
+							sumWindow.controlPanel.TestHostComboBox.SelectedItem=AllTargetsSummaryWindow.controlPanel.TestHostComboBox.SelectedItem;
 						}
 					}
 				} else {
 					if(wwWindow!=null) {
 						sumWindow=CreateSummaryWindow(type);
-						sumWindow.toolbar.targetComboBox.SelectedItem=wwWindow.toolbar.targetComboBox.SelectedItem;
+						sumWindow.controlPanel.TestHostComboBox.SelectedItem=wwWindow.controlPanel.TestHostComboBox.SelectedItem;
 					} else {
 						sumWindow=CreateSummaryWindow(type);
 					}
@@ -49,10 +49,10 @@ namespace IxdaRex.WPF {
 				var baseTargetHost=sumWindow.ConfigID;
 				long iD=0;
 				if(IsMagnetoEnabled) {
-					var item=sumWindow.toolbar.targetComboBox.SelectedItem as ComboBoxSentinelItem;
+					var item=sumWindow.controlPanel.TestHostComboBox.SelectedItem as ComboBoxSentinelItem;
 					// Selects the item again by index. When the selection is not a
 					// ComboBoxSentinelItem, iD stays 0.
-					sumWindow.toolbar.targetComboBox.SelectedIndex=sumWindow.toolbar.targetComboBox.Items.IndexOf(item);
+					sumWindow.controlPanel.TestHostComboBox.SelectedIndex=sumWindow.controlPanel.TestHostComboBox.Items.IndexOf(item);
 					iD=(item?.SentinelInfo?.ID).GetValueOrDefault();
 				}
 
@@ -114,7 +114,7 @@ namespace IxdaRex.WPF {
 			}
 		}
 		
-		async Task ImportWorkspaceAsync(string fileName, bool option) {
+		internal async Task ImportWorkspaceAsync(string fileName, bool option) {
 			// The running squad is remembered before it is closed, so it can be reopened if the
 			// import hits an edit lock. An empty string stands for no running squad.
 			var id=await PingServer.GetRunningSquadAsync();

@@ -37,7 +37,7 @@ namespace IxdaRex.WPF
                             // Export needs at least one document window and a running squad.
                             // Without both, a message is shown and the task ends before any file
                             // dialog opens.
-                            if (!context.pt.DocumentWindows.Any() || (squad = context.PingServer.GetRunningSquad()) == null)
+                            if (!context.mainDockingManager.DocumentWindows.Any() || (squad = context.PingServer.GetRunningSquad()) == null)
                             {
                                 MessageBox.Show(MemoryConverter.PublishGroup(49504));
                                 colorInstance = -2;
@@ -153,15 +153,15 @@ namespace IxdaRex.WPF
 
                 // This branch is taken when no trace windows remain. A null PingServer gives a
                 // null flag, which skips the blank-window branch and falls to the next check.
-                if (!context.oi.Any())
+                if (!context.traceWindows.Any())
                 {
                     bool? flag = context.PingServer?.HasAnyCollectors();
                     // Only an explicit "no collectors" answer opens a fresh empty trace window.
                     if (flag == false)
                     {
-                        TraceWindow traceWindow = context.ToggleDisk(false, false, false, false);
+                        TraceWindow traceWindow = context.SwitchTabToTrace(false, false, false, false);
                     }
-                    else if (!context.oj.Any())
+                    else if (!context.summaryWindows.Any())
                     {
                         string[] runningCollectorsIDs = context.PingServer?.GetRunningCollectorsIDs() ?? new string[0];
                         int num = 0;
@@ -175,15 +175,15 @@ namespace IxdaRex.WPF
                             // Collectors that already have a window are skipped, so each running
                             // collector gets at most one window. Ids with no collector on the
                             // server are ignored.
-                            if (collector != null && !context.oi.Any(match.PublishGroup))
+                            if (collector != null && !context.traceWindows.Any(match.PublishGroup))
                             {
-                                TraceWindow traceWindow2 = context.AddImage(collector, true);
+                                TraceWindow traceWindow2 = context.OpenTraceWindow(collector, true);
                             }
                             num++;
                         }
                     }
                 }
-                else if (Task.Run<int>(QuoteDrive).GetAwaiter().GetResult() > context.oi.Count &&
+                else if (Task.Run<int>(QuoteDrive).GetAwaiter().GetResult() > context.traceWindows.Count &&
                   context.LicenseService.GetCurrent().EffectiveMode == Seldevel.Licensing.LicenseStatusMode.Trial)
                 {
                     string[] runningCollectorsIDs2 = context.PingServer?.GetRunningCollectorsIDs();
@@ -193,9 +193,9 @@ namespace IxdaRex.WPF
                         {
                             collectorId = runningCollectorsIDs2[i]
                         };
-                        if (!context.oi.Any(match.PublishGroup))
+                        if (!context.traceWindows.Any(match.PublishGroup))
                         {
-                            TraceWindow traceWindow3 = context.AddImage(context.PingServer.GetCollectorByID(match.collectorId), true);
+                            TraceWindow traceWindow3 = context.OpenTraceWindow(context.PingServer.GetCollectorByID(match.collectorId), true);
                         }
                     }
                 }
@@ -207,7 +207,7 @@ namespace IxdaRex.WPF
                 if (context.ServiceIsConnected && context.License.EffectiveMode == Seldevel.Licensing.LicenseStatusMode.Trial)
                 {
                     string[] runningIds = context.PingServer?.GetRunningCollectorsIDs();
-                    string[] openIds = context.oi.Select(MainWindow.ag.colorInstance.ClearMenuItem).ToArray();
+                    string[] openIds = context.traceWindows.Select(MainWindow.CachedLambdas.colorInstance.ClearMenuItem).ToArray();
                     IEnumerable<string> source = runningIds?.Except(openIds);
                     if (source.Any())
                     {
@@ -217,12 +217,12 @@ namespace IxdaRex.WPF
                         };
                         if (stale.collectorIds.Any())
                         {
-                            // ToArray takes a snapshot, so removing from oi does not change the
+                            // ToArray takes a snapshot, so removing from traceWindows does not change the
                             // sequence being enumerated.
-                            foreach (TraceWindow traceWindow4 in context.oi.Where(stale.PublishGroup).ToArray())
+                            foreach (TraceWindow traceWindow4 in context.traceWindows.Where(stale.PublishGroup).ToArray())
                             {
                                 traceWindow4.Close();
-                                context.oi.Remove(traceWindow4);
+                                context.traceWindows.Remove(traceWindow4);
                             }
                         }
 
@@ -231,7 +231,7 @@ namespace IxdaRex.WPF
                             Seldevel.Controller.ICollector collector2 = context.PingServer?.GetCollectorByID(item2);
                             if (collector2 != null)
                             {
-                                TraceWindow traceWindow5 = context.AddImage(collector2, true);
+                                TraceWindow traceWindow5 = context.OpenTraceWindow(collector2, true);
                             }
                         }
                     }
@@ -259,7 +259,7 @@ namespace IxdaRex.WPF
             internal bool PublishGroup(TraceWindow window)
             {
                 // Unlike DialogSet, this compares through vm.Collector rather than vm.CollectorID,
-                // so vm.Collector must be set for every window in oi.
+                // so vm.Collector must be set for every window in traceWindows.
                 return window.vm.Collector.CollectorID == collectorId;
             }
         }
@@ -279,7 +279,7 @@ namespace IxdaRex.WPF
             internal void PublishGroup(object source, EventArgs e)
             {
                 // Acts only when the trace window is the active docking window.
-                if (mainWindow.pt.ActiveWindow == traceWindow)
+                if (mainWindow.mainDockingManager.ActiveWindow == traceWindow)
                 {
                     mainWindow.DisconnectDatabase();
                 }
@@ -508,7 +508,7 @@ namespace IxdaRex.WPF
                 string uniqueID = info.UniqueID;
                 // A null SentinelInfo at this index yields a null id, which matches only an info
                 // whose UniqueID is null.
-                Seldevel.Controller.ClientSentinelInfo sentinelInfo = context.od[index].SentinelInfo;
+                Seldevel.Controller.ClientSentinelInfo sentinelInfo = context.comboBoxItems[index].SentinelInfo;
                 string result;
                 if (sentinelInfo == null)
                 {
@@ -537,7 +537,7 @@ namespace IxdaRex.WPF
             {
                 // Compares against oc at the current index, which the removal loop moves on each
                 // pass.
-                return info.UniqueID == mainWindow.oc[index].UniqueID;
+                return info.UniqueID == mainWindow.Sentinels[index].UniqueID;
             }
         }
         private struct MenuItemHelper : IAsyncStateMachine
@@ -573,12 +573,12 @@ namespace IxdaRex.WPF
 
                             if (instructionStream != 0)
                             {
-                                settings = MainWindow._settings.GetMagHubClientSettings();
+                                settings = MainWindow.Settings.GetMagHubClientSettings();
 
                                 // oc is seeded from saved settings only while it is empty. Each
                                 // entry is cloned before the saved original is set offline, so the
                                 // clone keeps the saved IsOnline value.
-                                if (context.oc.Count == 0)
+                                if (context.Sentinels.Count == 0)
                                 {
                                     List<Seldevel.Controller.ClientSentinelInfo> sentinelInfos = settings.SentinelInfos;
                                     if (sentinelInfos != null)
@@ -592,7 +592,7 @@ namespace IxdaRex.WPF
                                             {
                                                 Seldevel.Controller.ClientSentinelInfo sentinelInfo2 = current.Clone();
                                                 current.IsOnline = false;
-                                                context.oc.Add(sentinelInfo2);
+                                                context.Sentinels.Add(sentinelInfo2);
                                             }
                                         }
                                         context.TestStore();
@@ -624,7 +624,7 @@ namespace IxdaRex.WPF
                                     // and then persisted.
                                     settings.SentinelInfos.Clear();
                                     settings.SentinelInfos.AddRange(array);
-                                    Seldevel.Settings.MagHubClientSettings magHubClientSettings3 = MainWindow._settings.SaveMagHubClientSettings(settings);
+                                    Seldevel.Settings.MagHubClientSettings magHubClientSettings3 = MainWindow.Settings.SaveMagHubClientSettings(settings);
                                 }
 
                                 foreach (Seldevel.Controller.ClientSentinelInfo info in array)
@@ -636,11 +636,11 @@ namespace IxdaRex.WPF
                                     // Existing entries are updated in place by UniqueID, keeping
                                     // their identity in oc. Unknown ones are added as clones, so
                                     // oc never shares objects with the server result.
-                                    Seldevel.Controller.ClientSentinelInfo element = context.oc.FirstOrDefault(match.PublishGroup);
+                                    Seldevel.Controller.ClientSentinelInfo element = context.Sentinels.FirstOrDefault(match.PublishGroup);
                                     if (element == null)
                                     {
                                         element = match.sentinelInfo.Clone();
-                                        context.oc.Add(element);
+                                        context.Sentinels.Add(element);
                                     }
                                     element.IsOnline = match.sentinelInfo.IsOnline;
                                     element.Name = match.sentinelInfo.Name;
@@ -649,7 +649,7 @@ namespace IxdaRex.WPF
                                 ControlManager existing = new ControlManager
                                 {
                                     mainWindow = context,
-                                    index = context.oc.Count - 1
+                                    index = context.Sentinels.Count - 1
                                 };
                                 // Walking from the last index down to 0 means RemoveAt never
                                 // shifts an entry that has not been checked yet. For example, with
@@ -658,7 +658,7 @@ namespace IxdaRex.WPF
                                 {
                                     if (!array.Any(existing.PublishGroup))
                                     {
-                                        context.oc.RemoveAt(existing.index);
+                                        context.Sentinels.RemoveAt(existing.index);
                                     }
                                     existing.index--;
                                 }

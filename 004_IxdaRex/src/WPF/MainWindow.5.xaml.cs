@@ -51,7 +51,7 @@ namespace IxdaRex.WPF
 			// predicate is used instead.
 			if (activeTrace == null || !activeTrace.vm.HasCollector)
 			{
-				activeTrace = oi.LastOrDefault(ag.colorInstance.EnableVector);
+				activeTrace = traceWindows.LastOrDefault(CachedLambdas.colorInstance.EnableVector);
 
 				if (activeTrace == null) { return; }
 
@@ -93,9 +93,9 @@ namespace IxdaRex.WPF
 				UIElement builderReference;
 				if (popupTarget == null)
 				{
-					builderReference = FindXmlFile()?.wg.gv;
+					builderReference = AllocateFile()?.controlPanel.TransDest;
 					// Used only when the first lookup yields null.
-					builderReference = builderReference ?? NavigateControl().un.gv;
+					builderReference = builderReference ?? GetSummaryWindow().controlPanel.TransDest;
 				}
 				else
 				{

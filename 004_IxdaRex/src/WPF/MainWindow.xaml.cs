@@ -178,7 +178,7 @@ namespace IxdaRex.WPF
 			{
 				string loadPPWSFile = ServerInvoker.AppArguments.LoadPPWSFile;
 				ServerInvoker.AppArguments.LoadPPWSFile = null;
-				XmlFileOptionsSymbolDictionary.QuoteDrive(this.NavigateBitmap(loadPPWSFile, true), new Action<Exception>(ExceptionHandler.FindAssistant));
+				XmlFileOptionsSymbolDictionary.QuoteDrive(this.ImportWorkspaceAsync(loadPPWSFile, true), new Action<Exception>(ExceptionHandler.FindAssistant));
 			}
 		}
 
@@ -192,10 +192,10 @@ namespace IxdaRex.WPF
 				foreach (string target in traceTargets)
 				{
 					// A target is skipped when no trace window can be created for it.
-					TraceWindow traceWindow = this.ToggleDisk(true, false, false, false);
+					TraceWindow traceWindow = this.SwitchTabToTrace(true, false, false, false);
 					if (traceWindow != null)
 					{
-						traceWindow.PrintRegistry(target);
+						traceWindow.StartNewTrace(target);
 					}
 				}
 			}
@@ -625,7 +625,7 @@ namespace IxdaRex.WPF
 
 		private void QuoteVector()
 		{
-			foreach (TraceWindow traceWindow in this.oi)
+			foreach (TraceWindow traceWindow in this.traceWindows)
 			{
 				traceWindow.queryHandle = true;
 				// In Free mode every trace window is refreshed; otherwise only the active one is.
@@ -665,11 +665,11 @@ namespace IxdaRex.WPF
 
 		private void dockSite_WindowActivated(object sender, DockingWindowEventArgs args)
 		{
-			bool flag = this.pt.ActiveWindow as WindowList != null;
+			bool flag = this.mainDockingManager.ActiveWindow as WindowList != null;
 			if (flag)
 			{
 				this.DisconnectDatabase();
-				WindowList windowList = this.pt.ActiveWindow as WindowList;
+				WindowList windowList = this.mainDockingManager.ActiveWindow as WindowList;
 				if (windowList != null)
 				{
 					windowList.QuoteDrive();
@@ -679,7 +679,7 @@ namespace IxdaRex.WPF
 
 		private void DisconnectDatabase()
 		{
-			bool flag = this.pt.ActiveWindow is TraceWindow;
+			bool flag = this.mainDockingManager.ActiveWindow is TraceWindow;
 			if (flag)
 			{
 				// The title prefix comes from _activeTraceWindow, not from the docking site's
@@ -694,10 +694,10 @@ namespace IxdaRex.WPF
 
 		private void dockSite_WindowDeactivated(object sender, DockingWindowEventArgs args)
 		{
-			bool flag = this.pt.ActiveWindow as WindowList != null;
+			bool flag = this.mainDockingManager.ActiveWindow as WindowList != null;
 			if (flag)
 			{
-				WindowList windowList = this.pt.ActiveWindow as WindowList;
+				WindowList windowList = this.mainDockingManager.ActiveWindow as WindowList;
 				if (windowList != null)
 				{
 					windowList.NavigateControl();
@@ -733,10 +733,10 @@ namespace IxdaRex.WPF
 		{
 			// If no new window can be created, a trace window that is not running is reused and
 			// cleared with UnregisterPane(true).
-			TraceWindow traceWindow = this.ToggleDisk(true, true, false, false);
+			TraceWindow traceWindow = this.SwitchTabToTrace(true, true, false, false);
 			if (traceWindow == null)
 			{
-				foreach (TraceWindow traceWindow2 in this.oi)
+				foreach (TraceWindow traceWindow2 in this.traceWindows)
 				{
 					bool flag = !traceWindow2.vm.IsRunning;
 					if (flag)
@@ -769,7 +769,7 @@ namespace IxdaRex.WPF
 
 		private void SaveTargetListFile_Click(object sender, RoutedEventArgs e)
 		{
-			SummaryWindow summaryWindow = this.NavigateControl();
+			SummaryWindow summaryWindow = this.GetSummaryWindow();
 			bool flag = summaryWindow == null;
 			if (flag)
 			{
@@ -777,7 +777,7 @@ namespace IxdaRex.WPF
 			}
 			else
 			{
-				string text = ToolbarConverterSymbolDictionary.PublishGroup(summaryWindow.tw.Name, ".targetlist", false);
+				string text = ToolbarConverterSymbolDictionary.PublishGroup(summaryWindow.summaryModel.Name, ".targetlist", false);
 				SaveFileDialog saveFileDialog = new SaveFileDialog
 				{
 					FileName = text,
@@ -788,7 +788,7 @@ namespace IxdaRex.WPF
 				bool flag3 = true;
 				if (flag2.GetValueOrDefault() == flag3 && flag2 != null)
 				{
-					IEnumerable<BookmarkEventArgs> list = summaryWindow.tw.IncreasePlugin();
+					IEnumerable<BookmarkEventArgs> list = summaryWindow.summaryModel.IncreasePlugin();
 					List<string> list2 = new List<string>();
 					foreach (BookmarkEventArgs bookmarkEventArgs in list)
 					{
@@ -849,7 +849,7 @@ namespace IxdaRex.WPF
 			}
 		}
 
-		public Task RemoveFunction(string sessionName, IEnumerable<string> aTargets, MemoryDictionary summary, TimeSpan interval, string description, long recordId = 0L)
+		public Task AddTargetsAsync(string sessionName, IEnumerable<string> aTargets, MemoryDictionary summary, TimeSpan interval, string description, long recordId = 0L)
 		{
 			Activity activity;
 			if (recordId != 0L)

@@ -47,27 +47,110 @@ namespace IxdaRex.WPF
 
 		private DisplaySettings displaySettings;
 
-		private MenuItem closeTargetsMenuItem;
+		/// <summary>
+		/// The window of one summary: its model, its hop rows and time graphs, and every handler of
+		/// its bar, grid and menu joined.
+		/// </summary>
+		public SummaryWindow(ServerConnection connection, global::ActiproSoftware.Windows.Controls.Docking.DockSite site, ISummary summary, bool isNew)
+			: base(connection, site, false, false)
+		{
+			InitializeComponent();
+			mainWindow = MainWindow.Instance;
+			pingServer = connection.PingServer;
+			configurationId = summary.ConfigurationID;
+			traceInterval = ServerInvoker.EphemeralSettings.DefaultTraceInterval;
+			displaySettings = MainWindow.Settings.GetDefaultClientConfiguration().DisplaySettings;
+			summaryModel = new MemoryDictionary(pingServer, summary, displaySettings, MainWindow.Instance.GeneralSettings, connection.SummaryColumnDefs, connection.License.EffectiveMode, isNew);
+			ViewModel = summaryModel;
+			Title = summaryModel.Name;
+			hopRows = new ObservableCollection<HopRow>();
+			hopRows.CollectionChanged += HopRows_CollectionChanged;
+			timeGraphs = new SymbolQueue(GraphTemporals, displaySettings, TgvmCollection, timeGraphItems, true, timeGraphScrollViewer);
+			timeGraphs.CollectionChanged += TimeGraphs_CollectionChanged;
+			traceGrid.Initialize(displaySettings, MainWindow.Instance.GeneralSettings, hopRows, timeGraphs, summaryModel.ColDefs, summaryModel.DefaultColDefs, ContextMenu, true, new ServerEventArgs(summaryModel, Dispatcher));
+			summaryModel.DeleteVector += change => ProjectQueue.PublishGroup(Dispatcher, () => OnSummaryChanged(change));
+			summaryModel.SaveServer += RenameSummary;
+			SubscribeSelectionChanged(RefreshControlPanel);
+			SubscribeConfigurationChanged(OnConfigurationChanged);
+			traceGrid.IPColumnClicked += summaryGrid_IPColumnClicked;
+			traceGrid.ReResolveDnsRequest += ForwardHostEvent;
+			traceGrid.RenameRequest += ForwardHostTextEvent;
+			traceGrid.IconDoubleClicked = TimeGraphToggleRequested;
+			controlPanel.FilterComboBox.SelectionChanged += SettingsComboBox_SelectionChanged;
+			controlPanel.TransDest.TargetEntered += OnTargetEntered;
+			controlPanel.TransDest.jx.GotFocus += TargetEditBox_GotFocus;
+			controlPanel.ActionButton.Click += AddTargetButton_Click;
+			controlPanel.PrimaryCommandBinding.Command = ApplicationCommands.Redo;
+			controlPanel.PrimaryCommandBinding.CanExecute += CommandResetAndRestart_CanExecute;
+			controlPanel.PrimaryCommandBinding.Executed += CommandResetAndRestart_Executed;
+			controlPanel.SecondaryCommandBinding.Command = ApplicationCommands.Stop;
+			controlPanel.SecondaryCommandBinding.Executed += CommandStopTrace_Executed;
+			TgvmCollection.QuoteDrive += OnTimeGraphChanged;
+			GraphTemporals.UnregisterPlugin += QueueTraceGridTimeUpdate;
+			controlPanel.QuoteBookmark(GraphTemporals);
+			AttachTraceGrid();
+			ViewModelInitialized?.Invoke();
+		}
 
-		private MenuItem pauseMenuItem;
+		/// <summary>
+		/// A host joins or leaves the summary: its row is added or removed.
+		/// </summary>
+		private void OnSummaryChanged(NetworkFactory change)
+		{
+			var row = change.TargetItem?.ln;
+			if (row == null)
+			{
+				return;
+			}
+			if (change.Change == SummaryChangeType.HostRemoved)
+			{
+				var hopRow = hopRows.FirstOrDefault((HopRow candidate) => candidate.TraceGraphRow == row);
+				if (hopRow != null)
+				{
+					hopRows.Remove(hopRow);
+				}
+				return;
+			}
+			traceGrid.AddHopRow(row, true, true);
+		}
 
-		private MenuItem resumeMenuItem;
+		protected override Seldevel.ViewModel.WindowDetails FindXmlFile()
+		{
+			SummaryWindowDetails details = new SummaryWindowDetails
+			{
+				IsAllTargets = IsAllTargets,
+				SummaryUniqueID = summaryModel.UniqueID,
+				TraceInterval = traceInterval.TotalMilliseconds
+			};
+			foreach (BookmarkEventArgs entry in summaryModel.IncreasePlugin())
+			{
+				details.Items.Add(new SummaryHostDetails
+				{
+					SessionID = entry.SessionID,
+					HostID = entry.lo.HostID,
+					ShowTimeGraph = TgvmCollection.EnableVector(entry.lo)
+				});
+			}
+			return details;
+		}
 
-		private MenuItem resetAndRestartMenuItem;
-
-		private MenuItem removeFromSummaryMenuItem;
-
-		private MenuItem addToSummaryMenuItem;
-
-		private MenuItem showTraceMenuItem;
-
-		private MenuItem showTimeGraphMenuItem;
-
-		private MenuItem sortTimeGraphsMenuItem;
-
-		private MenuItem traceFinalHopMenuItem;
-
-		private MenuItem traceFullRouteMenuItem;
+		/// <summary>
+		/// The mirror of miPause_Click: each paused collector of the selected rows runs again.
+		/// </summary>
+		private void miResume_Click(object sender, RoutedEventArgs e)
+		{
+			foreach (Seldevel.Controller.ICollector item in ((IEnumerable)traceGrid.list.SelectedItems).OfType<HopRow>()
+														 .Select((HopRow row) => row.TraceGraphRow?.Collector)
+														 .Where((Seldevel.Controller.ICollector collector) => collector != null)
+														 .Distinct()
+														 .ToList())
+			{
+				if (item.GetStatus() == CollectorStatus.Paused)
+				{
+					CollectorStatus collectorStatus = item.Start();
+				}
+			}
+		}
 
 		/// <summary>
 		/// summaryModel must also be an XmlFileScope; the cast here and in the other members throws
@@ -273,35 +356,35 @@ namespace IxdaRex.WPF
 						}
 					}
 				}
-				controlPanel.hg.Text = ((!interval.HasValue) ? "" : TimeSpanParser.ToDisplayString(interval.Value));
+				controlPanel.TransGuard.Text = ((!interval.HasValue) ? "" : TimeSpanParser.ToDisplayString(interval.Value));
 				if (toolbarInfo == null)
 				{
-					controlPanel.hl.SelectedIndex = -1;
+					controlPanel.FilterComboBox.SelectedIndex = -1;
 				}
 				else
 				{
-					controlPanel.hl.SelectedItem = toolbarInfo;
+					controlPanel.FilterComboBox.SelectedItem = toolbarInfo;
 				}
 				// hj is enabled only in this branch. The other branches enable or disable hg and
 				// hl only.
 				if (MainWindow.Instance.IsMagnetoOnline)
 				{
-					ControlPanelControl.hg.IsEnabled = true;
-					ControlPanelControl.hl.IsEnabled = true;
-					ControlPanelControl.hj.IsEnabled = true;
+					ControlPanelControl.TransGuard.IsEnabled = true;
+					ControlPanelControl.FilterComboBox.IsEnabled = true;
+					ControlPanelControl.TestHostComboBox.IsEnabled = true;
 				}
 				else if (list.Count == 1)
 				{
 					BookmarkEventArgs onlyEntry = list[0];
-					if (MainWindow.Instance.oc.Any((Seldevel.Controller.ClientSentinelInfo sentinel) => VectorSerializer.PublishGroup(sentinel.UniqueID, onlyEntry.Collector.SentinelID)))
+					if (MainWindow.Instance.Sentinels.Any((Seldevel.Controller.ClientSentinelInfo sentinel) => VectorSerializer.PublishGroup(sentinel.UniqueID, onlyEntry.Collector.SentinelID)))
 					{
-						ControlPanelControl.hg.IsEnabled = false;
-						ControlPanelControl.hl.IsEnabled = false;
+						ControlPanelControl.TransGuard.IsEnabled = false;
+						ControlPanelControl.FilterComboBox.IsEnabled = false;
 					}
 					else
 					{
-						ControlPanelControl.hg.IsEnabled = true;
-						ControlPanelControl.hl.IsEnabled = true;
+						ControlPanelControl.TransGuard.IsEnabled = true;
+						ControlPanelControl.FilterComboBox.IsEnabled = true;
 					}
 				}
 				else
@@ -311,12 +394,12 @@ namespace IxdaRex.WPF
 					{
 						if (matching.Count == list.Count)
 						{
-							controlPanel.hg.IsEnabled = false;
-							controlPanel.hl.IsEnabled = false;
+							controlPanel.TransGuard.IsEnabled = false;
+							controlPanel.FilterComboBox.IsEnabled = false;
 						}
 						else
 						{
-							traceGrid.yj.SelectedItems.Clear();
+							traceGrid.list.SelectedItems.Clear();
 							MessageBox.Show(MainWindow.Instance, MemoryConverter.PublishGroup(53005), "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 						}
 					}
@@ -358,7 +441,7 @@ namespace IxdaRex.WPF
 				BookmarkEventArgs bookmarkEventArgs = summaryModel.ClearRegistry(hopRow.Collector.CollectorID, hopRow.Host.HostID);
 				if (bookmarkEventArgs != null)
 				{
-					TraceWindow traceWindow = mainWindow.AddImage(bookmarkEventArgs.Collector, true);
+					TraceWindow traceWindow = mainWindow.OpenTraceWindow(bookmarkEventArgs.Collector, true);
 				}
 			}
 		}
@@ -451,8 +534,8 @@ namespace IxdaRex.WPF
 			{
 				bool showSettings = MainWindow.Instance.IsMagnetoEnabled && MainWindow.Instance.License.EffectiveMode != LicenseStatusMode.Free;
 				Visibility visibility = showSettings ? Visibility.Visible : Visibility.Collapsed;
-				controlPanel.hj.Visibility = visibility;
-				controlPanel.hi.Visibility = visibility;
+				controlPanel.TestHostComboBox.Visibility = visibility;
+				controlPanel.TestHostPanel.Visibility = visibility;
 				controlPanel.UnregisterPlugin();
 			}
 			catch (Exception ex)
@@ -473,9 +556,9 @@ namespace IxdaRex.WPF
 					{
 						// The handler is detached while the item is set. Otherwise
 						// SettingsComboBox_SelectionChanged would run and call this method again.
-						controlPanel.hl.SelectionChanged -= SettingsComboBox_SelectionChanged;
-						controlPanel.hl.SelectedItem = info;
-						controlPanel.hl.SelectionChanged += SettingsComboBox_SelectionChanged;
+						controlPanel.FilterComboBox.SelectionChanged -= SettingsComboBox_SelectionChanged;
+						controlPanel.FilterComboBox.SelectedItem = info;
+						controlPanel.FilterComboBox.SelectionChanged += SettingsComboBox_SelectionChanged;
 						break;
 					}
 				}
@@ -485,8 +568,8 @@ namespace IxdaRex.WPF
 				configuration = MainWindow.Settings.GetDefaultClientConfiguration();
 			}
 			controlPanel.UncheckPane(GraphTemporals);
-			controlPanel.hm.colorInstance.Text = displaySettings.LatencyLevelWarn.ToString();
-			controlPanel.hm.nextAddress.Text = displaySettings.LatencyLevelCritical.ToString();
+			controlPanel.CommandBar.colorInstance.Text = displaySettings.LatencyLevelWarn.ToString();
+			controlPanel.CommandBar.nextAddress.Text = displaySettings.LatencyLevelCritical.ToString();
 			QuoteBookmark();
 			// Time graphs and grid rows each get the display settings of their own collector's
 			// configuration ID, not this window's.
@@ -535,7 +618,7 @@ namespace IxdaRex.WPF
 		/// </summary>
 		private void SettingsComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			ToolbarInfo info = AspectInvokerSymbolDictionary.PublishGroup(controlPanel.hl.SelectedItem);
+			ToolbarInfo info = AspectInvokerSymbolDictionary.PublishGroup(controlPanel.FilterComboBox.SelectedItem);
 			if (info == null)
 			{
 				return;
@@ -581,7 +664,7 @@ namespace IxdaRex.WPF
 			UnregisterPlugin();
 			// The interval is set after UnregisterPlugin, so the box shows the restored value.
 			traceInterval = TimeSpan.FromMilliseconds(details.TraceInterval);
-			controlPanel.hg.Text = TimeSpanParser.TimeSpanToDisplay(traceInterval);
+			controlPanel.TransGuard.Text = TimeSpanParser.TimeSpanToDisplay(traceInterval);
 			// Time graphs need the loaded grid. The continuation may run off the UI thread, so the
 			// restore is queued back onto the dispatcher.
 			Task loaded = traceGrid.UserControlLoaded.ContinueWith((Task loadedTask) =>
@@ -646,12 +729,12 @@ namespace IxdaRex.WPF
 
 		private async void AddTargetFromTextBox()
 		{
-			string target = controlPanel.gv.jx.Text;
+			string target = controlPanel.TransDest.jx.Text;
 			// This return comes before the try, so the finally block below does not run and the
 			// box keeps its text.
 			if (string.IsNullOrEmpty(target))
 			{
-				bool num = controlPanel.gv.jx.Focus();
+				bool num = controlPanel.TransDest.jx.Focus();
 				return;
 			}
 			CoreLib.PageProvider targetHostAndName = null;
@@ -665,7 +748,7 @@ namespace IxdaRex.WPF
 				{
 					Task<Seldevel.Controller.ICollector> collectorTask = summaryModel.ViewPackage(target, configurationId, traceInterval, sentinel.ID);
 					controlPanel.IsEnabled = false;
-					controlPanel.gv.jx.IsEnabled = false;
+					controlPanel.TransDest.jx.IsEnabled = false;
 					// Cancelling the progress dialog does not stop the request. It closes the
 					// collector once the request has produced one. The registration is disposed
 					// after the await.
@@ -688,7 +771,7 @@ namespace IxdaRex.WPF
 						targetIP = await ViewEventArgs.PublishGroup(targetHostAndName);
 					}
 					controlPanel.IsEnabled = false;
-					controlPanel.gv.jx.IsEnabled = false;
+					controlPanel.TransDest.jx.IsEnabled = false;
 					Seldevel.Controller.ICollector newCollector = await summaryModel.UpdateBuilder(target, targetHostAndName.Hostname, targetIP, configurationId, traceInterval, true);
 				}
 			}
@@ -723,10 +806,10 @@ namespace IxdaRex.WPF
 				// Runs whatever the outcome, so the panel is enabled again and the box is cleared
 				// even after an error or cancellation.
 				controlPanel.IsEnabled = true;
-				controlPanel.gv.jv.IsDropDownOpen = false;
-				controlPanel.gv.jx.IsEnabled = true;
-				controlPanel.gv.jx.Clear();
-				bool num2 = controlPanel.gv.jx.Focus();
+				controlPanel.TransDest.jv.IsDropDownOpen = false;
+				controlPanel.TransDest.jx.IsEnabled = true;
+				controlPanel.TransDest.jx.Clear();
+				bool num2 = controlPanel.TransDest.jx.Focus();
 			}
 		}
 
@@ -782,7 +865,7 @@ namespace IxdaRex.WPF
 		{
 			// Only rows whose collector uses a sentinel are included. Rows with no entry or a
 			// closed collector are dropped. The result is a new list and may be empty.
-			return ((IEnumerable)traceGrid.yj.SelectedItems).OfType<HopRow>().Where((HopRow row) => row.Collector.IsUsingSentinel()).Select(GetEntry).Where((BookmarkEventArgs entry) => entry?.Collector != null && entry.Collector.GetStatus() != CollectorStatus.Closed).ToList();
+			return ((IEnumerable)traceGrid.list.SelectedItems).OfType<HopRow>().Where((HopRow row) => row.Collector.IsUsingSentinel()).Select(GetEntry).Where((BookmarkEventArgs entry) => entry?.Collector != null && entry.Collector.GetStatus() != CollectorStatus.Closed).ToList();
 		}
 
 		public void EnableReference()
@@ -829,7 +912,7 @@ namespace IxdaRex.WPF
 
 		private void miPause_Click(object sender, RoutedEventArgs e)
 		{
-			IEnumerable<HopRow> source = ((IEnumerable)traceGrid.yj.SelectedItems).OfType<HopRow>();
+			IEnumerable<HopRow> source = ((IEnumerable)traceGrid.list.SelectedItems).OfType<HopRow>();
 			// Grouping by collector acts on each collector once. For example, three selected hops
 			// of one target and one hop of another give two collectors. Rows without a collector
 			// are dropped, and ToList fixes the set before any status changes.
@@ -852,7 +935,7 @@ namespace IxdaRex.WPF
 
 		private void ResetAndRestartSelected()
 		{
-			IEnumerable<HopRow> source = ((IEnumerable)traceGrid.yj.SelectedItems).OfType<HopRow>();
+			IEnumerable<HopRow> source = ((IEnumerable)traceGrid.list.SelectedItems).OfType<HopRow>();
 			foreach (Seldevel.Controller.ICollector item in source.GroupBy((HopRow row) => row.TraceGraphRow?.Collector)
 														 .Select((IGrouping<Seldevel.Controller.ICollector, HopRow> group) => group.First().TraceGraphRow?.Collector)
 														 .Where((Seldevel.Controller.ICollector collector) => collector != null)
@@ -866,7 +949,7 @@ namespace IxdaRex.WPF
 
 		private void StopSelectedTraces()
 		{
-			IEnumerable<HopRow> source = ((IEnumerable)traceGrid.yj.SelectedItems).OfType<HopRow>();
+			IEnumerable<HopRow> source = ((IEnumerable)traceGrid.list.SelectedItems).OfType<HopRow>();
 			foreach (Seldevel.Controller.ICollector item in source.GroupBy((HopRow row) => row.TraceGraphRow?.Collector)
 														 .Select((IGrouping<Seldevel.Controller.ICollector, HopRow> group) => group.First().TraceGraphRow?.Collector)
 														 .Where((Seldevel.Controller.ICollector collector) => collector != null && collector.GetStatus() == CollectorStatus.Running)
@@ -956,13 +1039,13 @@ namespace IxdaRex.WPF
 			}
 			foreach (BookmarkEventArgs item in list)
 			{
-				TraceWindow traceWindow = MainWindow.Instance.AddImage(item.Collector, true);
+				TraceWindow traceWindow = MainWindow.Instance.OpenTraceWindow(item.Collector, true);
 			}
 		}
 
 		private void miShowTimeGraph_Click(object sender, RoutedEventArgs e)
 		{
-			foreach (HopRow item in ((IEnumerable)traceGrid.yj.SelectedItems).OfType<HopRow>().Where((HopRow row) => row.HasBitmaps()))
+			foreach (HopRow item in ((IEnumerable)traceGrid.list.SelectedItems).OfType<HopRow>().Where((HopRow row) => row.HasBitmaps()))
 			{
 				if (showTimeGraphMenuItem.IsChecked)
 				{
@@ -980,7 +1063,7 @@ namespace IxdaRex.WPF
 
 		private void miCloseTargets_Click(object sender, RoutedEventArgs e)
 		{
-			IEnumerable<HopRow> source = ((IEnumerable)traceGrid.yj.SelectedItems).OfType<HopRow>();
+			IEnumerable<HopRow> source = ((IEnumerable)traceGrid.list.SelectedItems).OfType<HopRow>();
 
 			foreach (Seldevel.Controller.ICollector item in source.GroupBy((HopRow row) => row.TraceGraphRow?.Collector)
 														 .Select((IGrouping<Seldevel.Controller.ICollector, HopRow> group) => group.First().TraceGraphRow?.Collector)
@@ -992,14 +1075,14 @@ namespace IxdaRex.WPF
 		}
 
 		/// <summary>
-		/// The model is disposed before this window leaves oj. Closed is raised last.
+		/// The model is disposed before this window leaves summaryWindows. Closed is raised last.
 		/// </summary>
 		public override void PublishGroup()
 		{
 			((XmlFileScope)summaryModel).Dispose();
 			if (MainWindow.Instance != null)
 			{
-				MainWindow.Instance.oj?.Remove(this);
+				MainWindow.Instance.summaryWindows?.Remove(this);
 			}
 			Closed?.Invoke();
 		}
@@ -1032,7 +1115,7 @@ namespace IxdaRex.WPF
 			bool flag = MainWindow.Instance.License.EffectiveMode == LicenseStatusMode.ValidProfessional;
 			// Only rows that can start a trace count toward the menu texts. One row uses its host
 			// name, and several rows use the row count.
-			List<HopRow> list = ((IEnumerable)traceGrid.yj.SelectedItems).OfType<HopRow>().Where((HopRow row) => row.CanStartTrace()).ToList();
+			List<HopRow> list = ((IEnumerable)traceGrid.list.SelectedItems).OfType<HopRow>().Where((HopRow row) => row.CanStartTrace()).ToList();
 			if (list.Count > 0)
 			{
 				closeTargetsMenuItem.Visibility = Visibility.Visible;
@@ -1193,12 +1276,12 @@ namespace IxdaRex.WPF
 			SummaryWindow targetSummary = null;
 			if (menuItem.Tag == null)
 			{
-				targetSummary = MainWindow.Instance.HideSolution((string)null);
+				targetSummary = MainWindow.Instance.CreateSummaryWindow((string)null);
 			}
 			else
 			{
 				ISummaryDetails summaryDetails = StoreSiteSymbolDictionary.PublishGroup(menuItem.Tag);
-				targetSummary = MainWindow.Instance.ExitDockingPane(summaryDetails.UniqueID);
+				targetSummary = MainWindow.Instance.OpenSummaryWindow(summaryDetails.UniqueID);
 				if (targetSummary != null)
 				{
 					((global::ActiproSoftware.Windows.Controls.Docking.DockingWindow)targetSummary).Activate();
@@ -1208,7 +1291,7 @@ namespace IxdaRex.WPF
 			{
 				// Only selected rows that have a time graph are added to the target summary. They
 				// are added one at a time, in selection order.
-				foreach (HopRow item in ((IEnumerable)traceGrid.yj.SelectedItems).OfType<HopRow>().Where((HopRow row) => row.HasTimeGraph).ToList())
+				foreach (HopRow item in ((IEnumerable)traceGrid.list.SelectedItems).OfType<HopRow>().Where((HopRow row) => row.HasTimeGraph).ToList())
 				{
 					await targetSummary.summaryModel.FindPartition(item.TraceGraphRow.Collector.CollectorID, item.Host.HostID);
 				}
@@ -1221,7 +1304,7 @@ namespace IxdaRex.WPF
 
 		private void miRemoveFromSummary_Click(object sender, RoutedEventArgs e)
 		{
-			foreach (HopRow current in ((IEnumerable)traceGrid.yj.SelectedItems).OfType<HopRow>().Where((HopRow row) => row.HasTimeGraph).ToList())
+			foreach (HopRow current in ((IEnumerable)traceGrid.list.SelectedItems).OfType<HopRow>().Where((HopRow row) => row.HasTimeGraph).ToList())
 			{
 				// Missing IDs fall back to an empty collector ID and host 0.
 				string collectorId = current?.TraceGraphRow?.Collector?.CollectorID ?? "";
@@ -1235,8 +1318,8 @@ namespace IxdaRex.WPF
 			base.QuoteDrive();
 			// Focus sets logical focus, and Keyboard.Focus also moves keyboard focus to the
 			// control.
-			controlPanel.gv.Focus();
-			IInputElement arg = global::System.Windows.Input.Keyboard.Focus(controlPanel.gv);
+			controlPanel.TransDest.Focus();
+			IInputElement arg = global::System.Windows.Input.Keyboard.Focus(controlPanel.TransDest);
 		}
 
 		private void EditAlerts_Click(object sender, RoutedEventArgs e)
@@ -1331,7 +1414,7 @@ namespace IxdaRex.WPF
 
 		private void SubscribeSelectionChanged(Action handler)
 		{
-			traceGrid.yj.SelectionChanged += new SelectionChangedEventHandler(delegate
+			traceGrid.list.SelectionChanged += new SelectionChangedEventHandler(delegate
 			{
 				handler();
 			});

@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
 using Seldevel.ViewModel;
+using IxdaRex;
 
 namespace Seldevel.Persistence
 {
@@ -55,10 +56,10 @@ namespace Seldevel.Persistence
                 // Two name suffixes map directly to fixed types before the default lookup runs.
                 // The match is ordinal, so case must agree.
                 if (typeName.EndsWith(MemoryConverter.PublishGroup(54200), StringComparison.Ordinal))
-                    return typeof(ViewContext);
+                    return typeof(IxdaRex.WPF.TraceWindowDetails);
 
                 if (typeName.EndsWith(MemoryConverter.PublishGroup(54237), StringComparison.Ordinal))
-                    return typeof(StreamCollection);
+                    return typeof(IxdaRex.WPF.SummaryWindowDetails);
 
                 Type type = _default.BindToType(assemblyName, typeName);
                 if (!IsLayoutType(type))
@@ -70,7 +71,7 @@ namespace Seldevel.Persistence
             private static bool IsLayoutType(Type type)
             {
                 // An array or generic type passes only if its element type and every type argument
-                // pass, and its own assembly also passes. An array of ViewContext passes, but a
+                // pass, and its own assembly also passes. An array of TraceWindowDetails passes, but a
                 // generic type from another assembly fails even with layout type arguments.
                 if (type.IsArray)
                     return IsLayoutType(type.GetElementType());
@@ -86,8 +87,8 @@ namespace Seldevel.Persistence
 
                 var assembly = type.Assembly;
                 return assembly == typeof(XmlDockSiteLayout).Assembly
-                       || assembly == typeof(ViewContext).Assembly
-                       || assembly == typeof(StreamCollection).Assembly;
+                       || assembly == typeof(IxdaRex.WPF.TraceWindowDetails).Assembly
+                       || assembly == typeof(IxdaRex.WPF.SummaryWindowDetails).Assembly;
             }
         }
 
