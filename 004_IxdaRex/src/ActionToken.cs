@@ -4,6 +4,7 @@ using System.Management;
 using System.Runtime;
 using System.Security;
 using CoreLib;
+using Process = System.Diagnostics.Process;
 using System.IO;
 using System.Windows.Threading;
 using IxdaRex.WPF.LegacyMigrations;

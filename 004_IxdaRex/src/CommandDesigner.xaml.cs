@@ -13,9 +13,9 @@ namespace IxdaRex
         /// Static, so every instance shares these brush objects; they are set once when the type is
         /// first used.
         /// </summary>
-        public static Brush BackColorGood { get; private set; } = (Brush)CoreLib.MenuItemToken.colorInstance;
-        public static Brush BackColorWarn { get; private set; } = (Brush)CoreLib.MenuItemToken.rootNode;
-        public static Brush BackColorCrit { get; private set; } = (Brush)CoreLib.MenuItemToken.queryHandle;
+        public static Brush BackColorGood { get; private set; } = CoreLib.MenuItemToken.colorInstance.PublishGroup();
+        public static Brush BackColorWarn { get; private set; } = CoreLib.MenuItemToken.rootNode.PublishGroup();
+        public static Brush BackColorCrit { get; private set; } = CoreLib.MenuItemToken.queryHandle.PublishGroup();
 
         public CommandDesigner()
         {

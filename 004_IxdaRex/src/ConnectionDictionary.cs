@@ -54,9 +54,9 @@ namespace IxdaRex
 		{
 			base.OnRender(dc);
 
-			dc.DrawRectangle(GoodBrush, null, np.xx);
-			dc.DrawRectangle(WarnBrush, null, np.xy);
-			dc.DrawRectangle(CritBrush, null, np.rootNode);
+			dc.DrawRectangle(GoodBrush, null, np._greenRect);
+			dc.DrawRectangle(WarnBrush, null, np._warnRect);
+			dc.DrawRectangle(CritBrush, null, np._critRect);
 		}
 
 		/// <summary>

@@ -10,6 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Imaging;
 using CoreLib;
+using Process = System.Diagnostics.Process;
 using Newtonsoft.Json;
 using IxdaRex.WPF;
 using Seldevel.ExceptionManagement;

@@ -5,6 +5,7 @@ namespace IxdaRex
     using System.Reflection;
 
     using CoreLib;
+    using Assembly = System.Reflection.Assembly;
 
     using Seldevel.Common;
 

@@ -278,8 +278,8 @@ namespace IxdaRex {
                 if ((object)value != (object)loader) {
                     loader = value;
                     if ((object)loader != null) {
-                        loader.UnregisterPlugin -= new EventHandler<CoreLib.DomainDesigner>(LoadResourcePassthrough);
-                        loader.UnregisterPlugin += new EventHandler<CoreLib.DomainDesigner>(LoadResourcePassthrough);
+                        loader.OnAfterChange -= new EventHandler<CoreLib.DomainDesigner>(LoadResourcePassthrough);
+                        loader.OnAfterChange += new EventHandler<CoreLib.DomainDesigner>(LoadResourcePassthrough);
                     }
                 }
             }

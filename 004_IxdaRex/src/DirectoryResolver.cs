@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
 using CoreLib;
+using Process = System.Diagnostics.Process;
 using System.Diagnostics;
 using System.Windows.Media;
 using System.Threading;

@@ -19,7 +19,7 @@ namespace IxdaRex
             WindowStyle = WindowStyle.ToolWindow;
             Width = 580;
             Height = 650;
-            Background = (Brush)CoreLib.FormScope.colorInstance;
+            Background = CoreLib.FormScope.jx.PublishGroup();
             htmlScope = new CoreLib.FormScope();
             htmlScope.PublishGroup(CreateHtmlPanel);
         }

@@ -144,7 +144,7 @@ namespace IxdaRex
 		{
 			IncreasePlugin();
 			QuoteBookmark();
-			TraceGrid.AllocateFile();
+			TraceGrid.UpdateMagnetoColumnVisibility();
 		}
 
 		private void IncreasePlugin()
@@ -362,7 +362,7 @@ namespace IxdaRex
 			{
 				return windowDetails;
 			}
-			windowDetails.ColumnDisplayStates = TraceGrid.ClearIcon();
+			windowDetails.ColumnDisplayStates = TraceGrid.GetColumnLayout();
 			windowDetails.TimeGraphViewPeriod = GraphTemporals.TimeGraphPeriod;
 			return windowDetails;
 		}
@@ -377,10 +377,10 @@ namespace IxdaRex
 			// separate default column layouts.
 			if (NetworkResolverSymbolDictionary.PublishGroup(this) != null)
 			{
-				ServerInvoker.EphemeralSettings.DefaultSummaryColumnState = JsonConvert.SerializeObject(TraceGrid.ClearIcon());
+				ServerInvoker.EphemeralSettings.DefaultSummaryColumnState = JsonConvert.SerializeObject(TraceGrid.GetColumnLayout());
 				return;
 			}
-			ServerInvoker.EphemeralSettings.DefaultTargetColumnState = JsonConvert.SerializeObject(TraceGrid.ClearIcon());
+			ServerInvoker.EphemeralSettings.DefaultTargetColumnState = JsonConvert.SerializeObject(TraceGrid.GetColumnLayout());
 		}
 	}
 	public class AspectResolver

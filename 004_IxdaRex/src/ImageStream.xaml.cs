@@ -42,9 +42,9 @@ namespace IxdaRex
 
 		public GridViewColumn _graphColumn;
 
-		public Rect _greenRect = new Rect(0, 0, 0, ServerToken.RowHeight);
-		public Rect _warnRect = new Rect(0, 0, 0, ServerToken.RowHeight);
-		public Rect _critRect = new Rect(0, 0, 0, ServerToken.RowHeight);
+		public Rect _greenRect = new Rect(0, 0, 0, ServerToken.nm);
+		public Rect _warnRect = new Rect(0, 0, 0, ServerToken.nm);
+		public Rect _critRect = new Rect(0, 0, 0, ServerToken.nm);
 
 		private BitmapTable _headerBitmaps;
 		private bool _loaded;

@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.ComponentModel;
 using System.Linq;
 using CoreLib;
+using Process = System.Diagnostics.Process;
 using IxdaRex.WPF;
 using Seldevel.Controller;
 using Seldevel.Licensing;

@@ -19,6 +19,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using ActiproSoftware.Windows.Themes;
 using CoreLib;
+using Process = System.Diagnostics.Process;
 using MagHubShared;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -120,7 +121,7 @@ namespace IxdaRex
             {
                 DockingPaneCollection licenseInfo = default;
                 string errorMessage = null;
-                var authenticated = EditorManager.ResolveBitmap(licenseQueryKey.LicenseKey, ref licenseInfo, ref errorMessage);
+                var authenticated = EditorManager.ResolveBitmap(licenseQueryKey.LicenseKey, out licenseInfo, out errorMessage);
                 if (licenseInfo.Product == DockingPaneCollection.CommandToken.Pro)
                     licenseStatus = LicenseStatusMode.Professional;
                 else if (licenseInfo.Product == DockingPaneCollection.CommandToken.Standard)
@@ -567,6 +568,84 @@ namespace IxdaRex
             _alertSystem.AlertConditions.Add(actionType.ID, actionType);
         }
 
+        /// <summary>
+        /// The twin of SearchBookmark for alert actions: the action type is registered with its
+        /// settings resource, and each action it makes is passed to init first.
+        /// </summary>
+        private void ResolveBitmap<T>(string path, Action<T> init)
+            where T : AlertAction, new()
+        {
+            var actionType = new AlertActionType();
+            var alertAction = new T();
+            actionType.ID = alertAction.TypeID;
+            actionType.Name = alertAction.TypeName;
+            actionType.Constructor = () =>
+            {
+                var instanceAction = new T();
+                instanceAction.ActionType = actionType.ID;
+                init?.Invoke(instanceAction);
+                return instanceAction;
+            };
+            actionType.Path = path;
+            var settingsJson = JObject.Parse(ScreenResources.Resources.GetString(path + "Settings.json", true));
+            actionType.Package = settingsJson;
+            actionType.EditorIncludeFilename = CombinePluginPath(path, settingsJson.Value<string>("TemplateFile"));
+            actionType.MetaIncludeFilename = CombinePluginPath(path, settingsJson.Value<string>("MetaFile"));
+            actionType.ClientJSFilename = CombinePluginPath(path, settingsJson.Value<string>("ClientJS"));
+
+            _alertSystem.AlertActions.Add(actionType.ID, actionType);
+        }
+
+        /// <summary>
+        /// Registers how the client performs an action the engine hands it: the action is read
+        /// back from the event, joined to the engine and passed to init.
+        /// </summary>
+        private void GenerateEditor<T>(IPingServer pingServer, ILicenseService licenseService, IAlertSystem alertSystem, XmlFileList controller, Action<T> init)
+            where T : AlertAction, new()
+        {
+            _actions[new T().TypeID] = args =>
+            {
+                var action = new T();
+                SettingsBase.DeserializeInto(args.SerializedAlertAction, action);
+                action.PingServer = pingServer;
+                action.LicenseService = licenseService;
+                action.AlertSystem = alertSystem;
+                action.Alert = new Alert { Name = args.AlertName };
+                action.ContextException += controller.FindAssistant;
+                init(action);
+                return action;
+            };
+        }
+
+        /// <summary>
+        /// The plug-in packages installed beside the program: each package file of a folder under
+        /// PingTypes\ or PluginWorkspace\, with the base folder, the package's folder name and the
+        /// file's name.
+        /// </summary>
+        private IEnumerable<(JObject, string, string, string)> DeleteVector(LicenseStatusMode licenseStatus)
+        {
+            foreach (var baseFolder in new[] { "PingTypes", "PluginWorkspace" }.Select(folder => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, folder)).Where(Directory.Exists))
+            {
+                foreach (var packageFolder in Directory.GetDirectories(baseFolder))
+                {
+                    foreach (var packageFile in Directory.GetFiles(packageFolder, "*.json"))
+                    {
+                        JObject package;
+                        try
+                        {
+                            package = JObject.Parse(File.ReadAllText(packageFile));
+                        }
+                        catch (JsonException)
+                        {
+                            continue;
+                        }
+                        if (package.Value<string>("PackageTypeID") != null)
+                            yield return (package, baseFolder, Path.GetFileName(packageFolder), Path.GetFileName(packageFile));
+                    }
+                }
+            }
+        }
+
         private static NGraphics.IImageCanvas CreateSystemDrawingCanvas(NGraphics.Size nGraphicsSize)
         {
             var nPlatform = new NGraphics.SystemDrawingPlatform();
@@ -648,7 +727,7 @@ namespace IxdaRex
                     // For example, FolderName "Ping" gives "PluginWorkspace\Ping\", the prefix for
                     // every file of that plugin.
                     var pluginPath = string.Concat("PluginWorkspace\\", (string)plugin["FolderName"], Path.DirectorySeparatorChar.ToString());
-                    _screenService.ResourceLoader.UnregisterPlugin += (s, e) => e.FilePath = pluginPath;
+                    _screenService.ResourceLoader.OnAfterChange += (s, e) => e.FilePath = pluginPath;
                     // The script is read once at registration. Every action built later runs this
                     // stored copy.
                     plugin["Script"] = FileLoader.PublishGroup(_screenService.ResourceLoader.IncreasePlugin(pluginPath + (string)plugin["Filename"]));
@@ -663,10 +742,10 @@ namespace IxdaRex
                         action.Engine.EngineName = "AlertAction:" + actionType.Name;
                         // Only this plugin ID gets the HostLookup function.
                         if (actionType.ID == "user:plugin.HostLookup")
-                            action.Engine.PublishGroup("HostLookup", new Func<bool>(PartitionQueue.NavigateControl));
+                            action.Engine.Add("HostLookup", new Func<bool>(PartitionQueue.NavigateControl));
 
                         // Run the plugin script
-                        action.Engine.UnregisterPlugin((string)plugin["Script"]);
+                        action.Engine.SetScript((string)plugin["Script"]);
 
                         // Settings are read again for each new action, so each instance starts
                         // from the file's current defaults.
@@ -746,7 +825,7 @@ namespace IxdaRex
                 else
                     MainWindow.Closed += closeDebugWindow;
 
-                resourceInterceptor.UnregisterPlugin += debugWindow.LoadResourcePassthrough;
+                resourceInterceptor.OnAfterChange += debugWindow.LoadResourcePassthrough;
             }
 
             var jSPath = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "PingTypes", hub.OtherParameters.Value<string>("FolderName"), hub.OtherParameters.Value<string>("Filename"));
@@ -795,11 +874,11 @@ namespace IxdaRex
                 _screenService.DebugEnabled = true;
                 var debugWindow = DialogStack.ClearMenuItem(new DomainInvoker(controller.FindAssistant));
                 debugWindow.afk = userSetting;
-                debugWindow.afg = enabled => IconAttribute.colorInstance = enabled;
+                debugWindow.afg = enabled => IconAttribute.anp = enabled;
                 debugWindow.Loader = _screenService.ResourceLoader;
-                _screenService.ResourceLoader.UncheckPane += debugWindow.Loader_BeforeResourceExpansion;
-                _screenService.ResourceLoader.QuoteBookmark += debugWindow.Loader_OnGotResource;
-                _screenService.ResourceLoader.UnregisterPlugin += debugWindow.LoadResourcePassthrough;
+                _screenService.ResourceLoader.OnComponentListChanged += debugWindow.Loader_BeforeResourceExpansion;
+                _screenService.ResourceLoader.OnChange += debugWindow.Loader_OnGotResource;
+                _screenService.ResourceLoader.OnAfterChange += debugWindow.LoadResourcePassthrough;
                 _screenService.OnScriptAboutToLoad += (engine, engineOptions, invoker) =>
                 {
                     debugWindow.afo = DialogStack.ProcessAttribute.rootNode;
@@ -964,7 +1043,7 @@ namespace IxdaRex
 
             foreach (var actionType in AddinHelper.colorInstance.ToList())
             {
-                _pingServer.StatDefs.PublishGroup(new ScriptedHostStatDef(actionType.Settings));
+                _pingServer.StatDefs.AddScriptedDef(new ScriptedHostStatDef(actionType.Settings));
             }
 
             _pingServer.EffectiveMode = () => license.EffectiveMode;
@@ -1264,7 +1343,7 @@ namespace IxdaRex
                 // Restarts only when the server is not running, is enabled in settings, and the
                 // current license is Pro.
                 if (ws.ServerEnabled && StartWebServer != null)
-                    if (this._licenseService.GetCurrent().IsProMode())
+                    if (_licenseService.GetCurrent().IsProMode())
                         StartWebServer();
             }
         }
@@ -1739,7 +1818,7 @@ namespace IxdaRex
 
                 // No window is shown when running as a service or when carrying out a service
                 // command.
-                if (AppArguments.EngineMode != AppArguments.EngineModeValue.Service && AppArguments.ServiceCommand == AppArguments.ServiceCommandValue.None)
+                if (AppArguments.EngineMode != AppArguments.EngineModeValue.Service && AppArguments.ServiceCommand == AppArguments.ActionVerb.None)
                 {
                     ShowMainWindow();
                 }
@@ -1792,6 +1871,82 @@ namespace IxdaRex
 
                 Application.Current.Shutdown();
             }
+        }
+
+        /// <summary>
+        /// The rest of the start: licence stores and registry, a service command of the command
+        /// line, the service itself, or the engine the main window works with (in this process, in
+        /// the Windows service, or in a launcher on loopback), the client alert actions, the
+        /// protocol URL, and the main window brought forward.
+        /// </summary>
+        private async Task Application_Startup_Inner(object sender, StartupEventArgs e)
+        {
+            RegisterLicenseServers();
+            ViewPackage();
+
+            switch (AppArguments.ServiceCommand)
+            {
+                case AppArguments.ActionVerb.InstallService:
+                case AppArguments.ActionVerb.UpdateService:
+                    ToolbarLoader.SaveServer();
+                    Shutdown(0);
+                    return;
+                case AppArguments.ActionVerb.UninstallService:
+                    ToolbarLoader.GenerateEditor();
+                    Shutdown(0);
+                    return;
+                case AppArguments.ActionVerb.RegServer:
+                case AppArguments.ActionVerb.UnRegServer:
+                    // Nothing in the program registers a server for these; the process only ends.
+                    Shutdown(0);
+                    return;
+            }
+
+            if (AppArguments.EngineMode == AppArguments.EngineModeValue.Service)
+            {
+                // The service runs off the UI thread, since stopping it queues the shutdown on
+                // this dispatcher.
+                RunningAsWindowsService = true;
+                await Task.Run(ToolbarLoader.DeleteVector);
+                return;
+            }
+
+            MigrateLegacyDataFolder();
+
+            var mode = AppArguments.EngineMode;
+            if (mode == AppArguments.EngineModeValue.Auto)
+                mode = ToolbarLoader.ResolveBitmap() ? AppArguments.EngineModeValue.LocalService : AppArguments.EngineModeValue.BuiltIn;
+
+            ServerConnection connection = null;
+            var serviceConnected = false;
+            if (mode == AppArguments.EngineModeValue.LocalService || mode == AppArguments.EngineModeValue.Client)
+            {
+                // A local service that does not come up leaves the engine to this process; a
+                // client waits for the service whatever happens.
+                ServiceIsRunning = ToolbarLoader.FreeSelection(Remoting.Globals.Timeout);
+                if (ServiceIsRunning || mode == AppArguments.EngineModeValue.Client)
+                {
+                    connection = await WindowLayout.AllocateFile(IPAddress.Loopback.ToString(), ToolbarLoader.qg, false);
+                    serviceConnected = true;
+                }
+            }
+            else if (mode == AppArguments.EngineModeValue.BuiltInRemote)
+            {
+                StartLauncherConnection(out connection);
+            }
+
+            if (connection == null)
+            {
+                QuoteDrive(ExceptionHandler);
+                FindAction(ExceptionHandler, false, out var licenseService);
+                connection = await ServerConnection.Create(null, _pingServer, licenseService, _alertSystem, _screenService);
+                FreeSelection(ExceptionHandler);
+            }
+
+            RegisterClientAlertActions(connection.PingServer, connection.LicenseService, connection.AlertSystem, ExceptionHandler);
+            _mainWindow.SetConnection(connection, serviceConnected);
+            ProcessProtocolUrl(connection);
+            await ActivateMainWindowAsync();
         }
 
         private async Task ActivateMainWindowAsync()

@@ -93,30 +93,30 @@ namespace IxdaRex
 
 			// crit bar
 			double width = GetBarWidth(this.colorInstance.Settings.LatencyLevelCritical);
-			nl.rootNode.Width = width;
+			nl._critRect.Width = width;
 			// Bands are right-aligned. With nk 200, critical 150 and width 400, the critical band
 			// is 100 wide at X 300.
-			nl.rootNode.X = this.colorInstance.HopGraph.Width - width;
+			nl._critRect.X = this.colorInstance.HopGraph.Width - width;
 
 			// warn bar
 			width = GetBarWidth(this.colorInstance.Settings.LatencyLevelWarn);
-			nl.xy.Width = width;
-			nl.xy.X = this.colorInstance.HopGraph.Width - width;
+			nl._warnRect.Width = width;
+			nl._warnRect.X = this.colorInstance.HopGraph.Width - width;
 
 			// The backdrop rectangle is resized only when space remains left of the warning band.
-			if (nl.xy.X > 0)
+			if (nl._warnRect.X > 0)
 			{
 				// good bar
-				nl.xx.X = 0;
-				nl.xx.Width = nl.xy.X;
+				nl._greenRect.X = 0;
+				nl._greenRect.Width = nl._warnRect.X;
 			}
 
 			// Draw backdrop
-			dc.DrawRectangle(BackBrush, null, nl.xx);
+			dc.DrawRectangle(BackBrush, null, nl._greenRect);
 
 			// Draw bars
-			dc.DrawRectangle(WarnBrush, null, nl.xy);
-			dc.DrawRectangle(CritBrush, null, nl.rootNode);
+			dc.DrawRectangle(WarnBrush, null, nl._warnRect);
+			dc.DrawRectangle(CritBrush, null, nl._critRect);
 		}
 
 		double GetBarWidth(double level)

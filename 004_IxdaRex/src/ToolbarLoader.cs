@@ -9,6 +9,8 @@ using System.Security.Principal;
 using System.Threading.Tasks;
 using Microsoft.Win32;
 using CoreLib;
+using Assembly = System.Reflection.Assembly;
+using Process = System.Diagnostics.Process;
 using Remoting;
 using Seldevel.ExceptionManagement;
 using Seldevel.Licensing;

@@ -13,7 +13,7 @@ namespace IxdaRex
         /// Attached flag. When true, a left click opens the element's context menu below the
         /// element.
         /// </summary>
-        public static readonly DependencyProperty IsLeftClickEnabledProperty = DependencyProperty.RegisterAttached(MemoryConverter.PublishGroup(13649), typeof(bool), typeof(QueueUnknown), new UIPropertyMetadata(false, IxdaRex.TreeNodeSerializer.OnIsLeftClickEnabledChanged));
+        public static readonly DependencyProperty IsLeftClickEnabledProperty = DependencyProperty.RegisterAttached(MemoryConverter.PublishGroup(13649), typeof(bool), typeof(TreeNodeSerializer), new UIPropertyMetadata(false, IxdaRex.TreeNodeSerializer.OnIsLeftClickEnabledChanged));
         
         public static bool GetIsLeftClickEnabled (DependencyObject obj)
         {

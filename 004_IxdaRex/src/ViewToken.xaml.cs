@@ -14,9 +14,9 @@ namespace IxdaRex
         /// <summary>
         /// These brushes are shared statics. DefaultColor is used whenever no background is passed.
         /// </summary>
-        public static Brush DefaultColor = CoreColors.CreateBrush(FunctionProvider.DeleteVector("#1093e5", 1f));
-        public static Brush HelperColor = CoreColors.CreateBrush(FunctionProvider.DeleteVector("#855fc4", 1f));
-        public static Brush WarningColor = CoreColors.CreateBrush(FunctionProvider.DeleteVector("#c42ea5", 1f));
+        public static Brush DefaultColor = FunctionProvider.DeleteVector("#1093e5", 1f).PublishGroup();
+        public static Brush HelperColor = FunctionProvider.DeleteVector("#855fc4", 1f).PublishGroup();
+        public static Brush WarningColor = FunctionProvider.DeleteVector("#c42ea5", 1f).PublishGroup();
         
         /// <summary>
         /// Shows or hides the arrow polyline above the bubble.

@@ -87,6 +87,10 @@ namespace CoreLib
         /// key value forcefully from url
         /// </summary>
         public bool fromUrl;
+        /// <summary>
+        /// the folder of the program whose files are read from disk rather than from a resource file
+        /// </summary>
+        public string FilePath;
     }
 
     /// <summary>
@@ -265,6 +269,9 @@ namespace CoreLib
                 OnAfterChange(this, e);
                 if (e.fromUrl)
                     return e.keyName;
+                // A file under the folder a listener names is read from the program's folder.
+                if (!string.IsNullOrEmpty(e.FilePath) && asURL.StartsWith(e.FilePath, StringComparison.OrdinalIgnoreCase))
+                    return System.IO.File.ReadAllBytes(System.IO.Path.Combine(AppContext.BaseDirectory, asURL));
             }
             return  SearchBookmark(asURL);
         }

@@ -645,6 +645,11 @@ namespace CoreLib
             this.storeSet.DeleteVector(bEnabled);
         }
 
+        /// <summary>
+        /// Starts the storage migration the server settings ask for.
+        /// </summary>
+        public void SplitAspect() => this.StartFlexMigration(SettingStorage.GetServerSettings().FlexMigrationEnabled);
+
         public async Task<byte[]> SavePP2(string collectorID, DateTime startTime, DateTime endTime,
             int maxSampleCount,
             ILicense license)

@@ -27,11 +27,6 @@ namespace LocalizationResources
         public const string TimeGraphPacketLossLabel = "Packet Loss %";
         public const string TimeGraphPacketLossLabelShort = "PL%";
         public const string TraceGraphRoundTrip = "Round Trip";
-    }
-
-    public static class Text
-    {
-        public const string ConfigureSentinel_Failed_AutoConfig_Title = "Configure sentinel failed";
         public const string DataDirectoryChangedMessage = "The data folder has changed. Restart now?";
         public const string DataDirectoryChangedTitle = "Data folder changed";
         public const string DaysFromNow = " days from now.";
@@ -53,5 +48,10 @@ namespace LocalizationResources
         public const string SubscriptionExpiredInfoMessageTitle = "Subscription expired";
         public const string SubscriptionInGraceInfoMessage = "The subscription is past its term.";
         public const string SubscriptionInGraceInfoMessageTitle = "Subscription renewal";
+    }
+
+    public static class Text
+    {
+        public const string ConfigureSentinel_Failed_AutoConfig_Title = "Configure sentinel failed";
     }
 }

@@ -8,6 +8,8 @@ namespace IxdaRex
     internal static class Strings
     {
         internal const string AddinContextQueue_Multipleconsumershavelockedqueue = nameof(AddinContextQueue_Multipleconsumershavelockedqueue);
+        internal const string AddinContextQueue_Multipleconsumers_swapedqueuesonadd = nameof(AddinContextQueue_Multipleconsumers_swapedqueuesonadd);
+        internal const string PluginTable_SendPacketOverICMP_Error_sending_ICMP_packet_to_0_lastErrorCode_sizeOfStruct_1 = nameof(PluginTable_SendPacketOverICMP_Error_sending_ICMP_packet_to_0_lastErrorCode_sizeOfStruct_1);
         internal const string DoNotBindToInterface = nameof(DoNotBindToInterface);
         internal const string IcmpSendEcho2_FailedToSend = nameof(IcmpSendEcho2_FailedToSend);
         internal const string Icmp_UnexpectedReplyStatus_0 = nameof(Icmp_UnexpectedReplyStatus_0);

@@ -320,7 +320,7 @@ namespace IxdaRex.WPF
 		{
 			// FireChangeNotifications raises IndexerNamePropertyChangedArgs so that indexer
 			// bindings re-read every column.
-			get { return _traceGrid.xz[colNumber].QuoteDrive(TraceGraphRow); }
+			get { return _traceGrid._visContent[colNumber].QuoteDrive(TraceGraphRow); }
 		}
 
 

@@ -1,5 +1,6 @@
 using ActiproSoftware.Windows.Controls.Docking;
 using CoreLib;
+using Process = System.Diagnostics.Process;
 using MagHubClient;
 using Seldevel.Controller;
 using Seldevel.Licensing;

@@ -23,6 +23,7 @@ using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 using System.Windows.Threading;
+using Utils;
 
 namespace IxdaRex.WPF
 {
@@ -342,10 +343,11 @@ namespace IxdaRex.WPF
 		}
 
 		/// <summary>
-		/// The configurations the windows offer follow the engine's.
+		/// The configurations the windows offer follow the engine's, given or read again.
 		/// </summary>
-		private void RebuildSymbol(IEnumerable<IBaseConfiguration> configurations)
+		internal void RebuildSymbol(IEnumerable<IBaseConfiguration> configurations)
 		{
+			configurations = configurations ?? PingServer.GetConfigurations();
 			ob.Clear();
 			foreach (var configuration in configurations)
 			{

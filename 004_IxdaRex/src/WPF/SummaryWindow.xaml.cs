@@ -160,7 +160,7 @@ namespace IxdaRex.WPF
 		{
 			get
 			{
-				return ((XmlFileScope)summaryModel).colorInstance;
+				return ((XmlFileScope)summaryModel).ColumnQueue;
 			}
 		}
 
@@ -270,7 +270,7 @@ namespace IxdaRex.WPF
 			}
 			ProjectQueue.PublishGroup(((DispatcherObject)this).Dispatcher, new Action(delegate
 			{
-				HopRow hopRow = traceGrid.UncheckPane(change.HostID, change.CollectorID);
+				HopRow hopRow = traceGrid.FindHopRow(change.HostID, change.CollectorID);
 				if (hopRow != null)
 				{
 					hopRow.HasTimeGraph = ((XmlFileScope)summaryModel).TgvmCollection.EnableVector(change.HostID, change.CollectorID);
@@ -280,7 +280,7 @@ namespace IxdaRex.WPF
 
 		private void AttachTraceGrid()
 		{
-			traceGrid.IncreasePlugin(summaryModel.colorInstance);
+			traceGrid.SetGraphMaxLatency(summaryModel.MaxStatValue);
 			summaryModel.DisableDrive();
 		}
 
@@ -303,7 +303,7 @@ namespace IxdaRex.WPF
 
 		private void TargetEditBox_GotFocus(object sender, RoutedEventArgs e)
 		{
-			traceGrid.GenerateEditor();
+			traceGrid.ClearSelection();
 		}
 
 		/// <summary>
@@ -582,7 +582,7 @@ namespace IxdaRex.WPF
 			}
 			if (TraceGrid != null)
 			{
-				ApplyDisplaySettings(TraceGrid.RegisterComponent());
+				ApplyDisplaySettings(TraceGrid.GetSettingsUpdaters());
 			}
 		}
 
@@ -688,17 +688,17 @@ namespace IxdaRex.WPF
 			{
 				if (hostDetails.ShowTimeGraph)
 				{
-					BookmarkEventArgs entry = entries.FirstOrDefault((BookmarkEventArgs candidate) => candidate.colorInstance.HostID == hostDetails.HostID && VectorSerializer.PublishGroup(candidate.SessionID, hostDetails.SessionID));
-					if (entry != null && !((XmlFileScope)summaryModel).TgvmCollection.EnableVector(entry.colorInstance))
+					BookmarkEventArgs entry = entries.FirstOrDefault((BookmarkEventArgs candidate) => candidate.lo.HostID == hostDetails.HostID && VectorSerializer.PublishGroup(candidate.SessionID, hostDetails.SessionID));
+					if (entry != null && !((XmlFileScope)summaryModel).TgvmCollection.EnableVector(entry.lo))
 					{
-						summaryModel.DisconnectDatabase(entry.Collector, entry.colorInstance);
+						summaryModel.DisconnectDatabase(entry.Collector, entry.lo);
 					}
 				}
 			}
 			Seldevel.ViewModel.WindowDetails windowDetails = details;
 			if (windowDetails.ColumnDisplayStates != null)
 			{
-				traceGrid.DeleteVector(windowDetails.ColumnDisplayStates);
+				traceGrid.ApplyColumnLayout(windowDetails.ColumnDisplayStates);
 			}
 		}
 
@@ -875,7 +875,7 @@ namespace IxdaRex.WPF
 
 		private BookmarkEventArgs GetFocusedEntry()
 		{
-			HopRow hopRow = traceGrid.FindXmlFile();
+			HopRow hopRow = traceGrid.GetSelectedHopRow();
 			if (hopRow == null)
 			{
 				return null;
@@ -1267,7 +1267,7 @@ namespace IxdaRex.WPF
 			int num = hopRows.Count - 1;
 			string text;
 			text = ((num <= 0) ? MemoryConverter.PublishGroup(27727) : ((num != 1) ? string.Format(MemoryConverter.PublishGroup(27765), num) : MemoryConverter.PublishGroup(27748)));
-			TraceGrid.FindAction(text);
+			TraceGrid.SetTargetCountLabel(text);
 		}
 
 		private async void AddToSummaryClick(object sender, RoutedEventArgs args)
@@ -1344,7 +1344,7 @@ namespace IxdaRex.WPF
 
 		public void ToggleStream(Seldevel.Controller.ICollector collector)
 		{
-			TraceGrid.ListDevice(collector.CollectorID, collector.TargetHost.HostID);
+			TraceGrid.SelectDeviceAPING(collector.CollectorID, collector.TargetHost.HostID);
 		}
 
 		private int GetTimeGraphAreaHeight()
@@ -1360,7 +1360,7 @@ namespace IxdaRex.WPF
 
 		private void ShowHostInTraceGrid(string collectorId, int hostId)
 		{
-			traceGrid.ListDevice(collectorId, hostId);
+			traceGrid.SelectDeviceAPING(collectorId, hostId);
 		}
 
 		private void SubscribeConfigurationChanged(Action<IConfigurationChangedArgs> handler)
@@ -1437,7 +1437,7 @@ namespace IxdaRex.WPF
 
 		private void UpdateTraceGridTime()
 		{
-			traceGrid.ProcessView(GraphTemporals.FindAssistant(default(DateTime)));
+			traceGrid.SetFocusLabel(GraphTemporals.FindAssistant(default(DateTime)));
 		}
 
 		private void RemoveTimeGraphRequested(string collectorId, int hostId)

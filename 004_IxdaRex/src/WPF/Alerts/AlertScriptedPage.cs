@@ -52,7 +52,7 @@ namespace IxdaRex.WPF
 
         private void EditEmailTemplate()
         {
-            var viewModel = new EmailTemplateViewModel((template, isHtml) => new Seldevel.Alerts.Alert().RenderTemplate(template, null, null, !isHtml), new System.Collections.Generic.Dictionary<string, string>());
+            var viewModel = new EmailTemplateViewModel((template, isHtml) => new Seldevel.Alerts.Actions.SendEmail().RenderTemplate(template, null, null, !isHtml), new System.Collections.Generic.Dictionary<string, string>());
             new EmailTemplateDialog(viewModel) { Owner = MainWindow.Instance }.ShowDialog();
             panel.Refresh();
         }
