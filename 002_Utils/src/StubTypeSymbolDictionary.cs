@@ -8,7 +8,7 @@ namespace Utils
         /// Runs a program with the given arguments, waits for it to end and returns what it wrote
         /// to standard output.
         /// </summary>
-        public static string QuoteDrive(string path, string[] arguments)
+        public static string QuoteDrive(string path, params string[] arguments)
         {
             var info = new ProcessStartInfo(path)
             {

@@ -178,7 +178,7 @@ namespace IxdaRex
 
     public interface ClientSet
     {
-        IEnumerable<MenuItemSet> PublishGroup { get; }
+        IList<MenuItemSet> PublishGroup { get; }
     }
 
     internal sealed class CommandInfoSymbolDictionary
@@ -215,10 +215,10 @@ namespace IxdaRex
 
     public enum ConnectionContext
     {
-        colorInstance = 0,
-        nextAddress = 1,
-        rootNode = 2,
-        nameAvailable = 3,
+        Supported = 0,
+        Informational = 1,
+        SupportedWithDefault = 2,
+        NotSupported = 3,
     }
 
     internal sealed class ConnectionDesignerSymbolDictionary

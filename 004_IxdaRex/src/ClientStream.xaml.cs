@@ -31,6 +31,8 @@ namespace IxdaRex {
 			// of use rather than at construction.
 			this.viewModel = new SettingsViewModel(() => serverConnection.License, serverConnection.PingServer, settingStorage);
 			this.viewModel.Load();
+			this.viewModel.PingTypeChanged += OnSettingChanged;
+			this.viewModel.OnReloadPageNeeded += ScheduleRefresh;
 
 			BuildTree();
 		}
@@ -38,8 +40,8 @@ namespace IxdaRex {
 		private void BuildTree() {
 			treeView.Items.Clear();
 
-			MetaSetting interfaceSettings = viewModel.Settings.GetSetting("IxdaRex.InterfaceSettings", SettingLevel.User);
-			MetaSetting configSettings = viewModel.Settings.GetSetting("IxdaRex.Config", SettingLevel.User);
+			MetaSetting interfaceSettings = viewModel.Settings.GetSetting("IxdaRex.InterfaceSettings");
+			MetaSetting configSettings = viewModel.Settings.GetSetting("IxdaRex.Config");
 			// Assumes at least one configuration exists: Children[0] throws on an empty list, and
 			// the first configuration becomes the view model's current one on every rebuild.
 			this.viewModel.CurrentConfigMeta = configSettings.Children[0];
@@ -135,7 +137,7 @@ namespace IxdaRex {
 						.FirstOrDefault(setting => setting["IxdaRex.DeleteConfig"].ValueStr == configGroup["IxdaRex.DeleteConfig"].ValueStr);
 
 					var configNode = new TreeViewItem {
-						Header = item["Name"].Value,
+						Header = item["Name"].ValueStr,
 						IsExpanded = true
 					};
 
@@ -336,7 +338,7 @@ namespace IxdaRex {
 				Owner = this
 			};
 
-			reportWindow.rootNode.AppendText(IxdaRex.WPF.MainWindow.Instance.PingServer.PingData.SupportedData.DiagnosticsQuery);
+			reportWindow.tbDescription.AppendText(LocalizationResources.Strings.SupportTicketDiagnosticsQuery);
 			reportWindow.ShowDialog();
 		}
 
@@ -533,6 +535,33 @@ namespace IxdaRex {
 		/// </summary>
 		private string GetTemplateHeader() {
 			return this.viewModel.PingTypeTemplate;
+		}
+
+		/// <summary>
+		/// Shows the page in the content area: its template from the screen service, with its
+		/// setting group and item and the window's actions handed to the page's script.
+		/// </summary>
+		private void FindXmlFile(PageContext page) {
+			var scrollViewer = new ScrollViewer();
+			page.Resolver = new DirectoryResolver(scrollViewer, page.PageName, this);
+			page.Resolver.QuoteDrive();
+			page.Resolver.JSEngine
+				.Add(nameof(page.Group), page.Group)
+				.Add(nameof(page.Item), page.Item)
+				.Add(nameof(page.IsDatabase), page.IsDatabase)
+				.Add(nameof(GetTemplateHeader), new Func<string>(GetTemplateHeader))
+				.Add(nameof(ClearMainWindowIcon), new Action(ClearMainWindowIcon))
+				.Add(nameof(ShowSupportTicket), new Action(ShowSupportTicket))
+				.Add(nameof(TestMagnetoConfiguration), new Action<string>(TestMagnetoConfiguration))
+				.Add(nameof(ShowSessionManagement), new Action(ShowSessionManagement))
+				.Add(nameof(TestSentinelConfiguration), new Action(TestSentinelConfiguration))
+				.Add(nameof(EnableCloudConnectBeta), new Action(EnableCloudConnectBeta))
+				.Add(nameof(ShowAutoSentinelConfig), new Action(ShowAutoSentinelConfig))
+				.Add(nameof(ResetClientSettings), new Action(ResetClientSettings))
+				.Add(nameof(RestartForDataDirectory), new Action(RestartForDataDirectory));
+			page.Resolver.EnableReference.PublishGroup(GetResourceString(page.PageName));
+			contentGrid.Children.Clear();
+			contentGrid.Children.Add(scrollViewer);
 		}
 
 		/// <summary>

@@ -160,8 +160,8 @@ namespace IxdaRex
                 attachments.Add(new PageManager(osInformation.ZipData, "OS_Information.xml", "OS_Information.xml"));
             try
             {
-                var result = await MethodList.PublishGroup(FileInvoker.ProductInfo.AboutInfo, StoreList.GetMachineId(), name, email, subject, description, lines, attachments.ToArray(), cancellationToken);
-                osInformation?.PublishGroup();
+                var result = await MethodList.SendFeedbackAsync(FileInvoker.ProductInfo.AboutInfo, StoreList.GetMachineId(), name, email, subject, description, lines, attachments.ToArray(), cancellationToken);
+                osInformation?.Execute();
                 return result;
             }
             catch

@@ -184,7 +184,7 @@ namespace IxdaRex
                         {
                             Name = KnownStrings.GenericReadFail,
                             Description = ex.Message,
-                            Level = ConnectionContext.nameAvailable
+                            Level = ConnectionContext.NotSupported
                         });
                     }
 
@@ -222,7 +222,7 @@ namespace IxdaRex
                         list.Add(new MenuItemSet
                         {
                             Name = KnownStrings.UnreadableDockingLayout,
-                            Level = ConnectionContext.nameAvailable,
+                            Level = ConnectionContext.NotSupported,
                             Link = KnownStrings.CheckTroubleshootingTips
                         });
                     }
@@ -260,7 +260,7 @@ namespace IxdaRex
                             (!script.DefaultEnabled && scriptPlugins.EnabledScripts.Contains(script.Name)))
                         {
                             var addTarget = scriptPlugins.PublishGroup;
-                            addTarget?.Add(new MenuItemSet { Level = ConnectionContext.nameAvailable, Name = script.Name });
+                            addTarget?.Add(new MenuItemSet { Level = ConnectionContext.NotSupported, Name = script.Name });
                         }
                     }
                 }
@@ -351,23 +351,23 @@ namespace IxdaRex
                             case EventNotMigrated _:
                                 {
                                     var addTarget = alert.PublishGroup;
-                                    addTarget?.Add(new MenuItemSet { Level = ConnectionContext.nameAvailable, Name = string.Format(KnownStrings.AlertEventNotMigratedFormat, ev.EventTypeName, KnownStrings.IssuesUrl) });
+                                    addTarget?.Add(new MenuItemSet { Level = ConnectionContext.NotSupported, Name = string.Format(KnownStrings.AlertEventNotMigratedFormat, ev.EventTypeName, KnownStrings.IssuesUrl) });
                                     break;
                                 }
                             case EventUnsupported _:
                                 {
                                     var addTarget = alert.PublishGroup;
-                                    addTarget?.Add(new MenuItemSet { Level = ConnectionContext.nameAvailable, Name = string.Format(KnownStrings.AlertEventUnsupportedFormat, ev.EventTypeName, KnownStrings.IssuesUrl) });
+                                    addTarget?.Add(new MenuItemSet { Level = ConnectionContext.NotSupported, Name = string.Format(KnownStrings.AlertEventUnsupportedFormat, ev.EventTypeName, KnownStrings.IssuesUrl) });
                                     break;
                                 }
                         }
 
                         // Property issues that are at the nameAvailable level and not marked
                         // Ignored are copied up to the alert so they appear with it.
-                        foreach (var propertyIssue in ev.PublishGroup.Where(p => p.Level == ConnectionContext.nameAvailable && !p.Ignored))
+                        foreach (var propertyIssue in ev.PublishGroup.Where(p => p.Level == ConnectionContext.NotSupported && !p.Ignored))
                         {
                             var addTarget = alert.PublishGroup;
-                            addTarget?.Add(new MenuItemSet { Level = ConnectionContext.nameAvailable, Name = string.Format(KnownStrings.AlertEventPropertyNotMigrated, propertyIssue.Level, ev.EventTypeName, propertyIssue.Name) });
+                            addTarget?.Add(new MenuItemSet { Level = ConnectionContext.NotSupported, Name = string.Format(KnownStrings.AlertEventPropertyNotMigrated, propertyIssue.Level, ev.EventTypeName, propertyIssue.Name) });
                         }
 
                         alert.Events.Add(ev);
@@ -414,7 +414,7 @@ namespace IxdaRex
                         addTarget?.Add(new MenuItemSet
                         {
                             Name = KnownStrings.LogToFileMigrationNotice,
-                            Level = ConnectionContext.nextAddress,
+                            Level = ConnectionContext.Informational,
                             Link = KnownStrings.LogToFileMigrationUrl
                         });
                         ApplyKeys(logToFile);
@@ -506,7 +506,7 @@ namespace IxdaRex
                     addTarget?.Add(new MenuItemSet
                     {
                         Name = string.Format(KnownStrings.UnsupportedVariableFormat, variable, KnownStrings.IssuesUrl),
-                        Level = ConnectionContext.nameAvailable,
+                        Level = ConnectionContext.NotSupported,
                         Link = KnownStrings.VariablesHelpUrl
                     });
                 }
@@ -691,7 +691,7 @@ namespace IxdaRex
                         (
                             new MenuItemSet
                             {
-                                Level = ConnectionContext.nameAvailable,
+                                Level = ConnectionContext.NotSupported,
                                 Name = KnownStrings.xTimeGraphSettingsDeprecated
                             }
                         );
@@ -775,7 +775,7 @@ namespace IxdaRex
                         addTarget?.Add(new MenuItemSet
                         {
                             Name = KnownStrings.xPingLogStartingHopNeedsMigration,
-                            Level = ConnectionContext.nameAvailable
+                            Level = ConnectionContext.NotSupported
                         });
                     }
                     ping.StartingHop = startingHop;
@@ -806,13 +806,13 @@ namespace IxdaRex
                     // flagged at nameAvailable with the page heap tips link.
                     if (mode != timeout)
                     {
-                        modeNeedsMigration.Level = ConnectionContext.nameAvailable;
+                        modeNeedsMigration.Level = ConnectionContext.NotSupported;
                         modeNeedsMigration.Name = KnownStrings.xPingLogModePageHeapNeedsMigration;
                         modeNeedsMigration.Link = KnownStrings.BlackBoxPageHeapTipsUrl;
                     }
                     else
                     {
-                        modeNeedsMigration.Level = ConnectionContext.colorInstance;
+                        modeNeedsMigration.Level = ConnectionContext.Supported;
                     }
 
                     var addTarget = ping.PublishGroup;

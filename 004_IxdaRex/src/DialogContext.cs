@@ -104,8 +104,8 @@ public partial class DialogContext : UserControl
 
 	public void UncheckPane(CoreLib.BitmapQueue data)
 	{
-		// In STOP and QUERY mode the box shows the mode text instead of a period.
-		if (data.InteractionMode is CoreLib.BitmapQueue.PackageCollection.QUERY or CoreLib.BitmapQueue.PackageCollection.STOP)
+		// In All and TimeGraph mode the box shows the mode text instead of a period.
+		if (data.InteractionMode is CoreLib.BitmapQueue.PackageCollection.TimeGraph or CoreLib.BitmapQueue.PackageCollection.All)
 		{
 			PeriodBox.Text = CoreLib.BitmapQueue.PublishGroup(data.InteractionMode);
 		}
@@ -128,12 +128,12 @@ public partial class DialogContext : UserControl
 	}
 
 	/// <summary>
-	/// Returns the text PeriodBox should show. STOP or QUERY text sets the mode. Anything else is
+	/// Returns the text PeriodBox should show. All or TimeGraph text sets the mode. Anything else is
 	/// read as a period.
 	/// </summary>
 	string FindAssistant(CoreLib.BitmapQueue dataContext, string newText, bool makeValid = false)
 	{
-		if (CoreLib.BitmapQueue.QuoteDrive(newText) is CoreLib.BitmapQueue.PackageCollection service and (CoreLib.BitmapQueue.PackageCollection.STOP or CoreLib.BitmapQueue.PackageCollection.QUERY))
+		if (CoreLib.BitmapQueue.QuoteDrive(newText) is CoreLib.BitmapQueue.PackageCollection service and (CoreLib.BitmapQueue.PackageCollection.All or CoreLib.BitmapQueue.PackageCollection.TimeGraph))
 		{
 			dataContext.InteractionMode = service;
 			return CoreLib.BitmapQueue.PublishGroup(service);
@@ -148,10 +148,10 @@ public partial class DialogContext : UserControl
 				span = dataContext.FocusPeriod;
 			}
 			dataContext.FocusPeriod = span;
-			// Entering a period moves every mode except AD_HOC_QUERY and SCAN to AD_HOC_QUERY.
-			if (dataContext.InteractionMode is not CoreLib.BitmapQueue.PackageCollection.AD_HOC_QUERY and not CoreLib.BitmapQueue.PackageCollection.SCAN)
+			// Entering a period moves every mode except Live and Fixed to Live.
+			if (dataContext.InteractionMode is not CoreLib.BitmapQueue.PackageCollection.Live and not CoreLib.BitmapQueue.PackageCollection.Fixed)
 			{
-				dataContext.InteractionMode = CoreLib.BitmapQueue.PackageCollection.AD_HOC_QUERY;
+				dataContext.InteractionMode = CoreLib.BitmapQueue.PackageCollection.Live;
 			}
 			return TimeSpanParser.TimeSpanToDisplay(span);
 		}

@@ -33,8 +33,8 @@ namespace IxdaRex {
             public DeploymentSet() {
             }
             internal void PublishGroup() {
-                ActiproSoftware.Windows.Controls.SyntaxEditor.SyntaxEditor tabCommands = colorInstance.FindXmlFile().afd;
-                tabCommands.Text = OptionsDesigner.PublishGroup(tabCommands.Text, resultArgs.colorInstance);
+                ActiproSoftware.Windows.Controls.SyntaxEditor.SyntaxEditor tabCommands = colorInstance.FindXmlFile().editor;
+                tabCommands.Text = OptionsDesigner.PublishGroup(tabCommands.Text, resultArgs.QuackName);
             }
         }
         private sealed class ConditionSettings {
@@ -63,12 +63,12 @@ namespace IxdaRex {
                 // loaded into a new, selected tab.
                 if ((object)editor == null) {
                     editor = colorInstance.SearchBookmark(true);
-                    editor.ParentTab.QuoteDrive(fileName);
-                    editor.colorInstance = nextAddress;
+                    editor.ParentTab.HeaderText(fileName);
+                    editor.color = nextAddress;
                     // The name as passed in is stored in nextAddress. That is the field breakpoint
                     // lookup compares against a statement's source name.
                     editor.nextAddress = fileName;
-                    editor.afd.Text = System.IO.File.ReadAllText(nextAddress);
+                    editor.editor.Text = System.IO.File.ReadAllText(nextAddress);
                     editor.SyntaxType = SelectionEditor.rootNode;
                 }
             }
@@ -87,7 +87,7 @@ namespace IxdaRex {
                 colorInstance.JSEngine = engine;
                 // A new template run empties the output pane before results are appended to it.
                 if ((object)templateResult != null) {
-                    colorInstance.FindXmlFile().afd.Text = "";
+                    colorInstance.FindXmlFile().editor.Text = "";
                 }
                 if (colorInstance.cbBreakEnabled.IsChecked.Value) {
                     colorInstance.afo = DialogStack.ProcessAttribute.rootNode;
@@ -113,13 +113,13 @@ namespace IxdaRex {
                 MenuItemManager editor = colorInstance.UncheckPane(name);
                 if ((object)editor == null) {
                     editor = colorInstance.SearchBookmark(false);
-                    editor.ParentTab.QuoteDrive(name);
-                    ((ActiproSoftware.Text.ITextDocument)editor.afd.Document).IsReadOnly = true;
-                    editor.colorInstance = name;
+                    editor.ParentTab.HeaderText(name);
+                    ((ActiproSoftware.Text.ITextDocument)editor.editor.Document).IsReadOnly = true;
+                    editor.color = name;
                     editor.nextAddress = name;
                     editor.SyntaxType = SelectionEditor.rootNode;
                 }
-                editor.afd.Text = nextAddress;
+                editor.editor.Text = nextAddress;
                 // Show() comes before JSEngine, for the same visibility rule as above.
                 colorInstance.Show();
                 colorInstance.Loader = PaneInvokerSymbolDictionary.colorInstance;
@@ -143,23 +143,23 @@ namespace IxdaRex {
             internal void PublishGroup() {
                 if ((object)colorInstance == null) {
                     colorInstance = owner.SearchBookmark(false);
-                    ((ActiproSoftware.Text.ITextDocument)colorInstance.afd.Document).IsReadOnly = true;
-                    colorInstance.ParentTab.QuoteDrive(MemoryConverter.PublishGroup(59983));
-                    colorInstance.colorInstance = "";
+                    ((ActiproSoftware.Text.ITextDocument)colorInstance.editor.Document).IsReadOnly = true;
+                    colorInstance.ParentTab.HeaderText(MemoryConverter.PublishGroup(59983));
+                    colorInstance.color = "";
                     colorInstance.nextAddress = MemoryConverter.PublishGroup(41968);
                 }
                 if ((object)nextAddress == null) {
                     nextAddress = owner.SearchBookmark(true);
-                    nextAddress.ParentTab.QuoteDrive(System.IO.Path.Combine(owner.loader.CloseComponent(args.colorInstance), System.IO.Path.GetFileName(args.colorInstance)));
-                    nextAddress.colorInstance = fullPath;
-                    nextAddress.nextAddress = args.colorInstance;
+                    nextAddress.ParentTab.HeaderText(System.IO.Path.Combine(owner.loader.CloseComponent(args.QuackName), System.IO.Path.GetFileName(args.QuackName)));
+                    nextAddress.color = fullPath;
+                    nextAddress.nextAddress = args.QuackName;
                 }
-                string source = owner.loader.IncreasePlugin(args.colorInstance);
-                if (PcitureTable.PublishGroup(nextAddress.afd.Text, source)) {
-                    nextAddress.afd.Text = source;
+                string source = owner.loader.IncreasePlugin(args.QuackName);
+                if (PcitureTable.PublishGroup(nextAddress.editor.Text, source)) {
+                    nextAddress.editor.Text = source;
                 }
-                if (PcitureTable.PublishGroup(colorInstance.afd.Text, args.nextAddress)) {
-                    colorInstance.afd.Text = args.nextAddress;
+                if (PcitureTable.PublishGroup(colorInstance.editor.Text, args.QuackClass)) {
+                    colorInstance.editor.Text = args.QuackClass;
                 }
             }
         }
@@ -167,6 +167,15 @@ namespace IxdaRex {
             public MenuItemManager colorInstance;
             public CoreLib.SelectionTree args;
             public PackageFactory() {
+            }
+            /// <summary>
+            /// The editor of the resource shows the content the loader got, when it differs.
+            /// </summary>
+            internal void PublishGroup() {
+                string text = System.Text.Encoding.UTF8.GetString(args.VariantKeyValue);
+                if (PcitureTable.PublishGroup(colorInstance.editor.Text, text)) {
+                    colorInstance.editor.Text = text;
+                }
             }
         }
         private sealed class ComponentInvoker {
@@ -312,17 +321,17 @@ namespace IxdaRex {
                 // The previous editor is unhooked first, so its caret and modified events no
                 // longer drive the status bar or the Save button.
                 if ((object)curEditor != null) {
-                    curEditor.afd.ViewSelectionChanged -= new EventHandler<ActiproSoftware.Windows.Controls.SyntaxEditor.EditorViewSelectionEventArgs>(Editor_ViewSelectionChanged);
-                    curEditor.afd.DocumentIsModifiedChanged -= new RoutedEventHandler(Editor_DocumentIsModifiedChanged);
-                    curEditor.afb = null;
+                    curEditor.editor.ViewSelectionChanged -= new EventHandler<ActiproSoftware.Windows.Controls.SyntaxEditor.EditorViewSelectionEventArgs>(Editor_ViewSelectionChanged);
+                    curEditor.editor.DocumentIsModifiedChanged -= new RoutedEventHandler(Editor_DocumentIsModifiedChanged);
+                    curEditor.Engine = null;
                     searchView.SyntaxEditor = null;
                 }
                 curEditor = value;
                 if ((object)curEditor != null) {
-                    curEditor.afd.ViewSelectionChanged += new EventHandler<ActiproSoftware.Windows.Controls.SyntaxEditor.EditorViewSelectionEventArgs>(Editor_ViewSelectionChanged);
-                    curEditor.afd.DocumentIsModifiedChanged += new RoutedEventHandler(Editor_DocumentIsModifiedChanged);
-                    curEditor.afb = JSEngine;
-                    searchView.SyntaxEditor = curEditor.afd;
+                    curEditor.editor.ViewSelectionChanged += new EventHandler<ActiproSoftware.Windows.Controls.SyntaxEditor.EditorViewSelectionEventArgs>(Editor_ViewSelectionChanged);
+                    curEditor.editor.DocumentIsModifiedChanged += new RoutedEventHandler(Editor_DocumentIsModifiedChanged);
+                    curEditor.Engine = JSEngine;
+                    searchView.SyntaxEditor = curEditor.editor;
                 }
                 IncreasePlugin();
             }
@@ -353,7 +362,7 @@ namespace IxdaRex {
         /// </summary>
         public bool NavigateControl() {
             foreach (MenuItemManager editor in afj) {
-                if (((ActiproSoftware.Text.ITextDocument)editor.afd.Document).IsModified) {
+                if (((ActiproSoftware.Text.ITextDocument)editor.editor.Document).IsModified) {
                     if (AllocateFile(editor) == MessageBoxResult.Cancel) {
                         return false;
                     }
@@ -366,10 +375,10 @@ namespace IxdaRex {
         /// result is returned so callers can tell Cancel apart.
         /// </summary>
         public MessageBoxResult AllocateFile(MenuItemManager colorInstance) {
-            MessageBoxResult result = MessageBox.Show(StoreCollection.PublishGroup(MemoryConverter.PublishGroup(41815), colorInstance.colorInstance, MemoryConverter.PublishGroup(41836)), colorInstance.colorInstance, MessageBoxButton.YesNoCancel, MessageBoxImage.Exclamation);
+            MessageBoxResult result = MessageBox.Show(StoreCollection.PublishGroup(MemoryConverter.PublishGroup(41815), colorInstance.color, MemoryConverter.PublishGroup(41836)), colorInstance.color, MessageBoxButton.YesNoCancel, MessageBoxImage.Exclamation);
             if (result == MessageBoxResult.Yes) {
-                System.IO.File.WriteAllText(colorInstance.colorInstance, colorInstance.afd.Text);
-                ((ActiproSoftware.Text.ITextDocument)colorInstance.afd.Document).IsModified = false;
+                System.IO.File.WriteAllText(colorInstance.color, colorInstance.editor.Text);
+                ((ActiproSoftware.Text.ITextDocument)colorInstance.editor.Document).IsModified = false;
             }
             return result;
         }
@@ -384,8 +393,8 @@ namespace IxdaRex {
                 }
             }
             MenuItemManager output = SearchBookmark();
-            output.ParentTab.QuoteDrive(MemoryConverter.PublishGroup(41955));
-            ((ActiproSoftware.Text.ITextDocument)output.afd.Document).IsReadOnly = true;
+            output.ParentTab.HeaderText(MemoryConverter.PublishGroup(41955));
+            ((ActiproSoftware.Text.ITextDocument)output.editor.Document).IsReadOnly = true;
             output.nextAddress = "";
             return output;
         }
@@ -425,9 +434,44 @@ namespace IxdaRex {
             state.engine = colorInstance;
             Dispatcher.Invoke(new Action(state.PublishGroup));
         }
+        /// <summary>
+        /// A position in the current script, as the engine counts lines and columns.
+        /// </summary>
+        private DialogStack.EditorToken FindAssistant(int line, int column) {
+            return new DialogStack.EditorToken { colorInstance = line, nextAddress = column, sourceName = nextAddress };
+        }
+        /// <summary>
+        /// Shows where the engine stopped: the editor of the current script becomes the current
+        /// tab and marks the statement.
+        /// </summary>
+        public void CloseComponent(Jint.Runtime.Debugger.DebugInformation info) {
+            MenuItemManager editor = QuoteBookmark(nextAddress);
+            if ((object)editor == null) {
+                return;
+            }
+            CurEditor = editor;
+            editor.ParentTab.IsSelected = true;
+            Jint.Parser.Location location = ((Jint.Parser.Ast.SyntaxNode)info.CurrentStatement).Location;
+            ActiproSoftware.Text.ITextSnapshot snapshot = ((ActiproSoftware.Text.ITextDocument)editor.editor.Document).CurrentSnapshot;
+            editor.editor.Document.IndicatorManager.CurrentStatement.SetInstance(new ActiproSoftware.Text.TextSnapshotRange(snapshot, snapshot.PositionToOffset(new ActiproSoftware.Text.TextPosition(location.Start.Line, location.Start.Column)), snapshot.PositionToOffset(new ActiproSoftware.Text.TextPosition(location.End.Line, location.End.Column))));
+        }
+        /// <summary>
+        /// A resource that an editor holds is handed to the loader with the editor's text, so edits
+        /// run without being saved; other resources load as usual.
+        /// </summary>
+        public void LoadResourcePassthrough(object sender, CoreLib.DomainDesigner e) {
+            string fullPath = QuoteDrive(e.keyId);
+            Dispatcher.Invoke(new Action(() => {
+                MenuItemManager editor = UncheckPane(fullPath);
+                if ((object)editor != null) {
+                    e.keyName = System.Text.Encoding.UTF8.GetBytes(editor.editor.Text);
+                    e.fromUrl = true;
+                }
+            }));
+        }
         private MenuItemManager UncheckPane(string fileName) {
             foreach (MenuItemManager editor in afj) {
-                if (VectorSerializer.PublishGroup(editor.colorInstance, fileName)) {
+                if (VectorSerializer.PublishGroup(editor.color, fileName)) {
                     return editor;
                 }
             }
@@ -445,7 +489,7 @@ namespace IxdaRex {
             DialogStack.EmulatorAttribute state = new DialogStack.EmulatorAttribute();
             state.owner = this;
             state.args = e;
-            state.fullPath = QuoteDrive(state.args.colorInstance);
+            state.fullPath = QuoteDrive(state.args.QuackName);
             state.nextAddress = UncheckPane(state.fullPath);
             state.colorInstance = QuoteBookmark(MemoryConverter.PublishGroup(41968));
             Dispatcher.Invoke(new Action(state.PublishGroup));
@@ -453,12 +497,12 @@ namespace IxdaRex {
         public void Loader_OnGotResource(object sender, CoreLib.SelectionTree e) {
             DialogStack.PackageFactory state = new DialogStack.PackageFactory();
             state.args = e;
-            string fullPath = QuoteDrive(state.args.colorInstance);
+            string fullPath = QuoteDrive(state.args.KeyName);
             state.colorInstance = ToolboxListSymbolDictionary.colorInstance;
             foreach (MenuItemManager editor in afj) {
                 // Only editors with a file path count, and paths are compared in full-path form.
                 // If nothing matches, there is no dispatch at all.
-                if (PcitureTable.PublishGroup(editor.colorInstance, "") && PcitureTable.PublishGroup(state.args.colorInstance, "") && VectorSerializer.PublishGroup(System.IO.Path.GetFullPath(editor.colorInstance), System.IO.Path.GetFullPath(fullPath))) {
+                if (PcitureTable.PublishGroup(editor.color, "") && PcitureTable.PublishGroup(state.args.KeyName, "") && VectorSerializer.PublishGroup(System.IO.Path.GetFullPath(editor.color), System.IO.Path.GetFullPath(fullPath))) {
                     state.colorInstance = editor;
                     break;
                 }
@@ -475,14 +519,14 @@ namespace IxdaRex {
         private bool UnregisterPlugin(DialogStack.EditorToken colorInstance, DialogStack.EditorToken nextAddress) {
             foreach (MenuItemManager editor in afj) {
                 if (VectorSerializer.PublishGroup(editor.nextAddress, colorInstance.sourceName)) {
-                    ActiproSoftware.Text.ITextSnapshot snapshot = ((ActiproSoftware.Text.ITextDocument)editor.afd.Document).CurrentSnapshot;
+                    ActiproSoftware.Text.ITextSnapshot snapshot = ((ActiproSoftware.Text.ITextDocument)editor.editor.Document).CurrentSnapshot;
                     if (((System.Collections.ICollection)snapshot.Lines).Count >= colorInstance.colorInstance) {
                         try {
                             // The start line is clamped up to 0 and the end line down to the last
                             // line, so the positions stay inside the snapshot. Any exception from
                             // offset conversion counts as no breakpoint.
                             ActiproSoftware.Text.TextSnapshotRange range = new ActiproSoftware.Text.TextSnapshotRange(snapshot, snapshot.PositionToOffset(new ActiproSoftware.Text.TextPosition((colorInstance.colorInstance < 0) ? 0 : colorInstance.colorInstance, colorInstance.nextAddress)), snapshot.PositionToOffset(new ActiproSoftware.Text.TextPosition((nextAddress.colorInstance + 1 > ((System.Collections.ICollection)snapshot.Lines).Count) ? (((System.Collections.ICollection)snapshot.Lines).Count - 1) : nextAddress.colorInstance, nextAddress.nextAddress)));
-                            foreach (ActiproSoftware.Text.Tagging.TagVersionRange<ActiproSoftware.Text.Tagging.Implementation.BreakpointIndicatorTag> breakpoint in ((ActiproSoftware.Windows.Controls.SyntaxEditor.Indicators.ITextRangeIndicatorManager<ActiproSoftware.Text.Tagging.Implementation.BreakpointIndicatorTagger, ActiproSoftware.Text.Tagging.Implementation.BreakpointIndicatorTag>)editor.afd.Document.IndicatorManager.Breakpoints).GetInstances(range)) {
+                            foreach (ActiproSoftware.Text.Tagging.TagVersionRange<ActiproSoftware.Text.Tagging.Implementation.BreakpointIndicatorTag> breakpoint in ((ActiproSoftware.Windows.Controls.SyntaxEditor.Indicators.ITextRangeIndicatorManager<ActiproSoftware.Text.Tagging.Implementation.BreakpointIndicatorTagger, ActiproSoftware.Text.Tagging.Implementation.BreakpointIndicatorTag>)editor.editor.Document.IndicatorManager.Breakpoints).GetInstances(range)) {
                                 return true;
                             }
                         }
@@ -591,7 +635,7 @@ namespace IxdaRex {
                 inDebugger = value;
                 btnReset.IsEnabled = btnResume.IsEnabled = btnStepInto.IsEnabled = btnStepOver.IsEnabled = btnStepOut.IsEnabled = value;
                 if ((object)CurEditor != null) {
-                    CurEditor.afd?.Document.IndicatorManager.CurrentStatement.Clear();
+                    CurEditor.editor?.Document.IndicatorManager.CurrentStatement.Clear();
                 }
             }
         }
@@ -659,7 +703,7 @@ namespace IxdaRex {
         /// Only modified tabs prompt. Choosing Cancel in the save prompt keeps the tab open.
         /// </summary>
         private void NewTab_OnClosing(object sender, System.ComponentModel.CancelEventArgs e) {
-            if (((ActiproSoftware.Text.ITextDocument)DockingPaneListSymbolDictionary.PublishGroup(MenuItemServiceSymbolDictionary.PublishGroup(sender).Content).afd.Document).IsModified) {
+            if (((ActiproSoftware.Text.ITextDocument)DockingPaneListSymbolDictionary.PublishGroup(MenuItemServiceSymbolDictionary.PublishGroup(sender).Content).editor.Document).IsModified) {
                 e.Cancel = AllocateFile(DockingPaneListSymbolDictionary.PublishGroup(MenuItemServiceSymbolDictionary.PublishGroup(sender).Content)) == MessageBoxResult.Cancel;
                 if (!e.Cancel) {
                     afj.Remove(DockingPaneListSymbolDictionary.PublishGroup(MenuItemServiceSymbolDictionary.PublishGroup(sender).Content));
@@ -680,10 +724,10 @@ namespace IxdaRex {
                 tbInfo.Text = MemoryConverter.PublishGroup(9312);
                 return;
             }
-            ActiproSoftware.Text.TextPosition position = CurEditor.afd.Caret.Position;
+            ActiproSoftware.Text.TextPosition position = CurEditor.editor.Caret.Position;
             tbLine.Text = string.Format(MemoryConverter.PublishGroup(42110), position.DisplayLine);
             tbColumn.Text = string.Format(MemoryConverter.PublishGroup(42123), position.DisplayCharacter);
-            btnSave.IsEnabled = ((ActiproSoftware.Text.ITextDocument)CurEditor.afd.Document).IsModified;
+            btnSave.IsEnabled = ((ActiproSoftware.Text.ITextDocument)CurEditor.editor.Document).IsModified;
         }
         private void miSearch_Click(object sender, RoutedEventArgs e) {
         }
@@ -758,9 +802,9 @@ namespace IxdaRex {
             }
         }
         private void btnSave_Click(object sender, RoutedEventArgs e) {
-            if (PcitureTable.PublishGroup(CurEditor.colorInstance, "")) {
-                System.IO.File.WriteAllText(CurEditor.colorInstance, CurEditor.afd.Text);
-                ((ActiproSoftware.Text.ITextDocument)CurEditor.afd.Document).IsModified = false;
+            if (PcitureTable.PublishGroup(CurEditor.color, "")) {
+                System.IO.File.WriteAllText(CurEditor.color, CurEditor.editor.Text);
+                ((ActiproSoftware.Text.ITextDocument)CurEditor.editor.Document).IsModified = false;
                 btnSave.IsEnabled = false;
             }
         }
@@ -808,9 +852,9 @@ namespace IxdaRex {
             bool? accepted = dialog.ShowDialog();
             if (accepted == true) {
                 MenuItemManager editor = SearchBookmark();
-                editor.ParentTab.QuoteDrive(OptionsDesigner.PublishGroup(MemoryConverter.PublishGroup(42285), System.IO.Path.GetFileName(dialog.FileName)));
-                editor.afd.Text = System.IO.File.ReadAllText(dialog.FileName);
-                editor.colorInstance = dialog.FileName;
+                editor.ParentTab.HeaderText(OptionsDesigner.PublishGroup(MemoryConverter.PublishGroup(42285), System.IO.Path.GetFileName(dialog.FileName)));
+                editor.editor.Text = System.IO.File.ReadAllText(dialog.FileName);
+                editor.color = dialog.FileName;
                 editor.ParentTab.IsSelected = true;
             }
         }
@@ -822,9 +866,9 @@ namespace IxdaRex {
                 // exactly what is on disk.
                 System.IO.File.WriteAllText(dialog.FileName, MemoryConverter.PublishGroup(42290));
                 MenuItemManager editor = SearchBookmark();
-                editor.ParentTab.QuoteDrive(OptionsDesigner.PublishGroup(MemoryConverter.PublishGroup(42285), System.IO.Path.GetFileName(dialog.FileName)));
-                editor.afd.Text = System.IO.File.ReadAllText(dialog.FileName);
-                editor.colorInstance = dialog.FileName;
+                editor.ParentTab.HeaderText(OptionsDesigner.PublishGroup(MemoryConverter.PublishGroup(42285), System.IO.Path.GetFileName(dialog.FileName)));
+                editor.editor.Text = System.IO.File.ReadAllText(dialog.FileName);
+                editor.color = dialog.FileName;
                 editor.ParentTab.IsSelected = true;
             }
         }

@@ -148,7 +148,7 @@ namespace IxdaRex
             }
             catch (Exception ex)
             {
-                // The failure is shown in the debug window at line JSEngine.AllocateFile, with
+                // The failure is shown in the debug window at line JSEngine.LastNode, with
                 // start and end on the same line. The exception is then rethrown, so callers still
                 // see it.
                 if (debugWindow != null)
@@ -156,8 +156,8 @@ namespace IxdaRex
                     var info = new Jint.Runtime.Debugger.DebugInformation()
                                         {CurrentStatement = new Jint.Parser.Ast.Statement()
                                         {Location = new Jint.Parser.Location()}};
-                    info.CurrentStatement.Location.Start.Line = JSEngine.AllocateFile;
-                    info.CurrentStatement.Location.End.Line = JSEngine.AllocateFile; 
+                    info.CurrentStatement.Location.Start.Line = JSEngine.LastNode;
+                    info.CurrentStatement.Location.End.Line = JSEngine.LastNode; 
                     // The debug window runs on its own dispatcher, so updates to it are marshalled
                     // there.
                     debugWindow.Dispatcher.Invoke(new System.Action(() =>

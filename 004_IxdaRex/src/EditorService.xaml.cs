@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System;
 using System.Windows;
+using IxdaRex.WPF;
 
 namespace IxdaRex;
 

@@ -39,5 +39,13 @@ namespace IxdaRex
         {
             return (GridViewColumnHeader)header;
         }
+
+        /// <summary>
+        /// True when the collector traces through a sentinel.
+        /// </summary>
+        public static bool IsUsingSentinel(this Seldevel.Controller.ICollector collector)
+        {
+            return !string.IsNullOrEmpty(collector?.SentinelID);
+        }
     }
 }

@@ -66,6 +66,10 @@ namespace IxdaRex
             }
         }
 
+        bool NavigateControl() => Target.SelectedItem != null;
+
+        bool FindXmlFile() => Target.SelectedItem != null;
+
         void RemoveSelectedItem()
         {
             // A handler must be subscribed before the key can be pressed, because the event is

@@ -70,7 +70,8 @@ namespace IxdaRex
         return;
       // The prompt is prefilled with the host's preferred name. An empty or whitespace-only answer
       // cancels the search.
-      string hostname = JSProperties.InputBox(Tr.PalList.SearchForThisHosts, host.PreferredName, "");
+      var prompt = new ActivatorFactory(host.PreferredName) { Owner = MainWindow.Instance, Title = Tr.PalList.SearchForThisHosts };
+      string hostname = prompt.ShowDialog() == true ? prompt.colorInstance.Text : "";
       if (string.IsNullOrWhiteSpace(hostname))
         return;
       this.SearchDatabaseForHost(hopRow.Collector, host, hostname);
@@ -80,7 +81,7 @@ namespace IxdaRex
     {
       // The host is fetched again from the collector's database by its ID rather than taken from
       // the row itself.
-      IHost host = this.hopRowCallback().TraceGraphRow?.Collector.Database.Host.Get(this.hopRowCallback()?.Host.HostID ?? 0);
+      IHost host = this.hopRowCallback().TraceGraphRow?.Collector.GetHost(this.hopRowCallback()?.Host.HostID ?? 0);
       if (host == null)
         return;
       this.RunDnsNameLookup(this.hopRowCallback().TraceGraphRow.Collector, host);
@@ -93,7 +94,7 @@ namespace IxdaRex
       this.ipNode.Visibility = this.mainNode.Visibility = hop?.Host != null && !hop.Host.IsEmpty() ? Visibility.Visible : Visibility.Collapsed;
       // Copying the name is offered only when the host has a real name, not a blank one or the
       // placeholder text.
-      this.copyHostnameItem.Visibility = hop?.Host != null && !string.IsNullOrWhiteSpace(hop.Host.HostName) && !Util.Eq(hop.Host.HostName, Tr.PalList.WithOutHostnameParentheses) ? Visibility.Visible : Visibility.Collapsed;
+      this.copyHostnameItem.Visibility = hop?.Host != null && !string.IsNullOrWhiteSpace(hop.Host.HostName) && !VectorSerializer.PublishGroup(hop.Host.HostName, Tr.PalList.WithOutHostnameParentheses) ? Visibility.Visible : Visibility.Collapsed;
       this.mainNode.Header = hop != null ? (object) hop.Name : (object) Tr.PalList.NotSelected;
       this.ipNode.Header = hop != null ? (object) hop.IP : (object) Tr.PalList.NotSelected;
     }

@@ -140,7 +140,7 @@ namespace IxdaRex
 
 				var newcolitem = new MenuItem {};
 
-				newcolitem.Header = mgcol.col.ColDef.MenuCaption;
+				newcolitem.Header = mgcol.col.Definition.MenuCaption;
 				newcolitem.IsCheckable = true;
 
                 // the magneto column is only offered when magneto is enabled
@@ -184,7 +184,7 @@ namespace IxdaRex
 									index =  realindex+ 1;
 								}
 							}
-							mgcol.col.ColumnShow(index) ;
+							mgcol.col.InsertToPosition(index) ;
 						}
 					}
 					;
@@ -209,9 +209,9 @@ namespace IxdaRex
 					def = def
 				};
 				var col = GridColumns.FirstOrDefault(
-					   colelement => colelement.ColDef.Name == bitmaxchange.def.Name);
+					   colelement => colelement.Definition.Name == bitmaxchange.def.Name);
 
-				col.Width = bitmaxchange.def.InitialSizeInPixels;
+				col.Width = bitmaxchange.def.NavigateControl;
 				col.Visible = bitmaxchange.def.Visible;
 			}
 
@@ -266,7 +266,7 @@ namespace IxdaRex
 						}
 					};
 
-					if (def is GraphColumnDefinition)
+					if (def is MenuLoader)
 					{
 						_graphColumn = column;
 						column.CellTemplate = (DataTemplate)this.FindResource("");
@@ -285,7 +285,7 @@ namespace IxdaRex
 						_latencyGraphDrawer = new ConnectionDictionary(headerGrid, this, _graphColumn);
 						header.HorizontalAlignment = HorizontalAlignment.Stretch;
 					}
-					else if (def is HostColumnDefinition)
+					else if (def is NetworkTree)
 					{
 						if (!ForSummary)
 						{
@@ -296,11 +296,11 @@ namespace IxdaRex
 							column.CellTemplate = (DataTemplate)this.FindResource("");
 						}
 					}
-					else if (def is HopColumnDefinition)
+					else if (def is MenuSite)
 					{
 						column.CellTemplate = (DataTemplate)this.FindResource("");
 					}
-					else if (def is IPColumnDefinition)
+					else if (def is DriveSerializer)
 					{
 						if (!ForSummary)
 						{
@@ -336,7 +336,7 @@ namespace IxdaRex
 
 				foreach (var column in GridColumns)
 				{
-					column.VisibleChanged += Column_VisibleChanged;
+					column.VisibilityChanged += Column_VisibleChanged;
 				}
 			}
 
@@ -364,7 +364,7 @@ namespace IxdaRex
 			var col = GridColumns.FirstOrDefault(c => c == column);
 			if (col != null)
 			{
-				return col.ColumnName;
+				return col.Name;
 			}
 			return string.Empty;
 		}
@@ -382,7 +382,7 @@ namespace IxdaRex
 			// that as hidden.
 			return new SelectionDictionary(GridColumns
 				.Select(col => ToIndexedColumn(col))
-				.Select(indexed => new ColumnDisplayState { Index = indexed.index, Width = indexed.col.Width, ColDefName = indexed.col.ColDef.Name })
+				.Select(indexed => new ColumnDisplayState { Index = indexed.index, Width = indexed.col.Width, ColDefName = indexed.col.Definition.Name })
 				.ToList());
 		}
 
@@ -405,7 +405,7 @@ namespace IxdaRex
 			// current column count.
 			foreach (var state in layout.OrderBy(s => s.Index))
 			{
-				var col = GridColumns.FirstOrDefault(c => c.ColDef.Name == state.ColDefName);
+				var col = GridColumns.FirstOrDefault(c => c.Definition.Name == state.ColDefName);
 				if (col == null)
 				{
 					continue;
@@ -466,7 +466,7 @@ namespace IxdaRex
 			for (int i = gridView.Columns.Count - 1; i > startIndex; i--)
 			{
 				var col = gridView.Columns[i] as PackageSerializer;
-				if (col != null && col.ColDef.SizeAbility > 0f)
+				if (col != null && col.Definition.SizeAbility > 0f)
 				{
 					sizableColumns.Add(col);
 				}
@@ -488,17 +488,17 @@ namespace IxdaRex
 			// the layout.
 			foreach (var col in GridColumns)
 			{
-				if (col.Visible != col.ColDef.Visible)
+				if (col.Visible != col.Definition.Visible)
 				{
-					col.ColDef.Visible = col.Visible;
+					col.Definition.Visible = col.Visible;
 				}
-				if (col.Width != col.ColDef.InitialSizeInPixels)
+				if (col.Width != col.Definition.NavigateControl)
 				{
-					col.ColDef.InitialSizeInPixels = (float)col.Width;
+					col.Definition.NavigateControl = (float)col.Width;
 				}
 
-				var resizeAware = col.ColDef as ResizeAwareColumnDefinition;
-				if (resizeAware != null && resizeAware.RefreshRowsOnResize)
+				var resizeAware = col.Definition as GroupEventArgs;
+				if (resizeAware != null && resizeAware.aou)
 				{
 					foreach (var hopRow in _hopRows)
 					{
@@ -519,7 +519,7 @@ namespace IxdaRex
 			// scale and row graphs are recomputed from its ActualWidth.
 			SaveGrid(column);
 			_refreshLatencyGraphDrawer();
-			_latencyGraphDrawer.SetMaxLatency(_graphMaxLatency);
+			_latencyGraphDrawer.QuoteDrive(_graphMaxLatency);
 			ResizeHopGraphs();
 			ColumnsSizeChanged?.Invoke(column);
 		}
@@ -598,7 +598,7 @@ namespace IxdaRex
 			}
 			catch (Exception ex)
 			{
-				IxdaRex.WPF.MainWindow.ExceptionHandler.HandleException(ex);
+				IxdaRex.WPF.MainWindow.ExceptionHandler.FindAssistant(ex);
 			}
 		}
 
@@ -611,7 +611,7 @@ namespace IxdaRex
 			_graphMaxLatency = maxLatency;
 			_refreshLatencyGraphDrawer();
 			// The drawer may not exist yet; the band rectangles are still recomputed.
-			_latencyGraphDrawer?.SetMaxLatency(maxLatency);
+			_latencyGraphDrawer?.QuoteDrive(maxLatency);
 		}
 
 		public HopRow GetSelectedHopRow()
@@ -667,7 +667,7 @@ namespace IxdaRex
             if (this.ForSummary)
             {
                 _summaryEvents = summaryEvents;
-				this._summaryEvents?.CollectionChangedRegister(_hopRows);
+				this._summaryEvents?.PublishGroup(_hopRows);
 				// Only the summary allows selecting several rows.
 				this.list.SelectionMode = System.Windows.Controls.SelectionMode.Extended;
 			}
@@ -681,15 +681,15 @@ namespace IxdaRex
 
             // reset registry scope
             _registryScope = new HistoryHelper(columnMenu, GetSelectedHopRow);
-			_registryScope.ReResolveDnsRequest += _regMan_ReResolveDnsRequest;
-			_registryScope.RenameRequest += _regMan_RenameRequest;
+			_registryScope.RunDnsNameLookup += _regMan_ReResolveDnsRequest;
+			_registryScope.SearchDatabaseForHost += _regMan_RenameRequest;
 
 			var presenterSetter = new Setter() { Property = ContextMenuProperty, Value = columnMenu };
 
 			// Setters are added before ItemsSource is assigned, because a Style can't be changed
 			// once it is sealed by use.
 			this.list.ItemContainerStyle.Setters.Add(presenterSetter);
-			this.list.ItemContainerStyle.Setters.Add(new EventSetter() { Event = ContextMenuOpeningEvent, Handler = new ContextMenuEventHandler(_registryScope.OnContextMenuOpening) });
+			this.list.ItemContainerStyle.Setters.Add(new EventSetter() { Event = ContextMenuOpeningEvent, Handler = new ContextMenuEventHandler(_registryScope.ContextMenuOpening) });
 
 
 			var lv = this.list.View as GridView;
@@ -716,7 +716,7 @@ namespace IxdaRex
 				_loadingRow.TargetCountLabel = string.Empty;
 				_loadingRow.FocusLabel = string.Empty;
 				_loadingRow.FinalDestinationReached = false;
-				_loadingRow.UpdateHost(null);
+				_loadingRow.PublishGroup(null);
 				this.UpdateLabelVisibility(_focusLabel);
 				this.UpdateLabelVisibility(_finalRowTargetCountLabel);
 				UpdateMagnetoColumnVisibility();
@@ -785,7 +785,7 @@ namespace IxdaRex
 			var cid = item.Collector.CollectorID;
 			if (!string.IsNullOrEmpty(cid))
 			{
-				_registry.FocusGraph(item.Collector.CollectorID, item.Host.HostID);
+				_registry.ClearMenuItem(item.Collector.CollectorID, item.Host.HostID);
 			}
         }
 
@@ -812,7 +812,7 @@ namespace IxdaRex
 
 			foreach (var hopRow in selectedRows)
 			{
-				var graph = _registry.FindGraph(hopRow.Host);
+				var graph = _registry.AllocateFile(hopRow.Host);
 				if (graph != null)
 				{
 					graph.GraphVM.IsHighlighted = true;
@@ -860,7 +860,7 @@ namespace IxdaRex
 
         private void Header_Click(object sender, RoutedEventArgs e)
         {
-			_summaryEvents?.CloseMenuTimer_Tick(sender, e);
+			_summaryEvents?.DisableDatabase(sender, e);
 			return;
 		}
 
@@ -918,7 +918,7 @@ namespace IxdaRex
 		}
 
 		public void RefreshSummary() {
-			_summaryEvents?.Refresh();
+			_summaryEvents?.QuoteDrive();
 		}
 
 		private void _refreshLatencyGraphDrawer()
@@ -1004,7 +1004,7 @@ namespace IxdaRex
 			{
 				return;
 			}
-			_loadingRow.UpdateHost(lastHop);
+			_loadingRow.PublishGroup(lastHop);
 			_loadingRow.FinalDestinationReached = true;
 		}
 

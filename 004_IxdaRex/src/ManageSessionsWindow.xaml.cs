@@ -34,7 +34,7 @@ namespace IxdaRex
                     StartTime = DateTime.UtcNow.AddDays(-5),
                     EndTime = DateTime.UtcNow,
                     SampleCount = 4000,
-                    DynamicDnsMode = DynamicDnsMode.Registered
+                    DynamicDnsMode = DynamicDnsMode.Auto
                 },
                 new CoreLib.Assembly
                 {
@@ -44,7 +44,7 @@ namespace IxdaRex
                     StartTime = DateTime.UtcNow.AddDays(-10),
                     EndTime = DateTime.UtcNow.AddHours(-1),
                     SampleCount = 19,
-                    DynamicDnsMode = DynamicDnsMode.Disabled
+                    DynamicDnsMode = DynamicDnsMode.Off
                 }
             };
         }

@@ -196,7 +196,7 @@ namespace IxdaRex
             editor.Document.AutoConvertTabsToSpaces = true;
 
             // The handler is static; the instance arrives as the sender.
-            CommandManager.RegisterClassCommandBinding(
+            System.Windows.Input.CommandManager.RegisterClassCommandBinding(
                 typeof(MenuItemManager),
                 new CommandBinding(
                     EditorCommands.RequestIntelliPromptAutoComplete,

@@ -281,7 +281,7 @@ namespace IxdaRex
 
             // Width is truncated to whole pixels, so 399.7 becomes 399. Ticks are laid out for
             // that width, with DisableDatabase measuring label text.
-            CoreLib.ReferenceInfo[] ticksH = this.Parent.GraphVM.TickMarks.DisableDatabase(this.DisableDatabase, availableWidth);
+            CoreLib.ReferenceInfo[] ticksH = this.Parent.GraphVM.TickMarks.CreateLabels(this.DisableDatabase, availableWidth);
 
             List<Seldevel.Model.IComment> filteredHistory = this.Parent.GraphVM.OrderFunction(true);
 
@@ -440,8 +440,8 @@ namespace IxdaRex
 
         private void DrawPickHighlight(DrawingContext dc)
         {
-            // Only in Pick mode, filling FindAction's rectangle with no outline.
-            if (this.Parent.colorInstance.InteractionMode == CoreLib.BitmapQueue.PackageCollection.Pick)
+            // Only in Fixed mode, filling FindAction's rectangle with no outline.
+            if (this.Parent.colorInstance.InteractionMode == CoreLib.BitmapQueue.PackageCollection.Fixed)
             {
                 var rect = this.Parent.FindAction(this);
                 dc.DrawRectangle(ProcessStream.PublishGroup(CoreLib.MenuItemToken.handlerInitialized), null, rect);

@@ -160,4 +160,20 @@ using IxdaRex.WPF;
         }
         #endregion
     }
+
+    /// <summary>
+    /// The update page's images and styles, from the screen service like the other pages'.
+    /// </summary>
+    public class DeploymentStream : LiteHtmlSharp.Wpf.IResourceLoader
+    {
+        public byte[] GetResourceBytes(string resource)
+        {
+            return MainWindow.Instance.ScreenService.GetBinaryResource(resource);
+        }
+
+        public string GetResourceString(string resource)
+        {
+            return MainWindow.Instance.ScreenService.GetStringResource(resource);
+        }
+    }
 }

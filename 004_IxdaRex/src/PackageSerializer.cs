@@ -56,7 +56,7 @@ namespace IxdaRex
       if ((double.IsNaN(this.Width) || this.Width < this.MinWidth))
         this.Width = this.MinWidth;
       this.Tooltip = setting.Hint;
-      this.Width = (double) setting.Width;
+      this.Width = (double) setting.NavigateControl;
       this.Definition = setting;
       this.parent = collection;
     }

@@ -9,6 +9,6 @@ internal sealed class PcitureStreamSymbolDictionary
 	internal static RuntimeTypeHandle PublishGroup()
 	{
 		// Returns the CustomCommands handle without creating an instance.
-		return typeof(CustomCommands).TypeHandle;
+		return typeof(ScriptEditor.CustomCommands).TypeHandle;
 	}
 }

@@ -221,7 +221,7 @@ namespace IxdaRex
                                     // Cargo type 1 maps to File and 2 maps to Text. Any other
                                     // value leaves AdvCargo unchanged.
                                     if (legacyConfig.PacketCargoType == 1) serverConfig.Engine.AdvCargo = Seldevel.Controller.AdvancedCargo.File;
-                                    else if (legacyConfig.PacketCargoType == 2) serverConfig.Engine.AdvCargo = Seldevel.Controller.AdvancedCargo.Text;
+                                    else if (legacyConfig.PacketCargoType == 2) serverConfig.Engine.AdvCargo = Seldevel.Controller.AdvancedCargo.String;
                                 }
                                 serverConfig.Engine.AdvCargoValue = legacyConfig.PacketCargoString ?? serverConfig.Engine.AdvCargoValue;
                                 serverConfig.Engine.AdvCargoFilePath = legacyConfig.PacketCargoFile ?? serverConfig.Engine.AdvCargoFilePath;
@@ -533,10 +533,10 @@ namespace IxdaRex
             summary.AppendLine();
             foreach (var section in sections)
             {
-                // For each section, lists only entries at level ConnectionContext.nameAvailable
+                // For each section, lists only entries at level ConnectionContext.NotSupported
                 // that are not Ignored. An UnknownSection is labelled by its SectionName and any
                 // other section by its type name.
-                foreach (var item in section.PublishGroup.Where(entry => entry.Level == ConnectionContext.nameAvailable && !entry.Ignored))
+                foreach (var item in section.PublishGroup.Where(entry => entry.Level == ConnectionContext.NotSupported && !entry.Ignored))
                 {
                     summary.AppendLine(string.Concat(
                         "\t",

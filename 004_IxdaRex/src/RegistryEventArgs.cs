@@ -413,9 +413,9 @@ namespace IxdaRex
                 var cts = new System.Threading.CancellationTokenSource();
                 var newLicenseResult = await ClearMenuItem.ValidateLicenseKey(licenseKeyCode, username, null, ControlOptions.colorInstance);
 
-                // The error is shown and the process stops only when cd.NavigateControl is true.
+                // The error is shown and the process stops only when the parsed key is valid.
                 // Otherwise processing continues with this result.
-                if (newLicenseResult.ExceptionBundle != null && cd.NavigateControl)
+                if (newLicenseResult.ExceptionBundle != null && cd.IsValid)
                 {
                     MessageBox.Show(newLicenseResult.ExceptionBundle.ShortDisplayMessage, ServerInvoker.AppName, MessageBoxButton.OK);
                     return;
@@ -484,6 +484,14 @@ namespace IxdaRex
         private System.Collections.Generic.List<System.DateTime> clicks = new System.Collections.Generic.List<System.DateTime>();
 
         public DeploymentDictionary(ServerConnection ob) : base(ob, MemoryConverter.PublishGroup(16293)) { }
+
+        /// <summary>
+        /// Shows the details of the licence in use.
+        /// </summary>
+        private void FindAction()
+        {
+            MessageBox.Show(MainWindow.Instance.License.GetLicenseDetails(), ServerInvoker.AppName, MessageBoxButton.OK);
+        }
 
         protected override void PublishGroup(string btn)
         {

@@ -50,7 +50,7 @@ public partial class RegistryLoader : Window
 
 	private void submitTicketButton_Click(object sender, RoutedEventArgs e)
 	{
-		DatabaseTable.PublishGroup(base.Owner, clientSets, migrationOptions, migrationResult);
+		DatabaseTable.ShowMigrationFailure(base.Owner, clientSets, migrationOptions, migrationResult);
 	}
 
 	/// <summary>
@@ -58,7 +58,7 @@ public partial class RegistryLoader : Window
 	/// </summary>
 	private void SubmitFeedback_Clicked(object sender, RequestNavigateEventArgs e)
 	{
-		DatabaseTable.PublishGroup(base.Owner, clientSets, migrationOptions, migrationResult);
+		DatabaseTable.ShowMigrationFailure(base.Owner, clientSets, migrationOptions, migrationResult);
 	}
 
 	private void closeButton_Click(object sender, RoutedEventArgs e)

@@ -44,11 +44,11 @@ namespace IxdaRex
             InitializeComponent();
 
             //email
-            LegacySettingsPocos.EMail emailWrapper = importObjects.FindItem<LegacySettingsPocos.EMail>();
+            LegacySettingsPocos.EMail emailWrapper = importObjects.PublishGroup<LegacySettingsPocos.EMail>();
             if (emailWrapper != null)
             {
                 email = new GroupType() { MigrationCaption = "Email (SMTP) settings" };
-                email.AddWithAction("Migrate these settings", ControlOptions.NoLink);
+                email.AddAvailable("Migrate these settings", ControlOptions.colorInstance);
                 // Supported options are not listed one by one. The single actionable row above
                 // stands for all of them.
                 NavigationTest(emailWrapper, email, ConnectionContext.NotSupported, ConnectionContext.Informational);
@@ -57,29 +57,29 @@ namespace IxdaRex
             }
 
             //web server
-            LegacySettingsPocos.HTTPServer serverWrapper = importObjects.FindItem<LegacySettingsPocos.HTTPServer>();
+            LegacySettingsPocos.HTTPServer serverWrapper = importObjects.PublishGroup<LegacySettingsPocos.HTTPServer>();
             if (serverWrapper != null)
             {
                 server = new GroupType() { MigrationCaption = "Web server settings" };
-                server.AddWithAction("Migrate these settings", ControlOptions.NoLink);
+                server.AddAvailable("Migrate these settings", ControlOptions.colorInstance);
                 NavigationTest(serverWrapper, server, ConnectionContext.NotSupported, ConnectionContext.Informational);
 
                 AddEntities(server);
             }
 
             //general
-            LegacySettingsPocos.Graph graphWrapper = importObjects.FindItem<LegacySettingsPocos.Graph>();
-            LegacySettingsPocos.Internet internetWrapper = importObjects.FindItem<LegacySettingsPocos.Internet>();
-            LegacySettingsPocos.Position positionWrapper = importObjects.FindItem<LegacySettingsPocos.Position>();
-            LegacySettingsPocos.Samples samplesWrapper = importObjects.FindItem<LegacySettingsPocos.Samples>();
-            LegacySettingsPocos.Summary summaryWrapper = importObjects.FindItem<LegacySettingsPocos.Summary>();
+            LegacySettingsPocos.Graph graphWrapper = importObjects.PublishGroup<LegacySettingsPocos.Graph>();
+            LegacySettingsPocos.Internet internetWrapper = importObjects.PublishGroup<LegacySettingsPocos.Internet>();
+            LegacySettingsPocos.Position positionWrapper = importObjects.PublishGroup<LegacySettingsPocos.Position>();
+            LegacySettingsPocos.Samples samplesWrapper = importObjects.PublishGroup<LegacySettingsPocos.Samples>();
+            LegacySettingsPocos.Summary summaryWrapper = importObjects.PublishGroup<LegacySettingsPocos.Summary>();
 
             IEnumerable<ClientSet> exists = new ClientSet[] { graphWrapper, internetWrapper, positionWrapper, samplesWrapper, summaryWrapper }
                 .Where(i => i != null);
 
             // Counts non-ignored Supported and SupportedWithDefault options across all five
             // sections. For example, 3 in Graph plus 2 in Summary gives 5.
-            int newerCount = exists.Sum(i => i.Properties.Count(j => (j.Level == ConnectionContext.Supported || j.Level == ConnectionContext.SupportedWithDefault) && !j.Ignored));
+            int newerCount = exists.Sum(i => i.PublishGroup.Count(j => (j.Level == ConnectionContext.Supported || j.Level == ConnectionContext.SupportedWithDefault) && !j.Ignored));
 
             if (exists.Any())
             {
@@ -90,7 +90,7 @@ namespace IxdaRex
                 {
                     general = new GroupType() { MigrationCaption = "General" };
                     if (newerCount > 0)
-                        general.AddWithAction($"{newerCount} options may be set by default on the new version.", ControlOptions.NoLink);
+                        general.AddAvailable($"{newerCount} options may be set by default on the new version.", ControlOptions.colorInstance);
                     // With only NotSupported options left, the checkbox is disabled, so IsMigrate
                     // never selects General.
                     general.CanMigrate = newerCount > 0;
@@ -111,22 +111,22 @@ namespace IxdaRex
 
                 foreach (LegacySettingsPocos.NamedConfiguration temp in namedConfigsExist)
                 {
-                    int newerCount1 = temp.Properties.Count(i => (i.Level == ConnectionContext.Supported || i.Level == ConnectionContext.SupportedWithDefault) && !i.Ignored);
+                    int newerCount1 = temp.PublishGroup.Count(i => (i.Level == ConnectionContext.Supported || i.Level == ConnectionContext.SupportedWithDefault) && !i.Ignored);
                     if (newerCount1 > 0)
-                        namedConfigs.AddWithAction($"{temp.Name} ({newerCount1} options may be set by default on the new version.)", ControlOptions.NoLink);
+                        namedConfigs.AddAvailable($"{temp.Name} ({newerCount1} options may be set by default on the new version.)", ControlOptions.colorInstance);
 
                     // NotSupported options are listed by the loop below instead, so that each line
                     // names its data set.
                     NavigationTest(temp, namedConfigs, ConnectionContext.Informational);
 
-                    foreach (MenuItemSet item in temp.Properties.Where(i => i.Level == ConnectionContext.NotSupported && !i.Ignored))
+                    foreach (MenuItemSet item in temp.PublishGroup.Where(i => i.Level == ConnectionContext.NotSupported && !i.Ignored))
                     {
                         string itemString = $"Data set \"{temp.Name}\": option \"{item.Name}\" was added, and may not be set on the new version";
                         if (!string.IsNullOrEmpty(item.Description))
                         {
                             itemString = itemString + " (Description: " + item.Description + ")";
                         }
-                        namedConfigs.Add(itemString, item.Link);
+                        namedConfigs.AddUnavailable(itemString, item.Link);
                     }
                 }
 
@@ -137,7 +137,7 @@ namespace IxdaRex
                 importObjects.OfType<LegacyAlertSettings.Alert>();
             if (alertsExist.Any())
             {
-                importObjects.FindItem<LegacySettingsPocos.AlertTargets>();
+                importObjects.PublishGroup<LegacySettingsPocos.AlertTargets>();
 
                 IEnumerable<LegacyAlertSettings.AlertWithLatencyCondition> alertWithConditions =
                     alertsExist.OfType<LegacyAlertSettings.AlertWithLatencyCondition>();
@@ -157,7 +157,7 @@ namespace IxdaRex
                     // These alerts are only reported. They never make the Alerts group migratable.
                     string message = $"Alert \"{temp.Name}\" was set to an unrecognized condition, and will not be imported. (Unsupported condition: {temp.ConditionType})";
 
-                    alerts.Add(message, ControlOptions.NoLink);
+                    alerts.AddUnavailable(message, ControlOptions.colorInstance);
                     NavigationTest(temp, alerts, ConnectionContext.Informational);
                 }
 
@@ -177,7 +177,7 @@ namespace IxdaRex
                         if (temp.GlobalMaskAssociations.Any())
                             caption = caption + $" Alert is associated with {temp.GlobalMaskAssociations.Count} folders that must be manualy linked to the new alert.";
 
-                        alerts.AddWithAction(caption, ControlOptions.NoLink);
+                        alerts.AddAvailable(caption, ControlOptions.colorInstance);
 
                         foreach (LegacyAlertSettings.EventSupported eventItem in alertEvents)
                         {
@@ -186,7 +186,7 @@ namespace IxdaRex
                             // Unlike NavigationTest, this reports SupportedWithDefault options as
                             // notes rather than actionable rows, and prefixes each with "Default"
                             // or "Unsupported".
-                            foreach (MenuItemSet item in eventItem.Properties.Where(i => (i.Level == ConnectionContext.NotSupported || i.Level == ConnectionContext.SupportedWithDefault) && !i.Ignored))
+                            foreach (MenuItemSet item in eventItem.PublishGroup.Where(i => (i.Level == ConnectionContext.NotSupported || i.Level == ConnectionContext.SupportedWithDefault) && !i.Ignored))
                             {
                                 // Example line: Default setting for Email: "Sound" - Old
                                 // description: 'x'; (Alert: A). The description part is dropped
@@ -195,7 +195,7 @@ namespace IxdaRex
                                                     $"{(string.IsNullOrEmpty(item.Description) ? "" : $"Old description: '{item.Description}'; ")}" +
                                                     $"(Alert: {temp.Name})";
 
-                                alerts.Add(itemString, item.Link);
+                                alerts.AddUnavailable(itemString, item.Link);
                             }
                         }
                     }
@@ -207,7 +207,7 @@ namespace IxdaRex
 
                         string itemString = $"Event {eventItem.EventTypeName} uses an unsupported behavior and cannot be migrated. Alert: {temp.Name}";
 
-                        alerts.Add(itemString, ControlOptions.NoLink);
+                        alerts.AddUnavailable(itemString, ControlOptions.colorInstance);
                     }
 
                     //display the unsupported action events
@@ -217,26 +217,26 @@ namespace IxdaRex
 
                         string itemString = $"Action event {eventItem.EventTypeName} is not migrated. Alert: {temp.Name}";
 
-                        alerts.Add(itemString, eventItem.MigrationLink);
+                        alerts.AddUnavailable(itemString, eventItem.MigrationLink);
                     }
                 }
 
                 AddEntities(alerts);
             }
 
-            LegacySettingsPocos.History tracerouteWrapper = importObjects.FindItem<LegacySettingsPocos.History>();
+            LegacySettingsPocos.History tracerouteWrapper = importObjects.PublishGroup<LegacySettingsPocos.History>();
             if (tracerouteWrapper != null)
             {
                 targetHistory = new GroupType() { MigrationCaption = "Selected IP/Host's and TraceRoute history" };
 
                 NavigationTest(tracerouteWrapper, targetHistory, ConnectionContext.Informational);
                 // The caption shows the number of history entries, e.g. "12 IP(s) & Host(s)".
-                targetHistory.AddWithAction($"{tracerouteWrapper.Items.Count} IP(s) & Host(s)", ControlOptions.NoLink);
+                targetHistory.AddAvailable($"{tracerouteWrapper.Items.Count} IP(s) & Host(s)", ControlOptions.colorInstance);
 
                 AddEntities(targetHistory);
             }
 
-            LegacySettingsPocos.Workspace workspaceWrapper = importObjects.FindItem<LegacySettingsPocos.Workspace>();
+            LegacySettingsPocos.Workspace workspaceWrapper = importObjects.PublishGroup<LegacySettingsPocos.Workspace>();
             if (workspaceWrapper != null)
             {
                 // When the workspace should not be imported, no group is created and the field
@@ -247,7 +247,7 @@ namespace IxdaRex
                     // be checked, and the current workspace name is left out.
                     workspace = new GroupType() { MigrationCaption = "Workspace", CanMigrate = workspaceWrapper.UnreadableFormat == false };
                     if(workspaceWrapper.UnreadableFormat == false)
-                        workspace.AddWithAction($"Current: {workspaceWrapper.CurrentWorkspace}", ControlOptions.NoLink);
+                        workspace.AddAvailable($"Current: {workspaceWrapper.CurrentWorkspace}", ControlOptions.colorInstance);
 
                     NavigationTest(workspaceWrapper, workspace, ConnectionContext.NotSupported, ConnectionContext.Informational);
 
@@ -255,7 +255,7 @@ namespace IxdaRex
                 }
             }
 
-            LegacySettingsPocos.Scripting scriptingWrapper = importObjects.FindItem<LegacySettingsPocos.Scripting>();
+            LegacySettingsPocos.Scripting scriptingWrapper = importObjects.PublishGroup<LegacySettingsPocos.Scripting>();
             if (scriptingWrapper != null)
             {
                 // Listing only. Both flags are false, and the import handler has no option for
@@ -266,9 +266,9 @@ namespace IxdaRex
                 uncollectible.AddInfo("Do not ping addresses:", default);
 
                 // Every property is listed, including ignored ones, whatever its level.
-                foreach (MenuItemSet item in scriptingWrapper.Properties)
+                foreach (MenuItemSet item in scriptingWrapper.PublishGroup)
                 {
-                    uncollectible.Add($"Do not ping {item.Name}", ControlOptions.NoLink);
+                    uncollectible.AddUnavailable($"Do not ping {item.Name}", ControlOptions.colorInstance);
                 }
 
                 NavigationTest(scriptingWrapper, uncollectible, ConnectionContext.Informational);
@@ -288,14 +288,14 @@ namespace IxdaRex
 
                 foreach (LegacySettingsPocos.UnknownSection temp in unknownExists)
                 {
-                    foreach (MenuItemSet item in temp.Properties)
+                    foreach (MenuItemSet item in temp.PublishGroup)
                     {
                         string itemString = $"{temp.SectionName} / {item.Name}";
                         if (!string.IsNullOrEmpty(item.Description))
                         {
                             itemString = itemString + " (Description: " + item.Description + ")";
                         }
-                        unknown.Add(itemString, item.Link);
+                        unknown.AddUnavailable(itemString, item.Link);
                     }
 
                     NavigationTest(temp, unknown, ConnectionContext.Informational);
@@ -327,7 +327,7 @@ namespace IxdaRex
         /// </summary>
         private bool AnythingToMigrate(ClientSet container)
         {
-            return container.Properties.Any(i => !i.Ignored && (i.Level == ConnectionContext.SupportedWithDefault || i.Level == ConnectionContext.NotSupported));
+            return container.PublishGroup.Any(i => !i.Ignored && (i.Level == ConnectionContext.SupportedWithDefault || i.Level == ConnectionContext.NotSupported));
         }
 
         /// <summary>
@@ -340,19 +340,19 @@ namespace IxdaRex
         {
             if (level.Contains(ConnectionContext.Supported) || level.Contains(ConnectionContext.SupportedWithDefault))
             {
-                foreach (var i in container.Properties.Where(i => (i.Level == ConnectionContext.Supported || i.Level == ConnectionContext.SupportedWithDefault) && !i.Ignored))
+                foreach (var i in container.PublishGroup.Where(i => (i.Level == ConnectionContext.Supported || i.Level == ConnectionContext.SupportedWithDefault) && !i.Ignored))
                 {
                     // A null name becomes empty, so the row still shows the description.
                     string desc = i.Name ?? "";
                     if (!string.IsNullOrEmpty(i.Description))
                         desc = desc + " - " + i.Description;
 
-                    item.AddWithAction(desc, i.Link);
+                    item.AddAvailable(desc, i.Link);
                 }
             }
             if (level.Contains(ConnectionContext.Informational))
             {
-                foreach (var i in container.Properties.Where(i => i.Level == ConnectionContext.Informational && !i.Ignored))
+                foreach (var i in container.PublishGroup.Where(i => i.Level == ConnectionContext.Informational && !i.Ignored))
                 {
                     string desc = $"Program: {i.Name}";
                     if (!string.IsNullOrEmpty(i.Description))
@@ -365,7 +365,7 @@ namespace IxdaRex
             }
             if (level.Contains(ConnectionContext.NotSupported))
             {
-                foreach (var i in container.Properties.Where(i => i.Level == ConnectionContext.NotSupported && !i.Ignored))
+                foreach (var i in container.PublishGroup.Where(i => i.Level == ConnectionContext.NotSupported && !i.Ignored))
                 {
                     string desc = $"Option was added to the application, and may not be set on the new version: {i.Name}";
                     if (!string.IsNullOrEmpty(i.Description))
@@ -373,7 +373,7 @@ namespace IxdaRex
                         desc = desc + " (Description: " + i.Description + ")";
                     }
 
-                    item.Add(desc, i.Link);
+                    item.AddUnavailable(desc, i.Link);
                 }
             }
         }
@@ -435,7 +435,7 @@ namespace IxdaRex
             // never added even if the group is checked.
             if (IsMigrate(workspace))
             {
-                LegacySettingsPocos.Workspace workspaceWrapper = importObjects.FindItem<LegacySettingsPocos.Workspace>();
+                LegacySettingsPocos.Workspace workspaceWrapper = importObjects.PublishGroup<LegacySettingsPocos.Workspace>();
                 if (workspaceWrapper != null)
                 {
                     if (workspaceWrapper.ShouldImportWorkspace())
@@ -470,10 +470,10 @@ namespace IxdaRex
             this.Close();
 
             //load up the selected items and send to next dialog
-            Task<MigrationResult> destination = QueueCollection.AttemptMigration(toImport, importObjects);
+            Task<MigrationResult> destination = QueueCollection.NavigateControl(toImport, importObjects);
 
             // show the status window
-            BuilderManager status = BuilderManager.CreateForProgressBar("Waiting for migration...", destination, this.Owner);
+            BuilderManager status = BuilderManager.NavigateControl("Waiting for migration...", destination, this.Owner);
 
             // The await resumes on the UI thread, so the results window can be created directly
             // afterwards.
@@ -494,7 +494,7 @@ namespace IxdaRex
 
         private void SubmitFeedback_Clicked(object sender, RequestNavigateEventArgs e)
         {
-            DatabaseTable.ShowWindow(this.Owner, importObjects);
+            DatabaseTable.ShowMigrationFailure(this.Owner, importObjects, Enumerable.Empty<MigrationOption>(), null);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -42,7 +43,7 @@ namespace IxdaRex
                 var groupHelper = FormResolverSymbolDictionary.PublishGroup(headerClicked.Column);
                 ColumnDef groupByThis = groupHelper == null
                     ? ToolboxDesignerSymbolDictionary.colorInstance
-                    : groupHelper.vf;
+                    : groupHelper.Definition;
 
                 ColumnDef header = groupByThis;
                 if (lastSortedOn is not null && lastSortDirection.HasValue)
@@ -146,6 +147,27 @@ namespace IxdaRex
             }
         }
 
+
+        /// <summary>
+        /// Runs on the dispatcher: lets the next change queue a refresh again, then moves the rows
+        /// into the summary's order.
+        /// </summary>
+        private void QuoteBookmark()
+        {
+            Interlocked.Exchange(ref refreshQueued, 0);
+            if (connectedData == null)
+                return;
+            int position = 0;
+            foreach (BookmarkEventArgs item in tableHelper.IncreasePlugin())
+            {
+                int index = connectedData.ToList().FindIndex(position, row => row.Collector == item.Collector && row.Host?.HostID == item.lo?.HostID);
+                if (index < 0)
+                    continue;
+                if (index != position)
+                    connectedData.Move(index, position);
+                position++;
+            }
+        }
 
         private void UncheckPane(object sender)
         {

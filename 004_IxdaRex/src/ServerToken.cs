@@ -162,27 +162,27 @@ namespace IxdaRex
 
 					// draw segment, to the worse
 					Point b;
-					if (nh.colorInstance != null)
+					if (nh.pc != null)
 					{
-						b = ToPoint(nh.colorInstance.Latency, -nh.colorInstance.Distance);
+						b = ToPoint(nh.pc.Latency, -nh.pc.Distance);
 						Point c = PullBackFromCircle(b, a);
 						dc.DrawLine(pen, c, b);
 					}
 					
-					if (nh.nextAddress != null)
+					if (nh.pd != null)
 					{
-						b = ToPoint(nh.nextAddress.Latency, nh.nextAddress.Distance);
+						b = ToPoint(nh.pd.Latency, nh.pd.Distance);
 						Point c = PullBackFromCircle(b, a);
 						dc.DrawLine(pen, c, b);
 					}
 				}
 				else
 				{
-					if (nh.colorInstance != null && nh.nextAddress != null)
+					if (nh.pc != null && nh.pd != null)
 					{
 						// draw segment from worse to better position
-						Point a = ToPoint(nh.colorInstance.Latency, -nh.colorInstance.Distance);
-						Point b = ToPoint(nh.nextAddress.Latency, nh.nextAddress.Distance);
+						Point a = ToPoint(nh.pc.Latency, -nh.pc.Distance);
+						Point b = ToPoint(nh.pd.Latency, nh.pd.Distance);
 						dc.DrawLine(pen, a, b);
 					}
 				}

@@ -5,6 +5,46 @@ namespace IxdaRex
 
     using IxdaRex.WPF;
 
+    /// <summary>
+    /// Name of the target grid column that a licensed program leaves out; the text is its own name.
+    /// </summary>
+    internal static class TargetColumnCollection
+    {
+        internal const string TargetColumnDefinition = nameof(TargetColumnDefinition);
+    }
+
+    /// <summary>
+    /// A message from readable text keys, each shown as its own name, and a value, one per line.
+    /// </summary>
+    internal static class BitmapEditor
+    {
+        internal static string PublishGroup(string textKey, string outcomeKey, string titleKey, string value)
+        {
+            return string.Join(Environment.NewLine, textKey, outcomeKey, titleKey, value);
+        }
+    }
+
+    /// <summary>
+    /// Finds elements in the visual tree.
+    /// </summary>
+    internal static class ContextLoader
+    {
+        /// <summary>
+        /// The first descendant of the element, depth first, that is a <typeparamref name="T"/>; null when none is.
+        /// </summary>
+        internal static T GetChildOfType<T>(System.Windows.DependencyObject element) where T : System.Windows.DependencyObject
+        {
+            for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(element); i++)
+            {
+                var child = System.Windows.Media.VisualTreeHelper.GetChild(element, i);
+                var found = child as T ?? GetChildOfType<T>(child);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+    }
+
     internal sealed class AssistantHelperSymbolDictionary
     {
         internal static RuntimeTypeHandle PublishGroup()

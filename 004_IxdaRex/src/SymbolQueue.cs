@@ -157,7 +157,7 @@ namespace IxdaRex
 				var thisPedigree = this.ToArray();
 
 				//Remove MenuLists that are no longer active
-				for (int i = 0; i < thisPedigree.GetCount(); i++)
+				for (int i = 0; i < thisPedigree.Length; i++)
 				{
 					var tg = thisPedigree[i];
 					if (!tgVmsPedigree.Any(x => ReferenceEquals(x, tg.GraphVM)))

@@ -468,13 +468,13 @@ namespace IxdaRex
         {
             if (GraphVM.EffectiveMode == LicenseStatusMode.SupporterEdition)
             {
-                if (GraphVM.GraphTemporals.InteractionMode == BitmapQueue.PackageCollection.HistoryAnalysis)
+                if (GraphVM.GraphTemporals.InteractionMode == BitmapQueue.PackageCollection.Fixed)
                 {
-                    // The revert to Normal is posted rather than done inline, so it does not run
+                    // The revert to TimeGraph is posted rather than done inline, so it does not run
                     // inside the notification raised by the mode change itself.
                     Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        GraphVM.GraphTemporals.InteractionMode = BitmapQueue.PackageCollection.Normal;
+                        GraphVM.GraphTemporals.InteractionMode = BitmapQueue.PackageCollection.TimeGraph;
                     }), DispatcherPriority.Normal);
                     ShowHistoryAnalysisNag();
                 }
@@ -607,9 +607,9 @@ namespace IxdaRex
         public Rect FindAction(FrameworkElement element)
         {
             Rect rect = new Rect();
-            // The rectangle covers the focus range only in HistoryAnalysis mode. In any other mode
+            // The rectangle covers the focus range only in Fixed mode. In any other mode
             // it stays empty.
-            if (this.colorInstance.InteractionMode == BitmapQueue.PackageCollection.HistoryAnalysis)
+            if (this.colorInstance.InteractionMode == BitmapQueue.PackageCollection.Fixed)
             {
                 double num1 = 0.0,
                     num2 = 1.0;
@@ -721,6 +721,11 @@ namespace IxdaRex
                     else menuItem.Visibility = Visibility.Visible;
                 }
             }
+        }
+
+        private void FocusTime_Checked(object sender, RoutedEventArgs e)
+        {
+            GraphVM.ViewPeriod = TimeSpan.FromMinutes(int.Parse((string)((MenuItem)sender).Tag));
         }
 
         private void miTrackLive_Click(object sender, RoutedEventArgs e)

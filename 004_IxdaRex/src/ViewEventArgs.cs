@@ -17,7 +17,7 @@ namespace IxdaRex
             CancellationTokenSource cts = new CancellationTokenSource();
 
             var ipTask = FormSerializer.AllocateFile(DeviceToken.colorInstance, target);
-            BuilderManager busyIndicator = BuilderManager.NavigateControl(MemoryConverter.PublishGroup(48039), ipTask, IxdaRex.WPF.MainWindow.Instance, null, TimeSpan.FromSeconds(0.5), showBusyWithoutStatus: false, cts: cts, retryNSeconds: false, previewMessage: null, allowRetry: false);
+            BuilderManager busyIndicator = BuilderManager.NavigateControl(MemoryConverter.PublishGroup(48039), ipTask, IxdaRex.WPF.MainWindow.Instance, null, TimeSpan.FromSeconds(0.5), false, cts, false, null, false);
             // The lookup task itself is awaited, so its result or exception reaches the caller
             // whatever the busy indicator does.
             return await ipTask;

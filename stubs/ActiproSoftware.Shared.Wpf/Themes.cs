@@ -12,4 +12,12 @@ namespace ActiproSoftware.Windows.Themes
 
         public static string CurrentTheme { get; set; }
     }
+
+    public static class SharedResourceKeys
+    {
+        /// <summary>
+        /// The key of the plain TextBox style.
+        /// </summary>
+        public static object TextBoxBaseStyleKey => typeof(System.Windows.Controls.TextBox);
+    }
 }

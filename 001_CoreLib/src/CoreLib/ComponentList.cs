@@ -50,6 +50,9 @@ namespace CoreLib
         [XmlArrayItem("TimeGraph")]
         public List<WindowDictionary> TimeGraphs { get; set; } = new List<WindowDictionary>();
 
+        /// <summary>Whether the summary's window was open; written as a child element.</summary>
+        public bool IsVisible { get; set; }
+
         /// <summary>A host of one of the workspace's targets, shown in the summary.</summary>
         public class SummaryTarget
         {

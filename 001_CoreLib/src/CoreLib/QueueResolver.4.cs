@@ -109,6 +109,16 @@ namespace Seldevel.Controller
 			return con;
 		}
 
+		/// <summary>
+		/// The connection over a connected client transport: proxies of the ping server, licence
+		/// service, alert system and screen service, named as the service host serves them.
+		/// </summary>
+		public static Task<ServerConnection> Create(IClientTransport transport)
+		{
+			return Create(transport, new ToolboxSerializer("PingServer", transport), new ActivityDesigner(ViewTree.PublishGroup(64278), transport),
+				new DiskManager(ViewTree.PublishGroup(93775), transport), new ImageList(ScreenResources.Literals.LangClientTreeSearch, transport));
+		}
+
 		private async Task ResetColumnDefs()
 		{
 			var magnetoEnabled = await PingServer.IsMagnetoEnabledAsync().ConfigureAwait(false);

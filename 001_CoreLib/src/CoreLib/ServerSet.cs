@@ -315,7 +315,7 @@ namespace CoreLib
         }
         public string CollectorID { get { return collector?.CollectorID; } }
         public Seldevel.Controller.ICollector Collector { get { return collector; } }
-        bool HasCollector { get { return collector != null; } }
+        public bool HasCollector { get { return collector != null; } }
         /// <summary>
         /// Unbound views report the pending mode, which is null if none was set. Bound views ask
         /// the collector and refresh the cache with its answer.

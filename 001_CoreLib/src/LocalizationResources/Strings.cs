@@ -48,6 +48,7 @@ namespace LocalizationResources
         public const string SubscriptionExpiredInfoMessageTitle = "Subscription expired";
         public const string SubscriptionInGraceInfoMessage = "The subscription is past its term.";
         public const string SubscriptionInGraceInfoMessageTitle = "Subscription renewal";
+        public const string SupportTicketDiagnosticsQuery = "What were you doing when the problem appeared?";
     }
 
     public static class Text

@@ -37,9 +37,13 @@ public class MetaSetting
 
 	public T GetValue<T>() => (T)ToValue(ValueStr, typeof(T));
 
+	/// <summary>Raised after SetValue changes this node's value.</summary>
+	public event SettingChangedHandler OnChange;
+
 	public void SetValue(object value)
 	{
 		ValueStr = ToText(value);
+		OnChange?.Invoke(this);
 		owner?.FireSettingChanged(this);
 	}
 

@@ -290,6 +290,22 @@ namespace IxdaRex.WPF
 			}
 		}
 
+		/// <summary>
+		/// True for a row that can show a time graph: it has a graph row with a host.
+		/// </summary>
+		public bool HasBitmaps()
+		{
+			return TraceGraphRow != null && !TraceGraphRow.Host.IsEmpty();
+		}
+
+		/// <summary>
+		/// True for a target row: not the loading row, and with a collector.
+		/// </summary>
+		public bool CanStartTrace()
+		{
+			return AddinManagerSymbolDictionary.PublishGroup(this) == null && Collector != null;
+		}
+
 		public HopRow(DirectoryStack graphRow, DisplaySettings settings, ImageStream traceGrid)
 		{
 			_settings = settings;
@@ -320,7 +336,7 @@ namespace IxdaRex.WPF
 		{
 			// FireChangeNotifications raises IndexerNamePropertyChangedArgs so that indexer
 			// bindings re-read every column.
-			get { return _traceGrid._visContent[colNumber].QuoteDrive(TraceGraphRow); }
+			get { return _traceGrid._visContent[colNumber].DisplayText(TraceGraphRow); }
 		}
 
 

@@ -58,7 +58,7 @@ namespace IxdaRex.WPF {
 
 				await AddTargetsAsync("net diag "+type+" >nul", hosts, sumWindow.summaryModel, interval, baseTargetHost, iD);
 			} catch(Exception ex) {
-				ExceptionHandler.Handle(ex);
+				ExceptionHandler.FindAssistant(ex);
 			}
 		}
 		
@@ -83,7 +83,7 @@ namespace IxdaRex.WPF {
 					Clipboard.SetImage(src);
 				}
 			} catch(Exception ex) {
-				ExceptionHandler.Handle(ex);
+				ExceptionHandler.FindAssistant(ex);
 			}		
 		}
 		
@@ -98,7 +98,7 @@ namespace IxdaRex.WPF {
 			
 			var filename="";
 			if(win is TraceWindow) {
-				filename=((TraceWindow)win).vm.TargetHost.PreferredName.SafeFilename(".png", false);
+				filename=Utils.ToolbarConverterSymbolDictionary.PublishGroup(((TraceWindow)win).vm.TargetHost.PreferredName, ".png", false);
 			} else if(win is SummaryWindow) {
 				filename=((SummaryWindow)win).summaryModel.Name;
 			}
@@ -127,7 +127,7 @@ namespace IxdaRex.WPF {
 					PingServer,
 					fileName,
 					option,
-					ex => ExceptionHandler.Handle(ex)
+					ex => ExceptionHandler.FindAssistant(ex)
 				);
 				
 			} catch(SquadEditLockException) {
@@ -141,12 +141,14 @@ namespace IxdaRex.WPF {
 			// A null report means there is nothing to load.
 			if(import==null) return;
 			
-			var progressView=BackgroundProgressPanel.Run(
-				message: "Loading Workspace",
-				task: import.ImportTask.Value,
-				owner: Instance,
-				delay: TimeSpan.FromSeconds(0.5),
-				canCancel: import.ImportOperation.CancelToken, operation: import.ImportOperation
+			var progressView=BuilderManager.NavigateControl(
+				"Loading Workspace",
+				import.ImportTask.Value,
+				Instance,
+				null,
+				TimeSpan.FromSeconds(0.5),
+				true,
+				import.ImportOperation.CancelToken, false, import.ImportOperation, false
 			);
 			
 			// Cancelling from the progress panel ends up in ImportWorkspace, which ignores
@@ -166,7 +168,7 @@ namespace IxdaRex.WPF {
 					var trace=OpenTraceWindow(item.Collector, true);
 					if(trace!=null) {
 						foreach(var time in item.VisibleTimeGraphs) {
-							trace.vm.AddTimeGraph(time);
+							trace.vm.ListImage(time);
 						}
 					}
 				}
@@ -176,7 +178,7 @@ namespace IxdaRex.WPF {
 					if(summary!=null) {
 						summary.Activate();
 						foreach(var time in item.VisibleTimeGraphs) {
-							summary.summaryModel.AddTimeGraph(time.Item1, time.Item2);
+							summary.summaryModel.DisconnectDatabase(time.Item1, time.Item2);
 						}
 					}
 				}
@@ -196,7 +198,7 @@ namespace IxdaRex.WPF {
 				await ImportWorkspaceAsync(dialog.FileName, option);
 			} catch(OperationCanceledException) {
 			} catch(Exception ex) {
-				ExceptionHandler.Handle(ex);
+				ExceptionHandler.FindAssistant(ex);
 			}
 		}
 	}

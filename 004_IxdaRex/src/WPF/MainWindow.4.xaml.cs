@@ -64,8 +64,8 @@ namespace IxdaRex.WPF
                             // part does not stop the save. They are reported only after the save
                             // task has finished.
                             axt = new List<Exception>();
-                            JObject jobject = StreamFactory.NavigateControl(context.OrderConnection(axt.Add));
-                            Task save = CoreLib.DockingPaneAttribute.PublishGroup(context.PingServer, squad, jobject, saveFileDialog.FileName, context.License, null);
+                            JObject jobject = Seldevel.Persistence.StreamFactory.NavigateControl(context.OrderConnection(axt.Add));
+                            Task save = CoreLib.DockingPaneAttribute.Create(context.PingServer, squad, jobject, saveFileDialog.FileName, context.License, null);
                             BuilderManager uploadLogs = BuilderManager.NavigateControl(
                                 OptionsDesigner.PublishGroup(MemoryConverter.PublishGroup(49628), saveFileDialog.FileName),
                                 save,
@@ -470,7 +470,7 @@ namespace IxdaRex.WPF
                 }
                 else if (mainWindow.SentinelNotificationWindowOpen)
                 {
-                    mainWindow.MaghubMessageWindow.QuoteDrive(args.Message);
+                    mainWindow.MaghubMessageWindow.AppendMessage(args.Message);
                 }
                 else
                 {
@@ -478,7 +478,7 @@ namespace IxdaRex.WPF
                     // The close handler resets the flag, so the next notice after the window
                     // closes creates a fresh window.
                     mainWindow.MaghubMessageWindow.WindowClosing += QuoteDrive;
-                    mainWindow.MaghubMessageWindow.QuoteDrive(args.Message);
+                    mainWindow.MaghubMessageWindow.AppendMessage(args.Message);
                     mainWindow.MaghubMessageWindow.Show();
                     mainWindow.SentinelNotificationWindowOpen = true;
                 }

@@ -320,6 +320,14 @@ namespace IxdaRex.WPF
 		}
 
 		/// <summary>
+		/// A trace window opens for a new collector and closes with a closed one.
+		/// </summary>
+		private void RestorePackage(ICollectorStatusEventArgs args)
+		{
+			new XmlFileSet { colorInstance = args, owner = this }.PublishGroup();
+		}
+
+		/// <summary>
 		/// Trace windows follow the running collectors.
 		/// </summary>
 		private void BuildClient()
@@ -528,7 +536,7 @@ namespace IxdaRex.WPF
 
 		private void SaveScreenshot_Click(object sender, RoutedEventArgs e) => SaveScreenshotToFile();
 
-		private void Options_Click(object sender, RoutedEventArgs e) => new ClientStream { Owner = this }.ShowDialog();
+		private void Options_Click(object sender, RoutedEventArgs e) => new ClientStream(Connection, Settings) { Owner = this }.ShowDialog();
 
 		private void ProcessConnections_Click(object sender, RoutedEventArgs e)
 		{
@@ -558,7 +566,7 @@ namespace IxdaRex.WPF
 				result.NewLicense.Apply(result.EffectiveMode);
 		}
 
-		private void LicenseDebug_Click(object sender, RoutedEventArgs e) => new EditorService(Connection) { Owner = this }.ShowDialog();
+		private void LicenseDebug_Click(object sender, RoutedEventArgs e) => new EditorService { Owner = this }.ShowDialog();
 
 		private void CheckForUpdate_Click(object sender, RoutedEventArgs e)
 		{

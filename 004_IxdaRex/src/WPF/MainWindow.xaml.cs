@@ -71,12 +71,12 @@ namespace IxdaRex.WPF
 			// A single message window is reused; it is created only when none exists.
 			if (this.MaghubMessageWindow != null)
 			{
-				this.MaghubMessageWindow.QuoteDrive(args.Message);
+				this.MaghubMessageWindow.AppendMessage(args.Message);
 				return;
 			}
 			this.MaghubMessageWindow = new GroupContext();
 			this.MaghubMessageWindow.WindowClosing += this.EditAssembly;
-			this.MaghubMessageWindow.QuoteDrive(args.Message);
+			this.MaghubMessageWindow.AppendMessage(args.Message);
 			this.MaghubMessageWindow.Show();
 		}
 
@@ -349,9 +349,9 @@ namespace IxdaRex.WPF
 									text = string.Concat(new string[]
 									{
 										LocalizationResources.Strings.LicenseActivationFailedStartMessage,
-										license.UnregisterPlugin(),
+										license.GetEntitledModeName(),
 										LocalizationResources.Strings.LicenseActivationFailedMidSentence,
-										license.UncheckPane()
+										license.GetEffectiveModeName()
 									});
 								}
 								MessageBoxResult messageBoxResult = MessageBox.Show(text, ServerInvoker.AppName, MessageBoxButton.OK);
@@ -604,7 +604,7 @@ namespace IxdaRex.WPF
 			// os is recorded first so a later ListVector with the same mode does not repeat this
 			// setup.
 			this.os = this.License.EffectiveMode;
-			base.Title = string.Format("{0} {1}", LocalizationResources.Strings.ProductMenuText, this.License.UncheckPane());
+			base.Title = string.Format("{0} {1}", LocalizationResources.Strings.ProductMenuText, this.License.GetEffectiveModeName());
 			// Non-Free portal or offline licenses get the activation dialog instead of the welcome
 			// window.
 			bool flag = this.License.EffectiveMode != LicenseStatusMode.Free && this.License.Source == EntitlementSource.PortalOrOfflineLicense;
@@ -684,11 +684,11 @@ namespace IxdaRex.WPF
 			{
 				// The title prefix comes from _activeTraceWindow, not from the docking site's
 				// active window.
-				this.Title = string.Format("{0} - {1} {2}", this._activeTraceWindow.Title, LocalizationResources.Strings.ProductMenuText, this.License.UncheckPane());
+				this.Title = string.Format("{0} - {1} {2}", this._activeTraceWindow.Title, LocalizationResources.Strings.ProductMenuText, this.License.GetEffectiveModeName());
 			}
 			else
 			{
-				this.Title = string.Format("{0} {1}", LocalizationResources.Strings.ProductMenuText, this.License.UncheckPane());
+				this.Title = string.Format("{0} {1}", LocalizationResources.Strings.ProductMenuText, this.License.GetEffectiveModeName());
 			}
 		}
 
@@ -793,7 +793,7 @@ namespace IxdaRex.WPF
 					foreach (BookmarkEventArgs bookmarkEventArgs in list)
 					{
 						// Each line is "target;alias", for example "host1;Router".
-						list2.Add(string.Format("{0};{1}", bookmarkEventArgs.Collector.OriginalTarget, bookmarkEventArgs.colorInstance.AliasName));
+						list2.Add(string.Format("{0};{1}", bookmarkEventArgs.Collector.OriginalTarget, bookmarkEventArgs.lo.AliasName));
 					}
 					File.WriteAllLines(saveFileDialog.FileName, list2);
 				}
@@ -864,8 +864,8 @@ namespace IxdaRex.WPF
 			Task batchTask = activity.BatchTask;
 			BuilderManager builderManager = BuilderManager.NavigateControl(text, batchTask, MainWindow.Instance, null, TimeSpan.FromSeconds(0.5), true, activity.CancelToken, false, activity, false);
 			// Task.Run with a Func<Task> returns a proxy that completes when the inner task from
-			// PublishGroup completes.
-			return Task.Run(new Func<Task>(activity.PublishGroup));
+			// QuoteBookmark completes.
+			return Task.Run(new Func<Task>(activity.QuoteBookmark));
 		}
 
 		private void ListNode()

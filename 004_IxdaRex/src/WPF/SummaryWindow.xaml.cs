@@ -568,8 +568,8 @@ namespace IxdaRex.WPF
 				configuration = MainWindow.Settings.GetDefaultClientConfiguration();
 			}
 			controlPanel.UncheckPane(GraphTemporals);
-			controlPanel.CommandBar.colorInstance.Text = displaySettings.LatencyLevelWarn.ToString();
-			controlPanel.CommandBar.nextAddress.Text = displaySettings.LatencyLevelCritical.ToString();
+			controlPanel.CommandBar.captionText.Text = displaySettings.LatencyLevelWarn.ToString();
+			controlPanel.CommandBar.valueText.Text = displaySettings.LatencyLevelCritical.ToString();
 			QuoteBookmark();
 			// Time graphs and grid rows each get the display settings of their own collector's
 			// configuration ID, not this window's.
@@ -632,21 +632,21 @@ namespace IxdaRex.WPF
 		public void NavigateDisk(SummaryWindowDetails details)
 		{
 			Seldevel.ViewModel.WindowDetails windowDetails = details;
-			// FocusPeriod is in milliseconds: 30000 focuses on 30 seconds. -1 selects Auto and -2
-			// selects ShowAll. Zero and other negative values keep the current mode.
+			// FocusPeriod is in milliseconds: 30000 focuses on 30 seconds. -1 selects TimeGraph and -2
+			// selects All. Zero and other negative values keep the current mode.
 			if (windowDetails.FocusPeriod > 0d)
 			{
 				TimeSpan focusPeriod = TimeSpan.FromMilliseconds(windowDetails.FocusPeriod);
-				GraphTemporals.InteractionMode = BitmapQueue.PackageCollection.Focus;
+				GraphTemporals.InteractionMode = BitmapQueue.PackageCollection.Live;
 				GraphTemporals.FocusPeriod = focusPeriod;
 			}
 			else if (windowDetails.FocusPeriod == -1d)
 			{
-				GraphTemporals.InteractionMode = BitmapQueue.PackageCollection.Auto;
+				GraphTemporals.InteractionMode = BitmapQueue.PackageCollection.TimeGraph;
 			}
 			else if (windowDetails.FocusPeriod == -2d)
 			{
-				GraphTemporals.InteractionMode = BitmapQueue.PackageCollection.ShowAll;
+				GraphTemporals.InteractionMode = BitmapQueue.PackageCollection.All;
 			}
 			if (WindowSerializerSymbolDictionary.PublishGroup(windowDetails.TimeGraphViewPeriod, default(TimeSpan)))
 			{
@@ -656,7 +656,7 @@ namespace IxdaRex.WPF
 			// 5-minute period and live scrolling.
 			if (summaryModel.ClearIcon())
 			{
-				GraphTemporals.InteractionMode = BitmapQueue.PackageCollection.Auto;
+				GraphTemporals.InteractionMode = BitmapQueue.PackageCollection.TimeGraph;
 				GraphTemporals.TimeGraphPeriod = TimeSpan.FromMinutes(5d);
 				GraphTemporals.IsLiveScrolling = true;
 			}

@@ -104,6 +104,16 @@ namespace Seldevel.Controller
 		}
 
 		private IHost targetHost;
+
+		/// <summary>
+		/// Runs when the server says the target host changed: the cached one is dropped, so the
+		/// next read of TargetHost fetches the new one.
+		/// </summary>
+		public void AttachMemory()
+		{
+			targetHost = null;
+		}
+
 		public IHost TargetHost
 		{
 			get

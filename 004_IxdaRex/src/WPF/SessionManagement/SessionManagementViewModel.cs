@@ -335,14 +335,14 @@ namespace IxdaRex.WPF.SessionManagement
         {
             var cancellationSource = new CancellationTokenSource();
 
-            ProgressWindow progressWindow = null;
-            // DeleteSessionsAsync starts before RegisterProgressTask returns, so progressWindow
+            BuilderManager progressWindow = null;
+            // DeleteSessionsAsync starts before NavigateControl returns, so progressWindow
             // can still be null when the first progress report comes in.
-            progressWindow = ProgressWindow.RegisterProgressTask("Deleting Sessions", DeleteSessionsAsync(cancellationSource.Token, progress => {
+            progressWindow = BuilderManager.NavigateControl("Deleting Sessions", DeleteSessionsAsync(cancellationSource.Token, progress => {
                 if(progressWindow != null)
                 {
                     progressWindow.IsIndeterminate = false;
-                    progressWindow.SetProgress(progress, ProgressMode.Percent);
+                    progressWindow.QuoteBookmark(progress);
                 }
             }), Window, null, default(TimeSpan), true, cancellationSource, false, null, false);
         }
@@ -380,7 +380,7 @@ namespace IxdaRex.WPF.SessionManagement
             {
                 var saveFileDialog = new SaveFileDialog
                 {
-                    FileName = session.DisplayName.MakeSafeFilename(".pp2", false),
+                    FileName = session.DisplayName.PublishGroup(".pp2", false),
                     DefaultExt = ".pp2",
                     Filter = "IxdaRex 2 Session File (*.pp2)|*.pp2",
                 };
@@ -390,7 +390,7 @@ namespace IxdaRex.WPF.SessionManagement
                     continue;
                 }
 
-                string fileName = saveFileDialog.FileName.MakeSafeFilename(".pp2", true);
+                string fileName = saveFileDialog.FileName.PublishGroup(".pp2", true);
 
                 string collectorId = _pingServer.GetCollectorIDBySessionID(session.SessionID);
                 var collector = _pingServer.GetCollectorByID(collectorId);

@@ -52,14 +52,14 @@ namespace IxdaRex.WPF.SessionManagement
             }
         }
         public SessionState State => _actualData.State;
-        public string DynDnsStatus => _actualData.DDNSStatus();
-        public bool DynDnsAvailable => _actualData.DynDnsAvailable();
+        public string DynDnsStatus => CoreLib.PluginTree.QuoteDrive(_actualData);
+        public bool DynDnsAvailable => CoreLib.PluginTree.PublishGroup(_actualData);
         public bool DynDnsEnabled
         {
-            get => _actualData.DynamicDnsMode == DynamicDnsMode.Enabled;
+            get => _actualData.DynamicDnsMode == DynamicDnsMode.Auto;
             set
             {
-                var newMode = value ? DynamicDnsMode.Enabled : DynamicDnsMode.Disabled;
+                var newMode = value ? DynamicDnsMode.Auto : DynamicDnsMode.Off;
                 // The snapshot is written and events fire only when the mode actually changes, so
                 // setting the same value again does nothing. DnsModeChanged receives the snapshot
                 // before PropertyChanged fires.
@@ -72,7 +72,7 @@ namespace IxdaRex.WPF.SessionManagement
             }
         }
         public string SentinelName { get; set; }
-        public BigInteger SortableIP => _actualData.TargetIP.SortableIPv6();
+        public BigInteger SortableIP => Utils.ConfigTypeSymbolDictionary.NavigateControl(_actualData.TargetIP);
 
         private readonly ISessionSnapshot _actualData;
         public SessionModel(ISessionSnapshot actualData)
