@@ -35,13 +35,13 @@ namespace Tests
         /// <summary>
         /// A ping server on a store in the test folder, under a free licence, as the program makes it.
         /// </summary>
-        (StoreScope, QueueResolver) StartServer()
+        (StoreScope, QueueResolver) StartServer(Remoting.IServerTransport transport = null)
         {
             PacketGeneratorTests.RegisterSystemPing();
             var settings = new SettingStorage(folder, (name, throwExceptions) => null);
             settings.EnsureDefaultSettingsCreated(LicenseStatusMode.Free);
             var store = StoreScope.DeleteBitmap<SQLitePCL.SQLite3Provider_e_sqlite3>(() => (int)ToolboxList.ResourceInvoker.nameAvailable, Path.Combine(folder, "store"));
-            return (store, new QueueResolver(new Product(), null, settings, store, null, null, false) { EffectiveMode = () => LicenseStatusMode.Free });
+            return (store, new QueueResolver(new Product(), transport, settings, store, null, null, false) { EffectiveMode = () => LicenseStatusMode.Free });
         }
 
         [Fact]
