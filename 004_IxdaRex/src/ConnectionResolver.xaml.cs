@@ -40,7 +40,7 @@ namespace IxdaRex
             try
             {
                 var progress = BuilderManager.NavigateControl("Loading", loadTask, this, null,
-                    TimeSpan.FromSeconds(0.5), true, cancellation);
+                    TimeSpan.FromSeconds(0.5), true, cancellation, false);
             }
             finally
             {
@@ -48,6 +48,11 @@ namespace IxdaRex
                 // longer closes the window.
                 registration.Dispose();
             }
+        }
+
+        private void Sessions_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        {
+            viewModel.SelectedSessions = sessions.SelectedItems;
         }
 
         public void Close(bool dialogResult)

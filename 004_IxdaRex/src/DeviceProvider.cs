@@ -25,9 +25,9 @@ namespace IxdaRex
     /// </summary>
     internal static class DeviceProvider
     {
-        private static readonly Regex NormalizePattern;
-        private static readonly Dictionary<string, string> TextVariables;
-        private static readonly Dictionary<string, string> HtmlVariables;
+        private static readonly Regex NormalizePattern = new Regex(@"\s+");
+        private static readonly Dictionary<string, string> TextVariables = new Dictionary<string, string>();
+        private static readonly Dictionary<string, string> HtmlVariables = new Dictionary<string, string>();
         private static readonly byte[] FirstKey;
         private static readonly byte[] SecondKey;
 
