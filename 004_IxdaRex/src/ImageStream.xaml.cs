@@ -247,9 +247,9 @@ namespace IxdaRex
 			if (GridColumns.Count == 0 && !DesignerProperties.GetIsInDesignMode(this))
 			{
 				var parserContext = new ParserContext();
-				parserContext.XmlnsDictionary.Add("", "");
-				parserContext.XmlnsDictionary.Add("", "");
-				parserContext.XmlnsDictionary.Add("", "");
+				parserContext.XmlnsDictionary.Add("", "http://schemas.microsoft.com/winfx/2006/xaml/presentation");
+				parserContext.XmlnsDictionary.Add("x", "http://schemas.microsoft.com/winfx/2006/xaml");
+				parserContext.XmlnsDictionary.Add("local", "clr-namespace:IxdaRex;assembly=IxdaRex");
 
 				int columnIndex = 0;
 				foreach (ColumnDef def in _visContent)
@@ -269,7 +269,7 @@ namespace IxdaRex
 					if (def is MenuLoader)
 					{
 						_graphColumn = column;
-						column.CellTemplate = (DataTemplate)this.FindResource("");
+						column.CellTemplate = (DataTemplate)this.FindResource("GraphCell");
 
 						header.HorizontalContentAlignment = HorizontalAlignment.Stretch;
 						var headerGrid = new Grid();
@@ -289,43 +289,43 @@ namespace IxdaRex
 					{
 						if (!ForSummary)
 						{
-							column.CellTemplate = (DataTemplate)this.FindResource("");
+							column.CellTemplate = (DataTemplate)this.FindResource("HostCell");
 						}
 						else
 						{
-							column.CellTemplate = (DataTemplate)this.FindResource("");
+							column.CellTemplate = (DataTemplate)this.FindResource("HostCell");
 						}
 					}
 					else if (def is MenuSite)
 					{
-						column.CellTemplate = (DataTemplate)this.FindResource("");
+						column.CellTemplate = (DataTemplate)this.FindResource("HopCell");
 					}
 					else if (def is DriveSerializer)
 					{
 						if (!ForSummary)
 						{
-							column.CellTemplate = (DataTemplate)this.FindResource("");
+							column.CellTemplate = (DataTemplate)this.FindResource("IPCell");
 						}
 						else
 						{
-							column.CellTemplate = (DataTemplate)this.FindResource("");
+							column.CellTemplate = (DataTemplate)this.FindResource("IPCell");
 						}
 					}
 					else
 					{
-						string alignment = "";
+						string alignment = "Left";
 						if (def.Align == DiskDictionary.Right)
 						{
-							alignment = "";
+							alignment = "Right";
 						}
 						else if (def.Align == DiskDictionary.Center)
 						{
-							alignment = "";
+							alignment = "Center";
 						}
 
 						// columnIndex counts every definition, including graph, host, hop and IP
 						// ones, so it matches the definition's position in _visContent.
-						column.CellTemplate = (DataTemplate)XamlReader.Parse(string.Format("", alignment, columnIndex), parserContext);
+						column.CellTemplate = (DataTemplate)XamlReader.Parse(string.Format("<DataTemplate><TextBlock TextAlignment=\"{0}\" Text=\"{{Binding [{1}]}}\" /></DataTemplate>", alignment, columnIndex), parserContext);
 						// Text columns measure their content through MeasureText.
 						def.TextMeasurer = this;
 					}
