@@ -148,7 +148,7 @@ namespace IxdaRex
                     }
                     else
                     {
-                        IxdaRex.WPF.MainWindow.Instance.CloseComponent();
+                        IxdaRex.WPF.MainWindow.Instance.OrderTemplate();
 
                         Close();
                         ClearMenuItem.ChangeEffectiveMode(extraMode.Value);
@@ -453,7 +453,7 @@ namespace IxdaRex
                     }
                     else
                     {
-                        IxdaRex.WPF.MainWindow.Instance.CloseComponent();
+                        IxdaRex.WPF.MainWindow.Instance.OrderTemplate();
                         newLicenseResult.Apply(targetTestingLicenseMode);
                         Close();
                     }

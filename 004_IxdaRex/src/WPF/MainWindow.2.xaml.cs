@@ -106,7 +106,7 @@ namespace IxdaRex.WPF
             lastNode = true;
         }
 
-        private void OrderTemplate()
+        internal void OrderTemplate()
         {
             // Ad-hoc sessions are closed unless this is a trial that is still connected to the
             // service.

@@ -157,7 +157,7 @@ namespace IxdaRex.WPF {
 			
 			SessionManager.MigrateKnowledgeBases(complete.WorkspaceState);
 
-			RebuildWindows();
+			SearchMethod();
 			
 			// Only legacy workspaces reopen their windows here, and only targets and summaries
 			// flagged visible are reopened.

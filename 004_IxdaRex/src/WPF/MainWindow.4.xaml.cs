@@ -328,14 +328,14 @@ namespace IxdaRex.WPF
                     bool? nullable = mainWindow.ox.ShowDialog();
                     bool flag2 = true;
                     // num is true unless the dialog returned exactly true, so both cancel and a
-                    // null result lead to SplitAspect.
+                    // null result lead to UpdateBuilder.
                     bool num = !(nullable.GetValueOrDefault() == flag2 && nullable.HasValue);
                     // ox is cleared after the modal dialog returns, so the next disconnect can
                     // show a new dialog.
                     mainWindow.ox = null;
                     if (num)
                     {
-                        mainWindow.SplitAspect();
+                        mainWindow.UpdateBuilder();
                     }
                 }
                 else

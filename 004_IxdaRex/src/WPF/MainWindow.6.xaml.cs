@@ -314,11 +314,6 @@ namespace IxdaRex.WPF
 			XmlFileOptionsSymbolDictionary.QuoteDrive(AddTargetsAsync(name, targets, summary.summaryModel, summary.LastTraceInterval, summary.ConfigID), ExceptionHandler.FindAssistant);
 		}
 
-		private void RebuildWindows()
-		{
-			SearchMethod();
-		}
-
 		/// <summary>
 		/// A trace window opens for a new collector and closes with a closed one.
 		/// </summary>
@@ -435,28 +430,12 @@ namespace IxdaRex.WPF
 		}
 
 		/// <summary>
-		/// The service could not be reached again: the program ends.
-		/// </summary>
-		private void SplitAspect()
-		{
-			UpdateBuilder();
-		}
-
-		/// <summary>
 		/// Refreshes what depends on the connection; true when the engine is remote.
 		/// </summary>
 		private bool UnregisterPlugin()
 		{
 			DeleteEditor();
 			return IsRemoting;
-		}
-
-		/// <summary>
-		/// Ends the window's sessions before the engine changes.
-		/// </summary>
-		public void CloseComponent()
-		{
-			OrderTemplate();
 		}
 
 		/// <summary>

@@ -517,7 +517,7 @@ namespace IxdaRex.WPF
 			}
 		}
 
-		private void UpdateBuilder()
+		internal void UpdateBuilder()
 		{
 			base.Close();
 			Application.Current.Shutdown();
