@@ -85,9 +85,9 @@ namespace IxdaRex
 
         public static string SettingsDirectory => FileInvoker.ProductInfo.AppDataFolder;
 
-        public static string SettingsFileClientPath => Path.Combine(SettingsDirectory, "ClientSettings.json");
+        public static string SettingsFileClientPath => Path.Combine(SettingsDirectory, SettingStorage.CLIENT_SETTINGS_FILE);
 
-        public static string SettingsFileServerPath => Path.Combine(SettingsDirectory, "ServerSettings.json");
+        public static string SettingsFileServerPath => Path.Combine(SettingsDirectory, SettingStorage.SERVER_SETTINGS_FILE);
 
         public static string AppName = "IxdaRex";
         public static bool IsFreeStatus = false;
@@ -829,6 +829,8 @@ namespace IxdaRex
             }
 
             var jSPath = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "PingTypes", hub.OtherParameters.Value<string>("FolderName"), hub.OtherParameters.Value<string>("Filename"));
+            // The package's script is read from its folder under PingTypes.
+            resourceInterceptor.OnAfterChange += (s, e) => e.FilePath = Path.GetDirectoryName(jSPath);
 
             // The script is fetched through resourceInterceptor each time the engine asks for it.
             // In debug mode this lets the debug window see every load.
@@ -1401,7 +1403,7 @@ namespace IxdaRex
         private void RegisterLicenseServers()
         {
             FileInvoker.QuoteDrive(new DeploymentResolver());
-            IconHelper.colorInstance = FileInvoker.ProductInfo.ProductOS.ToString();
+            IconHelper.DebugScript = FileInvoker.ProductInfo.ProductOS.ToString();
             DiskType licenseLoader = new DiskType();
             ActivityEditor uiTypes = new ActivityEditor();
             foreach (BookmarkInfo licenseServer in licenseLoader.AllocateFile)
@@ -1753,7 +1755,7 @@ namespace IxdaRex
             try
             {
                 CoreLib.FileInvoker.QuoteDrive(new DeploymentResolver());
-                CoreLib.IconHelper.colorInstance = FileInvoker.ProductInfo.ProductOS.ToString();
+                CoreLib.IconHelper.DebugScript = FileInvoker.ProductInfo.ProductOS.ToString();
                 ConfigureExceptionLogging();
 
                 if (!string.IsNullOrEmpty(AppArguments.IxdaRexProtocolUrl))

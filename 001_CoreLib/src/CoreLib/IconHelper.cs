@@ -30,11 +30,6 @@ namespace CoreLib
         public static bool IsDebugging = false;
 
         /// <summary>
-        /// The platform the program runs on, as its start names it.
-        /// </summary>
-        public static string colorInstance;
-
-        /// <summary>
         /// Gets or sets a value indicating whether [debug enabled].
         /// </summary>
         /// <value><c>true</c> if [debug enabled]; otherwise, <c>false</c>.</value>

@@ -595,7 +595,7 @@ namespace CoreLib
         {
             try
             {
-                var newCollectorId = await aware.CreateNewTraceAsync(traceText, targetIP, targetHostName, configID, collectorTraceMaxAge, null, saveTrace).ConfigureAwait(false);
+                var newCollectorId = await aware.CreateNewTraceAsync(configID, targetIP, traceText, targetHostName, collectorTraceMaxAge, null, saveTrace).ConfigureAwait(false);
                 var newCollector = await aware.GetCollectorByIDAsync(newCollectorId).ConfigureAwait(false);
                 await FindPartition(newCollector.CollectorID, newCollector.TargetHost.HostID).ConfigureAwait(false);
                 return newCollector;

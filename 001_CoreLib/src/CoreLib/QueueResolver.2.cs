@@ -586,12 +586,12 @@ namespace CoreLib
                 IPAddress targetIP;
                 if (IPAddress.TryParse(ip, out targetIP))
                 {
-                    collectorID = this.CreateNewTrace(alias, targetIP, context.Hostname, string.Empty, TimeSpan.FromMilliseconds(2500),
+                    collectorID = this.CreateNewTrace(ip, targetIP, context.Hostname, string.Empty, TimeSpan.FromMilliseconds(2500),
                         identifier, false);
                 }
                 else
                 {
-                    collectorID = this.CreateNewTrace(alias, IPAddress.Parse("127.0.0.1"), context.Hostname, string.Empty,
+                    collectorID = this.CreateNewTrace(ip, IPAddress.Parse("127.0.0.1"), context.Hostname, string.Empty,
                         TimeSpan.FromMilliseconds(2500), identifier, false);
                 }
                 if (string.IsNullOrEmpty(collectorID))

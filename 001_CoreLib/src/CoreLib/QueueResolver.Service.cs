@@ -245,7 +245,8 @@ namespace CoreLib
         public void SaveMetaSettings(MetaUI.MetaSettings settings)
         {
             var serverSettings = SettingStorage.GetServerSettings();
-            settings.Save(serverSettings.Configurations);
+            // A tree made from the whole server settings saves into them; any other holds the configurations.
+            settings.Save(settings.Root.Name == serverSettings.GetType().Name ? (object)serverSettings : serverSettings.Configurations);
             SettingStorage.SaveServerSettings(serverSettings);
         }
 

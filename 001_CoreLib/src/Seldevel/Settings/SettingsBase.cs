@@ -1,6 +1,7 @@
 using System;
 using Seldevel.Common;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json;
@@ -116,6 +117,9 @@ namespace Seldevel.Settings {
                     if (IsPrimitive(prop.PropertyType)) {
                         parent.Add(prop.Name, new JValue(propVal));
                     }
+                    else if (propVal is JToken token) {
+                        parent.Add(prop.Name, token.DeepClone());
+                    }
                     else if (IsList(prop.PropertyType, propVal)) {
                         var arr = new JArray();
                         // Each element is written as an object through its annotated properties,
@@ -131,7 +135,7 @@ namespace Seldevel.Settings {
                     else if (propVal is Enum) {
                         parent.Add(prop.Name, ((Enum)propVal).ToString());
                     }
-                    else if (propVal is IDictionary) {
+                    else if (propVal is IDictionary || propVal is IDictionary<string, object>) {
                         var dictJson = JObject.FromObject(propVal);
                         parent.Add(prop.Name, dictJson);
                     }

@@ -1,0 +1,70 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using CoreLib;
+using Seldevel.Controller;
+using Seldevel.Licensing;
+using Seldevel.Settings;
+using Xunit;
+
+namespace Tests
+{
+    public partial class EngineTests
+    {
+        [Fact]
+        public void ServerSettingsSavedAfterATraceReadTheirPacketSettingsLoadBackWithTheirValues()
+        {
+            PacketGeneratorTests.RegisterSystemPing();
+            var storage = new SettingStorage(folder, (name, throwExceptions) => null);
+            var settings = storage.GetServerSettings();
+            var configuration = storage.CreateServerConfiguration();
+            settings.Configurations.Add(configuration);
+            settings.WebServerSettings.Port = 8123;
+            // A trace reads its configuration's packet settings, which makes them.
+            Assert.NotNull(configuration.Engine.PacketGenSettings);
+            storage.SaveServerSettings(settings);
+
+            var loaded = new SettingStorage(folder, (name, throwExceptions) => null).GetServerSettings();
+            Assert.Equal(8123, loaded.WebServerSettings.Port);
+            Assert.Equal(configuration.ID, Assert.Single(loaded.Configurations).ID);
+            Assert.Equal(configuration.Engine.PacketGenSettingsJSON.ToString(), loaded.Configurations[0].Engine.PacketGenSettingsJSON.ToString());
+        }
+
+        [Fact]
+        public async Task ATargetAddedToASummaryIsTracedAndJoinsTheSummary()
+        {
+            var (store, server) = StartServer();
+            using var storeScope = store;
+            using var pingServer = server;
+            var summary = server.CreateNewSummary("targets");
+            var (licensing, _) = StartLicensing();
+            var connection = await ServerConnection.Create(null, server, licensing, null, null);
+            using var view = new MemoryDictionary(server, summary, DisplaySettings.GetDefaults(), GeneralSettings.GetDefaults(), connection.SummaryColumnDefs, LicenseStatusMode.Free, true);
+            Exception failure = null;
+            view.OnDataChanged += error => failure = error;
+
+            var configID = QueueResolver.SettingStorage.GetServerSettings().Configurations[0].ID;
+            var collector = await view.UpdateBuilder("127.0.0.1 Loopback", "localhost", IPAddress.Loopback, configID, TimeSpan.FromSeconds(1), false);
+
+            Assert.Null(failure);
+            Assert.Equal(IPAddress.Loopback, collector.TargetHost.IPAddress);
+            Assert.Equal(configID, collector.GetConfigurationID());
+            Assert.Equal(collector.CollectorID, Assert.Single(server.FindSummaryByUniqueID(summary.UniqueID).Hosts).CollectorID);
+        }
+
+        [Fact]
+        public void ReopeningAStoredSessionWithNoSessionDataKeepsItsTarget()
+        {
+            var (store, server) = StartServer();
+            using var storeScope = store;
+            using var pingServer = server;
+            store.NavigateControl("session-1", "127.0.0.1");
+
+            var collector = server.GetCollectorByID(server.LoadSession("session-1"));
+
+            Assert.Equal(IPAddress.Loopback, collector.TargetHost.IPAddress);
+            Assert.Equal("127.0.0.1", Assert.Single(store.AllocateFile()).OriginalTarget);
+        }
+    }
+}
