@@ -451,7 +451,7 @@ namespace IxdaRex {
 				// Settings are saved before the new process starts, so the restarted instance sees
 				// the changed data folder. Choosing Cancel saves nothing and keeps running.
 				viewModel.Save();
-				Process.Start(Application.ResourceAssembly.Location);
+				Process.Start(Environment.ProcessPath);
 
 				if (IxdaRex.WPF.MainWindow.Instance.IsRemoting) {
 					ToolbarLoader.FormatImage();

@@ -155,7 +155,7 @@ namespace IxdaRex
                     }
 
                     //Reload app, faster and easier.
-                    Process.Start(Application.ResourceAssembly.Location, Environment.GetCommandLineArgs().ToString());
+                    Process.Start(Environment.ProcessPath, Environment.GetCommandLineArgs().Skip(1));
                     // This runs in both branches, so the app always exits after a confirmed mode
                     // change.
                     Application.Current.Shutdown();
@@ -459,7 +459,7 @@ namespace IxdaRex
                     }
 
                     //Reload app, faster and easier.
-                    System.Diagnostics.Process runPath = Process.Start(Application.ResourceAssembly.Location, Environment.GetCommandLineArgs().ToString());
+                    System.Diagnostics.Process runPath = Process.Start(Environment.ProcessPath, Environment.GetCommandLineArgs().Skip(1));
                     Application.Current.Shutdown();
                 }
             }

@@ -1914,6 +1914,8 @@ namespace IxdaRex
             }
 
             MigrateLegacyDataFolder();
+            // Settings, the remoting exception formatters and the remoting timeout, in every mode.
+            QuoteDrive(ExceptionHandler);
 
             var mode = AppArguments.EngineMode;
             if (mode == AppArguments.EngineModeValue.Auto)
@@ -1939,7 +1941,6 @@ namespace IxdaRex
 
             if (connection == null)
             {
-                QuoteDrive(ExceptionHandler);
                 FindAction(ExceptionHandler, false, out var licenseService);
                 connection = await ServerConnection.Create(null, _pingServer, licenseService, _alertSystem, _screenService);
                 FreeSelection(ExceptionHandler);
@@ -1977,8 +1978,9 @@ namespace IxdaRex
                 // PowerUp URL
                 var license = await serverClient.LicenseService.HandlePowerUpUrl(powerUpUrl);
             }
-            else if (powerUpUrl.Host.Equals("cloudconnect.example"))
+            else if (powerUpUrl.Host.Equals("cloudconnect.example") && _pingServer == null)
             {
+                // An engine built in this process took the link already (ApplyProtocolUrl).
                 // Direct connect
                 serverClient.PingServer.UseMagHubConfigUrl(powerUpUrl.ToString(), false);
             }

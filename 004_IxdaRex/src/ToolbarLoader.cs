@@ -419,6 +419,10 @@ namespace IxdaRex
         {
             TopshelfExitCode exitCode = HostFactory.Run(host =>
             {
+                // The switches that put the program in Service mode are declared, so Topshelf
+                // accepts them (-EngineMode:Service, -embedding).
+                host.AddCommandLineDefinition("EngineMode", value => { });
+                host.AddCommandLineDefinition("embedding", value => { });
                 host.ApplyCommandLine();
                 ConfigureHost(host);
             });
@@ -435,7 +439,7 @@ namespace IxdaRex
         {
             MigrateSettings();
 
-            var servicePath = StoreCollection.PublishGroup(Strings.PublishGroup100, Assembly.GetExecutingAssembly().Location, Strings.PublishGroup101);
+            var servicePath = StoreCollection.PublishGroup(Strings.PublishGroup100, Environment.ProcessPath, Strings.PublishGroup101);
             var arguments = string.Format(Strings.PublishGroup104, Strings.PublishGroup108, servicePath);
 
             var process = new Process();
@@ -504,7 +508,8 @@ namespace IxdaRex
                 // Registering the switch with an empty handler lets Topshelf accept it instead of
                 // rejecting the command line.
                 host.AddCommandLineDefinition(Strings.PublishGroup109, value => { });
-                host.ApplyCommandLine();
+                // Topshelf's own command removes the service that ConfigureHost names.
+                host.ApplyCommandLine("uninstall");
                 int result = ProjectFactory.PublishGroup();
                 ConfigureHost(host);
             });

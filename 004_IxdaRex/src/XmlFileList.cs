@@ -39,7 +39,8 @@ namespace IxdaRex
         {
             var logDirectory = Path.Combine(DataPaths.GetLocalDataPath(DataPaths.SelectionType.Auto), "error_logs");
 
-            ExceptionLogManager = new EmulatorService(logDirectory, GrantEveryoneAccess);
+            Directory.CreateDirectory(logDirectory);
+            ExceptionLogManager = new EmulatorService(Path.Combine(logDirectory, hz), GrantEveryoneAccess);
 
             handlerThread = new Thread(RunHandlerThread) { Name = "Exception Handler Thread" };
             handlerThread.SetApartmentState(ApartmentState.STA);

@@ -135,9 +135,9 @@ namespace CoreLib {
 			var licenseKey = query["k"];
 			var username = query["u"];
 
-			// Only links whose host is "magazines" and that carry both the "k" key and the "u"
+			// Only links whose host is "authlink.example" and that carry both the "k" key and the "u"
 			// user parameters are accepted.
-			if (uri.Host != "magazines" || licenseKey == null || username == null)
+			if (uri.Host != "authlink.example" || licenseKey == null || username == null)
 			{
 				throw new ArgumentException("This URL notation is not supported");
 			}

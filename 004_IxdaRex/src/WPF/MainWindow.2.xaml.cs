@@ -419,7 +419,7 @@ namespace IxdaRex.WPF
                             colorInstance = -1;
                         }
                         // Process.Start hands the returned link to the system's default handler.
-                        Process.Start(awaiter.GetResult());
+                        Process.Start(new ProcessStartInfo(awaiter.GetResult()) { UseShellExecute = true });
                     }
                     catch (Exception e)
                     {

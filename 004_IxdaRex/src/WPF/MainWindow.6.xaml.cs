@@ -129,7 +129,6 @@ namespace IxdaRex.WPF
 			InitializeComponent();
 			TargetHistoryItemList = new CommandList();
 			TrayIcon = new OptionsInvoker();
-			TrayIcon.NavigateControl = GeneralSettings.IconInToolTray;
 			PageSettings.QuoteDrive<QueueSettings>(this, ExtractRegistry);
 			PageSettings.QuoteDrive<SessionPathModel>(this, UncheckToolbox);
 			PageSettings.QuoteDrive<AspectQueue>(this, ChangeCommand);
@@ -145,6 +144,7 @@ namespace IxdaRex.WPF
 		{
 			Connection = connection;
 			IsServiceConnected = serviceConnected;
+			TrayIcon.NavigateControl = GeneralSettings.IconInToolTray;
 			var server = connection.PingServer;
 			server.CollectionStatusEvent += SelectMenuItem;
 			server.AggregationProcessStateChanged += ListDevice;
