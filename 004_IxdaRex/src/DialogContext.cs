@@ -21,6 +21,18 @@ public partial class DialogContext : UserControl
 	bool restarted =false;
 	public double PreviousWidth;
 	private Popup? errorPopup = null;
+
+	public DialogContext()
+	{
+		InitializeComponent();
+		// The sentinel box lists the main window's sentinels, the settings box its configurations.
+		TestHostComboBox.ItemsSource = MainWindow.Instance.comboBoxItems;
+		FilterComboBox.ItemsSource = MainWindow.Instance.ob;
+		MainWindow.Instance.ob.CollectionChanged += Configs_CollectionChanged;
+		TransDest.MouseEnter += TargetEditBox_OnMouseEnter;
+		SizeChanged += ho;
+		NavigateControl();
+	}
 	/// <summary>
 	/// Minutes above 90 are shown in the larger unit: 120 becomes 2 with the 12129 format, while 45
 	/// stays 45 with the 12156 format. The suffix is added unless the shown number is exactly 1.

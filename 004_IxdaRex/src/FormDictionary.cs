@@ -123,8 +123,12 @@ namespace IxdaRex
 			base.SerializationId = base.UniqueId.ToString();
 			ServerConnection = serverConnection;
 			FormDictionary templateWindow = BitmapOptionsSymbolDictionary.PublishGroup(MainWindow.Instance.QuoteDrive(GetType()));
+			// The window is registered already, so the first of its kind finds itself: no template.
+			if (templateWindow == this)
+				templateWindow = null;
+			// The column layout is applied once the grid has its columns, after the view model.
 			ViewModelInitialized += () => OnViewModelInitialized(templateWindow, rootNode, nameAvailable);
-			Initialized += (sender, e) => OnInitialized(templateWindow, rootNode, nameAvailable);
+			ViewModelInitialized += () => OnInitialized(templateWindow, rootNode, nameAvailable);
 		}
 
 		private void ClearMenuItem()

@@ -92,6 +92,7 @@ namespace WebInterface
                 {
                     view = new MemoryDictionary(PublishGroup, summary, DisplaySettings.GetDefaults(), GeneralSettings.GetDefaults(),
                         SummaryColDefs, Connection.License.EffectiveMode, true);
+                    view.ColumnQueue.InteractionMode = BitmapQueue.PackageCollection.All;
                     summaries.Add(uniqueID, view);
                 }
                 return view;

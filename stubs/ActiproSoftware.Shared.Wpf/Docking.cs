@@ -25,6 +25,20 @@ namespace ActiproSoftware.Windows.Controls.Docking
         public event EventHandler<DockingWindowEventArgs> WindowDeactivated;
         public event EventHandler<DockingWindowEventArgs> WindowAutoHidePopupOpened;
         public event EventHandler<DockingWindowsEventArgs> WindowsClosing;
+        public event EventHandler<DockingWindowEventArgs> WindowClosed;
+
+        public DockSite()
+        {
+            // Tool windows declared in the site's content join it once it is loaded.
+            Loaded += (sender, e) =>
+            {
+                foreach (var window in Descendants<ToolWindow>(Content as DependencyObject).Where(window => window.DockSite == null).ToList())
+                {
+                    window.DockSite = this;
+                    Register(window);
+                }
+            };
+        }
 
         public IEnumerable<DocumentWindow> DocumentWindows => windows.OfType<DocumentWindow>();
 
@@ -48,26 +62,25 @@ namespace ActiproSoftware.Windows.Controls.Docking
         {
             if (ActiveWindow == window)
                 return;
-            // A document shows as a tab of the site's document host once it is first activated.
-            if (window is DocumentWindow && window.Parent == null)
-                FindHost(Content as DependencyObject)?.Items.Add(window);
+            // A window that no container holds shows as a tab of the site's document host once it
+            // is first activated.
+            if (window.Parent == null)
+                Descendants<TabbedMdiHost>(Content as DependencyObject).FirstOrDefault()?.Items.Add(window);
             if (ActiveWindow != null)
                 WindowDeactivated?.Invoke(this, new DockingWindowEventArgs(ActiveWindow));
             ActiveWindow = window;
             WindowActivated?.Invoke(this, new DockingWindowEventArgs(window));
         }
 
-        private static TabbedMdiHost FindHost(DependencyObject element)
+        private static IEnumerable<T> Descendants<T>(DependencyObject element) where T : DependencyObject
         {
-            if (element == null || element is TabbedMdiHost)
-                return element as TabbedMdiHost;
+            if (element == null)
+                yield break;
+            if (element is T found)
+                yield return found;
             foreach (var child in LogicalTreeHelper.GetChildren(element).OfType<DependencyObject>())
-            {
-                var host = FindHost(child);
-                if (host != null)
-                    return host;
-            }
-            return null;
+                foreach (var descendant in Descendants<T>(child))
+                    yield return descendant;
         }
 
         internal void AutoHidden(DockingWindow window)
@@ -87,6 +100,11 @@ namespace ActiproSoftware.Windows.Controls.Docking
             windows.Remove(window);
             return true;
         }
+
+        internal void Closed(DockingWindow window)
+        {
+            WindowClosed?.Invoke(this, new DockingWindowEventArgs(window));
+        }
     }
 
     /// <summary>
@@ -104,7 +122,7 @@ namespace ActiproSoftware.Windows.Controls.Docking
             dockSite?.Register(this);
         }
 
-        public DockSite DockSite { get; private set; }
+        public DockSite DockSite { get; internal set; }
 
         public string Title
         {
@@ -148,6 +166,7 @@ namespace ActiproSoftware.Windows.Controls.Docking
                 return false;
             IsOpen = false;
             (Parent as ItemsControl)?.Items.Remove(this);
+            DockSite?.Closed(this);
             return true;
         }
     }

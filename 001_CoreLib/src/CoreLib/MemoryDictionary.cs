@@ -80,6 +80,8 @@ namespace CoreLib
             ColumnQueue.UnregisterPlugin += ViewLine;
             ColumnQueue.NavigateControl += AddOutline;
             ColumnQueue.UncheckPane += ClearGroup;
+            // The rows follow the summary's traces from the start.
+            GenerateEditor();
         }
 
         public TimeSpan StatUpdateDebounceWait

@@ -439,6 +439,8 @@ namespace CoreLib
             // before collectorBound fires, so collectorBound handlers see a fully set-up view.
             persistenceModeChanged?.Invoke(collector.GetPersistenceMode());
             TraceGraphViewModel.DisableDatabase(collector);
+            // The rows follow the bound collector: the whole route is asked for and the row worker runs.
+            TraceGraphViewModel.SaveTextFile(ColumnQueue.FocusRightTime); TraceGraphViewModel.AllocateFile();
             collectorBound?.Invoke();
         }
         void LoadQueue(Seldevel.Controller.ITargetHostChangedArgs args) { targetHostChanged?.Invoke(args); }

@@ -134,6 +134,8 @@ namespace IxdaRex.WPF
 			PageSettings.QuoteDrive<AspectQueue>(this, ChangeCommand);
 			SourceInitialized += (sender, e) => ComponentCollection.NavigateControl(new WindowInteropHelper(this).Handle, ServerInvoker.EphemeralSettings.MainWindowPlacement);
 			mainDockingManager.WindowActivated += (sender, e) => _activeTraceWindow = e.Window as TraceWindow ?? _activeTraceWindow;
+			// A closed document runs its close hook.
+			mainDockingManager.WindowClosed += (sender, e) => (e.Window as WindowList)?.PublishGroup();
 			UnregisterPane();
 		}
 
@@ -181,6 +183,15 @@ namespace IxdaRex.WPF
 
 		private void Window_Closing(object sender, CancelEventArgs e)
 		{
+			// Closing hides the window to its tray icon when the settings ask so (a shutdown
+			// ignores the cancel and goes on).
+			if (Connection != null && GeneralSettings.MinimizeWhenWindowClosed)
+			{
+				e.Cancel = true;
+				TrayIcon.NavigateControl = true;
+				TrayIcon.UnregisterPlugin();
+				return;
+			}
 			ServerInvoker.EphemeralSettings.MainWindowPlacement = ComponentCollection.AllocateFile(new WindowInteropHelper(this).Handle);
 			ServerInvoker.EphemeralSettings.QuoteDrive();
 			if (PingServer != null)
@@ -509,7 +520,7 @@ namespace IxdaRex.WPF
 
 		private void MigrateSettings_Click(object sender, RoutedEventArgs e) => FindPartition();
 
-		private void Exit_Click(object sender, RoutedEventArgs e) => Close();
+		private void Exit_Click(object sender, RoutedEventArgs e) => Application.Current.Shutdown();
 
 		private void CopyScreenshot_Click(object sender, RoutedEventArgs e) => CopyScreenshotToClipboard();
 

@@ -792,8 +792,8 @@ namespace IxdaRex.WPF
 					List<string> list2 = new List<string>();
 					foreach (BookmarkEventArgs bookmarkEventArgs in list)
 					{
-						// Each line is "target;alias", for example "host1;Router".
-						list2.Add(string.Format("{0};{1}", bookmarkEventArgs.Collector.OriginalTarget, bookmarkEventArgs.lo.AliasName));
+						// Each line is "target alias", for example "host1 Router", as the load reads it.
+						list2.Add(string.Format("{0} {1}", bookmarkEventArgs.Collector.OriginalTarget, bookmarkEventArgs.lo.AliasName));
 					}
 					File.WriteAllLines(saveFileDialog.FileName, list2);
 				}

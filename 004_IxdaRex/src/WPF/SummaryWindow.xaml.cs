@@ -61,6 +61,7 @@ namespace IxdaRex.WPF
 			traceInterval = ServerInvoker.EphemeralSettings.DefaultTraceInterval;
 			displaySettings = MainWindow.Settings.GetDefaultClientConfiguration().DisplaySettings;
 			summaryModel = new MemoryDictionary(pingServer, summary, displaySettings, MainWindow.Instance.GeneralSettings, connection.SummaryColumnDefs, connection.License.EffectiveMode, isNew);
+			summaryModel.OnDataChanged += MainWindow.ExceptionHandler.FindAssistant;
 			ViewModel = summaryModel;
 			Title = summaryModel.Name;
 			hopRows = new ObservableCollection<HopRow>();

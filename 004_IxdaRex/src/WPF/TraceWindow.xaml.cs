@@ -50,6 +50,7 @@ namespace IxdaRex.WPF
 			vm = new ServerSet(connection.PingServer, connection.LicenseService, displaySettings, MainWindow.Instance.GeneralSettings, connection.TargetColumnDefs,
 				(action, timeout) => Dispatcher.Invoke(action));
 			ViewModel = vm;
+			vm.OnDataChanged += MainWindow.ExceptionHandler.FindAssistant;
 			timeGraphs = new SymbolQueue(vm.ColumnQueue, displaySettings, vm.TgvmCollection, timeGraphItems, false, timeGraphScrollViewer);
 			traceGrid.Initialize(displaySettings, MainWindow.Instance.GeneralSettings, hopRows, timeGraphs, vm.ColDefs, vm.DefaultColDefs, ContextMenu, false);
 			traceGrid.IconDoubleClicked = row => vm.ListImage(row.Host);
@@ -145,6 +146,8 @@ namespace IxdaRex.WPF
 				IPAddress targetIP = targetHostAndName.IPAddress;
 				if (Utils.ConfigTypeSymbolDictionary.PublishGroup(targetIP))
 					targetIP = await ViewEventArgs.PublishGroup(targetHostAndName);
+				// The window's trace gives way to the new one (as a reused window's does).
+				vm.UnregisterPane(true);
 				await vm.DisposeBuilder(target, targetIP, targetHostAndName.Hostname, vm.QuoteDrive(), vm.AllocateFile(), true);
 			}
 			catch (Exception ex)
