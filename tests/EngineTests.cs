@@ -35,12 +35,13 @@ namespace Tests
         /// <summary>
         /// A ping server on a store in the test folder, under a free licence, as the program makes it.
         /// </summary>
-        (StoreScope, QueueResolver) StartServer(Remoting.IServerTransport transport = null)
+        (StoreScope, QueueResolver) StartServer(Remoting.IServerTransport transport = null, string program = "")
         {
             PacketGeneratorTests.RegisterSystemPing();
-            var settings = new SettingStorage(folder, (name, throwExceptions) => null);
+            var root = Directory.CreateDirectory(Path.Combine(folder, program)).FullName;
+            var settings = new SettingStorage(root, (name, throwExceptions) => null);
             settings.EnsureDefaultSettingsCreated(LicenseStatusMode.Free);
-            var store = StoreScope.DeleteBitmap<SQLitePCL.SQLite3Provider_e_sqlite3>(() => (int)ToolboxList.ResourceInvoker.nameAvailable, Path.Combine(folder, "store"));
+            var store = StoreScope.DeleteBitmap<SQLitePCL.SQLite3Provider_e_sqlite3>(() => (int)ToolboxList.ResourceInvoker.nameAvailable, Path.Combine(root, "store"));
             return (store, new QueueResolver(new Product(), transport, settings, store, null, null, false) { EffectiveMode = () => LicenseStatusMode.Free });
         }
 

@@ -20,6 +20,7 @@ namespace MagHub
     {
         private readonly ConcurrentDictionary<string, ConcurrentDictionary<string, JsonObject>> sentinels = new ConcurrentDictionary<string, ConcurrentDictionary<string, JsonObject>>();
         private readonly ConcurrentDictionary<string, WebSocket> sockets = new ConcurrentDictionary<string, WebSocket>();
+        private readonly SemaphoreSlim sending = new SemaphoreSlim(1);
         private WebApplication app;
         private long nextID;
 
@@ -68,8 +69,7 @@ namespace MagHub
         private static async Task<JsonNode> Read(HttpRequest request) => request.ContentLength > 0 ? await JsonNode.ParseAsync(request.Body) : null;
 
         /// <summary>
-        /// A connection of a program or a sentinel; each message goes to the sentinel it names, or
-        /// to the program it names.
+        /// A connection of a program or a sentinel, whose messages are passed on (Forward).
         /// </summary>
         private async Task Relay(HttpContext context)
         {
@@ -92,22 +92,51 @@ namespace MagHub
                     text.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
                     if (!result.EndOfMessage)
                         continue;
-                    await Forward(text.ToString());
+                    await Forward(key, text.ToString());
                     text.Clear();
                 }
                 sockets.TryRemove(key, out _);
             }
         }
 
-        private async Task Forward(string json)
+        /// <summary>
+        /// A program's message goes to the sentinel its SentinelID names; a sentinel's message goes
+        /// to the program that owns the sentinel, stamped with the sentinel's ID.
+        /// </summary>
+        private async Task Forward(string sender, string json)
         {
-            var body = JsonNode.Parse(json)?["Body"];
-            var sentinelID = body?["SentinelID"]?.GetValue<long>();
-            var target = sentinelID is long id && sentinels.Values.SelectMany(owned => owned.Values).FirstOrDefault(s => (long)s["ID"] == id) is JsonObject sentinel
-                ? "sentinel/" + sentinel["UniqueID"]
-                : "magneto/" + body?["MagnetoUniqueID"]?.GetValue<string>();
-            if (sockets.TryGetValue(target, out var socket) && socket.State == WebSocketState.Open)
-                await socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(json)), WebSocketMessageType.Text, true, CancellationToken.None);
+            var envelope = JsonNode.Parse(json);
+            var body = envelope?["Body"] as JsonObject;
+            string target;
+            if (sender.StartsWith("sentinel/"))
+            {
+                var unique = sender.Substring("sentinel/".Length);
+                var owner = sentinels.FirstOrDefault(owned => owned.Value.ContainsKey(unique));
+                if (owner.Value == null)
+                    return;
+                if (body != null && body.ContainsKey("SentinelID"))
+                    body["SentinelID"] = (long)owner.Value[unique]["ID"];
+                target = "magneto/" + owner.Key;
+            }
+            else
+            {
+                var sentinelID = body?["SentinelID"]?.GetValue<long>();
+                var sentinel = sentinels.Values.SelectMany(owned => owned.Values).FirstOrDefault(s => (long)s["ID"] == sentinelID);
+                if (sentinel == null)
+                    return;
+                target = "sentinel/" + sentinel["UniqueID"];
+            }
+            if (!sockets.TryGetValue(target, out var socket) || socket.State != WebSocketState.Open)
+                return;
+            await sending.WaitAsync();
+            try
+            {
+                await socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(envelope.ToJsonString())), WebSocketMessageType.Text, true, CancellationToken.None);
+            }
+            finally
+            {
+                sending.Release();
+            }
         }
 
         public void Dispose() => app?.DisposeAsync().AsTask().GetAwaiter().GetResult();

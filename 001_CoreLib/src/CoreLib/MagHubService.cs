@@ -50,6 +50,13 @@ namespace CoreLib
                 ? new MagnetoClient(magneto.MagHubServer, magneto.UniqueID) : null;
             SentinelClient = cloudSettings.IsSentinelClient && MagHubConfigUrl.TryParse(cloudSettings.SentinelConfigProtocolUrl, out var sentinel)
                 ? new MagnetoSentinelClient(sentinel.MagHubServer, sentinel.UniqueID, 0) : null;
+            // The ping server answers what the hub passes on: a magneto the sentinels' devices, a
+            // sentinel the requests of its magneto.
+            var sentinelClient = SentinelClient;
+            if (MagnetoClient != null)
+                MagnetoClient.MessageReceived += pingServer.OnMagnetoMessage;
+            if (sentinelClient != null)
+                sentinelClient.MessageReceived += message => pingServer.OnSentinelMessage(sentinelClient, message);
             if (!start)
                 return;
             MagnetoClient?.StartConnectionMaintainer();

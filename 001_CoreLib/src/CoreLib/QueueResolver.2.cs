@@ -324,11 +324,14 @@ namespace CoreLib
 
         /// <summary>
         /// Writes the collector's state to the squad table. Non-Sentinel collectors are skipped
-        /// when primarySquad is null. RunningState is 1 when running, 2 when admin-paused and 0 otherwise.
+        /// when primarySquad is null, Sentinel ones when secondarySquad is. RunningState is 1 when
+        /// running, 2 when admin-paused and 0 otherwise.
         /// </summary>
         private void NavigateDisk(BitmapProvider collector)
         {
             if (collector.CollectorMode != CollectorMode.Sentinel && this.primarySquad == null)
+                return;
+            if (collector.CollectorMode == CollectorMode.Sentinel && this.secondarySquad == null)
                 return;
 
             int squadID = collector.CollectorMode == CollectorMode.Sentinel ? this.secondarySquad.DbID : this.primarySquad.DbID;
@@ -378,6 +381,10 @@ namespace CoreLib
 
         public async Task<string> CreateNewTraceOnSentinel(string targetDescription, string configID, TimeSpan traceInterval, long sentinelID, bool waitForFirstTrace)
         {
+            // A program with a magneto client asks the sentinel itself, through the hub's messages.
+            if (this.magHubService?.MagnetoClient != null)
+                return await this.PackageResolver(sentinelID, traceInterval, configID, targetDescription, waitForFirstTrace);
+
             Pair pair = null;
 
             try

@@ -5,6 +5,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using MagHubShared;
+using MagHubShared.Messaging.Messages.MagnetoMessages;
+using MagHubShared.Messaging.Messages.SentinelMessages;
 using Remoting;
 using Seldevel.Common;
 using Seldevel.Controller;
@@ -569,6 +571,77 @@ namespace CoreLib
             var machine = new ProcessDesigner { owner = this, state = -1, builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder<bool>.Create(), sentinelId = sentinelID, requestGuid = requestGuid };
             machine.builder.Start(ref machine);
             return machine.builder.Task;
+        }
+
+        /// <summary>
+        /// A sentinel's side of the hub's requests: a new session is traced here and answered, a
+        /// discovery request starts a scan that sends its devices back, and its stop (or the
+        /// scan's own end) ends the scan.
+        /// </summary>
+        internal void OnSentinelMessage(MagHubClient.SentinelClient client, object message)
+        {
+            switch (message)
+            {
+                case CreateNewSessionMessage request:
+                    client.PostOutboundMessage(CreateSentinelSession(client, request));
+                    break;
+                case LndRequestMessage request:
+                    var stream = new OutlineStream(request, client, this.methodScopeFactory());
+                    stream.PublishGroup += () => EndOutlineStream(request.RequestGuid);
+                    lock (this.outlineStreams)
+                        this.outlineStreams[request.RequestGuid] = stream;
+                    client.PostOutboundMessage(new LndRequestAcceptedMessage { RequestGuid = request.RequestGuid });
+                    break;
+                case LndStopMessage stop:
+                    EndOutlineStream(stop.RequestGuid);
+                    break;
+            }
+        }
+
+        private void EndOutlineStream(string requestGuid)
+        {
+            OutlineStream stream;
+            lock (this.outlineStreams)
+            {
+                if (this.outlineStreams.TryGetValue(requestGuid, out stream))
+                    this.outlineStreams.Remove(requestGuid);
+            }
+            stream?.Dispose();
+        }
+
+        private CreateNewSessionResultMessage CreateSentinelSession(MagHubClient.SentinelClient client, CreateNewSessionMessage request)
+        {
+            var result = new CreateNewSessionResultMessage { SentinelID = request.SentinelID, RequestUniqueID = request.RequestUniqueID, SentinelUniqueID = client.SentinelUniqueID };
+            try
+            {
+                var target = PageProvider.Parse(request.TargetDescription);
+                var address = Utils.ConfigTypeSymbolDictionary.PublishGroup(target.IPAddress) ? System.Net.Dns.GetHostAddresses(target.Hostname).First() : target.IPAddress;
+                var collector = this.AddOutline(request.TargetDescription, address, target.Hostname, request.ConfigID, TimeSpan.FromMilliseconds(request.TraceInterval),
+                    MagHubClient.IP.GenerateRandomMagnetoSessionId(), 0, CollectorMode.Sentinel, request.MagnetoUniqueID, client.SentinelUniqueID, request.SentinelID, true);
+                result.Successful = true;
+                result.SessionUniqueID = collector.SessionID;
+                result.TargetIPAddress = address.ToString();
+                result.TargetHostname = target.Hostname;
+            }
+            catch (Exception exception)
+            {
+                result.ErrorMessage = exception.Message;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// The devices a sentinel's scan sends back are raised one by one.
+        /// </summary>
+        internal void OnMagnetoMessage(object message)
+        {
+            if (message is LndDataMessage data && data.LndDevices != null)
+                foreach (var device in data.LndDevices)
+                    this.sentinelLndDeviceDataReceived?.Invoke(new SentinelLndDeviceDataArgs
+                    {
+                        SentinelID = data.SentinelID, IP = device.IP, Hostname = device.Hostname, MacAddress = device.MacAddress, MacVendorInfo = device.MacVendorInfo,
+                        ResponseLatency = device.ResponseLatency, Descriptions = device.Descriptions, DiscoveryProtocols = device.DiscoveryProtocols
+                    });
         }
 
         public Task<ClientSentinelInfo> CreateSentinel(string sentinelName)
