@@ -274,10 +274,23 @@ namespace ActiproSoftware.Windows.Controls.Docking
 
 namespace ActiproSoftware.Windows.Controls.Docking.Serialization
 {
+    using System.Collections.Generic;
+
     /// <summary>
-    /// A dock site's layout as the program keeps it with a squad; the stand-in's layout has no parts.
+    /// A dock site's layout as the program keeps it with a squad: its document windows.
     /// </summary>
     public class XmlDockSiteLayout
     {
+        public List<XmlDockingWindow> DocumentWindows { get; set; } = new List<XmlDockingWindow>();
+    }
+
+    /// <summary>
+    /// One window of a layout: its name and the details the program keeps for it.
+    /// </summary>
+    public class XmlDockingWindow
+    {
+        public string SerializationId { get; set; }
+
+        public object Tag { get; set; }
     }
 }

@@ -266,7 +266,7 @@ namespace CoreLib
                     // result for this target only.
                     var ipAddress = IPAddress.Parse(target.IP);
 
-                    var info = RootNode.CreateNewTrace(name, ipAddress, target.Dns, null, TimeSpan.MinValue, sessionID, false);
+                    var info = RootNode.CreateNewTrace(name, ipAddress, target.Dns, null, default(TimeSpan), sessionID, false);
                     collector = RootNode.GetCollectorByID(info);
                 }
 

@@ -148,7 +148,7 @@ namespace IxdaRex.WPF {
 				null,
 				TimeSpan.FromSeconds(0.5),
 				true,
-				import.ImportOperation.CancelToken, false, import.ImportOperation, false
+				import.ImportOperation?.CancelToken, false, import.ImportOperation, false
 			);
 			
 			// Cancelling from the progress panel ends up in ImportWorkspace, which ignores

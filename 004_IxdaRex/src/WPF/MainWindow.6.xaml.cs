@@ -194,6 +194,19 @@ namespace IxdaRex.WPF
 			}
 			ServerInvoker.EphemeralSettings.MainWindowPlacement = ComponentCollection.AllocateFile(new WindowInteropHelper(this).Handle);
 			ServerInvoker.EphemeralSettings.QuoteDrive();
+			// The running squad's workspace is saved before the squad closes.
+			var squad = PingServer?.GetRunningSquad();
+			if (squad != null)
+			{
+				try
+				{
+					Seldevel.Persistence.StreamFactory.AllocateFile(squad, OrderConnection(ExceptionHandler.FindAssistant));
+				}
+				catch (Exception exception)
+				{
+					ExceptionHandler.FindAssistant(exception);
+				}
+			}
 			if (PingServer != null)
 				OrderTemplate();
 			TrayIcon.Dispose();
@@ -450,11 +463,37 @@ namespace IxdaRex.WPF
 		}
 
 		/// <summary>
-		/// The dock layout kept with a squad; the stand-in's layout has no parts.
+		/// The dock layout kept with a squad: each trace and summary window with its details.
 		/// </summary>
 		private XmlDockSiteLayout OrderConnection(Action<Exception> onError)
 		{
-			return new XmlDockSiteLayout();
+			var layout = new XmlDockSiteLayout();
+			foreach (var window in mainDockingManager.DocumentWindows.OfType<FormDictionary>())
+			{
+				try
+				{
+					layout.DocumentWindows.Add(new XmlDockingWindow { SerializationId = window.SerializationId, Tag = window.FormatImage() });
+				}
+				catch (Exception exception)
+				{
+					onError(exception);
+				}
+			}
+			return layout;
+		}
+
+		/// <summary>
+		/// The running squad's saved workspace, when the settings ask for it: each summary window
+		/// it kept opens again with its details.
+		/// </summary>
+		private void RestoreWorkspace()
+		{
+			if (!GeneralSettings.LoadLastSessionOnOpen)
+				return;
+			var state = Seldevel.ViewModel.WorkspaceState.FindForSquad(PingServer.GetRunningSquad(), Seldevel.Persistence.StreamFactory.PublishGroup, ExceptionHandler.FindAssistant);
+			var layout = state == null ? null : Seldevel.Persistence.StreamFactory.QuoteDrive(state);
+			foreach (var details in layout?.DocumentWindows.Select(window => window.Tag).OfType<SummaryWindowDetails>() ?? Enumerable.Empty<SummaryWindowDetails>())
+				OpenSummaryWindow(details.SummaryUniqueID)?.NavigateDisk(details);
 		}
 
 		private void DeployOptions()

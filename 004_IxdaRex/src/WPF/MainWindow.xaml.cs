@@ -212,6 +212,7 @@ namespace IxdaRex.WPF
 			ProjectQueue.PublishGroup(base.Dispatcher, delegate()
 			{
 				this.SearchMethod();
+				this.RestoreWorkspace();
 			}, DispatcherPriority.Normal);
 		}
 

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using CoreLib;
+using Seldevel.Common;
 using Seldevel.Controller;
 using Seldevel.Persistence;
 using Seldevel.ViewModel;
@@ -19,6 +20,8 @@ namespace IxdaRex.WPF
     {
         public static WorkspaceImportReport Import(IPingServer pingServer, string fileName, bool loadSavedData, Action<Exception> exceptionHandler)
         {
+            if (IsArchive(fileName))
+                return new WorkspaceImportReport { ImportTask = new Lazy<Task<WorkspaceImportResult>>(() => Task.Run(() => ImportArchive(pingServer, fileName))) };
             var components = ComponentList.PublishGroup(Utils.MenuItemCollectionSymbolDictionary.PublishGroup(fileName));
             var squad = pingServer.StartNewSquad(Path.GetFileNameWithoutExtension(fileName));
             var operation = new DockingPaneManager(Path.GetDirectoryName(fileName), components, pingServer, loadSavedData);
@@ -32,6 +35,29 @@ namespace IxdaRex.WPF
                     WorkspaceState = WorkspaceState.Create(squad, null),
                 }),
             };
+        }
+
+        /// <summary>
+        /// An exported workspace (an archive, as DockingPaneAttribute writes it): its model entry,
+        /// then each session entry loaded into a new squad through the ping server's .pp2 load.
+        /// </summary>
+        private static WorkspaceImportResult ImportArchive(IPingServer pingServer, string fileName)
+        {
+            using (var archive = new ICSharpCode.SharpZipLib.Zip.ZipFile(fileName))
+            {
+                var model = Seldevel.Data.GuidMenu.PacketCaption14;
+                var state = WorkspaceState.FromJson(archive.ReadAllText(model));
+                var squad = pingServer.StartNewSquad(state?.SquadDescription ?? Path.GetFileNameWithoutExtension(fileName));
+                foreach (var entry in archive.GetFiles().Where(entry => entry.Name != model).ToList())
+                    pingServer.LoadPP2(archive.ReadAllBytes(entry), null, -1, true, null, null, true);
+                return new WorkspaceImportResult { WorkspaceState = WorkspaceState.Create(squad, state?.Layout) };
+            }
+        }
+
+        private static bool IsArchive(string fileName)
+        {
+            using (var stream = File.OpenRead(fileName))
+                return stream.ReadByte() == 'P' && stream.ReadByte() == 'K';
         }
     }
 
