@@ -66,5 +66,26 @@ namespace Tests
             Assert.Equal(IPAddress.Loopback, collector.TargetHost.IPAddress);
             Assert.Equal("127.0.0.1", Assert.Single(store.AllocateFile()).OriginalTarget);
         }
+        [Fact]
+        public void ConfigurationsMadeClonedAndMovedInTheSettingsDialogAreSavedAndReadBack()
+        {
+            var (store, server) = StartServer();
+            using var storeScope = store;
+            using var pingServer = server;
+            var (_, license) = StartLicensing();
+            var model = new Seldevel.ViewModel.SettingsViewModel(() => license, server, QueueResolver.SettingStorage);
+            model.Load();
+            var first = model.Settings["ClientConfigurations"].Children[0]["ID"].ValueStr;
+
+            var made = model.CreateNewConfig();
+            var copy = model.CloneConfigID(first);
+            model.MoveConfigUp(copy);
+            model.Save();
+
+            Assert.Equal(made, model.SearchConfigForID("ServerConfigurations", made)["ID"].ValueStr);
+            var configurations = new SettingStorage(folder, (name, throwExceptions) => null).GetClientSettings().Configurations;
+            Assert.Equal(new[] { first, copy, made }, configurations.Select(configuration => configuration.ID).Take(3).ToArray());
+            Assert.EndsWith(" Copy", configurations[1].Name);
+        }
     }
 }

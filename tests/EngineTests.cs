@@ -39,7 +39,7 @@ namespace Tests
         {
             PacketGeneratorTests.RegisterSystemPing();
             var root = Directory.CreateDirectory(Path.Combine(folder, program)).FullName;
-            var settings = new SettingStorage(root, (name, throwExceptions) => null);
+            var settings = new SettingStorage(root, ScreenResources.Resources.GetString);
             settings.EnsureDefaultSettingsCreated(LicenseStatusMode.Free);
             var store = StoreScope.DeleteBitmap<SQLitePCL.SQLite3Provider_e_sqlite3>(() => (int)ToolboxList.ResourceInvoker.nameAvailable, Path.Combine(root, "store"));
             return (store, new QueueResolver(new Product(), transport, settings, store, null, null, false) { EffectiveMode = () => LicenseStatusMode.Free });

@@ -87,7 +87,7 @@ namespace Tests
 
             // No protocol that leaves this machine is asked for.
             Assert.True(await magneto.StartLndOnSentinel(sentinel.ID, "scan-1", false, false, false, false));
-            Assert.Equal(1, scans.Count);
+            Assert.Single(scans.Keys);
 
             // What the sentinel's scan sends for a device it found.
             sentinelProgram.CloseComponent.SentinelClient.PostOutboundMessage(new LndDataMessage
@@ -103,7 +103,7 @@ namespace Tests
             Assert.True(await magneto.StopLndOnSentinel(sentinel.ID, "scan-1"));
             for (var waited = 0; scans.Count > 0 && waited < 100; waited++)
                 await Task.Delay(100);
-            Assert.Equal(0, scans.Count);
+            Assert.Empty(scans.Keys);
         }
     }
 }

@@ -40,8 +40,8 @@ namespace IxdaRex {
 		private void BuildTree() {
 			treeView.Items.Clear();
 
-			MetaSetting interfaceSettings = viewModel.Settings.GetSetting("IxdaRex.InterfaceSettings");
-			MetaSetting configSettings = viewModel.Settings.GetSetting("IxdaRex.Config");
+			MetaSetting interfaceSettings = viewModel.Settings.GetSetting("ClientConfigurations");
+			MetaSetting configSettings = viewModel.Settings.GetSetting("ServerConfigurations");
 			// Assumes at least one configuration exists: Children[0] throws on an empty list, and
 			// the first configuration becomes the view model's current one on every rebuild.
 			this.viewModel.CurrentConfigMeta = configSettings.Children[0];
@@ -131,10 +131,10 @@ namespace IxdaRex {
 				foreach (MetaSetting group in configSettings.Children) {
 					MetaSetting configGroup = group;
 					// Configuration groups and interface settings are paired through equal
-					// IxdaRex.DeleteConfig values. The same value is the key that the context
+					// ID values. The same value is the key that the context
 					// menu passes to remove, clone and move.
 					MetaSetting item = interfaceSettings.Children
-						.FirstOrDefault(setting => setting["IxdaRex.DeleteConfig"].ValueStr == configGroup["IxdaRex.DeleteConfig"].ValueStr);
+						.FirstOrDefault(setting => setting["ID"].ValueStr == configGroup["ID"].ValueStr);
 
 					var configNode = new TreeViewItem {
 						Header = item["Name"].ValueStr,
@@ -279,28 +279,28 @@ namespace IxdaRex {
 
 		private void miRemove_Click(object sender, RoutedEventArgs e) {
 			if (this.contextPage != null) {
-				viewModel.RemoveConfigID(contextPage.Item["IxdaRex.DeleteConfig"].ValueStr);
+				viewModel.RemoveConfigID(contextPage.Item["ID"].ValueStr);
 				this.BuildTree();
 			}
 		}
 
 		private void miMoveUp_Click(object sender, RoutedEventArgs e) {
 			if (this.contextPage != null) {
-				viewModel.MoveConfigUp(contextPage.Item["IxdaRex.DeleteConfig"].ValueStr);
+				viewModel.MoveConfigUp(contextPage.Item["ID"].ValueStr);
 				this.BuildTree();
 			}
 		}
 
 		private void miMoveDown_Click(object sender, RoutedEventArgs e) {
 			if (this.contextPage != null) {
-				viewModel.MoveConfigDown(contextPage.Item["IxdaRex.DeleteConfig"].ValueStr);
+				viewModel.MoveConfigDown(contextPage.Item["ID"].ValueStr);
 				this.BuildTree();
 			}
 		}
 
 		private void miClone_Click(object sender, RoutedEventArgs e) {
 			if (this.contextPage != null) {
-				viewModel.CloneConfigID(contextPage.Item["IxdaRex.DeleteConfig"].ValueStr);
+				viewModel.CloneConfigID(contextPage.Item["ID"].ValueStr);
 				this.BuildTree();
 			}
 		}
@@ -324,6 +324,7 @@ namespace IxdaRex {
 		/// Invoked when Window is loaded.
 		/// </summary>
 		private void Window_Loaded(object sender, RoutedEventArgs e) {
+			this.NavigateControl(null);
 		}
 
 		private void ClearMainWindowIcon() {
@@ -558,7 +559,10 @@ namespace IxdaRex {
 				.Add(nameof(EnableCloudConnectBeta), new Action(EnableCloudConnectBeta))
 				.Add(nameof(ShowAutoSentinelConfig), new Action(ShowAutoSentinelConfig))
 				.Add(nameof(ResetClientSettings), new Action(ResetClientSettings))
-				.Add(nameof(RestartForDataDirectory), new Action(RestartForDataDirectory));
+				.Add(nameof(RestartForDataDirectory), new Action(RestartForDataDirectory))
+				.Add(nameof(viewModel.SetInitialPingType), new Action(viewModel.SetInitialPingType))
+				.Add(nameof(viewModel.SetPingType), new Action<string, bool>(viewModel.SetPingType))
+				.Add(nameof(viewModel.ReloadPage), new Action(viewModel.ReloadPage));
 			page.Resolver.EnableReference.PublishGroup(GetResourceString(page.PageName));
 			contentGrid.Children.Clear();
 			contentGrid.Children.Add(scrollViewer);

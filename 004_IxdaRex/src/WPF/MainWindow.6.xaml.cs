@@ -547,6 +547,8 @@ namespace IxdaRex.WPF
 
 		private void SaveTraceAs_Click(object sender, RoutedEventArgs e) => SaveTraceAs(false);
 
+		private void ExportAsText_Click(object sender, RoutedEventArgs e) => AllocateFile()?.ExportAsText();
+
 		private void ImportWorkspace_Click(object sender, RoutedEventArgs e) => ImportWorkspace();
 
 		private void ExportWorkspace_Click(object sender, RoutedEventArgs e)
@@ -557,7 +559,7 @@ namespace IxdaRex.WPF
 
 		private void SessionBrowser_Click(object sender, RoutedEventArgs e) => ShowSessionBrowser();
 
-		private void MigrateSettings_Click(object sender, RoutedEventArgs e) => FindPartition();
+		private void MigrateSettings_Click(object sender, RoutedEventArgs e) => ActivityTable.FindXmlFile();
 
 		private void Exit_Click(object sender, RoutedEventArgs e) => Application.Current.Shutdown();
 
@@ -596,6 +598,8 @@ namespace IxdaRex.WPF
 		}
 
 		private void LicenseDebug_Click(object sender, RoutedEventArgs e) => new EditorService { Owner = this }.ShowDialog();
+
+		private void LicenseDetails_Click(object sender, RoutedEventArgs e) => new DeploymentDictionary(Connection) { Owner = this }.IncreasePlugin(false);
 
 		private void CheckForUpdate_Click(object sender, RoutedEventArgs e)
 		{

@@ -181,6 +181,21 @@ namespace IxdaRex.WPF
 			}
 		}
 
+		/// <summary>
+		/// Exports the trace as text (CSV) with the choices of the Export as Text dialog: wide or
+		/// long table, the date format, and all of the trace or only the range in focus.
+		/// </summary>
+		public void ExportAsText()
+		{
+			var focus = new ServerProvider { Start = vm.ColumnQueue.FocusLeftTime.Ticks, End = vm.ColumnQueue.FocusRightTime.Ticks };
+			var choices = ProjectToken.QuoteDrive(focus);
+			var dialog = new Microsoft.Win32.SaveFileDialog { FileName = Title, DefaultExt = ".csv", Filter = "CSV (*.csv)|*.csv" };
+			if (choices == null || dialog.ShowDialog() != true)
+				return;
+			using (var stream = new FileStream(dialog.FileName, FileMode.Create))
+				vm.DeployOptions(stream, choices.WideFormat, choices.DateFormat, choices.OnlyCurrentSampleSet ? focus.Start : 0, choices.OnlyCurrentSampleSet ? focus.End : 0);
+		}
+
 		private void UpdateTitle()
 		{
 			Title = vm.TargetHost?.PreferredName ?? string.Empty;

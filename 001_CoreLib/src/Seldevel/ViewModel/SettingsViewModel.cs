@@ -330,7 +330,7 @@ namespace Seldevel.ViewModel
         }
 
         /// <summary>
-        /// The client and server entries share one new GUID, kept in the server entry's "ConfigID"
+        /// The client and server entries share one new GUID, kept in the server entry's "ID"
         /// setting.
         /// </summary>
         public string CreateNewConfig()
@@ -343,7 +343,7 @@ namespace Seldevel.ViewModel
             this.Settings.GetSetting("ClientConfigurations").AddChild(clientConfigurationSettings.Root);
 
             var serverConfiguration = this._pingServer.GetNewServerConfig();
-            var configIDSetting = serverConfiguration.GetSetting("ConfigID");
+            var configIDSetting = serverConfiguration.GetSetting("ID");
             configIDSetting.SetValue(clientConfiguration.ID);
 
             this.Settings.GetSetting("ServerConfigurations").AddChild(serverConfiguration.Root);

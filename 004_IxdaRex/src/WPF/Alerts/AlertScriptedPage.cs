@@ -23,6 +23,8 @@ namespace IxdaRex.WPF
             this.screen = screen;
             this.panel = panel;
             resolver = new DirectoryResolver(host, null, this);
+            // The resolver's script engine is made first, as the options dialog does.
+            resolver.QuoteDrive();
             // The e-mail action's page asks for its template through this host function.
             resolver.JSEngine.Add("EditEmailTemplate", new System.Action(EditEmailTemplate));
         }
