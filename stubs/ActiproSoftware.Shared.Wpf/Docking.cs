@@ -153,9 +153,22 @@ namespace ActiproSoftware.Windows.Controls.Docking
 
         public void Activate()
         {
+            // A closed window opens again where it was.
+            if (!IsOpen)
+            {
+                IsOpen = true;
+                container?.Items.Add(this);
+                if (DockSite != null && !DockSite.windows.Contains(this))
+                    DockSite.windows.Add(this);
+            }
             IsSelected = true;
             DockSite?.Activated(this);
+            // An auto-hidden window shows by sliding out its popup.
+            if (State == DockingWindowState.AutoHide)
+                DockSite?.AutoHidden(this);
         }
+
+        private ItemsControl container;
 
         /// <summary>
         /// Closes the window; false when a listener of the dock site keeps it open.
@@ -165,7 +178,8 @@ namespace ActiproSoftware.Windows.Controls.Docking
             if (DockSite != null && !DockSite.Closing(this))
                 return false;
             IsOpen = false;
-            (Parent as ItemsControl)?.Items.Remove(this);
+            container = Parent as ItemsControl;
+            container?.Items.Remove(this);
             DockSite?.Closed(this);
             return true;
         }
@@ -209,7 +223,6 @@ namespace ActiproSoftware.Windows.Controls.Docking
         public void AutoHide()
         {
             State = DockingWindowState.AutoHide;
-            DockSite?.AutoHidden(this);
         }
     }
 
