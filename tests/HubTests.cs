@@ -18,7 +18,7 @@ namespace Tests
         /// Two programs on the stand-in hub: a magneto with one sentinel, and the sentinel program
         /// configured from that sentinel's link, both connected.
         /// </summary>
-        async Task<(StoreScope, QueueResolver, StoreScope, QueueResolver, ClientSentinelInfo)> StartMagnetoAndSentinel(string hubAddress)
+        async Task<(QueueResolver, QueueResolver, ClientSentinelInfo, IDisposable)> StartMagnetoAndSentinel(string hubAddress)
         {
             var (magnetoStore, magneto) = StartServer(null, "magneto");
             var cloud = QueueResolver.SettingStorage.GetServerSettings();
@@ -33,18 +33,15 @@ namespace Tests
             for (var waited = 0; (magneto.CloseComponent.MagnetoClient.ConnectionState != MagHubClientConnectionState.Connected
                 || sentinelProgram.CloseComponent.SentinelClient.ConnectionState != MagHubClientConnectionState.Connected) && waited < 100; waited++)
                 await Task.Delay(100);
-            return (magnetoStore, magneto, sentinelStore, sentinelProgram, sentinel);
+            return (magneto, sentinelProgram, sentinel, new System.Reactive.Disposables.CompositeDisposable(sentinelProgram, sentinelStore, magneto, magnetoStore));
         }
 
         [Fact]
         public async Task ASentinelTracesTheTargetItsMagnetoAsksForThroughTheHub()
         {
             using var hub = new MagHub.MagHubServer();
-            var (magnetoStore, magneto, sentinelStore, sentinelProgram, sentinel) = await StartMagnetoAndSentinel(hub.Start());
-            using var stores = magnetoStore;
-            using var magnetoProgram = magneto;
-            using var sentinelStores = sentinelStore;
-            using var sentinelPingServer = sentinelProgram;
+            var (magneto, sentinelProgram, sentinel, programs) = await StartMagnetoAndSentinel(hub.Start());
+            using var started = programs;
             var (licensing, _) = StartLicensing();
             magneto.GetCurrentLicense = () => licensing.GetCurrent() as EditorManager;
 
@@ -76,11 +73,8 @@ namespace Tests
         public async Task ASentinelAcceptsADiscoveryEndsItOnTheStopAndItsDevicesReachTheMagneto()
         {
             using var hub = new MagHub.MagHubServer();
-            var (magnetoStore, magneto, sentinelStore, sentinelProgram, sentinel) = await StartMagnetoAndSentinel(hub.Start());
-            using var stores = magnetoStore;
-            using var magnetoProgram = magneto;
-            using var sentinelStores = sentinelStore;
-            using var sentinelPingServer = sentinelProgram;
+            var (magneto, sentinelProgram, sentinel, programs) = await StartMagnetoAndSentinel(hub.Start());
+            using var started = programs;
             var devices = new System.Collections.Concurrent.ConcurrentQueue<ISentinelLndDeviceDataArgs>();
             magneto.SentinelLndDeviceDataReceived += devices.Enqueue;
             var scans = (System.Collections.IDictionary)typeof(QueueResolver).GetField("outlineStreams", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(sentinelProgram);

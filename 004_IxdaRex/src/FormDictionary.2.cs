@@ -27,8 +27,8 @@ namespace IxdaRex
 		}
 
 		/// <summary>
-		/// Once the window is initialized: its columns are laid out as the window it was opened
-		/// from has them, else as the last layout saved for its kind of window.
+		/// Once the view model and the grid's columns exist: the columns are laid out as the window
+		/// it was opened from has them, else as the last layout saved for its kind of window.
 		/// </summary>
 		private void OnInitialized(FormDictionary templateWindow, bool rootNode, bool nameAvailable)
 		{

@@ -615,7 +615,7 @@ namespace CoreLib
             try
             {
                 var target = PageProvider.Parse(request.TargetDescription);
-                var address = Utils.ConfigTypeSymbolDictionary.PublishGroup(target.IPAddress) ? System.Net.Dns.GetHostAddresses(target.Hostname).First() : target.IPAddress;
+                var address = Utils.ConfigTypeSymbolDictionary.PublishGroup(target.IPAddress) ? FormSerializer.NavigateControl(this.DnsResolver, target) : target.IPAddress;
                 var collector = this.AddOutline(request.TargetDescription, address, target.Hostname, request.ConfigID, TimeSpan.FromMilliseconds(request.TraceInterval),
                     MagHubClient.IP.GenerateRandomMagnetoSessionId(), 0, CollectorMode.Sentinel, request.MagnetoUniqueID, client.SentinelUniqueID, request.SentinelID, true);
                 result.Successful = true;

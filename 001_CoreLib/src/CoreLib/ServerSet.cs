@@ -574,8 +574,7 @@ namespace CoreLib
             else { NavigateControl(target.GetConfigurationID()); FindXmlFile(target.GetTraceInterval()); }
             ColumnQueue.IsLiveScrolling = true;
             ColumnQueue.InteractionMode = BitmapQueue.PackageCollection.TimeGraph;
-            TestStore(target); TraceGraphViewModel.SaveTextFile(ColumnQueue.FocusRightTime);
-            TraceGraphViewModel.AllocateFile();
+            TestStore(target);
         }
         public void ToggleStream(int hostID) { collector.ReResolveDnsName(hostID); }
         public void AllocateMethod(Seldevel.Model.IHost host, string newName) { collector.RenameHost(host.HostID, newName); }
