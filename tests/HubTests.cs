@@ -70,7 +70,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task ASentinelAcceptsADiscoveryEndsItOnTheStopAndItsDevicesReachTheMagneto()
+        public async Task ASentinelAcceptsAndRenewsADiscoveryEndsItOnTheStopAndItsDevicesReachTheMagneto()
         {
             using var hub = new MagHub.MagHubServer();
             var (magneto, sentinelProgram, sentinel, programs) = await StartMagnetoAndSentinel(hub.Start());
@@ -81,7 +81,10 @@ namespace Tests
 
             // No protocol that leaves this machine is asked for.
             Assert.True(await magneto.StartLndOnSentinel(sentinel.ID, "scan-1", false, false, false, false));
-            Assert.Single(scans.Keys);
+            var scan = Assert.Single(scans.Values.Cast<object>());
+            // The magneto renews a running discovery: the sentinel keeps its one scan.
+            Assert.True(await magneto.StartLndOnSentinel(sentinel.ID, "scan-1", false, false, false, false));
+            Assert.Same(scan, Assert.Single(scans.Values.Cast<object>()));
 
             // What the sentinel's scan sends for a device it found.
             sentinelProgram.CloseComponent.SentinelClient.PostOutboundMessage(new LndDataMessage

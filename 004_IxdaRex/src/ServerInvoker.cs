@@ -727,7 +727,9 @@ namespace IxdaRex
                     // For example, FolderName "Ping" gives "PluginWorkspace\Ping\", the prefix for
                     // every file of that plugin.
                     var pluginPath = string.Concat("PluginWorkspace\\", (string)plugin["FolderName"], Path.DirectorySeparatorChar.ToString());
-                    _screenService.ResourceLoader.OnAfterChange += (s, e) => e.FilePath = pluginPath;
+                    // The folder is named for this package's own files only, so each package's
+                    // files are read from its folder.
+                    _screenService.ResourceLoader.OnAfterChange += (s, e) => { if (e.keyId.StartsWith(pluginPath, StringComparison.OrdinalIgnoreCase)) e.FilePath = pluginPath; };
                     // The script is read once at registration. Every action built later runs this
                     // stored copy.
                     plugin["Script"] = FileLoader.PublishGroup(_screenService.ResourceLoader.IncreasePlugin(pluginPath + (string)plugin["Filename"]));

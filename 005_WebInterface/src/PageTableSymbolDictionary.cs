@@ -51,6 +51,8 @@ namespace WebInterface
                     span.TestStore(collector, true);
                     // The page has no graph to pick a range with: its range is all the trace's data.
                     span.ColumnQueue.InteractionMode = BitmapQueue.PackageCollection.All;
+                    // The first page shows the rows at once, before the row worker's first pass.
+                    span.TraceGraphViewModel.FormatImage(span.ColumnQueue.FocusRightTime);
                     colorInstance.Add(collectorID, span);
                 }
                 return span;

@@ -1,5 +1,6 @@
 // Stand-in for the cloud hub server, which can't be had: a plain hub on 127.0.0.1 that keeps each
 // program's sentinels in memory and passes the hub messages between a program and its sentinels.
+// A sentinel is online while its connection is open, and counts the sessions passed to it.
 // Registering with a licence key is always refused, and it sends no mail.
 using System;
 using System.Collections.Concurrent;
@@ -20,6 +21,8 @@ namespace MagHub
     {
         private readonly ConcurrentDictionary<string, ConcurrentDictionary<string, JsonObject>> sentinels = new ConcurrentDictionary<string, ConcurrentDictionary<string, JsonObject>>();
         private readonly ConcurrentDictionary<string, WebSocket> sockets = new ConcurrentDictionary<string, WebSocket>();
+        /// <summary>For each sentinel (unique ID), the program of each new session passed to it.</summary>
+        private readonly ConcurrentDictionary<string, ConcurrentQueue<string>> sessions = new ConcurrentDictionary<string, ConcurrentQueue<string>>();
         private readonly SemaphoreSlim sending = new SemaphoreSlim(1);
         private WebApplication app;
         private long nextID;
@@ -33,19 +36,16 @@ namespace MagHub
             builder.WebHost.UseUrls("http://127.0.0.1:0");
             app = builder.Build();
             app.UseWebSockets();
-            app.MapGet("/api/magneto/{magneto}/sentinels", (string magneto) => Results.Json(Of(magneto).Values.ToArray()));
+            app.MapGet("/api/magneto/{magneto}/sentinels", (string magneto) => Results.Json(Of(magneto).Values.Select(Online).ToArray()));
             app.MapPost("/api/magneto/{magneto}/sentinels", async (string magneto, HttpRequest request) =>
-            {
-                var body = await Read(request);
-                var id = Interlocked.Increment(ref nextID);
-                var sentinel = new JsonObject { ["ID"] = id, ["UniqueID"] = Guid.NewGuid().ToString("N"), ["Name"] = body?["Name"]?.GetValue<string>(), ["IsOnline"] = false };
-                Of(magneto)[(string)sentinel["UniqueID"]] = sentinel;
-                return Results.Json(sentinel);
-            });
+                Results.Json(Create(magneto, (await Read(request))?["Name"]?.GetValue<string>())));
             app.MapGet("/api/magneto/{magneto}/sentinels/{id:long}", (string magneto, long id) =>
             {
                 var sentinel = Of(magneto).Values.FirstOrDefault(s => (long)s["ID"] == id);
-                return sentinel == null ? Results.NotFound() : Results.Json(new { AllSessions = 0, AssociatedSessions = 0, Info = sentinel });
+                if (sentinel == null)
+                    return Results.NotFound();
+                var passed = sessions.GetOrAdd((string)sentinel["UniqueID"], _ => new ConcurrentQueue<string>());
+                return Results.Json(new { AllSessions = passed.Count, AssociatedSessions = passed.Count(program => program == magneto), Info = Online(sentinel) });
             });
             app.MapDelete("/api/sentinels/{unique}", (string unique) =>
             {
@@ -54,7 +54,7 @@ namespace MagHub
                 return Results.Json(new { });
             });
             app.MapGet("/api/magneto/{magneto}/autoconfiglink", (string magneto, HttpRequest request) =>
-                Results.Json(new { Success = true, Result = $"{request.Scheme}://{request.Host}/sentinel/{Guid.NewGuid():N}" }));
+                Results.Json(new { Success = true, Result = $"{request.Scheme}://{request.Host}/sentinel/{Create(magneto, null)["UniqueID"]}" }));
             app.MapPost("/api/sentinels/{unique}/magiclink", () => Results.Json(new { Success = false, Result = "This hub sends no mail." }));
             app.MapPost("/api/magneto/{magneto}/mail", () => Results.Json(new { Success = false, Result = "This hub sends no mail." }));
             app.MapPost("/api/magneto", () => Results.Json(new { Success = false, Result = "The licence is refused." }));
@@ -65,6 +65,25 @@ namespace MagHub
         }
 
         private ConcurrentDictionary<string, JsonObject> Of(string magneto) => sentinels.GetOrAdd(magneto, _ => new ConcurrentDictionary<string, JsonObject>());
+
+        /// <summary>
+        /// A new sentinel of the program.
+        /// </summary>
+        private JsonObject Create(string magneto, string name)
+        {
+            var sentinel = new JsonObject { ["ID"] = Interlocked.Increment(ref nextID), ["UniqueID"] = Guid.NewGuid().ToString("N"), ["Name"] = name, ["IsOnline"] = false };
+            Of(magneto)[(string)sentinel["UniqueID"]] = sentinel;
+            return sentinel;
+        }
+
+        /// <summary>
+        /// The sentinel, online while its connection is open.
+        /// </summary>
+        private JsonObject Online(JsonObject sentinel)
+        {
+            sentinel["IsOnline"] = sockets.TryGetValue("sentinel/" + sentinel["UniqueID"], out var socket) && socket.State == WebSocketState.Open;
+            return sentinel;
+        }
 
         private static async Task<JsonNode> Read(HttpRequest request) => request.ContentLength > 0 ? await JsonNode.ParseAsync(request.Body) : null;
 
@@ -125,6 +144,8 @@ namespace MagHub
                 if (sentinel == null)
                     return;
                 target = "sentinel/" + sentinel["UniqueID"];
+                if (envelope["Type"]?.GetValue<string>()?.EndsWith(".CreateNewSessionMessage") == true)
+                    sessions.GetOrAdd((string)sentinel["UniqueID"], _ => new ConcurrentQueue<string>()).Enqueue(sender.Substring("magneto/".Length));
             }
             if (!sockets.TryGetValue(target, out var socket) || socket.State != WebSocketState.Open)
                 return;

@@ -301,7 +301,10 @@ namespace CoreLib
             /// </summary>
             internal Task<PageProvider> Resolve(string address)
             {
-                var target = PageProvider.Parse(address, true);
+                PageProvider target;
+                // A line that does not parse is that target's failure, which the loop reports.
+                try { target = PageProvider.Parse(address, true); }
+                catch (Exception ex) { return Task.FromException<PageProvider>(ex); }
 
                 if (Utils.ConfigTypeSymbolDictionary.PublishGroup(target.IPAddress))
                 {

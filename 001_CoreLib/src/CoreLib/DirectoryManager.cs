@@ -12,8 +12,9 @@ namespace CoreLib
     /// <summary>
     /// The probe scheduler between the collectors' tracers and the packet generators. It keeps
     /// the registered kinds of generator, runs each scheduled trace when its time comes, sends the
-    /// probe batches through the generator of their ping type, spacing a batch over its packets'
-    /// TimeToSend, and hands every reply and generator failure to the collector it belongs to.
+    /// probe batches through the generator of their ping type, spacing each batch (a collector's
+    /// trace) evenly over its packets' TimeToSend apart from the other batches, and hands every
+    /// reply and generator failure to the collector it belongs to.
     /// </summary>
     public class DirectoryManager : IDisposable
     {
@@ -29,6 +30,8 @@ namespace CoreLib
         readonly object sync = new object();
         readonly SimplePriorityQueue<StreamTable, long> schedule = new SimplePriorityQueue<StreamTable, long>();
         readonly LinkedList<PacketInformation> outbox = new LinkedList<PacketInformation>();
+        /// <summary>When each batch (collector and trace time) sends next, and its spacing.</summary>
+        readonly Dictionary<(string, DateTime), (long next, long step)> batches = new Dictionary<(string, DateTime), (long, long)>();
         readonly ConcurrentDictionary<string, EmulatorConverter> collectors = new ConcurrentDictionary<string, EmulatorConverter>();
         readonly Dictionary<string, IPacketGenerator> generators = new Dictionary<string, IPacketGenerator>();
         readonly AutoResetEvent wake = new AutoResetEvent(false);
@@ -92,12 +95,13 @@ namespace CoreLib
                     outbox.Remove(node);
                 node = next;
             }
+            foreach (var batch in batches.Keys.Where(key => !outbox.Any(p => (p.CollectorID, p.TraceDateTime) == key)).ToList())
+                batches.Remove(batch);
         }
 
         void Run()
         {
             threadPrioritySetter?.Invoke();
-            long nextSend = 0;
             while (!disposed)
             {
                 StreamTable due = null;
@@ -110,17 +114,29 @@ namespace CoreLib
                         due = schedule.Dequeue();
                     else if (schedule.Count > 0)
                         wait = Math.Min(wait, schedule.First.When - now);
-                    if (due == null && outbox.Count > 0)
+                    // The first queued packet whose batch is due goes out; a batch that is not
+                    // due holds back only its own packets.
+                    for (var node = due == null ? outbox.First : null; node != null && packet == null; node = node.Next)
                     {
-                        if (now >= nextSend && !Generator(outbox.First.Value.PacketTypeID).IsOverScheduled)
-                        {
-                            packet = outbox.First.Value;
-                            outbox.RemoveFirst();
-                            int left = outbox.Count(p => p.CollectorID == packet.CollectorID && p.TraceDateTime == packet.TraceDateTime) + 1;
-                            nextSend = now + packet.TimeToSend.Ticks / left;
-                        }
+                        var key = (node.Value.CollectorID, node.Value.TraceDateTime);
+                        batches.TryGetValue(key, out var batch);
+                        if (batch.next > now)
+                            wait = Math.Min(wait, batch.next - now);
+                        else if (Generator(node.Value.PacketTypeID).IsOverScheduled)
+                            wait = TimeSpan.TicksPerMillisecond;
                         else
-                            wait = Math.Min(wait, Math.Max(nextSend - now, TimeSpan.TicksPerMillisecond));
+                        {
+                            packet = node.Value;
+                            outbox.Remove(node);
+                            int left = outbox.Count(p => (p.CollectorID, p.TraceDateTime) == key);
+                            // A batch's spacing is its TimeToSend over the packets it had when its
+                            // first one went out.
+                            long step = batch.step > 0 ? batch.step : packet.TimeToSend.Ticks / (left + 1);
+                            if (left == 0)
+                                batches.Remove(key);
+                            else
+                                batches[key] = (now + step, step);
+                        }
                     }
                 }
                 if (due != null)

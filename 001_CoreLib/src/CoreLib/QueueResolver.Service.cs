@@ -586,10 +586,18 @@ namespace CoreLib
                     client.PostOutboundMessage(CreateSentinelSession(client, request));
                     break;
                 case LndRequestMessage request:
-                    var stream = new OutlineStream(request, client, this.methodScopeFactory());
-                    stream.PublishGroup += () => EndOutlineStream(request.RequestGuid);
                     lock (this.outlineStreams)
-                        this.outlineStreams[request.RequestGuid] = stream;
+                    {
+                        // The magneto renews a running request: that scan goes on, its end restarted.
+                        if (this.outlineStreams.TryGetValue(request.RequestGuid, out var running))
+                            running.AllocateFile();
+                        else
+                        {
+                            var stream = new OutlineStream(request, client, this.methodScopeFactory());
+                            stream.PublishGroup += () => EndOutlineStream(request.RequestGuid);
+                            this.outlineStreams[request.RequestGuid] = stream;
+                        }
+                    }
                     client.PostOutboundMessage(new LndRequestAcceptedMessage { RequestGuid = request.RequestGuid });
                     break;
                 case LndStopMessage stop:
