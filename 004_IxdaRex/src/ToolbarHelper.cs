@@ -127,7 +127,7 @@ namespace IxdaRex
         /// <summary>
         /// The format is days:hours:minutes:seconds.fraction, so this default is 2.5 seconds.
         /// </summary>
-        [SerializableSetting("0:00:00:02.5000000")]
+        [SerializableSetting("00:00:02:5000000")]
         public TimeSpan DefaultTraceInterval
         {
             get
@@ -172,7 +172,7 @@ namespace IxdaRex
         /// <summary>
         /// Ten minutes, in the same days:hours:minutes:seconds format.
         /// </summary>
-        [SerializableSetting("0:00:10:00.0000000")]
+        [SerializableSetting("00:10:00:0000000")]
         public TimeSpan DefaultTimegraphTime
         {
             get
@@ -186,7 +186,7 @@ namespace IxdaRex
         }
 
         private TimeSpan defaultTimegraphFocus;
-        [SerializableSetting("0:00:10:00.0000000")]
+        [SerializableSetting("00:10:00:0000000")]
         public TimeSpan DefaultTimegraphFocus
         {
             get

@@ -238,12 +238,13 @@ namespace CoreLib
 
     public void FindXmlFile()
     {
-      // Cancelling here makes the worker leave its loop at its next cancellation check. If it is
-      // blocked on updateSignal, it stays there until something sets the signal.
+      // Cancelling here makes the worker leave its loop at its next cancellation check; the
+      // signal wakes it if it is blocked on updateSignal.
       isRunning = false;
 
       workerCancellation?.Cancel();
       workerCancellation = null;
+      this.updateSignal.Set();
 
     }
 

@@ -268,7 +268,7 @@ namespace IxdaRex.WPF
 			if (existing != null)
 				return existing;
 			var summary = PingServer.FindSummaryByUniqueID(uniqueID);
-			return summary == null ? null : OpenSummaryWindow(summary, false);
+			return summary == null ? null : OpenSummaryWindow(summary, true);
 		}
 
 		private SummaryWindow OpenSummaryWindow(ISummary summary, bool isNew)

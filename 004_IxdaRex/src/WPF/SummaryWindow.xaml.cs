@@ -89,6 +89,7 @@ namespace IxdaRex.WPF
 			TgvmCollection.QuoteDrive += OnTimeGraphChanged;
 			GraphTemporals.UnregisterPlugin += QueueTraceGridTimeUpdate;
 			controlPanel.QuoteBookmark(GraphTemporals);
+			AspectInfo.PublishGroup(controlPanel.TransGuard, ApplyTraceInterval);
 			AttachTraceGrid();
 			ViewModelInitialized?.Invoke();
 		}

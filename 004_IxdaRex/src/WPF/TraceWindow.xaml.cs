@@ -63,7 +63,10 @@ namespace IxdaRex.WPF
 			vm.SaveTextFile += args => ProjectQueue.PublishGroup(Dispatcher, UpdateTitle);
 			controlPanel.TransDest.TargetEntered += StartNewTrace;
 			controlPanel.QuoteBookmark(vm.ColumnQueue);
-			vm.TestStore(collector);
+			AspectInfo.PublishGroup(controlPanel.TransGuard, ApplyTraceInterval);
+			// The window shows its collector live.
+			if (collector != null)
+				vm.UncheckToolbox(collector);
 			UpdateTitle();
 			ViewModelInitialized?.Invoke();
 		}
@@ -146,14 +149,32 @@ namespace IxdaRex.WPF
 				IPAddress targetIP = targetHostAndName.IPAddress;
 				if (Utils.ConfigTypeSymbolDictionary.PublishGroup(targetIP))
 					targetIP = await ViewEventArgs.PublishGroup(targetHostAndName);
-				// The window's trace gives way to the new one (as a reused window's does).
+				// The window's trace gives way to the new one (as a reused window's does), its rows
+				// leave the grid and the new one is shown live.
 				vm.UnregisterPane(true);
+				foreach (var row in hopRows.Where(row => row.TraceGraphRow != null).ToList())
+					hopRows.Remove(row);
+				traceGrid.ResetLoadingRow();
+				vm.ColumnQueue.IsLiveScrolling = true;
 				await vm.DisposeBuilder(target, targetIP, targetHostAndName.Hostname, vm.QuoteDrive(), vm.AllocateFile(), true);
 			}
 			catch (Exception ex)
 			{
 				controlPanel.AllocateFile(ex.Message);
 			}
+		}
+
+		/// <summary>
+		/// Sets the trace's interval from the interval box; an empty or zero text keeps the current
+		/// one. Gives the text the box shows.
+		/// </summary>
+		private string ApplyTraceInterval(string text, bool keepCurrent = false)
+		{
+			var interval = Seldevel.Utils.TimeSpanParser.TimeSpanFromString(text);
+			if (interval == TimeSpan.Zero || keepCurrent)
+				interval = vm.AllocateFile();
+			vm.FindXmlFile(interval);
+			return Seldevel.Utils.TimeSpanParser.TimeSpanToDisplay(interval);
 		}
 
 		/// <summary>
