@@ -87,5 +87,45 @@ namespace Tests
             Assert.Equal(new[] { first, copy, made }, configurations.Select(configuration => configuration.ID).Take(3).ToArray());
             Assert.EndsWith(" Copy", configurations[1].Name);
         }
+
+        /// <summary>The settings of a ping type with one option.</summary>
+        public class PortSettings : SettingsBase, Seldevel.PacketGenerator.IPacketGeneratorSettings
+        {
+            [Setting(80)]
+            public int Port { get; set; }
+        }
+
+        [Fact]
+        public void APingTypeChosenInTheSettingsDialogIsAnnouncedAndItsEditedSettingsAreSavedAndReadBack()
+        {
+            var (store, server) = StartServer();
+            using var storeScope = store;
+            using var pingServer = server;
+            // A ping type with its settings form, as the program registers one.
+            lock (DirectoryManager.PacketGenInstances)
+                if (!DirectoryManager.PacketGenInstances.Exists(info => info.ID == "Ports"))
+                    DirectoryManager.PacketGenInstances.Add(new Seldevel.PacketGenerator.PacketGenInfo { ID = "Ports", CreateGenerator = info => new AddinToken(), CreateSettings = info => new PortSettings(),
+                        SettingMetaFactory = (info, settings) => new MetaStuff { Traits = "{}", Settings = new MetaUI.MetaSettings(settings).Serialize(false) } });
+            var (_, license) = StartLicensing();
+            var model = new Seldevel.ViewModel.SettingsViewModel(() => license, server, QueueResolver.SettingStorage);
+            model.Load();
+            model.CurrentConfigMeta = model.Settings.GetSetting("ServerConfigurations").Children[0];
+            string announced = null;
+            model.PingTypeChanged += pingType => announced = pingType;
+
+            // The page's ping-type box sets the configuration's ping type and hands it on.
+            model.CurrentConfigMeta["Engine"]["PingTypeID"].SetValue("Ports");
+            model.SetPingType("Ports");
+            model.CurrentConfigMeta["Engine"]["PacketGenSettings"]["Port"].SetValue(8080);
+            model.Save();
+
+            Assert.Equal("Ports", announced);
+            Assert.Equal("Ports", model.GetPingType());
+            // Under a free licence the engine's settings are not written to the file; the engine's
+            // own settings hold them, and write them as their packet settings' JSON.
+            var engine = QueueResolver.SettingStorage.GetServerSettings().Configurations[0].Engine;
+            Assert.Equal("Ports", engine.PingTypeID);
+            Assert.Equal(8080, (int)engine.SerializeAsJObject()["PacketGenSettingsJSON"]["Port"]);
+        }
     }
 }

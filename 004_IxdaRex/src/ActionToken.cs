@@ -80,7 +80,7 @@ namespace IxdaRex
                 content = content.Replace(MemoryConverter.PublishGroup(42469),OptionsDesigner.PublishGroup( MemoryConverter.PublishGroup(42486),agm));
                 content = content.Replace(MemoryConverter.PublishGroup(42501), OptionsDesigner.PublishGroup(MemoryConverter.PublishGroup(42486), agm));
                 File.WriteAllText(tempFile, content);
-                Process process = Process.Start(tempFile);
+                Process process = Process.Start(new ProcessStartInfo(tempFile) { UseShellExecute = true });
             }
         }
         public string EnableVector(string path)

@@ -394,7 +394,7 @@ namespace IxdaRex {
 					await IxdaRex.WPF.MainWindow.Instance.PingServer.EnableCloudConnectBeta("Unknown");
 				}
 				else {
-					Process.Start("https://ixdarex.com/products/cloudconnect-beta.html");
+					Process.Start(new ProcessStartInfo("https://ixdarex.com/products/cloudconnect-beta.html") { UseShellExecute = true });
 				}
 			}
 			catch (Exception exception) {

@@ -378,7 +378,7 @@ namespace IxdaRex
             {
                 // Opens the file with the shell's "Edit" verb. If no editor starts, the error is
                 // ignored and the current screenshot stays as it is.
-                var process = Process.Start(new ProcessStartInfo(path) { Verb = "Edit" });
+                var process = Process.Start(new ProcessStartInfo(path) { Verb = "Edit", UseShellExecute = true });
             }
             catch
             {

@@ -83,7 +83,7 @@ namespace IxdaRex
             // Process.Start. Other anchors are ignored here.
             if (url.ToLower().StartsWith(MemoryConverter.PublishGroup(14049)))
             {
-                Process.Start(url);
+                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
             }
         }
 

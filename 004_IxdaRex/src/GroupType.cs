@@ -103,7 +103,7 @@ namespace IxdaRex
         private void Hyperlink_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
         {
             // Uses the link text as written, not the normalized Uri form.
-            var psi = new ProcessStartInfo(OptionsDesigner.PublishGroup("http://{0}", e.Uri.OriginalString));
+            var psi = new ProcessStartInfo(OptionsDesigner.PublishGroup("http://{0}", e.Uri.OriginalString)) { UseShellExecute = true };
             Process.Start(psi);
             // Marks the navigation handled so WPF does not also act on it.
             e.Handled = true;

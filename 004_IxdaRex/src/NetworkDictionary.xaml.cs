@@ -84,7 +84,7 @@ using IxdaRex.WPF;
         private void OnLinkClicked(string link)
         {
             if (!string.IsNullOrEmpty(link))
-                Process.Start(link);
+                Process.Start(new ProcessStartInfo(link) { UseShellExecute = true });
         }
 
         private async void DownloadAndRun()

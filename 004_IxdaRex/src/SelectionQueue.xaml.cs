@@ -487,7 +487,7 @@ namespace IxdaRex
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
             // The link's relative NavigateUri text is used as the search term, e.g. "migration".
-            System.Diagnostics.Process.Start(new ProcessStartInfo($"https://issues.example/search?q={e.Uri.OriginalString}"));
+            System.Diagnostics.Process.Start(new ProcessStartInfo($"https://issues.example/search?q={e.Uri.OriginalString}") { UseShellExecute = true });
             // Marks the event handled so WPF does not try to navigate the relative URI itself.
             e.Handled = true;
         }

@@ -1483,6 +1483,7 @@ namespace IxdaRex
                 FileName = file,
                 ArchiveAboveSize = 1000000,
                 MaxArchiveFiles = 3,
+                ArchiveNumbering = NLog.Targets.ArchiveNumberingMode.Rolling,
                 Layout = "${date:universalTime=true:format=[yyyy-MM-dd HH\\:mm\\:ss zzz]} ${threadid}|${logger}|${message}${onexception:EXCEPTION OCCURRED\\:${exception:format=ToString}"
             };
             return target;
@@ -1916,8 +1917,10 @@ namespace IxdaRex
             }
 
             MigrateLegacyDataFolder();
-            // Settings, the remoting exception formatters and the remoting timeout, in every mode.
-            QuoteDrive(ExceptionHandler);
+            // Settings, the remoting exception formatters and the remoting timeout, in every mode;
+            // in BuiltInRemote the service host started in this process loads them (PrepareServer).
+            if (AppArguments.EngineMode != AppArguments.EngineModeValue.BuiltInRemote)
+                QuoteDrive(ExceptionHandler);
 
             var mode = AppArguments.EngineMode;
             if (mode == AppArguments.EngineModeValue.Auto)

@@ -534,7 +534,8 @@ namespace IxdaRex
 
         /// <summary>
         /// Both Topshelf entry points use this setup. The service name must match the one used by
-        /// FreeSelection and SaveServer.
+        /// FreeSelection and SaveServer. No account is set: it is only for Topshelf's installer,
+        /// which the program does not use, and Topshelf sets it through a type .NET lacks.
         /// </summary>
         static void ConfigureHost(HostConfigurator host)
         {
@@ -543,7 +544,6 @@ namespace IxdaRex
             host.SetDescription(Strings.PublishGroup116);
             host.SetDisplayName(Strings.PublishGroup117);
             host.SetServiceName(Strings.PublishGroup108);
-            var runAs = host.RunAsLocalSystem();
         }
     }
 }

@@ -2,7 +2,7 @@ namespace IxdaRex
 {
     /// <summary>
     /// The names the legacy-settings migration reads and writes, and its messages: the plainest form,
-    /// each entry's text is its own name.
+    /// each entry's text is its own name; the section names it matches lowered are lowercase.
     /// </summary>
     internal static class KnownStrings
     {
@@ -28,8 +28,8 @@ namespace IxdaRex
         internal const string UnreadableDockingLayout = nameof(UnreadableDockingLayout);
         internal const string UnsupportedVariableFormat = nameof(UnsupportedVariableFormat);
         internal const string VariablesHelpUrl = nameof(VariablesHelpUrl);
-        internal const string xAdvancedSection = nameof(xAdvancedSection);
-        internal const string xEMailSettings = nameof(xEMailSettings);
+        internal const string xAdvancedSection = "xadvancedsection";
+        internal const string xEMailSettings = "xemailsettings";
         internal const string xEMailSmtpHostName = nameof(xEMailSmtpHostName);
         internal const string xEventEMailBody = nameof(xEventEMailBody);
         internal const string xEventEMailSubject = nameof(xEventEMailSubject);
@@ -38,17 +38,17 @@ namespace IxdaRex
         internal const string xEventLogFileMask = nameof(xEventLogFileMask);
         internal const string xEventRestBody = nameof(xEventRestBody);
         internal const string xEventType = nameof(xEventType);
-        internal const string xGraphSettings = nameof(xGraphSettings);
+        internal const string xGraphSettings = "xgraphsettings";
         internal const string xHTTPHomePage = nameof(xHTTPHomePage);
-        internal const string xHTTPServerMapping = nameof(xHTTPServerMapping);
-        internal const string xHTTPServerSettings = nameof(xHTTPServerSettings);
+        internal const string xHTTPServerMapping = "xhttpservermapping";
+        internal const string xHTTPServerSettings = "xhttpserversettings";
         internal const string xHistoryEntries = nameof(xHistoryEntries);
         internal const string xHistoryEntryCount = nameof(xHistoryEntryCount);
         internal const string xHistoryHost = nameof(xHistoryHost);
-        internal const string xHistorySection = nameof(xHistorySection);
-        internal const string xInternetSettings = nameof(xInternetSettings);
-        internal const string xMagPingDocking = nameof(xMagPingDocking);
-        internal const string xMaskAssociations = nameof(xMaskAssociations);
+        internal const string xHistorySection = "xhistorysection";
+        internal const string xInternetSettings = "xinternetsettings";
+        internal const string xMagPingDocking = "xmagpingdocking";
+        internal const string xMaskAssociations = "xmaskassociations";
         internal const string xPingLogHost = nameof(xPingLogHost);
         internal const string xPingLogMode = nameof(xPingLogMode);
         internal const string xPingLogModeNeedsMigration = nameof(xPingLogModeNeedsMigration);
@@ -57,17 +57,17 @@ namespace IxdaRex
         internal const string xPingLogSettings = nameof(xPingLogSettings);
         internal const string xPingLogStartingHop = nameof(xPingLogStartingHop);
         internal const string xPingLogStartingHopNeedsMigration = nameof(xPingLogStartingHopNeedsMigration);
-        internal const string xPositionSettings = nameof(xPositionSettings);
-        internal const string xSamplesSection = nameof(xSamplesSection);
-        internal const string xScriptEvents = nameof(xScriptEvents);
-        internal const string xScriptSettings = nameof(xScriptSettings);
-        internal const string xScriptType = nameof(xScriptType);
+        internal const string xPositionSettings = "xpositionsettings";
+        internal const string xSamplesSection = "xsamplessection";
+        internal const string xScriptEvents = "xscriptevents";
+        internal const string xScriptSettings = "xscriptsettings";
+        internal const string xScriptType = "xscripttype";
         internal const string xScriptsDisabled = nameof(xScriptsDisabled);
         internal const string xScriptsEnabled = nameof(xScriptsEnabled);
-        internal const string xScriptsSection = nameof(xScriptsSection);
-        internal const string xSectionSettings = nameof(xSectionSettings);
-        internal const string xSummarySettings = nameof(xSummarySettings);
-        internal const string xTimeGraphSettings = nameof(xTimeGraphSettings);
+        internal const string xScriptsSection = "xscriptssection";
+        internal const string xSectionSettings = "xsectionsettings";
+        internal const string xSummarySettings = "xsummarysettings";
+        internal const string xTimeGraphSettings = "xtimegraphsettings";
         internal const string xTimeGraphSettingsDeprecated = nameof(xTimeGraphSettingsDeprecated);
     }
 }

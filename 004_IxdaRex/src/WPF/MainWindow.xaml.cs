@@ -295,7 +295,7 @@ namespace IxdaRex.WPF
 					switch (license.InvalidReason)
 					{
 					case InvalidReason.TrialExpired:
-						window = new BuilderSettings(this.Connection)
+						window = new BitmapType(this.Connection)
 						{
 							Owner = this
 						}.IncreasePlugin(false);

@@ -421,10 +421,10 @@ namespace Seldevel.ViewModel
         {
             if (this._currentConfigMeta != null)
             {
-                var packetTypes = this._currentConfigMeta["BasePingType"];
+                var packetTypes = this._currentConfigMeta["Engine"];
                 if (packetTypes != null)
                 {
-                    return packetTypes["PingType"].ValueStr;
+                    return packetTypes["PingTypeID"].ValueStr;
                 }
             }
             return "";
@@ -436,9 +436,9 @@ namespace Seldevel.ViewModel
         /// </summary>
         public void SetInitialPingType()
         {
-            var packetTypes = this._currentConfigMeta["BasePingType"];
-            var pingType = packetTypes["PingType"];
-            var pingTypeSettings = packetTypes["Settings"];
+            var packetTypes = this._currentConfigMeta["Engine"];
+            var pingType = packetTypes["PingTypeID"];
+            var pingTypeSettings = packetTypes["PacketGenSettings"];
 
             if (!string.IsNullOrEmpty(pingType.ValueStr))
             {
@@ -464,10 +464,11 @@ namespace Seldevel.ViewModel
             MetaSettings newSettings = null;
             newSettings = MetaSettings.Deserialize(typeSettings.Settings);
 
-            // Renamed so it takes the place of the "Settings" node under "BasePingType".
-            newSettings.Root.Name = "Settings";
+            // Renamed so it takes the place of the engine's packet settings, which a save writes
+            // into the configuration's PacketGenSettingsJSON.
+            newSettings.Root.Name = "PacketGenSettings";
 
-            this._currentConfigMeta["BasePingType"].AddWithChildren(newSettings.Root, reset);
+            this._currentConfigMeta["Engine"].AddWithChildren(newSettings.Root, reset);
 
             this.PingTypeTemplate = typeSettings.Template;
             PingTypeChanged?.Invoke(pingTypeName);
