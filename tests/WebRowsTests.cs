@@ -44,5 +44,26 @@ namespace Tests
                 DeviceEventArgsSymbolDictionary.AllocateFile();
             }
         }
+
+        [Fact]
+        public async Task TheWebPageOfARunningTraceShowsItsHopRowTheFirstTimeItIsOpened()
+        {
+            var (store, server) = StartServer();
+            using var storeScope = store;
+            using var pingServer = server;
+            var collectorID = server.CreateNewTrace("127.0.0.1", System.Net.IPAddress.Loopback, null, null, TimeSpan.FromSeconds(1), null, true);
+            var collector = (BitmapProvider)server.GetCollectorByID(collectorID);
+            for (var waited = 0; collector.Entities.SampleSets.Count < 2 && waited < 100; waited++)
+                await Task.Delay(100);
+            using var client = await StartWeb(server, "secret", null);
+            try
+            {
+                Assert.Contains("<td>127.0.0.1</td>", await client.GetStringAsync("/cmd?ID=" + collectorID));
+            }
+            finally
+            {
+                DeviceEventArgsSymbolDictionary.AllocateFile();
+            }
+        }
     }
 }

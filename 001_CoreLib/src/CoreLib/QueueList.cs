@@ -28,6 +28,11 @@ namespace CoreLib
     private ConcurrentDictionary<int, DockingPaneTree> pendingUpdates = new ConcurrentDictionary<int, DockingPaneTree>(2, 200);
     private List<DirectoryStack> rows = new List<DirectoryStack>();
     private object syncRoot = new object();
+    /// <summary>
+    /// One pass over the queued updates at a time: an immediate pass returns once the worker's
+    /// pass, which may have taken its request, is done.
+    /// </summary>
+    private readonly object passes = new object();
     private float maxRouteLatency = 1.0f;
     /// <summary>
     /// Starts signalled, so the first wait in the worker loop returns at once.
@@ -626,7 +631,7 @@ namespace CoreLib
 
     public void FreeSelection()
     {
-      FreeSelection(this.updateCancellation.Token);
+      lock (passes) FreeSelection(this.updateCancellation.Token);
     }
 
     private void FreeSelection(CancellationToken cancellationToken)
@@ -744,7 +749,7 @@ namespace CoreLib
             break;
           }
 
-          FreeSelection(cancellation.Token);
+          lock (passes) FreeSelection(cancellation.Token);
         }
         catch (OperationCanceledException)
         {
