@@ -47,13 +47,14 @@ namespace Seldevel.Utils
 
         /// <summary>
         /// A number with an optional unit (seconds when none is given), or a time span in the
-        /// standard "[d.]hh:mm:ss" form. Other text throws FormatException.
+        /// standard "[d.]hh:mm:ss" form. Text it cannot read (empty, an unknown unit) gives
+        /// TimeSpan.Zero, which its callers read as "keep the current value".
         /// </summary>
         public static TimeSpan TimeSpanFromString(string text)
         {
             var match = numberAndUnit.Match(text ?? string.Empty);
             if (!match.Success)
-                return TimeSpan.Parse(text ?? string.Empty, CultureInfo.InvariantCulture);
+                return TimeSpan.TryParse(text ?? string.Empty, CultureInfo.InvariantCulture, out var span) ? span : TimeSpan.Zero;
             double value = double.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture);
             string unit = match.Groups[2].Value.ToLowerInvariant();
             if (unit.Length == 0)
@@ -63,7 +64,7 @@ namespace Seldevel.Utils
                 if (unit == shortName || unit == name || unit == name + "s" || (unit.Length > 1 && name.StartsWith(unit)) || (unit == "m" && name == "minute") || (unit == "sec" && name == "second") || (unit == "hr" && name == "hour"))
                     return TimeSpan.FromTicks((long)(value * length.Ticks));
             }
-            throw new FormatException("Unknown time unit: " + unit);
+            return TimeSpan.Zero;
         }
     }
 }
