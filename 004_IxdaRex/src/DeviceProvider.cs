@@ -362,7 +362,7 @@ namespace IxdaRex
                                 }
                         }
 
-                        // Property issues that are at the nameAvailable level and not marked
+                        // Property issues that are at the NotSupported level and not marked
                         // Ignored are copied up to the alert so they appear with it.
                         foreach (var propertyIssue in ev.PublishGroup.Where(p => p.Level == ConnectionContext.NotSupported && !p.Ignored))
                         {
@@ -802,8 +802,8 @@ namespace IxdaRex
                         Name = KnownStrings.xPingLogModeNeedsMigration
                     };
 
-                    // Mode 2 only gets a notice at the colorInstance level; any other mode is
-                    // flagged at nameAvailable with the page heap tips link.
+                    // Mode 2 only gets a notice at the Supported level; any other mode is
+                    // flagged as NotSupported with the page heap tips link.
                     if (mode != timeout)
                     {
                         modeNeedsMigration.Level = ConnectionContext.NotSupported;
