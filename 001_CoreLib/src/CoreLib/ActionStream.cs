@@ -149,7 +149,7 @@ namespace CoreLib
             {
                 return (1);
             }
-            else if (vX is IConvertible convertibleX)
+            else if (vX is IConvertible convertibleX && !(vX is string))
             {
                 return (Nullable.Compare(convertibleX.ToDouble(null),
                 (vY as IConvertible)?.ToDouble(null)));
