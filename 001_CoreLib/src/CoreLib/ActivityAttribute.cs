@@ -56,7 +56,7 @@ public class ActivityAttribute
             if (line.Contains(ViewTree.PublishGroup(5557)))
             {
                 // Value?
-                string[] pair = line.Split('=');
+                string[] pair = line.Split(new[] { '=' }, 2);
                 string key = pair[0];
                 string value = pair[1];
                 sections[section].Add(key, value);
@@ -78,7 +78,17 @@ public class ActivityAttribute
 
         foreach (var section in sections)
         {
-            result = ProcessInfo.PublishGroup(result, section.Key, ViewTree.PublishGroup(346));
+            result = LineProvider.PublishGroup
+            (
+                new[]
+                {
+                    result,
+                    ViewTree.PublishGroup(76790),
+                    section.Key,
+                    ViewTree.PublishGroup(57036),
+                    ViewTree.PublishGroup(346)
+                }
+            );
             foreach (var pair in section.Value)
             {
                 result = LineProvider.PublishGroup
