@@ -160,9 +160,8 @@ namespace CoreLib
 		}
 		
 		/// <summary>
-		/// Because this is async void, the exception rethrown in the catch does not reach the
-		/// caller; it is raised on the captured context. Only the message of the original exception
-		/// is kept.
+		/// Because this is async void, an exception could not reach the caller; failures are
+		/// written to the trace output with their full details instead of being rethrown.
 		/// </summary>
 		public async void AddHost(string collectorID,int hostID) {
 			try {
@@ -174,14 +173,14 @@ namespace CoreLib
 				}
 			}
 			catch (Exception ex) {
-				// A null message becomes an empty string.
-				throw new Exception(ex.Message??"");
+				System.Diagnostics.Trace.TraceError(ex.ToString());
 			}
 		}
 
 		public void AllocateFile(ICollector collector,IHost host,int dbID=0) {
 			if (collector!=null && host!=null) {
 				Store hostItem;
+				bool firstForCollector;
 				lock (hosts) {
 					// Matching uses both the collector ID and the host ID, so one host number
 					// under two collectors gives two separate items.
@@ -194,22 +193,28 @@ namespace CoreLib
 						
 						return;//already
 					}
+					firstForCollector=!hosts.Any(delegate(Store sd) {
+					                         return sd.CollectorID==collector.CollectorID;
+					                         });
 					hostItem=new Store();
-					// Only the slot is reserved under the lock, so a second call for the same
-					// collector and host returns early; the fields below are filled after the lock
-					// is released, and readers of Hosts may briefly see an item with no collector
-					// or IDs.
+					// The item is filled before it is added under the lock, so a second call for
+					// the same collector and host returns early and readers of Hosts never see an
+					// item with no collector or IDs.
+					hostItem.HostEvents=collector.GetHostEvents(host.HostID);
+					hostItem.Collector=collector;
+					hostItem.CollectorID=collector.CollectorID;
+					hostItem.HostID=host.HostID;
+					hostItem.DbID=dbID;//if it is known
 					hosts.Add(hostItem);
 				}
-				hostItem.HostEvents=collector.GetHostEvents(host.HostID);
-				hostItem.Collector=collector;
-				hostItem.CollectorID=collector.CollectorID;
-				hostItem.HostID=host.HostID;
-				hostItem.DbID=dbID;//if it is known
-				collector.StatusChanged+=UnregisterPlugin;
-				collector.TargetHostChanged+=FindAssistant;
-				collector.ConfigurationChanged+=FindXmlFile;
-				collector.TraceIntervalChanged+=DisableDatabase;
+				if (firstForCollector) {
+					if (!IsAllTargets) {
+						collector.StatusChanged+=UnregisterPlugin;
+					}
+					collector.TargetHostChanged+=FindAssistant;
+					collector.ConfigurationChanged+=FindXmlFile;
+					collector.TraceIntervalChanged+=DisableDatabase;
+				}
 				hostItem.HostEvents.HostNameChanged+=QuoteBookmark;
 				hostItem.HostEvents.TraceHop+=UncheckPane;
 				// The delegate is copied to a local so that an unsubscribe on another thread
@@ -393,10 +398,22 @@ namespace CoreLib
 				           }
 				           );
 			}
+			bool collectorRemains;
+			lock (hosts) {
+				collectorRemains=hosts.Any(delegate(Store item) {
+				                 return item.CollectorID==search.CollectorID;
+				                 });
+			}
 			// Host handlers are detached from the events the controller returns now, not from the
-			// object stored in the item. Collector-level handlers stay attached after the host is
-			// removed.
+			// object stored in the item. Collector-level handlers are detached once no host of
+			// that collector remains.
 			var collector=this.controller.EnableReference(search.CollectorID);
+			if (collector!=null && !collectorRemains) {
+				collector.StatusChanged-=UnregisterPlugin;
+				collector.TargetHostChanged-=FindAssistant;
+				collector.ConfigurationChanged-=FindXmlFile;
+				collector.TraceIntervalChanged-=DisableDatabase;
+			}
 			var currentHost=collector!=null?collector.GetHostEvents(search.HostID):null;
 			if (currentHost!=null) {
 				currentHost.HostNameChanged-=QuoteBookmark;
