@@ -129,6 +129,7 @@ namespace CoreLib
             // opened.
             ZipConstants.DefaultCodePage = System.Text.Encoding.UTF8.CodePage;
             mResFile = new ZipFile(myStream);
+            mVerifyRes = bVerifyRes;
             if (mVerifyRes)
             {
                 BuildResFileHashIndex(); // to make sure the resource hasn't been tampered with
