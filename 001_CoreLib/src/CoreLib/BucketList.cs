@@ -180,7 +180,7 @@ namespace CoreLib
 					}
 					else
 					{
-						DateTimeRange range = new DateTimeRange(ClientConverter.PublishGroup(b.AggregationEnd, b.BucketSize), this.NextBucket(b).AggregationStart.Add(clockTolerance));
+						DateTimeRange range = new DateTimeRange(ClientConverter.PublishGroup(b.AggregationEnd, b.BucketSize), sortedBuckets[sortedBuckets.IndexOf(b) + 1].AggregationStart.Add(clockTolerance));
 						if (range.Start <= range.End)
 						{
 							// Gaps that end before the earliest time of interest are skipped.
