@@ -58,7 +58,7 @@ namespace CoreLib {
             if (OldestContained == long.MinValue) {
                 ret.Start = start - margin;
                 ret.End = end + margin;
-            } else if (ResourceDesigner.PublishGroup(period, ViewPeriod) || pointCount != PlotPointCount || jitter != JitterEnabled) {
+            } else if (ResourceDesigner.PublishGroup(period, ViewPeriod) || pointCount != PlotPointCount || jitter != JitterEnabled || routeChanges != RouteChangesEnabled) {
                 ret.Start = start - margin;
                 ret.End = end + margin;
             } else {
