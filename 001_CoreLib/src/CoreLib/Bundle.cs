@@ -227,7 +227,7 @@ namespace CoreLib
                
                 if (ba == null)
                 {
-                    return ResFileIndex[asResName];
+                    return null;
                 }
 
                 // The bundle is cached only after it has loaded; a failed load throws and caches
