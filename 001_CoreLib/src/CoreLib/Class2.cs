@@ -186,9 +186,9 @@ namespace CoreLib
             foreach (var file in files)
             {
                 Uri current = new Uri(file, UriKind.Absolute);
-                // Relative URIs use '/' and percent-escape characters such as spaces, so index
-                // names come out in URI form.
-                string relPathName = root.MakeRelativeUri(current).ToString();
+                // Relative URIs use '/' and percent-escape characters such as spaces, so the
+                // name is unescaped before it is used.
+                string relPathName = Uri.UnescapeDataString(root.MakeRelativeUri(current).ToString());
                 // Each file is hashed with nameAvailable, so the same value has to be used when
                 // the bundle is verified.
                 string sHash = Utils.CommandTypeSymbolDictionary.QuoteDrive(File.ReadAllBytes(file), nameAvailable);
