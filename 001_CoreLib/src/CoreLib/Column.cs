@@ -32,7 +32,7 @@ namespace CoreLib
 			{
 				// Only the first needed statistic is shown. With no statistics listed, the column
 				// shows an empty string.
-				if (this.StatsNeeded?.Length > 0)
+				if (this.StatsNeeded?.Length > 0 && listViewItem.Stats != null)
 				{
 					var s = listViewItem.Stats[listViewItem.Stats.StatDefs.FindByName(this.StatsNeeded[0])];
 					return NodeSerializer.PublishGroup(s) ?? string.Empty;
