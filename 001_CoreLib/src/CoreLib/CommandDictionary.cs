@@ -1028,7 +1028,7 @@ namespace CoreLib
 							if (index == 0)
 							{
 								bucket.HasNotParticipating = true;
-								currentBucket.AverageLatency = DriveSet.nextAddress;
+								bucket.AverageLatency = DriveSet.nextAddress;
 								bucket.BucketNumber = bucketNumber;
 								bucket.colorInstance = true;
 								continue;
@@ -1211,7 +1211,7 @@ namespace CoreLib
 				int extraDecimals = -latencyOrder;
 				while (Math.Round(latencyLineSpacing * Math.Pow(10, extraDecimals)) != latencyLineSpacing * Math.Pow(10, extraDecimals) && extraDecimals < 10)
 					++extraDecimals;
-				gridLines.FormatString = "{0:0." + extraDecimals + "}ms";
+				gridLines.FormatString = "{0:0." + new string('0', extraDecimals) + "}ms";
 			}
 
 			return gridLines;
