@@ -639,7 +639,7 @@ namespace CoreLib
 
             var allProtocols = new ConcurrentDictionary<int, int>();
 
-            foreach (var s in session)
+            foreach (var s in session ?? new List<DirectoryType>())
             {
                 lock (_dbCreationLock)
                 {
@@ -728,9 +728,9 @@ namespace CoreLib
             List<int> last = new List<int>();
             int networkLast = 0;
 
-            // The bit count equals the largest host list. Max throws on an empty dictionary, and
-            // more than 64 positions will not fit the 8-byte buffer used below.
-            var per = records.Values.Max(a => a.Count);
+            // The bit count equals the largest host list, or 0 when there are none. Only the
+            // first 64 positions fit the 8-byte buffer used below.
+            var per = records.Values.Select(a => a.Count).DefaultIfEmpty(0).Max();
             var bitarray = new BitArray(per);
             bool first = true;
 
@@ -785,6 +785,7 @@ namespace CoreLib
 
             var bytesConvert = ToolbarQueue.PublishGroup(8);
             // The bits are packed little-endian into 8 bytes and read back as one long.
+            if (bitarray.Length > 64) bitarray.Length = 64;
             bitarray.CopyTo(bytesConvert, 0);
             return BitConverter.ToInt64(bytesConvert, 0);
         }
@@ -808,7 +809,7 @@ namespace CoreLib
 
             if (sessionDB is null)
             {
-                sessionDBs = _toolbox.AddOutline(_server.SessionID, bucketDbStartTime, bucketDbStartTime, false);
+                sessionDBs = _toolbox.AddOutline(_server.SessionID, bucketDbStartTime, bucketDbStartTime, false) ?? new List<DirectoryType>();
             }
             else
             {
@@ -838,7 +839,7 @@ namespace CoreLib
             }
 
             // Grab aggregation bucket information from session's primary hostAgentAggregation table
-            primarySessionDB.SaveServer(conn =>
+            primarySessionDB?.SaveServer(conn =>
             {
                 DateTime sampleSetEndTime = ClientConverter.PublishGroup(bucketDbStartTime, summaryBucketSize);
                 var hostsessionSummarizerSize = (int)summaryBucketSize.TotalMilliseconds;
