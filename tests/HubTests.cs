@@ -57,16 +57,15 @@ namespace Tests
             var reply = await client.SendMessageWithExpectedResponse<CreateNewSessionResultMessage>(new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token, request,
                 answer => answer.SentinelID == sentinel.ID && answer.RequestUniqueID == request.RequestUniqueID);
 
-            // The sentinel makes the trace for the magneto's target and answers this request; the
-            // trace stops where the sentinel stores its session, whose commands are hidden text.
+            // The sentinel makes the trace for the magneto's target and answers this request; its
+            // session's commands are hidden text, and their failure goes to the error handler.
             Assert.Equal(sentinel.UniqueID, reply.SentinelUniqueID);
             var traced = Assert.Single(sentinelProgram.DeleteBitmap());
             Assert.Equal(CollectorMode.Sentinel, traced.CollectorMode);
             Assert.Equal(sentinel.ID, traced.HubSentinelID);
             Assert.Equal(sentinel.UniqueID, traced.SentinelID);
             Assert.Equal(IPAddress.Loopback, traced.TargetHost.IPAddress);
-            Assert.False(reply.Successful);
-            Assert.Contains("ViewTree", reply.ErrorMessage);
+            Assert.True(reply.Successful);
         }
 
         [Fact]

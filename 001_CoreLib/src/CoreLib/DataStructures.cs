@@ -407,23 +407,26 @@ namespace CoreLib
             this.LastUseTime = DateTime.UtcNow;
 
             FormQueue instance;
-            // The cache is keyed by the type's full name, so each helper type has at most one
-            // cached instance. With useCache false, a new helper is built and nothing is stored.
-            if (!useCache || !data.TryGetValue(typeof(T).ToString(), out instance))
+            using (GroupList.NavigateControl(this.sqlLock))
             {
-                instance = (FormQueue)System.Activator.CreateInstance<T>();
-                // The second argument is true only for rootNode and nextAddress databases.
-                instance.AllocateFile(this._connection, NavigateControl == DirectoryEventArgs.rootNode || NavigateControl == DirectoryEventArgs.nextAddress);
-                if (useCache) data[typeof(T).ToString()] = instance;
+                // The cache is keyed by the type's full name, so each helper type has at most one
+                // cached instance. With useCache false, a new helper is built and nothing is stored.
+                if (!useCache || !data.TryGetValue(typeof(T).ToString(), out instance))
+                {
+                    instance = (FormQueue)System.Activator.CreateInstance<T>();
+                    // The second argument is true only for rootNode and nextAddress databases.
+                    instance.AllocateFile(this._connection, NavigateControl == DirectoryEventArgs.rootNode || NavigateControl == DirectoryEventArgs.nextAddress);
+                    if (useCache) data[typeof(T).ToString()] = instance;
+                }
+                else
+                {
+                    // A cached helper is not rebuilt, but it gets the current connection state again
+                    // before it is returned.
+                    if (MethodInvoker.PublishGroup(this._connection) != null)
+                        instance.UnregisterPlugin(PageEditor.PublishGroup(_connection).PublishGroup());
+                }
+                return (T)instance;
             }
-            else
-            {
-                // A cached helper is not rebuilt, but it gets the current connection state again
-                // before it is returned.
-                if (MethodInvoker.PublishGroup(this._connection) != null)
-                    instance.UnregisterPlugin(PageEditor.PublishGroup(_connection).PublishGroup());
-            }
-            return (T)instance;
         }
 
         public void ClearIcon(Action<SqliteConnection> action)
@@ -754,10 +757,10 @@ namespace CoreLib
                 }
             }
 
-            // Every failed attempt ends here, so callers always get an AggregateException holding
+            // Every failed attempt ends here, so callers always get a ProcessLayout holding
             // all kept errors.
             if (!succeeded)
-                throw new AggregateException(errors);
+                throw new ProcessLayout(errors);
         }
 
         /// <summary>
@@ -787,7 +790,7 @@ namespace CoreLib
                 }
             }
 
-            throw new AggregateException(errors);
+            throw new ProcessLayout(errors);
 
         }
 
