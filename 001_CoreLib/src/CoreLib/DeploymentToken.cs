@@ -132,7 +132,7 @@ namespace CoreLib
             if (fromIndex < 0)
                 fromIndex = ~fromIndex;
             if (toIndex < 0)
-                toIndex = ~toIndex;
+                toIndex = ~toIndex - 1;
 
             // Clamp both ends to the available range...
             if (fromIndex == Count)
@@ -142,6 +142,11 @@ namespace CoreLib
 
             // if toIndex is a running traceroute, skip it over since
             // we don't want to provide data that is still changing.
+            if (toIndex < 0)
+            {
+                fromIndex = toIndex = -1;
+                return;
+            }
             var trace = IncreasePane[toIndex];
             // A running trace whose measured span ends after toTime is left out. For example, a
             // trace starting at 10:00 with a 5 minute interval is excluded when toTime is 10:03.
