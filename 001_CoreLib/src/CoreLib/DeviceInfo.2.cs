@@ -106,15 +106,19 @@ namespace CoreLib {
         public override string ToString() {
             object[] args = ClientTable.PublishGroup (7);
             args[0] = this.IPString;
-            args[1] = this.DiscoveryProtocolsString;
+            args[1] = EscapeBraces (this.DiscoveryProtocolsString);
             args[2] = this.MacAddressString;
-            args[3] = this.MacVendor;
-            args[4] = this.Hostname;
+            args[3] = EscapeBraces (this.MacVendor);
+            args[4] = EscapeBraces (this.Hostname);
             args[5] = this.PingLatency;
-            args[6] = this.DescriptionsString;
+            args[6] = EscapeBraces (this.DescriptionsString);
             // The formatted result is itself used as a format string a second time, so any braces
             // it contains are interpreted again.
             return string.Format (string.Format (ViewTree.PublishGroup (57965), args), ClientTable.PublishGroup (0));
+        }
+
+        private static string EscapeBraces (string s) {
+            return s?.Replace ("{", "{{").Replace ("}", "}}");
         }
 
         public System.Collections.Generic.IEnumerable<string> GetRowValues () {
