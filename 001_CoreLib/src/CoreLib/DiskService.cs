@@ -42,7 +42,7 @@ namespace CoreLib
                         using (var entryStream = archive.CreateEntry(namesAndContents[i], CompressionLevel.Fastest).Open())
                         using (var writer = new StreamWriter(entryStream))
                         {
-                            writer.Write(namesAndContents[i + 1]);
+                            writer.Write(i + 1 < namesAndContents.Length ? namesAndContents[i + 1] : string.Empty);
                         }
                     }
                 }
