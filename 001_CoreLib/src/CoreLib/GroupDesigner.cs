@@ -911,7 +911,7 @@ namespace CoreLib
 			var columnDefinitions = new List<PartitionTable> ();
 			if (columnStates != null) {
 				// Saved column states win: only visible ones with a non-negative index are shown,
-				// in index order. A definition may not be found and is then null.
+				// in index order. A state whose definition is not found is left out.
 				columnDefinitions.AddRange (columnStates
 					.Where (state => !state.Hidden && state.Index >= 0)
 					.OrderBy (state => state.Index)
@@ -921,7 +921,7 @@ namespace CoreLib
 						Definition = definition,
 						DisplayState = state
 					};
-				}));
+				}).Where (column => column.Definition != null));
 			} else {
 				var visibleDefinitions = definitions.Where (candidate => candidate.Visible).ToList ();
 				for (int colIndex = 0; colIndex < visibleDefinitions.Count; colIndex++) {
