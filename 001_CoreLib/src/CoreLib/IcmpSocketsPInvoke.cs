@@ -74,8 +74,9 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// Backing delegate for ContextException; it is invoked directly without a null check, so a
-        /// failure raised before any subscriber is added throws NullReferenceException.
+        /// Backing delegate for ContextException; outside SendPackets it is invoked directly without
+        /// a null check, so a failure raised there before any subscriber is added throws
+        /// NullReferenceException.
         /// </summary>
         private ContextEventArgs contextException;
         public event ContextEventArgs ContextException
@@ -289,7 +290,7 @@ namespace CoreLib
                 }
                 catch (Exception ex)
                 {
-                    this.contextException(ex, rq.CollectorID);
+                    this.contextException?.Invoke(ex, rq.CollectorID);
                 }
             }
         }
@@ -387,8 +388,8 @@ namespace CoreLib
                 foreach (PacketInformation rq in this.pendingRequests.GetConsumingEnumerable())
                 {
                     // Sequences run from 1 to 65535 and then wrap to 1, so 0 is never used; a
-                    // number still waiting from a previous cycle makes TryAdd fail and ends the
-                    // loop.
+                    // number still waiting from a previous cycle makes TryAdd fail, and that
+                    // request is reported as failed.
                     ushort sequence = ++this.nextSequence;
                     if (this.nextSequence == UInt16.MaxValue)
                     {
@@ -399,7 +400,9 @@ namespace CoreLib
                     // its request.
                     if (!this.waitingRequests.TryAdd(sequence, rq))
                     {
-                        throw new Exception("Could not add packet to waiting requests.");
+                        rq.SetDidTimeout("Could not add packet to waiting requests.");
+                        this.onPacketResponse?.Invoke(this, rq);
+                        continue;
                     }
 
                     if (rq.TargetAddress.AddressFamily == AddressFamily.InterNetwork)
@@ -574,8 +577,7 @@ namespace CoreLib
                     {
                         // The previous handle is overwritten without being closed here.
                         this.ipv4Socket = TemplateTable.CloseServer(SocketType.Raw);
-                        int retryError = 0;
-                        return SetIPv4Hop(hop, ref retryError);
+                        return TemplateTable.GenerateEditor(this.ipv4Socket, SocketOptionLevel.IP, SocketOptionName.ReuseAddress, ref hopValue, 4) != -1;
                     }
                     else if (RecreateIPv4Socket(ref this.ipv4Socket))
                     {
