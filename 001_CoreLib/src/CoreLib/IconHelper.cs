@@ -291,7 +291,7 @@ namespace CoreLib
             string sLine = "";
             var sc = _script.ToString().Replace("\r\n", "\n").Split(Environment.NewLine.ToCharArray());
 
-            if (iLine < sc.Length)
+            if (iLine <= sc.Length)
             {
                 if (iLine > 0)
                 {
