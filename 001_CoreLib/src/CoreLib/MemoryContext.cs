@@ -557,7 +557,7 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// When the last timestamp read is 0, the first file entry is removed and cleaned. Files
+        /// When the first file's timestamp is 0, that file entry is removed and cleaned. Files
         /// whose last timestamp is 0 are skipped by the split.
         /// </summary>
         public void UnregisterPlugin(string sessionId, bool migrate = false, bool fromNow = false)
@@ -568,9 +568,9 @@ namespace CoreLib
             sessionFilesQuery.lastTimestamp = 0L;
             sessionFilesQuery.files = new Dictionary<int, ValueTuple<string, long>>();
             this.xe.ClearIcon(new Action<SqliteConnection>(sessionFilesQuery.Execute));
-            // lastTimestamp holds only the last file's value, not a total, so this checks just the
-            // last row that was read.
-            if (sessionFilesQuery.lastTimestamp == 0L)
+            // lastTimestamp holds only the last file's value, so the first file's own timestamp is
+            // checked here.
+            if (System.Linq.Enumerable.FirstOrDefault<KeyValuePair<int, (string, long)>>(sessionFilesQuery.files).Value.Item2 == 0L)
             {
                 // FirstOrDefault on an empty dictionary gives key 0, so an empty session cleans id
                 // 0.
@@ -773,10 +773,10 @@ namespace CoreLib
                 {
                     string fileName = this._storageManager.ProcessView(sourceName, sessionId, splitState.start, false);
                     dateTimeRange = new DateTimeRange(splitState.start, splitState.end);
-                    // When the window holds the current local time, the file is asked for again
+                    // When the window holds the current UTC time, the file is asked for again
                     // with the last flag set and the window is cut at the current UTC time,
                     // because that partition is still open.
-                    if (!splitState.fromNow && dateTimeRange.Contains(DateTime.Now))
+                    if (!splitState.fromNow && dateTimeRange.Contains(DateTime.UtcNow))
                     {
                         fileName = this._storageManager.ProcessView(sourceName, sessionId, splitState.start, true);
                         splitState.end = DateTime.UtcNow;
@@ -1136,7 +1136,7 @@ namespace CoreLib
                 {
                     // Note that this test is the reverse of the one in RunMigration: here only
                     // whitelisted codes lead to dispose and ClearGroup, and all other errors are
-                    // dropped silently.
+                    // dropped silently, except the refusal of a newer schema.
                     if (StoreScope.SqliteExceptionCodeWhiteList.ContainsKey(sqliteException.SqliteErrorCode))
                     {
                         string fileName = this.xe.UncheckPane;
@@ -1144,6 +1144,10 @@ namespace CoreLib
                         this.Dispose();
                         this._storageManager.ClearGroup(fileName);
                     }
+                }
+                else if (ex is DialogDesigner)
+                {
+                    throw;
                 }
             }
         }
@@ -1607,6 +1611,14 @@ namespace CoreLib
                         else
                         {
                             this.owner.xf?.Invoke(ex);
+                        }
+                        try
+                        {
+                            await Task.Delay(60000, this.token);
+                        }
+                        catch (Exception)
+                        {
+                            return;
                         }
                     }
                 }
