@@ -754,6 +754,9 @@ namespace CoreLib
             summary.TargetHostChanged -= FreeSelection;
             summary.SummaryRenamed -= RegisterComponent;
             summary.CollectorConfigurationChanged -= ProcessView;
+            ColumnQueue.UnregisterPlugin -= ViewLine;
+            ColumnQueue.NavigateControl -= AddOutline;
+            ColumnQueue.UncheckPane -= ClearGroup;
             if (summaryChangeQueue != null)
                 DeleteVector -= GenerateServer;
             if (SymbolList.PublishGroup(summary) != null)
@@ -996,6 +999,8 @@ namespace CoreLib
                 {
                     statsCollection.SetStatDefs(ColDefs.StatDefs);
                 }
+                if (statsCollection == null)
+                    continue;
                 IRouteHostStat finalStat = statsCollection.Stats[0];
                 if (!float.IsNaN(finalStat.StatDefs.Maximum[finalStat, 0]))
                     maxRTT = Math.Max(finalStat.StatDefs.Maximum[finalStat, 0], maxRTT);
