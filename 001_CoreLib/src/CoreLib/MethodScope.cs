@@ -252,7 +252,8 @@ namespace CoreLib
             // it again.
             IsRunning = true;
 
-            cancellationTokenSource = new CancellationTokenSource();
+            CancellationTokenSource tokenSource = new CancellationTokenSource();
+            cancellationTokenSource = tokenSource;
 
 			runningProcess = new Process();
             runningProcess.PublishGroup += new DiskInfo(OnProcessStateChanged);
@@ -327,7 +328,7 @@ namespace CoreLib
 
 			// Runs when CloseComponent cancels. Because this async callback has no caller to
 			// rethrow to, stop errors are reported through the error event.
-			CancellationTokenRegistration ctsRegistration = cancellationTokenSource.Token.Register(async () =>
+			CancellationTokenRegistration ctsRegistration = tokenSource.Token.Register(async () =>
 			{
 				try
 				{
