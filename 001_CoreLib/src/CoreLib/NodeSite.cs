@@ -7,15 +7,15 @@ namespace CoreLib
     public class NodeSite : IComparer<DirectoryStack>
     {
         /// <summary>
-        /// Orders pairs by collector ID followed by host ID as one string. Because there is no
-        /// separator, "1"+"23" and "12"+"3" compare as equal.
+        /// Orders pairs by collector ID, then by host ID, comparing each ID by its own value.
         /// </summary>
         public int Compare(DirectoryStack x, DirectoryStack y)
         {
-            string hax = String.Format("{0}{1}", x.Collector.CollectorID, x.Host.HostID);
-            string hax2 = String.Format("{0}{1}", y.Collector.CollectorID, y.Host.HostID);
+            int hax = System.Collections.Comparer.Default.Compare(x.Collector.CollectorID, y.Collector.CollectorID);
+            if (hax != 0)
+                return hax;
 
-            return hax.CompareTo(hax2);
+            return System.Collections.Comparer.Default.Compare(x.Host.HostID, y.Host.HostID);
         }
     }
 }
