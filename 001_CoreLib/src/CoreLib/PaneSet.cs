@@ -166,6 +166,7 @@ namespace CoreLib
 
             // The earliest backup is worked out once and cached on the session list; later calls
             // return the cached value until it is reset.
+            lock (this)
             lock (sessionPath)
                 return sessionPath.nextAddress ?? (sessionPath.nextAddress = ResolveEarliest(EmulatorStream.NavigateControl<DirectoryType, DateTime>(sessionPath, m => m.FindAssistant.Start)));
         }
@@ -182,6 +183,7 @@ namespace CoreLib
                 return null;
 
             // Same caching as DisableDatabase, for the latest backup of the session.
+            lock (this)
             lock (sessionPath)
                 return sessionPath.colorInstance ?? (sessionPath.colorInstance = ResolveLatest(EmulatorStream.QuoteDrive<DirectoryType, DateTime>(sessionPath, m => m.FindAssistant.End)));
         }
@@ -403,12 +405,13 @@ namespace CoreLib
 
         public void SearchBookmark()
         {
-            // This locks the dictionary object, not this instance as the other methods do, and the
-            // session lists are not locked here.
-            lock (rotations)
+            // This locks this instance as the other methods do, and each session list while it is
+            // changed.
+            lock (this)
             {
                 foreach (PathDictionary i in rotations.Values)
-                    i.RemoveAll(M => M.FindXmlFile);
+                    lock (i)
+                        i.RemoveAll(M => M.FindXmlFile);
             }
         }
 
@@ -535,8 +538,9 @@ namespace CoreLib
                     lock (this)
                     {
                         foreach (var instances in this.rotations.Values)
-                            foreach (var instance in instances.Where(M => M.CloseComponent()))
-                                redundant.Add(instance);
+                            lock (instances)
+                                foreach (var instance in instances.Where(M => M.CloseComponent()))
+                                    redundant.Add(instance);
                     }
                     foreach (var instance in redundant)
                     {
