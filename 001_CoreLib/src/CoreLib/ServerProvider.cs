@@ -154,8 +154,13 @@ public class ServerProvider
     /// <returns>A string representation of the range.</returns>
     public override string ToString()
     {
-        // Start and End are read as DateTime ticks; a bound of -1 makes DateTime throw.
-        return string.Format(ViewTree.PublishGroup(76402), new DateTime(Start), new DateTime(End));
+        // Start and End are read as DateTime ticks; a negative bound such as -1 is shown as its raw value.
+        return string.Format(ViewTree.PublishGroup(76402), BoundValue(Start), BoundValue(End));
+    }
+
+    private static object BoundValue(long ticks)
+    {
+        return ticks < 0 ? (object)ticks : new DateTime(ticks);
     }
 
     /// <summary>
