@@ -553,6 +553,7 @@ namespace CoreLib
         /// after disposal.
         /// </summary>
         public override void Dispose() { base.Dispose();
+            ColumnQueue.UnregisterPlugin -= ViewLine;
             TraceGraphViewModel.FindXmlFile(); TraceGraphViewModel.EnableVector(); TgvmCollection.AllocateFile -= TestProject; TgvmCollection.QuoteBookmark(); }
         public delegate void ImageFactory(bool isVisible);
         /// <summary>
