@@ -360,7 +360,7 @@ namespace CoreLib
 
             if (resolution >= ToolboxList.ResourceInvoker.queryHandle)
             {
-                folder.AppendFormat(ViewTree.PublishGroup(53108), timeStamp.ToString("dd", CultureInfo.CurrentCulture));
+                folder.AppendFormat(ViewTree.PublishGroup(53108), timeStamp.ToString("HH", CultureInfo.CurrentCulture));
             }
 
             if (resolution == ToolboxList.ResourceInvoker.versionHeader)
