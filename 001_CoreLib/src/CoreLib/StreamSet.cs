@@ -54,6 +54,12 @@ namespace CoreLib
         [DllImport("libc", SetLastError = true)]
         static extern int getaddrinfo(string name, IntPtr service, ref AddressInfo hints, IntPtr pointer);
 
+        /// <summary>
+        /// Import freeaddrinfo func from libc
+        /// </summary>
+        [DllImport("libc")]
+        static extern void freeaddrinfo(IntPtr info);
+
         #endregion
 
         #region Falsh
@@ -70,8 +76,8 @@ namespace CoreLib
 
             SolutionDictionary result = new SolutionDictionary();
 
-            // Buffer that receives the result pointer written by getaddrinfo; it is never freed
-            // here, and the returned list is never freed with freeaddrinfo.
+            // Buffer that receives the result pointer written by getaddrinfo; it is freed
+            // here, and the returned list is freed with freeaddrinfo.
             IntPtr data = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(AddressInfo)));
 
             // get the first one only
@@ -89,12 +95,15 @@ namespace CoreLib
             // their numeric value.
             if (res != (int)OutlineService.NONE)
             {
+                Marshal.FreeHGlobal(data);
                 return result;
             }
 
             // Only the first addrinfo entry is read; the next pointer is ignored, so at most one
             // address is returned.
-            AddressInfo size = ((AddressInfo)Marshal.PtrToStructure(Marshal.ReadIntPtr(data), typeof(AddressInfo)));
+            IntPtr list = Marshal.ReadIntPtr(data);
+            Marshal.FreeHGlobal(data);
+            AddressInfo size = ((AddressInfo)Marshal.PtrToStructure(list, typeof(AddressInfo)));
 
             CommandInvoker socketAddress;
 
@@ -112,9 +121,11 @@ namespace CoreLib
             {
                 // A family that is neither IPv4 nor IPv6 is reported as a temporary error.
                 result.Result = OutlineService.TEMPORARY_ERROR;
+                freeaddrinfo(list);
                 return result;
             }
 
+            freeaddrinfo(list);
             result.Address = socketAddress.ConvertToIp();
 
             return result;
