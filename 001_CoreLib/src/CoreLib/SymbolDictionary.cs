@@ -6,7 +6,7 @@ namespace CoreLib
     /// <summary>
     /// Watches a folder and reloads its content whenever a file in it changes.
     /// </summary>
-    public class SymbolDictionary
+    public class SymbolDictionary : IDisposable
     {
         private string _path;
         private string _name;
@@ -52,6 +52,22 @@ namespace CoreLib
             // Runs on a watcher thread pool thread, not the caller's thread; handlers must marshal
             // to a UI thread themselves.
             Reloaded?.Invoke(Load());
+        }
+
+        /// <summary>
+        /// Stops watching and releases the watcher.
+        /// </summary>
+        public void Dispose()
+        {
+            if (_watcher == null)
+            {
+                return;
+            }
+
+            _watcher.EnableRaisingEvents = false;
+            _watcher.Changed -= OnChanged;
+            _watcher.Dispose();
+            _watcher = null;
         }
     }
 }
