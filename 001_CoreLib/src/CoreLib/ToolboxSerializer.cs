@@ -234,9 +234,12 @@ namespace CoreLib
                 }
                 catch (Exception ex)
                 {
-                    // Waiting callers rethrow this exception from GetResult. The entry is not
-                    // removed here, so later calls for the same ID also get the stored exception
-                    // without contacting the server.
+                    // Waiting callers rethrow this exception from GetResult. The entry is
+                    // removed here, so a later call for the same ID asks the server again.
+                    lock (_collectorsDict)
+                    {
+                        _collectorsDict.Remove(collectorID);
+                    }
                     tcs.SetException(ex);
                     throw;
                 }
@@ -778,9 +781,8 @@ namespace CoreLib
                 CollectorStatus status = theCollectorProxy.Close(false);
             }
 
-            // This call is made whether or not a local proxy was found or closed. Note that
-            // collectorID is not passed to it.
-            DoRemoteFunction(GetMemberName(RemotableProxyCore.PublishGroup(88005)));
+            // This call is made whether or not a local proxy was found or closed.
+            DoRemoteFunction(GetMemberName(RemotableProxyCore.PublishGroup(88005)), collectorID);
         }
 
         public void CloseDownSquad()
