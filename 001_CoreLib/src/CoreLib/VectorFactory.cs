@@ -366,10 +366,9 @@ namespace CoreLib
                     case "range":
                         return new RangeControlHtmlElement(p, invoker);
                     case "hidden":
-                        // A hidden input throws instead of returning null, which aborts the
-                        // registration walk that reached it. Any input type not listed returns
-                        // null and is never registered.
-                        throw new ArgumentException("Hiddens are not controls!");
+                        // A hidden input is not a control and returns null. Any input type not
+                        // listed also returns null and is never registered.
+                        return null;
                 }
                 return null;
             }
