@@ -236,8 +236,7 @@ namespace CoreLib
 
         /// <summary>
         /// Renders a template given as text, not as a file name, in its own invoker. Its output is
-        /// written into that temporary invoker, which is thrown away when the finally block
-        /// restores the previous one.
+        /// then appended to the previous invoker, which the finally block restores.
         /// </summary>
         public void FindXmlFile(string source) {
             PluginInvoker pluginInvoker = invoker;
@@ -246,7 +245,7 @@ namespace CoreLib
                 new StoreInvoker(options, "").DisableDatabase(source, invoker);
                 options.PublishGroup("", invoker.ss, invoker.UncheckPane());
                 string target = Execute(invoker);
-                invoker.NavigateControl(target);
+                pluginInvoker.NavigateControl(target);
             } finally {
                 invoker = pluginInvoker;
             }
@@ -527,7 +526,7 @@ namespace CoreLib
 
             // Flushes literal text left after the last marker. Text still inside an unclosed code
             // or include block is dropped without notice.
-            if (mode == ParseMode.Text && start < position) {
+            if (mode == ParseMode.Text && start <= position) {
                 string text = TakeToken(0);
                 if (!string.IsNullOrEmpty(text)) {
                     // An empty script gets a starting position record first, so the trailing
