@@ -94,7 +94,7 @@ namespace MetaUI
 				{
 					if (path.StartsWith(alias.Key, System.StringComparison.InvariantCultureIgnoreCase))
 					{
-						path = CoreLib.BookmarkType.PublishGroup(alias.Value, path.Replace(alias.Key, ""));
+						path = CoreLib.BookmarkType.PublishGroup(alias.Value, path.Substring(alias.Key.Length));
 						break;
 					}
 				}
