@@ -36,7 +36,7 @@ namespace MetaUI {
         public string Validation;
 
         [DefaultValue(null)]
-        [XmlAttribute("Attributes")]
+        [XmlIgnore]
         public ExpandoObject Attributes;
 
         [JsonProperty(PropertyName = "Trait")]
@@ -143,9 +143,8 @@ namespace MetaUI {
         {
             if(SettingPath != null){
 
-                // EndsWith also matches partial segments: "Timeout" matches "x.ConnTimeout". An
-                // empty path matches any trait whose SettingPath is set.
-                if (SettingPath == path || SettingName == path || SettingPath.EndsWith(path)) {
+                // The suffix match only matches whole segments: "b.c" matches "a.b.c".
+                if (SettingPath == path || SettingName == path || SettingPath.EndsWith("." + path)) {
                     return this;
                 }
             }
@@ -234,9 +233,8 @@ namespace MetaUI {
         /// Sets the given attribute.
         /// </summary>
         public virtual void SetAttribute(string name, object value) {
-            // The name is stored as given, but GetAttribute upper-cases before lookup, so names
-            // with lowercase letters set here are never found.
-            _attrMap[name] = value;
+            // The name is stored upper-cased, matching the lookup in GetAttribute.
+            _attrMap[name.ToUpper()] = value;
         }
 
         public virtual object GetAttribute(string name) {
