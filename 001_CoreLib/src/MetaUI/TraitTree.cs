@@ -34,6 +34,10 @@ namespace MetaUI
 			{
 				newParent = Root;
 			}
+			if (other.Root.Children == null)
+			{
+				return;
+			}
 			foreach (Trait child in other.Root.Children)
 			{
 				newParent.AddChild(child);
