@@ -40,6 +40,7 @@ namespace ScreenService
 			h.request = request;
 			h.MetaDataSet = false;
 			h.pageName = Path.GetFileNameWithoutExtension(request.Page);
+			bool isFallbackPage = request.Page == Literals.LangClientFileSlot;
 			h._loader = _loader;
 
 			//get our args and addons
@@ -87,8 +88,8 @@ namespace ScreenService
 			h.Result.WorkingStateData = request.WorkingStateData;
 
 			// An empty or one-character render is treated as failure and the fallback page is
-			// rendered instead; if that page also renders empty, this recurses without end.
-			if (string.IsNullOrEmpty(h.Result.HTML) || h.Result.HTML.Length <= 1)
+			// rendered instead; if that page also renders empty, its result is returned as is.
+			if (!isFallbackPage && (string.IsNullOrEmpty(h.Result.HTML) || h.Result.HTML.Length <= 1))
 			{
 				request.Page = Literals.LangClientFileSlot;
 				return GetPage(request);
@@ -159,10 +160,11 @@ namespace ScreenService
 			}
 			public void MergeTraitsFromString(string traitStr, string mergePath)
 			{
-				// The first merge becomes the tree itself; it is not trimmed of BOM or zero-width
-				// characters, unlike later merges.
+				// The first merge becomes the tree itself; it is trimmed of BOM or zero-width
+				// characters, like later merges.
 				if (Traits == null)
 				{   //if we don't have a trait tree constructed, build the first one and return
+					traitStr = traitStr.Trim(new char[] { '\uFEFF', '\u200B' });
 					Traits = JsonConvert.DeserializeObject<TraitTree>(traitStr);
 					Traits.Settings = Result.EditableSettings;
 				}
