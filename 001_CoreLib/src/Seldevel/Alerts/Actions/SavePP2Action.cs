@@ -167,7 +167,7 @@ namespace Seldevel.Alerts.Actions
             }
             catch (Exception ex)
             {
-                throw new Exception(ex.Message ?? "", ex);
+                TriggerContextException(ex);
             }
         }
     }
