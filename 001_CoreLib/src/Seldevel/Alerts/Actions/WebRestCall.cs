@@ -49,7 +49,7 @@ namespace Seldevel.Alerts.Actions
         /// Cuts a retry wait short so that stopping does not block for up to RetrySeconds.
         /// </summary>
         private readonly AutoResetEvent _retryEvent = new AutoResetEvent(false);
-        private readonly CancellationTokenSource _cancelToken = new CancellationTokenSource();
+        private CancellationTokenSource _cancelToken = new CancellationTokenSource();
 
         public WebRestCall()
         {
@@ -166,8 +166,8 @@ namespace Seldevel.Alerts.Actions
                         // rendered text with reserved characters stays one valid value.
                         string paramValue = Uri.UnescapeDataString(p.Substring(parameterSeparatorIdx + 1));
                         // The throttled-event count is added to the template data only when
-                        // MaxRequestFrequency is zero or less.
-                        if (MaxRequestFrequency > 0)
+                        // MaxRequestFrequency is greater than zero.
+                        if (MaxRequestFrequency <= 0)
                         {
                             paramValue = Uri.EscapeDataString(RenderTemplate(paramValue));
                         }
@@ -411,13 +411,14 @@ namespace Seldevel.Alerts.Actions
         /// </summary>
         private void RestCallServicer()
         {
+            var cancelToken = _cancelToken.Token;
             while (true)
             {
                 // wait for new requests to process
                 var waitOfRequests = _waitEvent.WaitOne();
 
                 // Checked after every wake, so PerformStop's Set makes the worker exit.
-                if (_cancelToken.IsCancellationRequested)
+                if (cancelToken.IsCancellationRequested)
                 {
                     return;
                 }
@@ -428,6 +429,7 @@ namespace Seldevel.Alerts.Actions
                     // Reset only when the worker has seen an empty queue. An Enqueue that happens
                     // at the same moment sets the event again after this.
                     _waitEvent.Reset();
+                    if (!_restRequestQueue.IsEmpty) _waitEvent.Set();
                     continue;
                 }
 
@@ -474,13 +476,10 @@ namespace Seldevel.Alerts.Actions
                     ++ConditionFailedCount;
                     return;
                 }
-                else
-                {
-                    ConditionFailedCount = 0;
-                }
             }
 
             RestRequestIem restRequestItem = CreateRestRequestItem();
+            ConditionFailedCount = 0;
             _restRequestQueue.Enqueue(restRequestItem);
 
             _waitEvent.Set();
@@ -490,6 +489,7 @@ namespace Seldevel.Alerts.Actions
         {
             //Restart the request queue
             _restRequestQueue = new ConcurrentQueue<RestRequestIem>();
+            _cancelToken = new CancellationTokenSource();
             // LongRunning gives the worker its own thread, because it blocks on wait handles for
             // its whole lifetime.
             var task = Task.Factory.StartNew(RestCallServicer, TaskCreationOptions.LongRunning);
@@ -497,8 +497,7 @@ namespace Seldevel.Alerts.Actions
 
         protected override void PerformStop()
         {
-            // The token source is never recreated, so after a stop a new worker exits as soon as
-            // it wakes.
+            // Each start creates a new token source, so only the worker of this run exits.
             _cancelToken.Cancel();
 
             _waitEvent.Set();
