@@ -171,10 +171,8 @@ namespace Seldevel.Alerts
                             if (action.ClientSide)
                             {
                                 action.StubPerformAction(state, changed, traceEventArgs);
-                                // This is invoked without a null check, so a
-                                // NullReferenceException is thrown if no handler is subscribed;
-                                // that exception is caught below.
-                                ClientAlertActionFired(this, action, Condition, state, changed, traceEventArgs);
+                                // Raised only if a handler is subscribed.
+                                ClientAlertActionFired?.Invoke(this, action, Condition, state, changed, traceEventArgs);
                             }
                             else
                             {
@@ -182,7 +180,7 @@ namespace Seldevel.Alerts
                             }
                             // Raised for both client-side and server actions, after the action
                             // itself has run.
-                            AlertActionFired(this, action, Condition, state, changed, traceEventArgs);
+                            AlertActionFired?.Invoke(this, action, Condition, state, changed, traceEventArgs);
                         }
                     }
                 }
