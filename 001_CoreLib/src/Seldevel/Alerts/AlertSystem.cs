@@ -185,7 +185,7 @@ namespace Seldevel.Alerts {
 					alertTestResult = alertAction.TestAlert(alert, collector, host);
 				}
 			} catch (Exception ex) {
-				ContextException(ex);
+				ContextException?.Invoke(ex);
 				alertTestResult = string.Empty;
 			}
 			return alertTestResult;
