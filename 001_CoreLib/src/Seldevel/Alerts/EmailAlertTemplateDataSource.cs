@@ -180,9 +180,8 @@ namespace Seldevel.Alerts
                 buffer.AppendLine(CoreLib.ViewTree.PublishGroup(94083));
                 buffer.AppendLine(CoreLib.ViewTree.PublishGroup(94180));
 
-                // Rows come from LastSample and not from RouteHosts; this assumes LastSample is
-                // set whenever RouteHosts is not null.
-                foreach (var host in dataSource.LastSample.PublishGroup.Hosts)
+                // Rows come from RouteHosts, which holds the hosts of LastSample when it is set.
+                foreach (var host in dataSource.RouteHosts)
                     buffer.AppendLine(string.Format(CoreLib.ViewTree.PublishGroup(94191), 
                                         host.Key, global::Utils.ConfigTypeSymbolDictionary.DisableDatabase(host.Value.IPAddress), host.Value.PreferredName));
             }
