@@ -160,7 +160,9 @@ namespace Seldevel.Common {
 				{typeof(Single), i => ((Single)i).ToString(System.Globalization.CultureInfo.InvariantCulture)},
 				{typeof(Double), i => ((Double)i).ToString(System.Globalization.CultureInfo.InvariantCulture)},
 				{typeof(Byte), i => ((Byte)i).ToString(System.Globalization.CultureInfo.InvariantCulture)},
-				{typeof(TimeSpan), i => ((TimeSpan)i).ToString("hh':'mm':'ss':'fffffff", System.Globalization.CultureInfo.InvariantCulture)},
+				{typeof(TimeSpan), i => ((TimeSpan)i >= TimeSpan.Zero && (TimeSpan)i < TimeSpan.FromDays(1))
+					? ((TimeSpan)i).ToString("hh':'mm':'ss':'fffffff", System.Globalization.CultureInfo.InvariantCulture)
+					: ((TimeSpan)i).ToString("c", System.Globalization.CultureInfo.InvariantCulture)},
 				{typeof(DateTime), i => ((DateTime)i).ToUniversalTime().ToString(dateTimeFormat, System.Globalization.CultureInfo.InvariantCulture)},
 				{typeof(List<string>), i => string.Join(",", (IEnumerable<string>)i)}
 			};
@@ -174,7 +176,7 @@ namespace Seldevel.Common {
 				{typeof(Double), i => Double.Parse(i, System.Globalization.CultureInfo.InvariantCulture)},
 				{typeof(Byte), i => Byte.Parse(i, System.Globalization.CultureInfo.InvariantCulture)},
 				{typeof(Boolean), i => Boolean.Parse(i)},
-				{typeof(TimeSpan), i => TimeSpan.ParseExact(i, "hh':'mm':'ss':'fffffff", System.Globalization.CultureInfo.InvariantCulture)},
+				{typeof(TimeSpan), i => TimeSpan.ParseExact(i, new[] { "hh':'mm':'ss':'fffffff", "c" }, System.Globalization.CultureInfo.InvariantCulture)},
 				{typeof(DateTime), i => DateTime.SpecifyKind(DateTime.ParseExact(i, dateTimeFormat, System.Globalization.CultureInfo.InvariantCulture), DateTimeKind.Utc)},
 				{typeof(List<string>), i => new List<string>(i.Split(','))}
 			};
@@ -271,7 +273,8 @@ namespace Seldevel.Common {
 						var val = settingStringToObject(rawString, setting.PropertyType);
 						setting.SetValue(instance, val);
 					}
-					catch(Exception) {
+					catch(Exception e) {
+						exceptionsList.Add(new SettingFormatException(e, setting.Name, "", rawString));
 						// On a parse failure the setting falls back to the default instance's
 						// value, round-tripped through its string form.
 						var settingString = settingObjectToString(setting.GetValue(defaultInstance));
