@@ -145,7 +145,7 @@ namespace Seldevel.Controller
 
         [Setting(true)]
         public bool AllowPacketFragmentation { get; set; }
-        bool _firstCopy;
+        bool _firstCopy = true;
 
         [Setting]
         public string NetworkInterface { get; set; }
@@ -248,7 +248,7 @@ namespace Seldevel.Controller
             _packetGenSettings = null;
 
             // Use JSON if it hasn't been deserialized yet
-            if (from.PacketGenSettingsJSON != null)
+            if (from._packetGenSettings == null && from.PacketGenSettingsJSON != null)
             {
                 // The source JSON is copied instead of assigned, so later edits to either side's
                 // JSON do not reach the other.
