@@ -8,7 +8,7 @@ namespace Seldevel.Model
 		/// <summary>
 		/// The route is given as an ordered array of host IDs.
 		/// </summary>
-		[Member(1)]
+		[Member(2)]
 		string CollectionID { get; set; }
 
 	    [Member(1)]
