@@ -68,10 +68,10 @@ namespace Seldevel.Persistence
 		{
 			get
 			{
-				// Description is not checked for null, so a null value throws here instead of
-				// returning false.
-				return _defaultDescriptionRegex.IsMatch(Description) || 
-					Description.StartsWith(ViewTree.PublishGroup(12093));
+				// A null Description never counts as the default description, so this
+				// returns false.
+				return Description != null && (_defaultDescriptionRegex.IsMatch(Description) || 
+					Description.StartsWith(ViewTree.PublishGroup(12093)));
 			}
 		}
 
