@@ -192,6 +192,7 @@ namespace Seldevel.ScriptedDOMPage
             }
             if (PathCollection.PublishGroup(lFieldName, ViewTree.PublishGroup(9598)))
             {
+                CheckOptionsChanged();
                 return;
             }
 
@@ -430,7 +431,7 @@ namespace Seldevel.ScriptedDOMPage
             get { return float.Parse(HtmlElement.GetAttribute(ViewTree.PublishGroup(10207)), NumberStyles.Float, CultureInfo.InvariantCulture); }
             set
             {
-                if (Min != value)
+                if (!HtmlElement.HasAttribute(ViewTree.PublishGroup(10207)) || Min != value)
                 {
                     // Writing with the invariant culture keeps the value readable by the getter
                     // above.
@@ -444,7 +445,7 @@ namespace Seldevel.ScriptedDOMPage
             get { return float.Parse(HtmlElement.GetAttribute(ViewTree.PublishGroup(10214)), NumberStyles.Float, CultureInfo.InvariantCulture); }
             set
             {
-                if (Max != value)
+                if (!HtmlElement.HasAttribute(ViewTree.PublishGroup(10214)) || Max != value)
                 {
                     HtmlElement.SetAttribute(ViewTree.PublishGroup(10214), value.ToString(CultureInfo.InvariantCulture));
                 }
@@ -456,7 +457,7 @@ namespace Seldevel.ScriptedDOMPage
             get { return float.Parse(HtmlElement.GetAttribute(ViewTree.PublishGroup(10221)), NumberStyles.Float, CultureInfo.InvariantCulture); }
             set
             {
-                if (Step != value)
+                if (!HtmlElement.HasAttribute(ViewTree.PublishGroup(10221)) || Step != value)
                 {
                     HtmlElement.SetAttribute(ViewTree.PublishGroup(10221), value.ToString(CultureInfo.InvariantCulture));
                 }
@@ -469,7 +470,7 @@ namespace Seldevel.ScriptedDOMPage
             get { return float.Parse(HtmlElement.GetAttribute(ViewTree.PublishGroup(9615)), NumberStyles.Float, CultureInfo.InvariantCulture); }
             set
             {
-                if (Value != value)
+                if (!HtmlElement.HasAttribute(ViewTree.PublishGroup(9615)) || Value != value)
                 {
                     HtmlElement.SetAttribute(ViewTree.PublishGroup(9615), value.ToString(CultureInfo.InvariantCulture));
                 }
