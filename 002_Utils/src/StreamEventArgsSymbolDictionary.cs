@@ -17,16 +17,20 @@ namespace Utils
 
             public TimeSpan interval;
             public Action<Task> continuation;
+            private readonly object gate = new object();
 
             internal void Invoke(T value)
             {
-                if (isBusy)
+                lock (gate)
                 {
-                    pending = value;
-                    return;
-                }
+                    if (isBusy)
+                    {
+                        pending = value;
+                        return;
+                    }
 
-                isBusy = true;
+                    isBusy = true;
+                }
 
                 action.Invoke(value);
                 // The continuation delegate is created once and cached, so it is not allocated
@@ -36,12 +40,16 @@ namespace Utils
 
             internal void Release(Task task)
             {
-                isBusy = false;
-                // A pending value equal to default(T) is never replayed.
-                if (!Equals(pending, default(T)))
+                T value;
+                lock (gate)
                 {
-                    T value = pending;
+                    isBusy = false;
+                    value = pending;
                     pending = default(T);
+                }
+                // A pending value equal to default(T) is never replayed.
+                if (!Equals(value, default(T)))
+                {
                     action.Invoke(value);
                 }
             }
