@@ -118,6 +118,10 @@ namespace Utils
             {
                 // Freeing the id lets StartWorker reuse this slot number.
                 workers.Remove(id);
+                if (queue.Count > 0)
+                {
+                    signal.Set();
+                }
             }
         }
 
