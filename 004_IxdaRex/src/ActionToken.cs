@@ -92,7 +92,7 @@ namespace IxdaRex
             {
                 Uri targetUri = new Uri(path, UriKind.Absolute);
                 Uri baseUri = new Uri(OptionsDesigner.PublishGroup (agm,MemoryConverter.PublishGroup(42518)), UriKind.Absolute);
-                string relative = baseUri.MakeRelativeUri(targetUri).ToString();
+                string relative = Uri.UnescapeDataString(baseUri.MakeRelativeUri(targetUri).ToString());
                 return OptionsDesigner.PublishGroup( MemoryConverter.PublishGroup(41796),relative);
             }
             return path;
