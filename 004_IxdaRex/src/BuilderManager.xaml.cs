@@ -116,7 +116,7 @@ namespace IxdaRex
                 else
                 {
                     // Queued, so the call returns before the dialog is shown.
-                    var nonBlockingWindowAsyncoperation = newInstance.i.Dispatcher.BeginInvoke(new Action(() => { bool? result = newInstance.i.ShowDialog(); }));
+                    var nonBlockingWindowAsyncoperation = newInstance.i.Dispatcher.BeginInvoke(new Action(() => { if (newInstance.i.isClosed == false) { bool? result = newInstance.i.ShowDialog(); } }));
                 }
             }
 
@@ -270,9 +270,9 @@ namespace IxdaRex
         async void ShowAfterDelay(Task task, TimeSpan delay)
         {
             await Task.Delay(delay);
-            // The watcher starts only if the task outlived the delay. A task that finished
+            // The watcher starts if the task outlived the delay or faulted. A task that finished
             // meanwhile closes the window below without it appearing.
-            if (task.IsCompleted == false)
+            if (task.IsCompleted == false || task.IsFaulted)
             {
                 CloseWhenDone(task);
             }
