@@ -416,7 +416,6 @@ namespace IxdaRex {
 
 				toolbox.Loaded += delegate(object loadedSender, RoutedEventArgs e) {
 					toolbox.gm.AppendText(link);
-					toolbox.Close();
 				};
 
 				toolbox.ShowDialog();
