@@ -388,7 +388,15 @@ namespace IxdaRex
         private void OnScreenshotChanged(object source, FileSystemEventArgs e)
         {
             // Replaces the bundle's bytes, so the edited image is what gets attached and shown.
-            _exceptionBundle.Screenshot = File.ReadAllBytes(e.FullPath);
+            try
+            {
+                _exceptionBundle.Screenshot = File.ReadAllBytes(e.FullPath);
+            }
+            catch (IOException)
+            {
+                // The editor still holds the file open, so this change is skipped.
+                return;
+            }
             UpdateScreenshot();
         }
 
