@@ -341,7 +341,22 @@ namespace IxdaRex
                         // Description attribute after normalisation; when nothing matches,
                         // FirstOrDefault yields default(EventType).
                         var eventType = Enum.GetValues(typeof(EventType)).Cast<EventType>().FirstOrDefault(p => EqualsNormalized(p.GetType().GetMember(p.ToString())[0].GetCustomAttribute<DescriptionAttribute>()?.Description ?? string.Empty, xEventType ?? string.Empty));
-                        var ev = CreateAlertEvent(eventType, eventSectionData);
+                        AlertEvent ev;
+                        try
+                        {
+                            ev = CreateAlertEvent(eventType, eventSectionData);
+                        }
+                        catch (FormatException ex)
+                        {
+                            var failTarget = alert.PublishGroup;
+                            failTarget?.Add(new MenuItemSet
+                            {
+                                Name = KnownStrings.GenericReadFail,
+                                Description = ex.Message,
+                                Level = ConnectionContext.NotSupported
+                            });
+                            continue;
+                        }
                         // An event section without a type name is labelled with
                         // UnknownEventTypeValue.
                         ev.EventTypeName = xEventType ?? KnownStrings.UnknownEventTypeValue;
