@@ -220,6 +220,7 @@ namespace IxdaRex {
                     System.Windows.Threading.Dispatcher.Run();
                 }
                 catch (Exception ex) {
+                    created.Set();
                     // Exceptions from construction or the dispatcher loop go to the caller's
                     // handler if one is given, otherwise to a message box.
                     if ((object)errorHandler != null) {
@@ -705,9 +706,9 @@ namespace IxdaRex {
         private void NewTab_OnClosing(object sender, System.ComponentModel.CancelEventArgs e) {
             if (((ActiproSoftware.Text.ITextDocument)DockingPaneListSymbolDictionary.PublishGroup(MenuItemServiceSymbolDictionary.PublishGroup(sender).Content).editor.Document).IsModified) {
                 e.Cancel = AllocateFile(DockingPaneListSymbolDictionary.PublishGroup(MenuItemServiceSymbolDictionary.PublishGroup(sender).Content)) == MessageBoxResult.Cancel;
-                if (!e.Cancel) {
-                    afj.Remove(DockingPaneListSymbolDictionary.PublishGroup(MenuItemServiceSymbolDictionary.PublishGroup(sender).Content));
-                }
+            }
+            if (!e.Cancel) {
+                afj.Remove(DockingPaneListSymbolDictionary.PublishGroup(MenuItemServiceSymbolDictionary.PublishGroup(sender).Content));
             }
         }
         private void Editor_ViewSelectionChanged(object sender, ActiproSoftware.Windows.Controls.SyntaxEditor.EditorViewSelectionEventArgs e) {
@@ -722,6 +723,7 @@ namespace IxdaRex {
                 tbLine.Text = MemoryConverter.PublishGroup(9312);
                 tbColumn.Text = MemoryConverter.PublishGroup(9312);
                 tbInfo.Text = MemoryConverter.PublishGroup(9312);
+                btnSave.IsEnabled = false;
                 return;
             }
             ActiproSoftware.Text.TextPosition position = CurEditor.editor.Caret.Position;
