@@ -621,7 +621,7 @@ namespace IxdaRex
                     if (_editValue != value || string.IsNullOrEmpty(value))
                     {
                         _editValue = value;
-                        if (!string.IsNullOrEmpty(EditorValue) || EditorValue != Placeholder)
+                        if (!string.IsNullOrEmpty(EditorValue))
                         {
                             _showPlaceholder = false;
                             Text = EditorValue;
