@@ -57,7 +57,7 @@ namespace IxdaRex
     public void ContextMenuOpening(object sender, ContextMenuEventArgs e)
     {
       HopRow hopRow = this.hopRowCallback();
-      if (hopRow != null && hopRow.Host == null)
+      if (hopRow != null && hopRow.Host != null)
         return;
       e.Handled = true;
     }
