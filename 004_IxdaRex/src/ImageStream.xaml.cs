@@ -401,8 +401,8 @@ namespace IxdaRex
 
 			_isResizingColumns = true;
 			// States are applied in ascending Index order, so each Move targets a slot the earlier
-			// ones have already filled. Moves only happen for Index values above 0 and within the
-			// current column count.
+			// ones have already filled. Moves only happen for Index values of 0 or above and within
+			// the current column count.
 			foreach (var state in layout.OrderBy(s => s.Index))
 			{
 				var col = GridColumns.FirstOrDefault(c => c.Definition.Name == state.ColDefName);
@@ -420,7 +420,7 @@ namespace IxdaRex
 					gridView.Columns.Remove(col);
 				}
 
-				if (state.Index > 0 && state.Index < gridView.Columns.Count)
+				if (state.Index >= 0 && state.Index < gridView.Columns.Count)
 				{
 					gridView.Columns.Move(gridView.Columns.IndexOf(col), state.Index);
 				}
