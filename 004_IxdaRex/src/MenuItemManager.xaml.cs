@@ -82,7 +82,7 @@ namespace IxdaRex
                 }
                 else
                 {
-                    while (token?.Key == DefaultLexer.WhiteSpaceTokenKey || token?.Key == DefaultLexer.NewLineTokenKey)
+                    while (token != null && token.Key != DefaultLexer.WhiteSpaceTokenKey && token.Key != DefaultLexer.NewLineTokenKey)
                     {
                         tst = reader.TokenText + tst;
                         token = reader.ReadTokenReverse();
@@ -284,7 +284,7 @@ namespace IxdaRex
             // Steps back over the dot so the reverse scan starts at the text in front of it.
             bool isVisible = reader.ReadCharacterReverseThrough('.');
             token = reader.ReadTokenReverse();
-            while (token?.Key == DefaultLexer.WhiteSpaceTokenKey || token?.Key == DefaultLexer.NewLineTokenKey)
+            while (token != null && token.Key != DefaultLexer.WhiteSpaceTokenKey && token.Key != DefaultLexer.NewLineTokenKey)
             {
                 tst = reader.TokenText + tst;
                 token = reader.ReadTokenReverse();
