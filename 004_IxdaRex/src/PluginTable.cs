@@ -74,7 +74,7 @@ namespace IxdaRex
 			int timeout);
 
 		private ConcurrentQueue<PacketInformation> _packetQueue = new ConcurrentQueue<PacketInformation>();
-		private readonly CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
+		private CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
 
 		private Dictionary<uint, PendingPacket> _pendingPackets = new Dictionary<uint, PendingPacket>();
 		private ActionQueue _responseQueue = new ActionQueue();
@@ -89,6 +89,11 @@ namespace IxdaRex
 		public void Start()
 		{
 			_isStarted = true;
+			if (_cancellationTokenSource.IsCancellationRequested)
+			{
+				_cancellationTokenSource = new CancellationTokenSource();
+				_responseQueue = new ActionQueue();
+			}
 			_networkInterfaces = new ToolbarConverter();
 			_anyIPv4Address = new IPAddr(IPAddress.Any);
 			_anyIPv6Address = new SockAddrIn6(IPAddress.IPv6Any);
@@ -341,6 +346,8 @@ namespace IxdaRex
 				{
 					// Any other outcome means no reply will arrive, so the failure is reported at
 					// once as a timeout carrying the Win32 message.
+					pinnedArray.Free();
+					Marshal.FreeHGlobal(outBuffer);
 					Win32Exception winErr = new Win32Exception(err);
 					packet.SetDidTimeout(string.Format(Strings.IcmpSendEcho2_FailedToSend, err, winErr.Message));
 					this.OnPacketResponse?.Invoke(this, packet);
