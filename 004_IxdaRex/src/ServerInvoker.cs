@@ -1484,7 +1484,7 @@ namespace IxdaRex
                 ArchiveAboveSize = 1000000,
                 MaxArchiveFiles = 3,
                 ArchiveNumbering = NLog.Targets.ArchiveNumberingMode.Rolling,
-                Layout = "${date:universalTime=true:format=[yyyy-MM-dd HH\\:mm\\:ss zzz]} ${threadid}|${logger}|${message}${onexception:EXCEPTION OCCURRED\\:${exception:format=ToString}"
+                Layout = "${date:universalTime=true:format=[yyyy-MM-dd HH\\:mm\\:ss zzz]} ${threadid}|${logger}|${message}${onexception:EXCEPTION OCCURRED\\:${exception:format=ToString}}"
             };
             return target;
         });
