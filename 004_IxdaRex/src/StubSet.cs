@@ -176,17 +176,17 @@ namespace IxdaRex
             DisableDatabase();
             if (bitmap != null && PublishGroup > 0 && QuoteDrive > 0)
             {
-                CoreLib.ResourceSettings[] buckets = AllocateFile(PublishGroup);
+                CoreLib.ResourceSettings[] buckets = AllocateFile(PublishGroup / pixelScale);
                 tf.PublishGroup(colorInstance, colorInstance.ParentTimeGraph);
                 // By default every column is dirty, which means a full redraw.
-                int lastColumn = PublishGroup - 1, firstDirty = 0, lastDirty = lastColumn;
+                int lastColumn = PublishGroup / pixelScale - 1, firstDirty = 0, lastDirty = lastColumn;
                 if (tk.colorInstance)
                 {
-                    // A shift that rounds to zero columns leaves the bitmap as it is.
-                    if (tk.nextAddress == 0) return;
+                    // A shift that rounds to zero columns is redrawn in full.
+                    if (tk.nextAddress == 0) tk.PublishGroup();
                     // A shift of the full width or more keeps nothing, so the full range stays
                     // dirty.
-                    if (tk.nextAddress < PublishGroup)
+                    else if (tk.nextAddress < PublishGroup)
                     {
                         CaptureShiftedPixels();
                         // Only the exposed columns are redrawn, widened by two into the reused
