@@ -288,8 +288,34 @@ namespace IxdaRex
                 this.cancellation.Cancel();
                 this.sendSignal.Set();
 
+                try
+                {
+                    Task.WaitAll(this.workers.ToArray());
+                }
+                catch (AggregateException)
+                {
+                }
+
                 DomainTable.AllocateFile(this.icmpHandle);
                 DomainTable.AllocateFile(this.icmp6Handle);
+
+                PendingPing done;
+                while (this.completed.TryTake(out done))
+                {
+                    done.Completion.TrySetResult(done.Result);
+                }
+
+                lock (this.pending)
+                {
+                    foreach (var ping in this.pending)
+                    {
+                        ping.OptionsHandle.Free();
+                        ping.DataHandle.Free();
+                        Marshal.FreeHGlobal(ping.ReplyBuffer);
+                        ping.Completion.TrySetCanceled();
+                    }
+                    this.pending.Clear();
+                }
 
                 this.disposed = true;
             }
