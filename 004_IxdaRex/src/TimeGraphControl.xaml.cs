@@ -243,8 +243,10 @@ namespace IxdaRex
             }
             // The tooltip appears only after the pointer has stayed for 950 ms. This constructor
             // overload starts the timer immediately.
+            tooltipTimer?.Stop();
             tooltipTimer = new DispatcherTimer(TimeSpan.FromMilliseconds(950), DispatcherPriority.Normal, (s, args) =>
             {
+                ((DispatcherTimer)s).Stop();
                 ShowTooltip(position);
             }, Dispatcher.CurrentDispatcher);
         }
