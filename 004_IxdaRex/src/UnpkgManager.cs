@@ -52,7 +52,7 @@ namespace IxdaRex
 		{
 			// UserState is the PacketInformation handed to SendAsync below.
 			PacketInformation block = (PacketInformation)e.UserState;
-			IPStatus status = e.Reply.Status;
+			IPStatus status = e.Reply?.Status ?? IPStatus.Unknown;
 			// An expired hop limit counts as a reply from that hop, recording time and address but
 			// no latency; other failures count as timeouts.
 			if (status != IPStatus.Success)
