@@ -346,6 +346,12 @@ namespace IxdaRex
 		{
 			lock (interfaces)
 			{
+				foreach (IconList item in interfaces.Values)
+				{
+					item.PacketCommunicator.OnPacketArrival -= OnPacketArrival;
+					item.PacketCommunicator.StopCapture();
+					item.PacketCommunicator.Close();
+				}
 				interfaces.Clear();
 			}
 		}
@@ -447,8 +453,8 @@ namespace IxdaRex
 					catch (Exception ex2)
 					{
 						item.SetDidTimeout();
-						packetResponse(this, item);
-						contextException(ex2, item.CollectorID);
+						packetResponse?.Invoke(this, item);
+						contextException?.Invoke(ex2, item.CollectorID);
 					}
 				}
 			}
@@ -457,7 +463,7 @@ namespace IxdaRex
 			}
 			catch (Exception ex4)
 			{
-				contextException(ex4, ControlOptions.colorInstance);
+				contextException?.Invoke(ex4, ControlOptions.colorInstance);
 			}
 		}
 
@@ -691,7 +697,7 @@ namespace IxdaRex
 				}
 				interfaces.Add(networkInterface.Id, iconList);
 			}
-			if (!iconList.PublishGroup && iconList.QuoteDrive)
+			if (!iconList.PublishGroup && !iconList.QuoteDrive)
 			{
 				if (iconList.SourceIPAddressIPv4 == null && iconList.SourceIPAddressIPv6 == null)
 				{
