@@ -315,7 +315,8 @@ namespace IxdaRex.WPF
                     Task t = Utils.XmlFileOptionsSymbolDictionary.NavigateControl(
                         scope.owner.window.Dispatcher.InvokeAsync(new Action(opener.PublishGroup), DispatcherPriority.Background).Task,
                         new Action<Exception>(ExceptionHandler.FindAssistant));
-                    scope.tasks.Add(t);
+                    lock (scope.tasks)
+                        scope.tasks.Add(t);
                 }
                 catch (Exception e)
                 {
@@ -324,7 +325,10 @@ namespace IxdaRex.WPF
                 // This blocks the worker until the dispatcher work queued so far has run. On
                 // cancellation WaitAll throws OperationCanceledException, which leaves this task
                 // canceled because the same token was given to Task.Run.
-                Task.WaitAll(scope.tasks.ToArray(), scope.owner.cancellation.Token);
+                Task[] pending;
+                lock (scope.tasks)
+                    pending = scope.tasks.ToArray();
+                Task.WaitAll(pending, scope.owner.cancellation.Token);
             }
         }
 
