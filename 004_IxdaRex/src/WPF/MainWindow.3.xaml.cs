@@ -76,6 +76,7 @@ namespace IxdaRex.WPF {
 				// decoded again.
 				using(var mem=new MemoryStream()) {
 					image.Save(mem);
+					mem.Position=0;
 					var src=new BitmapImage();
 					src.BeginInit();
 					src.StreamSource=mem;
@@ -108,8 +109,12 @@ namespace IxdaRex.WPF {
 			dialog.DefaultExt=".png";
 			dialog.Filter="PNG File (.png)|*.png";
 			if(dialog.ShowDialog()==true) {
-				using(var mem=new FileStream(dialog.FileName, System.IO.FileMode.Create)) {
-					image.Save(mem);
+				try {
+					using(var mem=new FileStream(dialog.FileName, System.IO.FileMode.Create)) {
+						image.Save(mem);
+					}
+				} catch(Exception ex) {
+					ExceptionHandler.FindAssistant(ex);
 				}
 			}
 		}
