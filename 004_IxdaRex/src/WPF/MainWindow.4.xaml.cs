@@ -622,6 +622,10 @@ namespace IxdaRex.WPF
                                 {
                                     // The saved list is replaced wholesale by the server's list
                                     // and then persisted.
+                                    if (settings.SentinelInfos == null)
+                                    {
+                                        settings.SentinelInfos = new List<Seldevel.Controller.ClientSentinelInfo>();
+                                    }
                                     settings.SentinelInfos.Clear();
                                     settings.SentinelInfos.AddRange(array);
                                     Seldevel.Settings.MagHubClientSettings magHubClientSettings3 = MainWindow.Settings.SaveMagHubClientSettings(settings);
