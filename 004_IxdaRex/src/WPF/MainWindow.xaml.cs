@@ -744,6 +744,7 @@ namespace IxdaRex.WPF
 					{
 						traceWindow = traceWindow2;
 						traceWindow.vm.UnregisterPane(true);
+						break;
 					}
 				}
 			}
