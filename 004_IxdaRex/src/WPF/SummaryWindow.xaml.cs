@@ -606,7 +606,7 @@ namespace IxdaRex.WPF
 				{
 					if (!settingsById.ContainsKey(target.Item1))
 					{
-						settingsById[target.Item1] = MainWindow.Settings.GetClientConfiguration(target.Item1).DisplaySettings;
+						settingsById[target.Item1] = (MainWindow.Settings.GetClientConfiguration(target.Item1) ?? MainWindow.Settings.GetDefaultClientConfiguration()).DisplaySettings;
 					}
 					target.Item2(settingsById[target.Item1]);
 				}
