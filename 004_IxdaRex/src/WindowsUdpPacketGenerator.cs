@@ -296,11 +296,13 @@ namespace IxdaRex
 
             this.socketControlEvent = ToolbarProvider.UncheckPane();
             List<SocketGroup> eventSocketGroups = new List<SocketGroup>();
+            var cancellationTokenSource = this.cancellationTokenSource;
+            var socketGroups = this.socketGroups;
 
             IntPtr[] eventHandles = null;
             byte[] bytes = new byte[1024];
 
-            while (!this.cancellationTokenSource.IsCancellationRequested)
+            while (!cancellationTokenSource.IsCancellationRequested)
             {
                 try
                 {
@@ -309,11 +311,11 @@ namespace IxdaRex
                     // through.
                     if (eventHandles == null)
                     {
-                        lock (this.socketGroups)
+                        lock (socketGroups)
                         {
                             eventSocketGroups.Clear();
-                            eventSocketGroups.AddRange(this.socketGroups.Values.SelectMany(p => p.SocketsIPv4));
-                            eventSocketGroups.AddRange(this.socketGroups.Values.SelectMany(p => p.SocketsIPv6));
+                            eventSocketGroups.AddRange(socketGroups.Values.SelectMany(p => p.SocketsIPv4));
+                            eventSocketGroups.AddRange(socketGroups.Values.SelectMany(p => p.SocketsIPv6));
 
                             int sendSocketCount = eventSocketGroups.Count;
                             // Caps the list at 63 socket groups, so the handle array holds at most
@@ -540,13 +542,16 @@ namespace IxdaRex
             Thread.CurrentThread.Name = "WindowsUdpPacketGenerator.ReceiveBitmapThreadFunc";
 
             ManualResetEventSlim timerSlim = new ManualResetEventSlim();
+            var cancellationTokenSource = this.cancellationTokenSource;
+            var autoResetEvent = this.autoResetEvent;
+            var openRequests = this.openRequests;
 
-            while (!this.cancellationTokenSource.IsCancellationRequested)
+            while (!cancellationTokenSource.IsCancellationRequested)
             {
                 List<PacketInformation> timedOutPackets = new List<PacketInformation>();
                 long now = QueueProvider.GetAbsoluteTime();
                 long nextTimeout = long.MaxValue;
-                foreach(var requestPair in this.openRequests)
+                foreach(var requestPair in openRequests)
                 {
                     var timeoutTimestamp = requestPair.Key.TimeoutTimestamp;
                     // A timestamp of 0 means no deadline, and that probe is never timed out here.
@@ -568,7 +573,7 @@ namespace IxdaRex
                     SocketGroup socketGroup;
                     // A timeout is reported only when both removals succeed. If the receive thread
                     // took the slot first, Release fails and nothing is reported.
-                    if(this.openRequests.TryRemove(timeoutPacket, out socketGroup))
+                    if(openRequests.TryRemove(timeoutPacket, out socketGroup))
                     {
                         timeoutPacket.SetDidTimeout();
                         if(socketGroup.Release(timeoutPacket))
@@ -583,7 +588,7 @@ namespace IxdaRex
                     if (nextTimeout == long.MaxValue)
                     {
                         // With no deadlines pending, sleeps until the next send or Stop.
-                        this.autoResetEvent.WaitOne();
+                        autoResetEvent.WaitOne();
                     }
                     else
                     {
@@ -598,7 +603,7 @@ namespace IxdaRex
                         {
                             TimeSpan deltaSpan = TimeSpan.FromTicks(delta);
                             // Wakes at the deadline, or earlier when a send arrives.
-                            this.autoResetEvent.WaitOne(deltaSpan);
+                            autoResetEvent.WaitOne(deltaSpan);
                         }
                     }
                 }
