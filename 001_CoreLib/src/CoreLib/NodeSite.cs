@@ -11,9 +11,9 @@ namespace CoreLib
         /// </summary>
         public int Compare(DirectoryStack x, DirectoryStack y)
         {
-            int hax = System.Collections.Comparer.Default.Compare(x.Collector.CollectorID, y.Collector.CollectorID);
-            if (hax != 0)
-                return hax;
+            int collectorOrder = System.Collections.Comparer.Default.Compare(x.Collector.CollectorID, y.Collector.CollectorID);
+            if (collectorOrder != 0)
+                return collectorOrder;
 
             return System.Collections.Comparer.Default.Compare(x.Host.HostID, y.Host.HostID);
         }

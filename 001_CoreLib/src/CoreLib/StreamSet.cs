@@ -81,14 +81,14 @@ namespace CoreLib
             IntPtr data = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(AddressInfo)));
 
             // get the first one only
-            AddressInfo Information =
+            AddressInfo hints =
                 new AddressInfo();
             // The hint asks for one socket type so each address is not listed several times.
-            Information.SocketTarget = 2;
+            hints.SocketTarget = 2;
             // Any family other than IPv4 or IPv6 sends 0, so libc may return either family.
-            Information.Family = (version == AddressFamily.InterNetwork) ? AF_INET : ((version == AddressFamily.InterNetworkV6) ? AF_INET6 : 0);
+            hints.Family = (version == AddressFamily.InterNetwork) ? AF_INET : ((version == AddressFamily.InterNetworkV6) ? AF_INET6 : 0);
 
-            int res = getaddrinfo(host, IntPtr.Zero, ref Information, data);
+            int res = getaddrinfo(host, IntPtr.Zero, ref hints, data);
 
             result.Result = (OutlineService)res;
             // The native code is cast straight to OutlineService; codes not named in the enum keep
@@ -103,19 +103,19 @@ namespace CoreLib
             // address is returned.
             IntPtr list = Marshal.ReadIntPtr(data);
             Marshal.FreeHGlobal(data);
-            AddressInfo size = ((AddressInfo)Marshal.PtrToStructure(list, typeof(AddressInfo)));
+            AddressInfo first = ((AddressInfo)Marshal.PtrToStructure(list, typeof(AddressInfo)));
 
             CommandInvoker socketAddress;
 
-            if (size.Family == AF_INET)
+            if (first.Family == AF_INET)
             {
                 socketAddress =
-                    (FormInvoker)Marshal.PtrToStructure(size.sa, typeof(FormInvoker));
+                    (FormInvoker)Marshal.PtrToStructure(first.sa, typeof(FormInvoker));
             }
-            else if (size.Family == AF_INET6)
+            else if (first.Family == AF_INET6)
             {
                 socketAddress =
-                    (ControlFactory)Marshal.PtrToStructure(size.sa, typeof(ControlFactory));
+                    (ControlFactory)Marshal.PtrToStructure(first.sa, typeof(ControlFactory));
             }
             else
             {
