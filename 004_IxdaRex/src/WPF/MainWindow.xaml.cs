@@ -160,8 +160,7 @@ namespace IxdaRex.WPF
 
 		private void ProcessView()
 		{
-			bool flag = !string.IsNullOrWhiteSpace(ServerInvoker.AppArguments.LoadPP2File);
-			if (flag)
+			if (!string.IsNullOrWhiteSpace(ServerInvoker.AppArguments.LoadPP2File))
 			{
 				string loadPP2File = ServerInvoker.AppArguments.LoadPP2File;
 				// The argument is cleared before loading, so the file is opened once even if this
@@ -173,8 +172,7 @@ namespace IxdaRex.WPF
 
 		private void FindAction()
 		{
-			bool flag = !string.IsNullOrWhiteSpace(ServerInvoker.AppArguments.LoadPPWSFile);
-			if (flag)
+			if (!string.IsNullOrWhiteSpace(ServerInvoker.AppArguments.LoadPPWSFile))
 			{
 				string loadPPWSFile = ServerInvoker.AppArguments.LoadPPWSFile;
 				ServerInvoker.AppArguments.LoadPPWSFile = null;
@@ -406,8 +404,7 @@ namespace IxdaRex.WPF
 			}
 			if (license.EffectiveMode == LicenseStatusMode.Free)
 			{
-				bool flag7 = this.ot == null;
-				if (flag7)
+				if (this.ot == null)
 				{
 					DeviceContext deviceContext = new DeviceContext(this.Connection);
 					this.ot = deviceContext.ii;
@@ -640,8 +637,7 @@ namespace IxdaRex.WPF
 
 		public void JoinMenuItem()
 		{
-			bool flag = this.ou != null;
-			if (flag)
+			if (this.ou != null)
 			{
 				bool isVisible = this.ou.IsVisible;
 				if (isVisible)
@@ -666,8 +662,7 @@ namespace IxdaRex.WPF
 
 		private void dockSite_WindowActivated(object sender, DockingWindowEventArgs args)
 		{
-			bool flag = this.mainDockingManager.ActiveWindow as WindowList != null;
-			if (flag)
+			if (this.mainDockingManager.ActiveWindow as WindowList != null)
 			{
 				this.DisconnectDatabase();
 				WindowList windowList = this.mainDockingManager.ActiveWindow as WindowList;
@@ -680,8 +675,7 @@ namespace IxdaRex.WPF
 
 		private void DisconnectDatabase()
 		{
-			bool flag = this.mainDockingManager.ActiveWindow is TraceWindow;
-			if (flag)
+			if (this.mainDockingManager.ActiveWindow is TraceWindow)
 			{
 				// The title prefix comes from _activeTraceWindow, not from the docking site's
 				// active window.
@@ -739,8 +733,7 @@ namespace IxdaRex.WPF
 			{
 				foreach (TraceWindow traceWindow2 in this.traceWindows)
 				{
-					bool flag = !traceWindow2.vm.IsRunning;
-					if (flag)
+					if (!traceWindow2.vm.IsRunning)
 					{
 						traceWindow = traceWindow2;
 						traceWindow.vm.UnregisterPane(true);
