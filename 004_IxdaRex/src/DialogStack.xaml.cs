@@ -61,7 +61,7 @@ namespace IxdaRex {
                 }
                 // An editor already open for this resolved path is reused. Otherwise the file is
                 // loaded into a new, selected tab.
-                if ((object)editor == null) {
+                if (editor == null) {
                     editor = colorInstance.SearchBookmark(true);
                     editor.ParentTab.HeaderText(fileName);
                     editor.color = nextAddress;
@@ -86,7 +86,7 @@ namespace IxdaRex {
                 colorInstance.CurrentTemplateResult = templateResult;
                 colorInstance.JSEngine = engine;
                 // A new template run empties the output pane before results are appended to it.
-                if ((object)templateResult != null) {
+                if (templateResult != null) {
                     colorInstance.FindXmlFile().editor.Text = "";
                 }
                 if (colorInstance.cbBreakEnabled.IsChecked.Value) {
@@ -111,7 +111,7 @@ namespace IxdaRex {
             internal void PublishGroup() {
                 colorInstance.nextAddress = name;
                 MenuItemManager editor = colorInstance.UncheckPane(name);
-                if ((object)editor == null) {
+                if (editor == null) {
                     editor = colorInstance.SearchBookmark(false);
                     editor.ParentTab.HeaderText(name);
                     ((ActiproSoftware.Text.ITextDocument)editor.editor.Document).IsReadOnly = true;
@@ -141,14 +141,14 @@ namespace IxdaRex {
             public EmulatorAttribute() {
             }
             internal void PublishGroup() {
-                if ((object)colorInstance == null) {
+                if (colorInstance == null) {
                     colorInstance = owner.SearchBookmark(false);
                     ((ActiproSoftware.Text.ITextDocument)colorInstance.editor.Document).IsReadOnly = true;
                     colorInstance.ParentTab.HeaderText(MemoryConverter.PublishGroup(59983));
                     colorInstance.color = "";
                     colorInstance.nextAddress = MemoryConverter.PublishGroup(41968);
                 }
-                if ((object)nextAddress == null) {
+                if (nextAddress == null) {
                     nextAddress = owner.SearchBookmark(true);
                     nextAddress.ParentTab.HeaderText(System.IO.Path.Combine(owner.loader.CloseComponent(args.QuackName), System.IO.Path.GetFileName(args.QuackName)));
                     nextAddress.color = fullPath;
@@ -223,7 +223,7 @@ namespace IxdaRex {
                     created.Set();
                     // Exceptions from construction or the dispatcher loop go to the caller's
                     // handler if one is given, otherwise to a message box.
-                    if ((object)errorHandler != null) {
+                    if (errorHandler != null) {
                         errorHandler.Invoke(ex);
                     }
                     else {
@@ -271,9 +271,9 @@ namespace IxdaRex {
             set {
                 // The handler is removed before being added, so an object assigned again is never
                 // subscribed twice.
-                if ((object)currentTemplateResult != (object)value) {
+                if (currentTemplateResult != value) {
                     currentTemplateResult = value;
-                    if ((object)currentTemplateResult != null) {
+                    if (currentTemplateResult != null) {
                         currentTemplateResult.PublishGroup -= new EventHandler<CoreLib.MenuToken>(TemplateNewResultsAdded);
                         currentTemplateResult.PublishGroup += new EventHandler<CoreLib.MenuToken>(TemplateNewResultsAdded);
                     }
@@ -285,9 +285,9 @@ namespace IxdaRex {
             set {
                 // Same rule as CurrentTemplateResult: the handler is removed and re-added so it
                 // stays single.
-                if ((object)value != (object)loader) {
+                if (value != loader) {
                     loader = value;
-                    if ((object)loader != null) {
+                    if (loader != null) {
                         loader.OnAfterChange -= new EventHandler<CoreLib.DomainDesigner>(LoadResourcePassthrough);
                         loader.OnAfterChange += new EventHandler<CoreLib.DomainDesigner>(LoadResourcePassthrough);
                     }
@@ -321,14 +321,14 @@ namespace IxdaRex {
             set {
                 // The previous editor is unhooked first, so its caret and modified events no
                 // longer drive the status bar or the Save button.
-                if ((object)curEditor != null) {
+                if (curEditor != null) {
                     curEditor.editor.ViewSelectionChanged -= new EventHandler<ActiproSoftware.Windows.Controls.SyntaxEditor.EditorViewSelectionEventArgs>(Editor_ViewSelectionChanged);
                     curEditor.editor.DocumentIsModifiedChanged -= new RoutedEventHandler(Editor_DocumentIsModifiedChanged);
                     curEditor.Engine = null;
                     searchView.SyntaxEditor = null;
                 }
                 curEditor = value;
-                if ((object)curEditor != null) {
+                if (curEditor != null) {
                     curEditor.editor.ViewSelectionChanged += new EventHandler<ActiproSoftware.Windows.Controls.SyntaxEditor.EditorViewSelectionEventArgs>(Editor_ViewSelectionChanged);
                     curEditor.editor.DocumentIsModifiedChanged += new RoutedEventHandler(Editor_DocumentIsModifiedChanged);
                     curEditor.Engine = JSEngine;
@@ -342,13 +342,13 @@ namespace IxdaRex {
             set {
                 // The old engine is always unhooked first, so an engine that is no longer shown
                 // cannot block on a pause.
-                if ((object)jsEngine != null) {
+                if (jsEngine != null) {
                     jsEngine.Step -= new Jint.Engine.DebugStepDelegate(_jsEngine_Step);
                     jsEngine = null;
                 }
                 // The engine is only attached while the window is visible; otherwise the field
                 // stays null. Callers therefore call Show() before assigning JSEngine.
-                if ((object)value != null && IsVisible) {
+                if (value != null && IsVisible) {
                     jsEngine = value;
                     // Jint's own breakpoint list is emptied. Stops are decided in the Step handler
                     // against the editor's breakpoint indicators instead.
@@ -389,7 +389,7 @@ namespace IxdaRex {
         /// </summary>
         private MenuItemManager FindXmlFile() {
             foreach (MenuItemManager editor in afj) {
-                if ((object)editor != null && VectorSerializer.PublishGroup(editor.nextAddress, "")) {
+                if (editor != null && VectorSerializer.PublishGroup(editor.nextAddress, "")) {
                     return editor;
                 }
             }
@@ -447,7 +447,7 @@ namespace IxdaRex {
         /// </summary>
         public void CloseComponent(Jint.Runtime.Debugger.DebugInformation info) {
             MenuItemManager editor = QuoteBookmark(nextAddress);
-            if ((object)editor == null) {
+            if (editor == null) {
                 return;
             }
             CurEditor = editor;
@@ -464,7 +464,7 @@ namespace IxdaRex {
             string fullPath = QuoteDrive(e.keyId);
             Dispatcher.Invoke(new Action(() => {
                 MenuItemManager editor = UncheckPane(fullPath);
-                if ((object)editor != null) {
+                if (editor != null) {
                     e.keyName = System.Text.Encoding.UTF8.GetBytes(editor.editor.Text);
                     e.fromUrl = true;
                 }
@@ -508,7 +508,7 @@ namespace IxdaRex {
                     break;
                 }
             }
-            if ((object)state.colorInstance != null) {
+            if (state.colorInstance != null) {
                 Dispatcher.Invoke(new Action(state.PublishGroup));
             }
         }
@@ -594,7 +594,7 @@ namespace IxdaRex {
             state.colorInstance = this;
             state.info = e;
             Dispatcher.Invoke(new Action(state.PublishGroup));
-            if ((object)afg != null) {
+            if (afg != null) {
                 afg(false);
             }
             DialogStack.ProcessAttribute action;
@@ -609,7 +609,7 @@ namespace IxdaRex {
             finally {
                 // afg receives false while paused and true afterwards. Being in finally, the true
                 // call happens even if waiting throws.
-                if ((object)afg != null) {
+                if (afg != null) {
                     afg(true);
                 }
             }
@@ -635,7 +635,7 @@ namespace IxdaRex {
             set {
                 inDebugger = value;
                 btnReset.IsEnabled = btnResume.IsEnabled = btnStepInto.IsEnabled = btnStepOver.IsEnabled = btnStepOut.IsEnabled = value;
-                if ((object)CurEditor != null) {
+                if (CurEditor != null) {
                     CurEditor.editor?.Document.IndicatorManager.CurrentStatement.Clear();
                 }
             }
@@ -663,7 +663,7 @@ namespace IxdaRex {
             e.Cancel = true;
             // A script paused at a break is resumed, so its thread is not left blocked on a hidden
             // window.
-            if ((object)colorInstance != null) {
+            if (colorInstance != null) {
                 colorInstance.SetResult(DialogStack.ProcessAttribute.colorInstance);
             }
             // Reassigning the engine unhooks the Step handler from the current one.
@@ -719,7 +719,7 @@ namespace IxdaRex {
         /// enabled exactly while the current document is modified.
         /// </summary>
         private void IncreasePlugin() {
-            if ((object)CurEditor == null) {
+            if (CurEditor == null) {
                 tbLine.Text = MemoryConverter.PublishGroup(9312);
                 tbColumn.Text = MemoryConverter.PublishGroup(9312);
                 tbInfo.Text = MemoryConverter.PublishGroup(9312);
@@ -738,32 +738,32 @@ namespace IxdaRex {
         /// no script is paused.
         /// </summary>
         private void btnResume_Click(object sender, RoutedEventArgs e) {
-            if ((object)colorInstance != null) {
+            if (colorInstance != null) {
                 colorInstance.SetResult(DialogStack.ProcessAttribute.colorInstance);
             }
         }
         private void btnReset_Click(object sender, RoutedEventArgs e) {
-            if ((object)colorInstance != null) {
+            if (colorInstance != null) {
                 colorInstance.SetResult(DialogStack.ProcessAttribute.queryHandle);
             }
         }
         private void btnStepInto_Click(object sender, RoutedEventArgs e) {
-            if ((object)colorInstance != null) {
+            if (colorInstance != null) {
                 colorInstance.SetResult(DialogStack.ProcessAttribute.rootNode);
             }
         }
         private void btnStepOver_Click(object sender, RoutedEventArgs e) {
-            if ((object)colorInstance != null) {
+            if (colorInstance != null) {
                 colorInstance.SetResult(DialogStack.ProcessAttribute.nextAddress);
             }
         }
         private void btnRestart_Click(object sender, RoutedEventArgs e) {
-            if ((object)colorInstance != null) {
+            if (colorInstance != null) {
                 colorInstance.SetResult(DialogStack.ProcessAttribute.versionHeader);
             }
         }
         private void btnStepOut_Click(object sender, RoutedEventArgs e) {
-            if ((object)colorInstance != null) {
+            if (colorInstance != null) {
                 colorInstance.SetResult(DialogStack.ProcessAttribute.nameAvailable);
             }
         }
@@ -777,9 +777,9 @@ namespace IxdaRex {
         /// arrive here. The source is checked first.
         /// </summary>
         private void tabControl_SelectionChanged(object sender, SelectionChangedEventArgs e) {
-            if ((object)XmlFileContextSymbolDictionary.PublishGroup(e.Source) != null) {
-                if ((sender != null) && ((object)CurEditor == null || (object)CurEditor.Parent != sender)) {
-                    if (e.AddedItems.Count > 0 && (object)DockingPaneListSymbolDictionary.PublishGroup(DialogInfoSymbolDictionary.PublishGroup(e.AddedItems[0])?.Content) != null) {
+            if (XmlFileContextSymbolDictionary.PublishGroup(e.Source) != null) {
+                if ((sender != null) && (CurEditor == null || (object)CurEditor.Parent != sender)) {
+                    if (e.AddedItems.Count > 0 && DockingPaneListSymbolDictionary.PublishGroup(DialogInfoSymbolDictionary.PublishGroup(e.AddedItems[0])?.Content) != null) {
                         CurEditor = GroupTokenSymbolDictionary.PublishGroup(DialogInfoSymbolDictionary.PublishGroup(e.AddedItems[0])?.Content);
                     }
                     else {
@@ -799,7 +799,7 @@ namespace IxdaRex {
             using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(MemoryConverter.PublishGroup(8697))) {
                 key.SetValue(MemoryConverter.PublishGroup(42138), cbBreakEnabled.IsChecked.Value ? 1 : 0);
             }
-            if ((object)colorInstance != null) {
+            if (colorInstance != null) {
                 colorInstance.SetResult(DialogStack.ProcessAttribute.colorInstance);
             }
         }

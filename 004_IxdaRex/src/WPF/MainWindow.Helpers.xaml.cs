@@ -149,7 +149,7 @@ namespace IxdaRex.WPF
             /// <summary>
             /// This is an exact type match: instances of derived types do not match.
             /// </summary>
-            internal bool PublishGroup(WindowList colorInstance) { return ((object)colorInstance).GetType() == this.colorInstance; }
+            internal bool PublishGroup(WindowList colorInstance) { return colorInstance.GetType() == this.colorInstance; }
         }
 
         [Serializable]

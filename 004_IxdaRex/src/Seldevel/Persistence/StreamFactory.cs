@@ -102,7 +102,7 @@ namespace Seldevel.Persistence
         public static XmlDockSiteLayout QuoteDrive(this WorkspaceState workspaceState)
         {
             // Returns null when there is no layout or when it lacks the expected key.
-            if ((object)workspaceState.Layout == null) return null;
+            if (workspaceState.Layout == null) return null;
             JToken jToken;
             return !workspaceState.Layout.TryGetValue(MemoryConverter.PublishGroup(31316), StringComparison.Ordinal, out jToken)
                        ? null
