@@ -551,7 +551,7 @@ namespace IxdaRex.WPF
 			ClientConfiguration configuration = MainWindow.Settings.GetClientConfiguration(configurationId);
 			if (configuration != null)
 			{
-				((SettingsBase)displaySettings).CopyFrom(configuration.DisplaySettings);
+				displaySettings.CopyFrom(configuration.DisplaySettings);
 				foreach (ToolbarInfo info in MainWindow.Instance.ob)
 				{
 					if (VectorSerializer.PublishGroup(info.ID, configurationId))

@@ -116,7 +116,7 @@ namespace IxdaRex.WPF
 		public override void UnregisterPlugin()
 		{
 			var configuration = MainWindow.Settings.GetClientConfiguration(vm.QuoteDrive()) ?? MainWindow.Settings.GetDefaultClientConfiguration();
-			((SettingsBase)displaySettings).CopyFrom(configuration.DisplaySettings);
+			displaySettings.CopyFrom(configuration.DisplaySettings);
 			controlPanel.UncheckPane(GraphTemporals);
 			QuoteBookmark();
 		}
