@@ -11,12 +11,12 @@ namespace IxdaRex
 			/// <summary>
 			/// IPv4 frames can be sent: the interface has an IPv4 address and a gateway for it.
 			/// </summary>
-			public bool PublishGroup => SourceIPAddressIPv4 != null && GatewayMacAddressIPv4 != null;
+			public bool CanSendIPv4 => SourceIPAddressIPv4 != null && GatewayMacAddressIPv4 != null;
 
 			/// <summary>
 			/// IPv6 frames can be sent: the interface has an IPv6 address and a gateway for it.
 			/// </summary>
-			public bool QuoteDrive => SourceIPAddressIPv6 != null && GatewayMacAddressIPv6 != null;
+			public bool CanSendIPv6 => SourceIPAddressIPv6 != null && GatewayMacAddressIPv6 != null;
 		}
 
 		/// <summary>

@@ -697,7 +697,7 @@ namespace IxdaRex
 				}
 				interfaces.Add(networkInterface.Id, iconList);
 			}
-			if (!iconList.PublishGroup && !iconList.QuoteDrive)
+			if (!iconList.CanSendIPv4 && !iconList.CanSendIPv6)
 			{
 				if (iconList.SourceIPAddressIPv4 == null && iconList.SourceIPAddressIPv6 == null)
 				{
@@ -719,7 +719,7 @@ namespace IxdaRex
 		{
 			if (packetInformation.TargetAddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
 			{
-				if (!capture.PublishGroup)
+				if (!capture.CanSendIPv4)
 				{
 					throw new Exception(MemoryConverter.PublishGroup(2041));
 				}
@@ -737,7 +737,7 @@ namespace IxdaRex
 			}
 			else
 			{
-				if (!capture.QuoteDrive)
+				if (!capture.CanSendIPv6)
 				{
 					throw new Exception(MemoryConverter.PublishGroup(2241));
 				}
