@@ -9,7 +9,7 @@ namespace IxdaRex {
         /// <summary>
         /// Debugger commands, as the toolbar handlers send them: colorInstance resumes, nextAddress
         /// steps over, rootNode steps into, nameAvailable steps out, queryHandle resets (aborts the
-        /// script) and versionHeader restarts. afo holds the current one.
+        /// script) and versionHeader restarts. stepMode holds the current one.
         /// </summary>
         public enum ProcessAttribute {
             colorInstance = 0,
@@ -55,9 +55,9 @@ namespace IxdaRex {
                 // With Break checked, the script starts in step-into mode and pauses at its first
                 // statement. Otherwise it only stops at breakpoints.
                 if (colorInstance.cbBreakEnabled.IsChecked.Value) {
-                    colorInstance.afo = DialogStack.ProcessAttribute.rootNode;
+                    colorInstance.stepMode = DialogStack.ProcessAttribute.rootNode;
                 } else {
-                    colorInstance.afo = DialogStack.ProcessAttribute.colorInstance;
+                    colorInstance.stepMode = DialogStack.ProcessAttribute.colorInstance;
                 }
                 // An editor already open for this resolved path is reused. Otherwise the file is
                 // loaded into a new, selected tab.
@@ -90,10 +90,10 @@ namespace IxdaRex {
                     colorInstance.FindXmlFile().editor.Text = "";
                 }
                 if (colorInstance.cbBreakEnabled.IsChecked.Value) {
-                    colorInstance.afo = DialogStack.ProcessAttribute.rootNode;
+                    colorInstance.stepMode = DialogStack.ProcessAttribute.rootNode;
                 }
                 else {
-                    colorInstance.afo = DialogStack.ProcessAttribute.colorInstance;
+                    colorInstance.stepMode = DialogStack.ProcessAttribute.colorInstance;
                 }
             }
         }
@@ -125,10 +125,10 @@ namespace IxdaRex {
                 colorInstance.Loader = PaneInvokerSymbolDictionary.colorInstance;
                 colorInstance.JSEngine = engine;
                 if (colorInstance.cbBreakEnabled.IsChecked.Value) {
-                    colorInstance.afo = DialogStack.ProcessAttribute.rootNode;
+                    colorInstance.stepMode = DialogStack.ProcessAttribute.rootNode;
                 }
                 else {
-                    colorInstance.afo = DialogStack.ProcessAttribute.colorInstance;
+                    colorInstance.stepMode = DialogStack.ProcessAttribute.colorInstance;
                 }
             }
         }
@@ -233,18 +233,18 @@ namespace IxdaRex {
             }
         }
         private System.Threading.Tasks.TaskCompletionSource<DialogStack.ProcessAttribute> colorInstance;
-        public DialogStack.NodeAttribute afg;
+        public DialogStack.NodeAttribute enabledChanged;
         private CoreLib.PluginInvoker currentTemplateResult;
         private CoreLib.ComponentOptions loader;
-        public string afk;
+        public string scriptFolder;
         private MenuItemManager curEditor;
         private Jint.Engine jsEngine;
         private int stepDepth;
         private bool inDebugger;
-        public List<MenuItemManager> afj = new List<MenuItemManager>();
+        public List<MenuItemManager> editors = new List<MenuItemManager>();
         private string nextAddress = "";
         private bool reuseFirstTab = true;
-        public DialogStack.ProcessAttribute afo = DialogStack.ProcessAttribute.nextAddress;
+        public DialogStack.ProcessAttribute stepMode = DialogStack.ProcessAttribute.nextAddress;
         public DialogStack() {
             InitializeComponent();
             // A missing registry key leaves the checkbox at its XAML default (unchecked). A stored
@@ -296,8 +296,8 @@ namespace IxdaRex {
         }
         /// <summary>
         /// Maps a script path to a file path. Paths with the resource prefix (compared ignoring
-        /// case) go under a folder in the application directory. When afk is set, paths are taken
-        /// relative to afk. Otherwise the path is resolved against the current directory.
+        /// case) go under a folder in the application directory. When scriptFolder is set, paths are taken
+        /// relative to scriptFolder. Otherwise the path is resolved against the current directory.
         /// </summary>
         private string QuoteDrive(string path) {
             string resourcePrefix = MemoryConverter.PublishGroup(8639);
@@ -305,14 +305,14 @@ namespace IxdaRex {
                 path = path.Substring(resourcePrefix.Length);
                 return System.IO.Path.Combine(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, MemoryConverter.PublishGroup(7569)), path);
             }
-            if (!string.IsNullOrEmpty(afk)) {
+            if (!string.IsNullOrEmpty(scriptFolder)) {
                 if (path.ToUpper().StartsWith(MemoryConverter.PublishGroup(41796))) {
                     path = path.Substring(MemoryConverter.PublishGroup(41796).Length);
                 }
                 // Leading slashes are trimmed because Path.Combine returns its second argument
-                // unchanged when that argument is rooted. "/lib/a.js" would otherwise ignore afk.
+                // unchanged when that argument is rooted. "/lib/a.js" would otherwise ignore scriptFolder.
                 string relativePath = path.TrimStart('/', '\\');
-                return System.IO.Path.Combine(afk, relativePath);
+                return System.IO.Path.Combine(scriptFolder, relativePath);
             }
             return System.IO.Path.GetFullPath(path);
         }
@@ -362,7 +362,7 @@ namespace IxdaRex {
         /// once and returns false.
         /// </summary>
         public bool NavigateControl() {
-            foreach (MenuItemManager editor in afj) {
+            foreach (MenuItemManager editor in editors) {
                 if (((ActiproSoftware.Text.ITextDocument)editor.editor.Document).IsModified) {
                     if (AllocateFile(editor) == MessageBoxResult.Cancel) {
                         return false;
@@ -388,7 +388,7 @@ namespace IxdaRex {
         /// first use, without being selected.
         /// </summary>
         private MenuItemManager FindXmlFile() {
-            foreach (MenuItemManager editor in afj) {
+            foreach (MenuItemManager editor in editors) {
                 if (editor != null && VectorSerializer.PublishGroup(editor.nextAddress, "")) {
                     return editor;
                 }
@@ -471,7 +471,7 @@ namespace IxdaRex {
             }));
         }
         private MenuItemManager UncheckPane(string fileName) {
-            foreach (MenuItemManager editor in afj) {
+            foreach (MenuItemManager editor in editors) {
                 if (VectorSerializer.PublishGroup(editor.color, fileName)) {
                     return editor;
                 }
@@ -479,7 +479,7 @@ namespace IxdaRex {
             return null;
         }
         private MenuItemManager QuoteBookmark(string colorInstance) {
-            foreach (MenuItemManager editor in afj) {
+            foreach (MenuItemManager editor in editors) {
                 if (VectorSerializer.PublishGroup(editor.nextAddress, colorInstance)) {
                     return editor;
                 }
@@ -500,7 +500,7 @@ namespace IxdaRex {
             state.args = e;
             string fullPath = QuoteDrive(state.args.KeyName);
             state.colorInstance = ToolboxListSymbolDictionary.colorInstance;
-            foreach (MenuItemManager editor in afj) {
+            foreach (MenuItemManager editor in editors) {
                 // Only editors with a file path count, and paths are compared in full-path form.
                 // If nothing matches, there is no dispatch at all.
                 if (PcitureTable.PublishGroup(editor.color, "") && PcitureTable.PublishGroup(state.args.KeyName, "") && VectorSerializer.PublishGroup(System.IO.Path.GetFullPath(editor.color), System.IO.Path.GetFullPath(fullPath))) {
@@ -518,7 +518,7 @@ namespace IxdaRex {
         /// the document, the search stops with false.
         /// </summary>
         private bool UnregisterPlugin(DialogStack.EditorToken colorInstance, DialogStack.EditorToken nextAddress) {
-            foreach (MenuItemManager editor in afj) {
+            foreach (MenuItemManager editor in editors) {
                 if (VectorSerializer.PublishGroup(editor.nextAddress, colorInstance.sourceName)) {
                     ActiproSoftware.Text.ITextSnapshot snapshot = ((ActiproSoftware.Text.ITextDocument)editor.editor.Document).CurrentSnapshot;
                     if (((System.Collections.ICollection)snapshot.Lines).Count >= colorInstance.colorInstance) {
@@ -561,7 +561,7 @@ namespace IxdaRex {
             // Resume skips statements unless a breakpoint is hit. Step over and step out do the
             // same only while the call stack is deeper than stepDepth. Step into never skips. Any
             // other case falls through to a break.
-            if ((((afo == DialogStack.ProcessAttribute.nameAvailable) || (afo == DialogStack.ProcessAttribute.nextAddress)) && (check.info.CallStack.Count > stepDepth)) || (afo == DialogStack.ProcessAttribute.colorInstance)) {
+            if ((((stepMode == DialogStack.ProcessAttribute.nameAvailable) || (stepMode == DialogStack.ProcessAttribute.nextAddress)) && (check.info.CallStack.Count > stepDepth)) || (stepMode == DialogStack.ProcessAttribute.colorInstance)) {
                 check.hitBreakpoint = false;
                 // Breakpoint lookup reads editor documents, so it has to run on the UI thread.
                 // Invoke is synchronous, so hitBreakpoint is already set when the next line reads
@@ -571,14 +571,14 @@ namespace IxdaRex {
                     return Jint.Runtime.Debugger.StepMode.Into;
                 }
             }
-            afo = doBreak(sender, check.info);
-            if (afo == DialogStack.ProcessAttribute.nameAvailable) {
+            stepMode = doBreak(sender, check.info);
+            if (stepMode == DialogStack.ProcessAttribute.nameAvailable) {
                 // Step out sets stepDepth to one below the current depth, so the current frame's
                 // own statements still count as deeper. For a pause at depth 3, stepDepth is 2:
                 // depth-3 statements run on, and the first statement back at depth 2 breaks.
                 stepDepth = check.info.CallStack.Count - 1;
             }
-            if (afo == DialogStack.ProcessAttribute.nextAddress) {
+            if (stepMode == DialogStack.ProcessAttribute.nextAddress) {
                 // Step over uses the current depth, so calls made from here (depth 4 when paused
                 // at 3) run on. The next statement at depth 3 breaks.
                 stepDepth = check.info.CallStack.Count;
@@ -594,8 +594,8 @@ namespace IxdaRex {
             state.colorInstance = this;
             state.info = e;
             Dispatcher.Invoke(new Action(state.PublishGroup));
-            if (afg != null) {
-                afg(false);
+            if (enabledChanged != null) {
+                enabledChanged(false);
             }
             DialogStack.ProcessAttribute action;
             try {
@@ -607,10 +607,10 @@ namespace IxdaRex {
                 colorInstance = null;
             }
             finally {
-                // afg receives false while paused and true afterwards. Being in finally, the true
+                // enabledChanged receives false while paused and true afterwards. Being in finally, the true
                 // call happens even if waiting throws.
-                if (afg != null) {
-                    afg(true);
+                if (enabledChanged != null) {
+                    enabledChanged(true);
                 }
             }
             Dispatcher.Invoke(new Action(state.QuoteDrive));
@@ -675,11 +675,11 @@ namespace IxdaRex {
         }
         /// <summary>
         /// The first call takes over the tab declared in XAML, removes any other tabs and makes the
-        /// new editor current. Later calls add a new tab. Every editor is also recorded in afj.
+        /// new editor current. Later calls add a new tab. Every editor is also recorded in editors.
         /// </summary>
         public MenuItemManager SearchBookmark(bool colorInstance = false) {
             MenuItemManager editor = new MenuItemManager();
-            afj.Add(editor);
+            editors.Add(editor);
             PaneSettings tab = FormQueueSymbolDictionary.colorInstance;
             if (reuseFirstTab && tabControl.Items.Count > 0) {
                 tab = MenuItemServiceSymbolDictionary.PublishGroup(tabControl.Items[0]);
@@ -708,7 +708,7 @@ namespace IxdaRex {
                 e.Cancel = AllocateFile(DockingPaneListSymbolDictionary.PublishGroup(MenuItemServiceSymbolDictionary.PublishGroup(sender).Content)) == MessageBoxResult.Cancel;
             }
             if (!e.Cancel) {
-                afj.Remove(DockingPaneListSymbolDictionary.PublishGroup(MenuItemServiceSymbolDictionary.PublishGroup(sender).Content));
+                editors.Remove(DockingPaneListSymbolDictionary.PublishGroup(MenuItemServiceSymbolDictionary.PublishGroup(sender).Content));
             }
         }
         private void Editor_ViewSelectionChanged(object sender, ActiproSoftware.Windows.Controls.SyntaxEditor.EditorViewSelectionEventArgs e) {

@@ -813,7 +813,7 @@ namespace IxdaRex
             if (isRunningInDebugMode)
             {
                 debugWindow = DialogStack.ClearMenuItem(null);
-                debugWindow.afk = registryValue;
+                debugWindow.scriptFolder = registryValue;
 
                 // Closing the main window ends the debug window's dispatcher, so its thread does
                 // not outlive the UI.
@@ -877,15 +877,15 @@ namespace IxdaRex
             {
                 _screenService.DebugEnabled = true;
                 var debugWindow = DialogStack.ClearMenuItem(new DomainInvoker(controller.FindAssistant));
-                debugWindow.afk = userSetting;
-                debugWindow.afg = enabled => IconAttribute.anp = enabled;
+                debugWindow.scriptFolder = userSetting;
+                debugWindow.enabledChanged = enabled => IconAttribute.anp = enabled;
                 debugWindow.Loader = _screenService.ResourceLoader;
                 _screenService.ResourceLoader.OnComponentListChanged += debugWindow.Loader_BeforeResourceExpansion;
                 _screenService.ResourceLoader.OnChange += debugWindow.Loader_OnGotResource;
                 _screenService.ResourceLoader.OnAfterChange += debugWindow.LoadResourcePassthrough;
                 _screenService.OnScriptAboutToLoad += (engine, engineOptions, invoker) =>
                 {
-                    debugWindow.afo = DialogStack.ProcessAttribute.rootNode;
+                    debugWindow.stepMode = DialogStack.ProcessAttribute.rootNode;
                     debugWindow.DisableDatabase(engine, engineOptions, invoker);
                 };
 
