@@ -570,12 +570,13 @@ namespace CoreLib
             this.xe.ClearIcon(new Action<SqliteConnection>(sessionFilesQuery.Execute));
             // lastTimestamp holds only the last file's value, so the first file's own timestamp is
             // checked here.
-            if (System.Linq.Enumerable.FirstOrDefault<KeyValuePair<int, (string, long)>>(sessionFilesQuery.files).Value.Item2 == 0L)
+            var firstFile = System.Linq.Enumerable.FirstOrDefault<KeyValuePair<int, (string, long)>>(sessionFilesQuery.files);
+            if (firstFile.Value.Item2 == 0L)
             {
                 // FirstOrDefault on an empty dictionary gives key 0, so an empty session cleans id
                 // 0.
-                this._masterStorage.AllocateMethod(ViewTree.PublishGroup(19472), System.Linq.Enumerable.FirstOrDefault<KeyValuePair<int, (string, long)>>(sessionFilesQuery.files).Key);
-                this.NavigateControl(System.Linq.Enumerable.FirstOrDefault<KeyValuePair<int, (string, long)>>(sessionFilesQuery.files).Key);
+                this._masterStorage.AllocateMethod(ViewTree.PublishGroup(19472), firstFile.Key);
+                this.NavigateControl(firstFile.Key);
             }
             using (Dictionary<int, (string, long)>.Enumerator enumerator = sessionFilesQuery.files.GetEnumerator())
             {
