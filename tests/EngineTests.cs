@@ -136,10 +136,15 @@ namespace Tests
             using var http = new HttpListener { Prefixes = { $"http://127.0.0.1:{port}/" } };
             http.Start();
             var (alerts, alert) = AlertOnTarget(store, server, collector, "WebRestCall", () => new Seldevel.Alerts.Actions.WebRestCall(),
-                new { RestAddress = $"http://127.0.0.1:{port}/alert", RestMethod = "POST", RestDataType = "text/plain", Body = "target down" });
+                new { RestAddress = $"http://127.0.0.1:{port}/alert", RestMethod = "POST", RestDataType = "text/plain", Body = "target down", MaxRequestFrequency = 3600, RetrySeconds = 1 });
 
             collector.Start();
-            var context = await http.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(30));
+            // A server error keeps the request queued; it comes again after RetrySeconds, while
+            // MaxRequestFrequency holds back new ones.
+            var failed = await http.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(30));
+            failed.Response.StatusCode = 500;
+            failed.Response.Close();
+            var context = await http.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(10));
             var body = await new StreamReader(context.Request.InputStream).ReadToEndAsync();
             context.Response.Close();
 

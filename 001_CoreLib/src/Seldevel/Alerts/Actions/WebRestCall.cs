@@ -242,6 +242,11 @@ namespace Seldevel.Alerts.Actions
                 resultText += ViewTree.PublishGroup(153930) + exCopyStream.Message;
             }
 
+            // A server error fails the request with the same text, so the queue keeps it and
+            // retries it.
+            if ((int)response.StatusCode >= 500)
+                throw new HttpRequestException(resultText);
+
             return resultText;
         }
 
