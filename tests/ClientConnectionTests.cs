@@ -37,6 +37,8 @@ namespace Tests
             Assert.Contains("MissingMemberException: Member '" + typeof(BookmarkLoader).FullName + ".", licenceCall.Message);
             var pingServerCall = Assert.Throws<RemoteCallException>(() => new ToolboxSerializer("PingServer", client).GetCollectorByID("collector"));
             Assert.Contains("MissingMemberException: Member '" + typeof(QueueResolver).FullName + ".", pingServerCall.Message);
+            // The collector check is called by its own name, with the ID as its argument.
+            Assert.False(new ToolboxSerializer("PingServer", client).ContainsCollectorKey("collector"));
         }
     }
 }

@@ -387,7 +387,7 @@ namespace CoreLib
 
         public bool ContainsCollectorKey(string collectorID)
         {
-            return DoRemoteFunction<bool>(collectorID);
+            return DoRemoteFunction<bool>(GetMemberName(), collectorID);
         }
 
         public void CloseAdHocsSessions()
