@@ -49,10 +49,10 @@ namespace IxdaRex {
                 {
                     IApplicationLifetime lifetime = host.Services.GetService<IApplicationLifetime>();
 
-                    // The lifetime tokens are waited on through their wait handles on pool
-                    // threads, so the method can await them.
-                    Task<bool> started = Task.Run(() => lifetime.ApplicationStarted.WaitHandle.WaitOne());
-                    Task<bool> stopped = Task.Run(() => lifetime.ApplicationStopped.WaitHandle.WaitOne());
+                    // The lifetime tokens are awaited through delays that end when they are
+                    // cancelled, so a host that fails to start leaves no thread waiting on them.
+                    Task<bool> started = Task.Delay(Timeout.Infinite, lifetime.ApplicationStarted).ContinueWith(delay => true);
+                    Task<bool> stopped = Task.Delay(Timeout.Infinite, lifetime.ApplicationStopped).ContinueWith(delay => true);
                     CancellationTokenSource cancellation = new CancellationTokenSource();
 
                     host.Start();
@@ -62,7 +62,7 @@ namespace IxdaRex {
                     cancellation.Cancel();
 
                     // Gracefully stop the HTTP server
-                    lifetime.StopApplication();
+                    await host.StopAsync();
                     // Waiting for ApplicationStopped means shutdown has finished before the using
                     // block disposes the host.
                     bool stoppedResult = await stopped;
