@@ -63,15 +63,18 @@ namespace CoreLib
 
 		public void NavigateControl()
 		{
-			// Runs without the lock.
-			indexByAddress.Clear();
-			items.Clear();
+			lock (syncRoot)
+			{
+				indexByAddress.Clear();
+				items.Clear();
+			}
 		}
 
 		public IEnumerable<string> AllocateFile()
 		{
 			List<DeviceInfo> list = items;
-			return list.Select(item => string.Join(ViewTree.PublishGroup(214), item.GetRowValues())).ToList();
+			lock (syncRoot)
+				return list.Select(item => string.Join(ViewTree.PublishGroup(214), item.GetRowValues())).ToList();
 		}
 	}
 }
