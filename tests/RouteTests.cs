@@ -44,5 +44,13 @@ namespace Tests
             Assert.Same(target, route.Hosts.LastHost);
             Assert.Equal((ushort)5, route.Hosts.LastHopNumber);
         }
+
+        [Fact]
+        public void ARoutesLossIsItsLostPacketsOverAllItsPackets()
+        {
+            var bucket = new ResourceSettings { LatencyCount = 1, LostPacketCount = 3 };
+
+            Assert.Equal(75f, bucket.LostPacketPc);
+        }
     }
 }

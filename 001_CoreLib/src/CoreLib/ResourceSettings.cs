@@ -166,9 +166,9 @@ namespace CoreLib
                 // With no latency samples the result is 100 if any packet was lost and 0
                 // otherwise, which avoids dividing by zero.
                 if (LatencyCount == 0) return LostPacketCount > 0 ? 100 : 0;
-                // Loss is measured against LatencyCount, not against packets sent; for example, 2
-                // lost over 8 samples gives 25.
-                return 100*(LostPacketCount/(float) LatencyCount);
+                // Loss is measured against all packets sent, answered and lost; for example, 2
+                // lost and 6 answered gives 25.
+                return 100*(LostPacketCount/(float) (LatencyCount + LostPacketCount));
             }
         }
 
