@@ -46,5 +46,28 @@ namespace Tests
 
             Assert.Equal(settings.Serialize(), copy.Serialize());
         }
+
+        /// <summary>Settings with a nullable option and an option whose default the class changes.</summary>
+        public class RetrySettings : SettingsBase
+        {
+            public RetrySettings() => UpdatePropDefault(nameof(Retries), 3);
+
+            [Setting(5)]
+            public int? Limit { get; set; }
+
+            [Setting(1)]
+            public int Retries { get; set; }
+        }
+
+        [Fact]
+        public void ANullableOptionTakesItsDefaultAndAChangedDefaultHoldsForLaterSettings()
+        {
+            var settings = new RetrySettings();
+            Assert.Equal(5, settings.Limit);
+
+            Assert.Equal(3, new RetrySettings().Retries);
+            settings.Retries = 3;
+            Assert.Null(settings.SerializeAsJObject()["Retries"]);
+        }
     }
 }

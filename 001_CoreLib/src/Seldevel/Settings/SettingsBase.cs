@@ -19,10 +19,10 @@ namespace Seldevel.Settings {
 
                 if (defaultVal != null) {
                     // Attribute literals often differ from the property type, e.g. an int default
-                    // for a double property; ChangeType converts it, and throws if no conversion
-                    // exists.
+                    // for a double property; ChangeType converts it (to the underlying type of a
+                    // nullable one), and throws if no conversion exists.
                     if (defaultVal.GetType() != prop.PropertyType) {
-                        defaultVal = Convert.ChangeType(defaultVal, prop.PropertyType);
+                        defaultVal = Convert.ChangeType(defaultVal, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType);
                     }
                 }
 
@@ -36,6 +36,8 @@ namespace Seldevel.Settings {
         /// unspecified-platform default, otherwise null.
         /// </summary>
         object GetPropertyDefault(PropertyInfo property) {
+            if (updatedDefaults.TryGetValue(property, out var updated))
+                return updated;
             object retVal = null;
             var  attrs = property.GetCustomAttributes(typeof(SettingAttribute), false);
 
@@ -60,14 +62,14 @@ namespace Seldevel.Settings {
 
 
         /// <summary>
-        /// Changes the attribute instance from GetCustomAttribute, and only the first
-        /// SettingAttribute on the property; whether later lookups see the change depends on the
-        /// reflection cache.
+        /// Reflection gives a new attribute instance on each lookup, so the changed default is
+        /// kept here per property, in place of the attribute's defaults for every later lookup.
         /// </summary>
         protected void UpdatePropDefault(string propName, object defaultValue) {
-            var attr = GetType().GetProperty(propName).GetCustomAttribute<SettingAttribute>();
-            attr.DefaultValue = defaultValue;
+            updatedDefaults[GetType().GetProperty(propName)] = defaultValue;
         }
+
+        static readonly System.Collections.Concurrent.ConcurrentDictionary<PropertyInfo, object> updatedDefaults = new System.Collections.Concurrent.ConcurrentDictionary<PropertyInfo, object>();
 
         public virtual void Initialize() { }
 
