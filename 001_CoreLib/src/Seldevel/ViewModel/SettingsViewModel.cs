@@ -319,7 +319,7 @@ namespace Seldevel.ViewModel
             }
 
             var serverConfigurations = this.Settings["ServerConfigurations"];
-            for (int i = 0; i < serverConfigurations.Children.Count(); i++)
+            for (int i = 0; i < serverConfigurations?.Children.Count(); i++)
             {
                 if (serverConfigurations.Children[i]["ID"].ValueStr == ConfigID)
                 {
@@ -346,7 +346,7 @@ namespace Seldevel.ViewModel
             var configIDSetting = serverConfiguration.GetSetting("ID");
             configIDSetting.SetValue(clientConfiguration.ID);
 
-            this.Settings.GetSetting("ServerConfigurations").AddChild(serverConfiguration.Root);
+            this.Settings.GetSetting("ServerConfigurations")?.AddChild(serverConfiguration.Root);
 
             return clientConfiguration.ID;
         }
