@@ -260,9 +260,9 @@ namespace CoreLib
                 if (waitForFirstTrace)
                 {
                     // Subscribes to the new session's trace event and completes on the first one;
-                    // FirstOrDefaultAsync also completes if the sequence ends without a trace, and
-                    // the handler is detached afterwards.
-                    await Observable.FromEvent<ClientList, ITraceEventArgs>(outline.PublishGroup, outline.QuoteDrive).FirstOrDefaultAsync();
+                    // the event never ends, so the wait gives up after ten seconds, as the wait for
+                    // the hub's reply does, and the handler is detached afterwards.
+                    await Observable.FromEvent<ClientList, ITraceEventArgs>(outline.PublishGroup, outline.QuoteDrive).FirstOrDefaultAsync().Timeout(TimeSpan.FromSeconds(10), Observable.Return<ITraceEventArgs>(null));
                 }
 
                 // The caller receives the local collector ID, not the hub session ID.
