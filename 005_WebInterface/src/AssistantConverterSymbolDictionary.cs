@@ -142,7 +142,7 @@ namespace WebInterface
 
             if (interval.HasValue)
             {
-                collectorID = await state.PublishGroup.CreateNewTraceOnSentinel(traceProvider.FullUnparsedEnhanced, configurationId, state.PublishGroup.DefaultTraceInterval, hubSentinelId, false);
+                collectorID = await state.PublishGroup.CreateNewTraceOnSentinel(traceProvider.FullUnparsedEnhanced, configurationId, TimeSpan.FromSeconds(interval.Value), hubSentinelId, false);
             }
             else
             {
