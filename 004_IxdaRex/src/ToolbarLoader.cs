@@ -358,7 +358,7 @@ namespace IxdaRex
                 const string WindowBin = "Window.bin";
                 const string ErrorLog = "IxdaRexErrorCatcher.log";
 
-                var files = new TreeNodeDictionary<string[], string[]>(new string[] { WindowBin, ErrorLog }, new string[] { Strings.PublishGroup73, Strings.PublishGroup75, Strings.PublishGroup76 });
+                var files = new TreeNodeDictionary<string[], string[]>(new string[] { WindowBin, ErrorLog }, new string[] { ClientInvoker.DatabaseFile, ClientInvoker.OldDatabaseFilename, "plugins.db" });
                 var fileNames = new List<string>();
                 fileNames.AddRange(files.Settings);
                 if (VectorSerializer.PublishGroup(DataPaths.GetDataPath(DataPaths.SelectionType.AppData, true), DataPaths.GetDataPath(DataPaths.SelectionType.AppData, false)))
