@@ -1,6 +1,7 @@
 using System;
 using Seldevel.Common;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -69,7 +70,7 @@ namespace Seldevel.Settings {
             updatedDefaults[GetType().GetProperty(propName)] = defaultValue;
         }
 
-        static readonly System.Collections.Concurrent.ConcurrentDictionary<PropertyInfo, object> updatedDefaults = new System.Collections.Concurrent.ConcurrentDictionary<PropertyInfo, object>();
+        static readonly ConcurrentDictionary<PropertyInfo, object> updatedDefaults = new ConcurrentDictionary<PropertyInfo, object>();
 
         public virtual void Initialize() { }
 
